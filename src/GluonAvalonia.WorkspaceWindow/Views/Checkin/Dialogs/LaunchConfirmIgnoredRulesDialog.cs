@@ -1,0 +1,34 @@
+using AppUiFramework;
+
+using Avalonia.Controls;
+
+using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
+
+using GluonGui.Dialog;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
+
+namespace GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs
+{
+    public class LaunchConfirmIgnoredRulesDialog : AddFilesFilterPatternsOperation.IConfirmFilterDialog
+    {
+        public LaunchConfirmIgnoredRulesDialog(Avalonia.Controls.Window window)
+        {
+            mWindow = window;
+        }
+
+        bool AddFilesFilterPatternsOperation.IConfirmFilterDialog.Confirm(string[] rules)
+        {
+            mRules = rules;
+            return FilterRulesConfirmationDialog.AskForConfirmation(
+                mWindow, rules, true, false).Result;
+        }
+
+        string[] AddFilesFilterPatternsOperation.IConfirmFilterDialog.GetRules()
+        {
+            return mRules;
+        }
+
+        Avalonia.Controls.Window mWindow;
+        string[] mRules;
+    }
+}

@@ -1,0 +1,7 @@
+namespace PlasticAvalonia.WorkspaceWindow.BranchesList
+{
+    internal class SectionInfo
+    {
+        public required string SectionName { get; set; }
+    }
+}
