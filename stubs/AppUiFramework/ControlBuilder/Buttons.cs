@@ -1,0 +1,80 @@
+// Stand-in for the AppUiFramework UI toolkit: builds the buttons of the UI.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class Buttons
+    {
+        public static Button CreateButton(string text = null)
+        {
+            Button result = new Button();
+            result.Content = text;
+            result.MinWidth = text == null ? 0 : BUTTON_MIN_WIDTH;
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center;
+            return result;
+        }
+
+        public static Button CreatePrimaryButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreateLinkLabel(string text)
+        {
+            Button result = new Button();
+            result.Content = text;
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            result.Padding = new Thickness(0);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Active);
+            result.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+            return result;
+        }
+
+        public static void SetTextAltBrushForeground(Button button)
+        {
+            button.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.NotificationText);
+        }
+
+        public static void UnsetTextAltBrushForeground(Button button)
+        {
+            button.ClearValue(Button.ForegroundProperty);
+        }
+
+        public static void SetSignInWithProviderStyle(Button button)
+        {
+            SetSignInStyle(button, ThemeBrushes.Name.ButtonBorder);
+        }
+
+        public static void SetSignInWithUnityStyle(Button button)
+        {
+            SetSignInStyle(button, ThemeBrushes.Name.UnityIcon);
+        }
+
+        public static void SetSignInWithGoogleStyle(Button button)
+        {
+            SetSignInStyle(button, ThemeBrushes.Name.ButtonBorder);
+        }
+
+        public static void SetSignInWithEmailStyle(Button button)
+        {
+            SetSignInStyle(button, ThemeBrushes.Name.ButtonBorder);
+        }
+
+        static void SetSignInStyle(Button button, ThemeBrushes.Name border)
+        {
+            button.BorderBrush = ThemeBrushes.GetBrush(border);
+            button.BorderThickness = new Thickness(1);
+            button.MinHeight = SIGN_IN_BUTTON_HEIGHT;
+        }
+
+        const int BUTTON_MIN_WIDTH = 80;
+        const int SIGN_IN_BUTTON_HEIGHT = 40;
+    }
+}

@@ -1,0 +1,117 @@
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators and splitters.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class Checkboxes
+    {
+        public static CheckBox CreateCheckBox(string text)
+        {
+            CheckBox result = new CheckBox();
+            result.Content = text;
+            result.IsChecked = false;
+            return result;
+        }
+    }
+
+    public static class Images
+    {
+        public static Image CreateImage(IImage source, double size = double.NaN)
+        {
+            Image result = new Image();
+            result.Source = source;
+            result.Width = size;
+            result.Height = size;
+            return result;
+        }
+    }
+
+    public static class ProgressBars
+    {
+        public static ProgressBar CreateProgressRing()
+        {
+            return CreateRing(PROGRESS_RING_SIZE);
+        }
+
+        public static ProgressBar CreateSmallProgressRing()
+        {
+            return CreateRing(SMALL_PROGRESS_RING_SIZE);
+        }
+
+        static ProgressBar CreateRing(double size)
+        {
+            ProgressBar result = new ProgressBar();
+            result.IsIndeterminate = true;
+            result.Width = size * 4;
+            result.MinWidth = 0;
+            result.Height = size / 4;
+            result.VerticalAlignment = VerticalAlignment.Center;
+            return result;
+        }
+
+        const double PROGRESS_RING_SIZE = 16;
+        const double SMALL_PROGRESS_RING_SIZE = 12;
+    }
+
+    public static class Separators
+    {
+        public static Panel CreateHorizontalSeparator()
+        {
+            Panel result = new Panel();
+            result.Height = 1;
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+
+        public static Panel CreateVerticalSeparator()
+        {
+            Panel result = new Panel();
+            result.Width = 1;
+            result.VerticalAlignment = VerticalAlignment.Stretch;
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+    }
+
+    public static class Splitters
+    {
+        public static GridSplitter CreateVerticalSplitter()
+        {
+            GridSplitter result = new GridSplitter();
+            result.Width = SPLITTER_SIZE;
+            result.ResizeDirection = GridResizeDirection.Columns;
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+
+        public static GridSplitter CreateHorizontalSplitter()
+        {
+            GridSplitter result = new GridSplitter();
+            result.Height = SPLITTER_SIZE;
+            result.ResizeDirection = GridResizeDirection.Rows;
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+
+        const double SPLITTER_SIZE = 4;
+    }
+
+    public static class Margin
+    {
+        public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
+        public static Thickness DefaultTop { get; } = new Thickness(0, DEFAULT, 0, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
+        public static Thickness DefaultBottom { get; } = new Thickness(0, 0, 0, DEFAULT);
+        public static Thickness DefaultVertical { get; } = new Thickness(0, DEFAULT);
+        public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
+        public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
+
+        const double DEFAULT = 10;
+    }
+}

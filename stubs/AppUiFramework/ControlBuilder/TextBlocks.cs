@@ -1,0 +1,42 @@
+// Stand-in for the AppUiFramework UI toolkit: builds the labels of the UI.
+using Avalonia.Controls;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class TextBlocks
+    {
+        public static TextBlock CreateTextBlock(string text = null)
+        {
+            TextBlock result = new TextBlock();
+            result.Text = text;
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.LabelsText);
+            result.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center;
+            return result;
+        }
+
+        public static TextBlock CreateMultilineTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.TextWrapping = TextWrapping.Wrap;
+            return result;
+        }
+
+        public static TextBlock CreateTitle(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Header1);
+            result.FontWeight = FontWeight.SemiBold;
+            return result;
+        }
+
+        public static void AddH4Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h4");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.MediumBigger);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+    }
+}

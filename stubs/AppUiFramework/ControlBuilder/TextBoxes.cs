@@ -1,0 +1,37 @@
+// Stand-in for the AppUiFramework UI toolkit: builds the text entries of the UI.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class TextBoxes
+    {
+        public static TextBox CreateTextBox()
+        {
+            TextBox result = new TextBox();
+            result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center;
+            return result;
+        }
+
+        public static TextBox CreatePasswordTextBox()
+        {
+            TextBox result = CreateTextBox();
+            result.PasswordChar = PASSWORD_CHAR;
+            return result;
+        }
+
+        public static TextBox CreateSelectableMultilineLabel()
+        {
+            TextBox result = new TextBox();
+            result.IsReadOnly = true;
+            result.TextWrapping = TextWrapping.Wrap;
+            result.AcceptsReturn = true;
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            return result;
+        }
+
+        const char PASSWORD_CHAR = '*';
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown.
+using Avalonia.Controls;
+using Avalonia.Threading;
+
+namespace AppUiFramework
+{
+    public static class ControlExtensions
+    {
+        public static void FocusAsync(this Control control)
+        {
+            Dispatcher.UIThread.Post(() => control.Focus(), DispatcherPriority.Loaded);
+        }
+
+        public static void SelectAllAndFocusAsync(this TextBox textBox)
+        {
+            Dispatcher.UIThread.Post(() =>
+            {
+                textBox.SelectAll();
+                textBox.Focus();
+            }, DispatcherPriority.Loaded);
+        }
+    }
+}

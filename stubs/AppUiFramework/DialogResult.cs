@@ -1,0 +1,12 @@
+// Stand-in for the AppUiFramework UI toolkit: the result a dialog closes with.
+namespace AppUiFramework
+{
+    public enum DialogResult
+    {
+        None,
+        Ok,
+        Cancel,
+        Yes,
+        No
+    }
+}

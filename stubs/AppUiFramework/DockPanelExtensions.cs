@@ -1,0 +1,66 @@
+// Stand-in for the AppUiFramework UI toolkit: docks a panel's children on its sides and fills the rest.
+using System.Collections.Generic;
+
+namespace Avalonia.Controls
+{
+    public enum DockPanelChildrenOrder
+    {
+        Default
+    }
+
+    public static class DockPanelExtensions
+    {
+        public static void AddChildren(
+            this DockPanel panel,
+            Control top,
+            Control left,
+            Control fill,
+            Control right = null,
+            Control bottom = null)
+        {
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom));
+        }
+
+        public static void AddChildren<T>(
+            this DockPanel panel,
+            T[] top,
+            T[] left,
+            T fill,
+            T[] right,
+            T[] bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default) where T : Control
+        {
+            Add(panel, top, Dock.Top, false);
+            Add(panel, bottom, Dock.Bottom, true);
+            Add(panel, left, Dock.Left, false);
+            Add(panel, right, Dock.Right, true);
+
+            panel.LastChildFill = fill != null;
+
+            if (fill != null)
+                panel.Children.Add(fill);
+        }
+
+        static void Add<T>(DockPanel panel, T[] controls, Dock dock, bool reversed) where T : Control
+        {
+            if (controls == null)
+                return;
+
+            for (int i = 0; i < controls.Length; i++)
+            {
+                T control = controls[reversed ? controls.Length - 1 - i : i];
+
+                if (control == null)
+                    continue;
+
+                DockPanel.SetDock(control, dock);
+                panel.Children.Add(control);
+            }
+        }
+
+        static Control[] One(Control control)
+        {
+            return control == null ? null : new Control[] { control };
+        }
+    }
+}

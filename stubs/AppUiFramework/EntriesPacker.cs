@@ -1,0 +1,58 @@
+// Stand-in for the AppUiFramework UI toolkit: lays out label/entry rows and rows or columns of controls.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+
+namespace AppUiFramework
+{
+    public static class EntriesPacker
+    {
+        public static Panel CreateEntriesHPanel(int labelWidth, Control label, Control entry)
+        {
+            Grid result = new Grid();
+            result.ColumnDefinitions.Add(new ColumnDefinition(labelWidth, GridUnitType.Pixel));
+            result.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
+            result.Margin = ControlBuilder.Margin.DefaultBottom;
+
+            label.VerticalAlignment = VerticalAlignment.Center;
+            Grid.SetColumn(entry, 1);
+
+            result.Children.Add(label);
+            result.Children.Add(entry);
+            return result;
+        }
+
+        public static Panel CreateHPanel(double spacing, params Control[] controls)
+        {
+            return CreatePanel(Orientation.Horizontal, spacing, controls);
+        }
+
+        public static Panel CreateVPanel(double spacing, params Control[] controls)
+        {
+            return CreatePanel(Orientation.Vertical, spacing, controls);
+        }
+
+        public static void SetComponentLayoutForDialog(bool isFirstGroup, params Control[] controls)
+        {
+            foreach (Control control in controls)
+            {
+                control.HorizontalAlignment = HorizontalAlignment.Stretch;
+
+                if (control.Margin == default(Thickness))
+                    control.Margin = ControlBuilder.Margin.DefaultBottom;
+            }
+        }
+
+        static Panel CreatePanel(Orientation orientation, double spacing, Control[] controls)
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = orientation;
+            result.Spacing = spacing;
+
+            foreach (Control control in controls)
+                result.Children.Add(control);
+
+            return result;
+        }
+    }
+}

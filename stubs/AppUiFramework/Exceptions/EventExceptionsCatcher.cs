@@ -1,0 +1,164 @@
+// Stand-in for the AppUiFramework UI toolkit: subscribes event handlers that report their exceptions instead of crashing.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Selection;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+
+using Codice.Client.Common.Threading;
+
+namespace AppUiFramework.Exceptions
+{
+    public class EventExceptionsCatcher
+    {
+        public void SetClickEvent(Control control, EventHandler<RoutedEventArgs> handler)
+        {
+            EventHandler<RoutedEventArgs> wrapper = Wrap(control, handler);
+
+            if (control is MenuItem menuItem)
+            {
+                menuItem.Click += wrapper;
+                return;
+            }
+
+            control.AddHandler(Button.ClickEvent, wrapper);
+        }
+
+        public void UnsetClickEvent(Control control, EventHandler<RoutedEventArgs> handler)
+        {
+            EventHandler<RoutedEventArgs> wrapper = Unwrap<RoutedEventArgs>(control, handler);
+
+            if (wrapper == null)
+                return;
+
+            if (control is MenuItem menuItem)
+            {
+                menuItem.Click -= wrapper;
+                return;
+            }
+
+            control.RemoveHandler(Button.ClickEvent, wrapper);
+        }
+
+        public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
+        {
+            window.Closing += Wrap(window, handler);
+        }
+
+        public void UnsetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
+        {
+            window.Closing -= Unwrap<WindowClosingEventArgs>(window, handler);
+        }
+
+        public void SetKeyDownEvent(InputElement element, EventHandler<KeyEventArgs> handler)
+        {
+            element.KeyDown += Wrap(element, handler);
+        }
+
+        public void UnsetKeyDownEvent(InputElement element, EventHandler<KeyEventArgs> handler)
+        {
+            element.KeyDown -= Unwrap<KeyEventArgs>(element, handler);
+        }
+
+        public void SetDoubleTappedEvent(InputElement element, EventHandler<TappedEventArgs> handler)
+        {
+            element.DoubleTapped += Wrap(element, handler);
+        }
+
+        public void UnsetDoubleTappedEvent(InputElement element, EventHandler<TappedEventArgs> handler)
+        {
+            element.DoubleTapped -= Unwrap<TappedEventArgs>(element, handler);
+        }
+
+        public void SetSelectionChangedEvent(ISelectionModel selection, EventHandler handler)
+        {
+            EventHandler<SelectionModelSelectionChangedEventArgs> wrapper = Wrap<SelectionModelSelectionChangedEventArgs>(
+                selection, (sender, args) => handler(sender, args), handler);
+            selection.SelectionChanged += wrapper;
+        }
+
+        public void UnsetSelectionChangedEvent(ISelectionModel selection, EventHandler handler)
+        {
+            selection.SelectionChanged -= Unwrap<SelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
+        {
+            IDisposable subscription = textBox.GetObservable(TextBox.TextProperty).Subscribe(
+                new ActionObserver<string>(text => Run(() => onChanged(text))));
+            mSubscriptions[(textBox, onChanged)] = subscription;
+        }
+
+        public void UnsetObservableTextProperty(TextBox textBox, Action<string> onChanged)
+        {
+            if (!mSubscriptions.Remove((textBox, onChanged), out IDisposable subscription))
+                return;
+
+            subscription.Dispose();
+        }
+
+        EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)
+        {
+            return Wrap<T>(source, handler, handler);
+        }
+
+        EventHandler<T> Wrap<T>(object source, EventHandler<T> handler, Delegate key)
+        {
+            EventHandler<T> wrapper = (sender, args) => Run(() => handler(sender, args));
+            mWrappers[(source, key)] = wrapper;
+            return wrapper;
+        }
+
+        EventHandler<T> Unwrap<T>(object source, Delegate key)
+        {
+            if (!mWrappers.Remove((source, key), out Delegate wrapper))
+                return null;
+
+            return (EventHandler<T>)wrapper;
+        }
+
+        static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                ExceptionsHandler.HandleException(ex);
+            }
+        }
+
+        class ActionObserver<T> : IObserver<T>
+        {
+            internal ActionObserver(Action<T> onNext)
+            {
+                mOnNext = onNext;
+            }
+
+            void IObserver<T>.OnNext(T value)
+            {
+                mOnNext(value);
+            }
+
+            void IObserver<T>.OnCompleted()
+            {
+            }
+
+            void IObserver<T>.OnError(Exception error)
+            {
+            }
+
+            readonly Action<T> mOnNext;
+        }
+
+        readonly Dictionary<(object, Delegate), Delegate> mWrappers =
+            new Dictionary<(object, Delegate), Delegate>();
+        readonly Dictionary<(object, Delegate), IDisposable> mSubscriptions =
+            new Dictionary<(object, Delegate), IDisposable>();
+    }
+}

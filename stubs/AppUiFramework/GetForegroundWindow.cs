@@ -1,0 +1,28 @@
+// Stand-in for the AppUiFramework UI toolkit: finds the window the user is working in.
+using System;
+using System.Linq;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+
+namespace AppUiFramework
+{
+    public static class GetForegroundWindow
+    {
+        public static Func<Window> BuildFunction(Application application)
+        {
+            return () =>
+            {
+                IClassicDesktopStyleApplicationLifetime desktop =
+                    application?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
+
+                if (desktop == null)
+                    return null;
+
+                return desktop.Windows.FirstOrDefault(w => w.IsActive)
+                    ?? desktop.Windows.LastOrDefault(w => w.IsVisible);
+            };
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the AppUiFramework UI toolkit: queues work on the UI thread.
+using System;
+using System.Threading.Tasks;
+
+using Avalonia.Threading;
+
+namespace AppUiFramework.Threading
+{
+    public static class PlasticDispatcher
+    {
+        public static void Post(Action action)
+        {
+            Dispatcher.UIThread.Post(action);
+        }
+
+        public static Task InvokeAsync(Action action)
+        {
+            return Dispatcher.UIThread.InvokeAsync(action).GetTask();
+        }
+    }
+}
