@@ -1,22 +1,16 @@
 using Avalonia;
 using Avalonia.Headless;
-using Avalonia.Themes.Fluent;
 
 [assembly: AvaloniaTestApplication(typeof(Gluon.Tests.TestApp))]
 
 namespace Gluon.Tests
 {
-    public class TestApp : Application
+    public static class TestApp
     {
         public static AppBuilder BuildAvaloniaApp()
         {
-            return AppBuilder.Configure<TestApp>()
+            return AppBuilder.Configure<GluonAvalonia.App>()
                 .UseHeadless(new AvaloniaHeadlessPlatformOptions());
-        }
-
-        public override void Initialize()
-        {
-            Styles.Add(new FluentTheme());
         }
     }
 }
