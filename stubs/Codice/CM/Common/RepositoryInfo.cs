@@ -1,0 +1,59 @@
+// Stand-in for the Codice repository model: a repository's id, name, server and kind.
+using System;
+using System.Text.Json.Serialization;
+
+namespace Codice.CM.Common
+{
+    public enum RepositoryType
+    {
+        None,
+        Plastic,
+        Cloud,
+        All
+    }
+
+    public struct RepId
+    {
+        [JsonConstructor]
+        public RepId(long id)
+        {
+            Id = id;
+        }
+
+        public long Id { get; }
+    }
+
+    public class RepositoryInfo
+    {
+        public RepositoryInfo(RepId id, string name, string server, Guid guid, RepositoryType type)
+        {
+            Id = id;
+            Name = name;
+            Server = server;
+            GUID = guid;
+            Type = type;
+        }
+
+        public RepId Id { get; }
+        public string Name { get; set; }
+        public string Server { get; }
+        public Guid GUID { get; }
+        public RepositoryType Type { get; }
+
+        public RepositorySpec GetRepSpec()
+        {
+            return new RepositorySpec(Name, Server);
+        }
+
+        public override bool Equals(object obj)
+        {
+            RepositoryInfo other = obj as RepositoryInfo;
+            return other != null && other.GUID == GUID && other.Id.Id == Id.Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return GUID.GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,342 @@
+// Stand-in for the version-control server and client library: repositories, changesets, contents and workspaces kept as files.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.Json;
+
+using Codice.Client.Common;
+using Codice.CM.Common;
+
+namespace Codice.LocalStore
+{
+    public class Store
+    {
+        public static Store Open()
+        {
+            string root = Path.Combine(ClientConfigFolder.Get(), "store");
+            string dataFile = Path.Combine(root, DATA_FILE);
+
+            StoreData data = File.Exists(dataFile) ?
+                JsonSerializer.Deserialize<StoreData>(File.ReadAllText(dataFile)) :
+                new StoreData();
+
+            return new Store(root, data);
+        }
+
+        Store(string root, StoreData data)
+        {
+            mRoot = root;
+            mData = data;
+        }
+
+        public RepositoryInfo CreateRepository(string server, string name)
+        {
+            if (FindRepository(name) != null)
+                throw new InvalidOperationException(
+                    string.Format("The repository '{0}' already exists.", name));
+
+            RepositoryData rep = new RepositoryData();
+            rep.Info = new RepositoryInfo(
+                new RepId(++mData.LastRepId), name, server, Guid.NewGuid(), RepositoryType.Plastic);
+
+            BranchInfo main = NewObject(rep, new BranchInfo());
+            main.Name = BranchInfo.MAIN_BRANCH_NAME;
+            rep.Branches.Add(main);
+
+            AddChangeset(rep, main, -1, string.Empty, new Dictionary<string, long>());
+
+            mData.Repositories.Add(rep);
+            Save();
+            return rep.Info;
+        }
+
+        public List<RepositoryInfo> GetRepositories()
+        {
+            return mData.Repositories.Select(rep => rep.Info).ToList();
+        }
+
+        public void RenameRepository(RepositorySpec repSpec, string newName)
+        {
+            if (FindRepository(newName) != null)
+                throw new InvalidOperationException(
+                    string.Format("The repository '{0}' already exists.", newName));
+
+            GetRepository(repSpec).Info.Name = newName;
+            Save();
+        }
+
+        public void DeleteRepository(RepositorySpec repSpec)
+        {
+            mData.Repositories.Remove(GetRepository(repSpec));
+            Save();
+        }
+
+        public WorkspaceInfo CreateWorkspace(string name, string path, RepositorySpec repSpec)
+        {
+            string clientPath = FullPath(path);
+
+            if (mData.Workspaces.Any(wk => wk.Info.Name == name || wk.Info.ClientPath == clientPath))
+                throw new InvalidOperationException(
+                    string.Format("A workspace named '{0}' or at '{1}' already exists.", name, clientPath));
+
+            RepositoryData rep = GetRepository(repSpec);
+            BranchInfo main = rep.Branches.First(branch => branch.IsMainBranch());
+
+            WorkspaceData data = new WorkspaceData();
+            data.Info = new WorkspaceInfo(Guid.NewGuid().ToString(), name, clientPath);
+            data.RepositoryId = rep.Info.Id.Id;
+            data.BranchId = main.Id;
+            data.ChangesetId = main.Changeset;
+
+            Download(rep, rep.Trees[data.ChangesetId], clientPath);
+
+            mData.Workspaces.Add(data);
+            Save();
+            return data.Info;
+        }
+
+        public List<WorkspaceInfo> GetWorkspaces()
+        {
+            return mData.Workspaces.Select(wk => wk.Info).ToList();
+        }
+
+        public void RenameWorkspace(WorkspaceInfo wkInfo, string newName)
+        {
+            GetWorkspace(wkInfo).Info.Name = newName;
+            Save();
+        }
+
+        public void DeleteWorkspace(WorkspaceInfo wkInfo)
+        {
+            mData.Workspaces.Remove(GetWorkspace(wkInfo));
+            Save();
+        }
+
+        public WorkspaceInfo GetWorkspaceFromPath(string path)
+        {
+            string fullPath = FullPath(path);
+
+            return mData.Workspaces
+                .Select(wk => wk.Info)
+                .FirstOrDefault(wkInfo => IsInside(fullPath, wkInfo.ClientPath));
+        }
+
+        public RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = mData.Workspaces.FirstOrDefault(data => data.Info.Equals(wkInfo));
+
+            if (wk == null)
+                return null;
+
+            RepositoryData rep = mData.Repositories.FirstOrDefault(
+                data => data.Info.Id.Id == wk.RepositoryId);
+
+            return rep?.Info.GetRepSpec();
+        }
+
+        public ChangesetInfo Checkin(WorkspaceInfo wkInfo, IEnumerable<string> paths, string comment)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+            BranchInfo branch = rep.Branches.First(data => data.Id == wk.BranchId);
+
+            if (branch.Changeset != wk.ChangesetId)
+                throw new InvalidOperationException(
+                    "The workspace is not at the head of its branch. Update it before checking in.");
+
+            Dictionary<string, long> tree = new Dictionary<string, long>(rep.Trees[wk.ChangesetId]);
+            long changesetId = rep.Changesets.Count;
+
+            foreach (string path in paths)
+                CheckinPath(rep, branch, changesetId, wkInfo.ClientPath, path, tree);
+
+            ChangesetInfo result = AddChangeset(rep, branch, wk.ChangesetId, comment, tree);
+            wk.ChangesetId = result.ChangesetId;
+            Save();
+            return result;
+        }
+
+        public ChangesetInfo GetChangeset(RepositorySpec repSpec, long changesetId)
+        {
+            return GetRepository(repSpec).Changesets.FirstOrDefault(
+                cset => cset.ChangesetId == changesetId);
+        }
+
+        public byte[] GetContent(RepositorySpec repSpec, long changesetId, string serverPath)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+            long revisionId;
+
+            if (!rep.Trees[changesetId].TryGetValue(serverPath, out revisionId))
+                return null;
+
+            return ReadBlob(rep.Revisions.First(rev => rev.Id == revisionId));
+        }
+
+        public List<RepObjectInfo> GetObjects(RepositorySpec repSpec, long[] ids)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            return rep.Branches.Cast<RepObjectInfo>()
+                .Concat(rep.Changesets)
+                .Concat(rep.Revisions)
+                .Where(obj => ids.Contains(obj.Id))
+                .ToList();
+        }
+
+        void CheckinPath(
+            RepositoryData rep,
+            BranchInfo branch,
+            long changesetId,
+            string clientPath,
+            string path,
+            Dictionary<string, long> tree)
+        {
+            string fullPath = Path.GetFullPath(Path.Combine(clientPath, path));
+            string serverPath = "/" + Path.GetRelativePath(clientPath, fullPath).Replace('\\', '/');
+
+            if (!File.Exists(fullPath))
+            {
+                tree.Remove(serverPath);
+                return;
+            }
+
+            byte[] content = File.ReadAllBytes(fullPath);
+            long parentId;
+
+            RevisionInfo rev = NewObject(rep, new RevisionInfo());
+            rev.ItemId = GetItemId(rep, serverPath);
+            rev.ParentId = tree.TryGetValue(serverPath, out parentId) ? parentId : -1;
+            rev.Changeset = changesetId;
+            rev.BranchId = branch.Id;
+            rev.Size = content.Length;
+            rev.Hash = WriteBlob(content);
+
+            rep.Revisions.Add(rev);
+            tree[serverPath] = rev.Id;
+        }
+
+        ChangesetInfo AddChangeset(
+            RepositoryData rep,
+            BranchInfo branch,
+            long parentId,
+            string comment,
+            Dictionary<string, long> tree)
+        {
+            ChangesetInfo cset = NewObject(rep, new ChangesetInfo());
+            cset.ChangesetId = rep.Changesets.Count;
+            cset.BranchId = branch.Id;
+            cset.ParentId = parentId;
+            cset.Comment = comment;
+
+            rep.Changesets.Add(cset);
+            rep.Trees[cset.ChangesetId] = tree;
+            branch.Changeset = cset.ChangesetId;
+            return cset;
+        }
+
+        void Download(RepositoryData rep, Dictionary<string, long> tree, string clientPath)
+        {
+            Directory.CreateDirectory(clientPath);
+
+            foreach (KeyValuePair<string, long> entry in tree)
+            {
+                string filePath = Path.Combine(clientPath, entry.Key.TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                File.WriteAllBytes(filePath, ReadBlob(rep.Revisions.First(rev => rev.Id == entry.Value)));
+            }
+        }
+
+        static long GetItemId(RepositoryData rep, string serverPath)
+        {
+            long itemId;
+
+            if (!rep.Items.TryGetValue(serverPath, out itemId))
+            {
+                itemId = ++rep.LastObjectId;
+                rep.Items[serverPath] = itemId;
+            }
+
+            return itemId;
+        }
+
+        static T NewObject<T>(RepositoryData rep, T obj) where T : RepObjectInfo
+        {
+            obj.Id = ++rep.LastObjectId;
+            obj.GUID = Guid.NewGuid();
+            obj.Owner = Environment.UserName;
+            obj.UtcTimeStamp = DateTime.UtcNow;
+            return obj;
+        }
+
+        string WriteBlob(byte[] content)
+        {
+            string hash = Convert.ToHexString(SHA256.HashData(content));
+            string blobPath = Path.Combine(mRoot, BLOBS_FOLDER, hash);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(blobPath));
+
+            if (!File.Exists(blobPath))
+                File.WriteAllBytes(blobPath, content);
+
+            return hash;
+        }
+
+        byte[] ReadBlob(RevisionInfo rev)
+        {
+            return File.ReadAllBytes(Path.Combine(mRoot, BLOBS_FOLDER, rev.Hash));
+        }
+
+        RepositoryData FindRepository(string name)
+        {
+            return mData.Repositories.FirstOrDefault(rep => rep.Info.Name == name);
+        }
+
+        RepositoryData GetRepository(RepositorySpec repSpec)
+        {
+            RepositoryData result = FindRepository(repSpec.Name);
+
+            if (result == null)
+                throw new InvalidOperationException(
+                    string.Format("The repository '{0}' does not exist.", repSpec.Name));
+
+            return result;
+        }
+
+        WorkspaceData GetWorkspace(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData result = mData.Workspaces.FirstOrDefault(wk => wk.Info.Equals(wkInfo));
+
+            if (result == null)
+                throw new InvalidOperationException(
+                    string.Format("The workspace '{0}' does not exist.", wkInfo.Name));
+
+            return result;
+        }
+
+        static string FullPath(string path)
+        {
+            return Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
+        }
+
+        static bool IsInside(string path, string folder)
+        {
+            return path == folder ||
+                path.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+        }
+
+        void Save()
+        {
+            Directory.CreateDirectory(mRoot);
+            File.WriteAllText(Path.Combine(mRoot, DATA_FILE), JsonSerializer.Serialize(mData));
+        }
+
+        readonly string mRoot;
+        readonly StoreData mData;
+
+        const string DATA_FILE = "store.json";
+        const string BLOBS_FOLDER = "blobs";
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the version-control server's database: the records that the local store saves as JSON.
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+namespace Codice.LocalStore
+{
+    public class StoreData
+    {
+        public long LastRepId { get; set; }
+        public List<RepositoryData> Repositories { get; set; } = new List<RepositoryData>();
+        public List<WorkspaceData> Workspaces { get; set; } = new List<WorkspaceData>();
+    }
+
+    public class RepositoryData
+    {
+        public RepositoryInfo Info { get; set; }
+        public long LastObjectId { get; set; }
+        public List<BranchInfo> Branches { get; set; } = new List<BranchInfo>();
+        public List<ChangesetInfo> Changesets { get; set; } = new List<ChangesetInfo>();
+        public List<RevisionInfo> Revisions { get; set; } = new List<RevisionInfo>();
+        public Dictionary<string, long> Items { get; set; } = new Dictionary<string, long>();
+        public Dictionary<long, Dictionary<string, long>> Trees { get; set; } =
+            new Dictionary<long, Dictionary<string, long>>();
+    }
+
+    public class WorkspaceData
+    {
+        public WorkspaceInfo Info { get; set; }
+        public long RepositoryId { get; set; }
+        public long BranchId { get; set; }
+        public long ChangesetId { get; set; }
+    }
+}

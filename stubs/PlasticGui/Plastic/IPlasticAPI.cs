@@ -1,0 +1,27 @@
+// Stand-in for the client library API: the repository and workspace calls that the views make.
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+using PlasticGui.WorkspaceWindow.Home.Workspaces;
+
+namespace PlasticGui
+{
+    public interface IPlasticAPI
+    {
+        RepositoryInfo CreateRepository(string server, string name);
+        List<RepositoryInfo> GetAllRepositories(string server, bool includeDeleted, RepositoryType type);
+        WorkspaceInfo CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec);
+        List<WorkspaceGuiEntry> GetAllWorkspaces();
+        WorkspaceInfo[] GetAllWorkspacesArray();
+        RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo);
+        WorkspaceInfo GetWorkspaceFromPath(string path);
+        List<RepObjectInfo> GetObjectsData(
+            string proxy,
+            string server,
+            RepositoryInfo repInfo,
+            long[] objIds,
+            EnumDataType[] dataTypes,
+            ulong[] extraData);
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the client library API: answers every server name from the local store, no network.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+using PlasticGui.WorkspaceWindow.Home.Workspaces;
+
+namespace PlasticGui
+{
+    public class PlasticAPI : IPlasticAPI
+    {
+        RepositoryInfo IPlasticAPI.CreateRepository(string server, string name)
+        {
+            return Store.Open().CreateRepository(server, name);
+        }
+
+        List<RepositoryInfo> IPlasticAPI.GetAllRepositories(
+            string server, bool includeDeleted, RepositoryType type)
+        {
+            return Store.Open().GetRepositories()
+                .Where(repInfo => type == RepositoryType.All || repInfo.Type == type)
+                .ToList();
+        }
+
+        WorkspaceInfo IPlasticAPI.CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec)
+        {
+            return Store.Open().CreateWorkspace(wkName, wkPath, repSpec);
+        }
+
+        List<WorkspaceGuiEntry> IPlasticAPI.GetAllWorkspaces()
+        {
+            Store store = Store.Open();
+
+            return store.GetWorkspaces()
+                .Select(wkInfo => new WorkspaceGuiEntry(wkInfo, store.GetRepositorySpec(wkInfo)))
+                .ToList();
+        }
+
+        WorkspaceInfo[] IPlasticAPI.GetAllWorkspacesArray()
+        {
+            return Store.Open().GetWorkspaces().ToArray();
+        }
+
+        RepositorySpec IPlasticAPI.GetRepositorySpec(WorkspaceInfo wkInfo)
+        {
+            return Store.Open().GetRepositorySpec(wkInfo);
+        }
+
+        WorkspaceInfo IPlasticAPI.GetWorkspaceFromPath(string path)
+        {
+            return Store.Open().GetWorkspaceFromPath(path);
+        }
+
+        List<RepObjectInfo> IPlasticAPI.GetObjectsData(
+            string proxy,
+            string server,
+            RepositoryInfo repInfo,
+            long[] objIds,
+            EnumDataType[] dataTypes,
+            ulong[] extraData)
+        {
+            if (string.IsNullOrWhiteSpace(server))
+                throw new ArgumentException("No server was given.");
+
+            Store store = Store.Open();
+
+            if (string.IsNullOrEmpty(repInfo.Name))
+                return new List<RepObjectInfo>();
+
+            return store.GetObjects(repInfo.GetRepSpec(), objIds)
+                .Where(obj => dataTypes.Contains(GetDataType(obj)))
+                .ToList();
+        }
+
+        static EnumDataType GetDataType(RepObjectInfo obj)
+        {
+            if (obj is BranchInfo)
+                return EnumDataType.Branch;
+
+            if (obj is ChangesetInfo)
+                return EnumDataType.Changeset;
+
+            return EnumDataType.Revision;
+        }
+    }
+}
