@@ -1,4 +1,7 @@
+using System;
+
 using Avalonia;
+using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 
 using Codice.Client.Common;
@@ -12,6 +15,10 @@ namespace GluonAvalonia
         public override void Initialize()
         {
             Styles.Add(new FluentTheme());
+            Styles.Add(new StyleInclude(new Uri("avares://Gluon/"))
+            {
+                Source = new Uri("avares://Avalonia.Controls.TreeDataGrid/Themes/Fluent.axaml")
+            });
         }
 
         public override void OnFrameworkInitializationCompleted()

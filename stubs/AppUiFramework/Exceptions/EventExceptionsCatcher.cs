@@ -86,6 +86,17 @@ namespace AppUiFramework.Exceptions
             selection.SelectionChanged -= Unwrap<SelectionModelSelectionChangedEventArgs>(selection, handler);
         }
 
+        public void SetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
+        {
+            selection.SelectionChanged += Wrap<TreeSelectionModelSelectionChangedEventArgs>(
+                selection, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
+        {
+            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
         {
             IDisposable subscription = textBox.GetObservable(TextBox.TextProperty).Subscribe(

@@ -1,0 +1,176 @@
+// Stand-in for the AppUiFramework UI toolkit: a table on TreeDataGrid whose rows are sorted by column comparers and filtered by a filter function.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
+using Avalonia.Controls.Templates;
+using Avalonia.Layout;
+
+using AppUiFramework.DataGrid.CellPanels;
+
+using PlasticGui;
+
+namespace AppUiFramework.DataGrid.Table
+{
+    public class PlasticTable<T> : IFilterableTable where T : class
+    {
+        public TreeDataGrid Table { get { return mTable; } }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int defaultSortColumnIdx,
+            string emptyText,
+            bool withFooter,
+            string name)
+        {
+            mRowComparer = rowComparer;
+            mFilterFunction = filterFunction;
+
+            mSource = new FlatTreeDataGridSource<T>(new List<T>());
+
+            foreach (PlasticTableColumn column in columns)
+            {
+                mSource.Columns.Add(BuildColumn(
+                    column, cellRenderFunction, searchValueFunction, columnComparers));
+            }
+
+            ((ITreeDataGridSource)mSource).SortBy(
+                mSource.Columns[defaultSortColumnIdx], ListSortDirection.Ascending);
+
+            mTable = new TreeDataGrid();
+            mTable.Name = name;
+            mTable.Source = mSource;
+        }
+
+        public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
+        {
+            SetEntries(entries);
+            mFilterText = filterText;
+
+            Refresh(rowsToSelect);
+        }
+
+        public bool HasSelectedRows()
+        {
+            return mSource.RowSelection.Count > 0;
+        }
+
+        public T GetSelectedRow()
+        {
+            return mSource.RowSelection.SelectedItem;
+        }
+
+        public void Dispose()
+        {
+            SetEntries(null);
+            mSource.Dispose();
+        }
+
+        void IFilterableTable.ApplyFilter(Filter filter)
+        {
+            mFilterText = filter.Text;
+
+            Refresh(mSource.RowSelection.SelectedItems.ToList());
+        }
+
+        void Entries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Refresh(mSource.RowSelection.SelectedItems.ToList());
+        }
+
+        void SetEntries(IList<T> entries)
+        {
+            if (mEntries is INotifyCollectionChanged oldEntries)
+                oldEntries.CollectionChanged -= Entries_CollectionChanged;
+
+            mEntries = entries;
+
+            if (mEntries is INotifyCollectionChanged newEntries)
+                newEntries.CollectionChanged += Entries_CollectionChanged;
+        }
+
+        void Refresh(IList<T> rowsToSelect)
+        {
+            IList<T> rows = GetFilteredEntries();
+            mSource.Items = rows;
+
+            if (rowsToSelect == null)
+                return;
+
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (rowsToSelect.Contains(rows[i], mRowComparer))
+                    mSource.RowSelection.Select(new IndexPath(i));
+            }
+        }
+
+        IList<T> GetFilteredEntries()
+        {
+            if (mFilterFunction == null || string.IsNullOrEmpty(mFilterText))
+                return new List<T>(mEntries);
+
+            return mFilterFunction(mFilterText, mEntries);
+        }
+
+        static TemplateColumn<T> BuildColumn(
+            PlasticTableColumn column,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            Dictionary<string, IComparer<T>> columnComparers)
+        {
+            TemplateColumnOptions<T> options = new TemplateColumnOptions<T>();
+            options.IsTextSearchEnabled = searchValueFunction != null;
+            options.TextSearchValueSelector = searchValueFunction;
+
+            if (columnComparers.TryGetValue(column.Name, out IComparer<T> comparer))
+            {
+                options.CompareAscending = comparer.Compare;
+                options.CompareDescending = (x, y) => comparer.Compare(y, x);
+            }
+
+            return new TemplateColumn<T>(
+                column.Name,
+                new FuncDataTemplate<T>((row, scope) => BuildCell(column, cellRenderFunction, row)),
+                null,
+                GetWidth(column.Width),
+                options);
+        }
+
+        static Control BuildCell(
+            PlasticTableColumn column, Func<string, T, PlasticTableCell> cellRenderFunction, T row)
+        {
+            if (row == null)
+                return null;
+
+            PlasticTableCell result = cellRenderFunction(column.Name, row);
+            result.HorizontalAlignment = column.RenderMode == PlasticTableColumn.Render.Number ?
+                HorizontalAlignment.Right : HorizontalAlignment.Left;
+            return result;
+        }
+
+        static GridLength GetWidth(int width)
+        {
+            if (width == int.MaxValue)
+                return new GridLength(1, GridUnitType.Star);
+
+            return new GridLength(width, GridUnitType.Pixel);
+        }
+
+        IList<T> mEntries;
+        string mFilterText;
+
+        readonly TreeDataGrid mTable;
+        readonly FlatTreeDataGridSource<T> mSource;
+        readonly IEqualityComparer<T> mRowComparer;
+        readonly Func<string, IList<T>, IList<T>> mFilterFunction;
+    }
+}

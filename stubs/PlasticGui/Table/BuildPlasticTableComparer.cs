@@ -1,0 +1,21 @@
+// Stand-in for PlasticGui: builds the comparer that sorts a table column by the values of its rows.
+using System;
+using System.Collections.Generic;
+
+namespace PlasticGui
+{
+    public static class BuildPlasticTableComparer<T>
+    {
+        public static IComparer<T> Build(PlasticTableColumn.Type type, Func<T, object> getValue)
+        {
+            if (type == PlasticTableColumn.Type.Integer)
+            {
+                return Comparer<T>.Create((x, y) =>
+                    Convert.ToInt64(getValue(x)).CompareTo(Convert.ToInt64(getValue(y))));
+            }
+
+            return Comparer<T>.Create((x, y) => StringComparer.CurrentCultureIgnoreCase.Compare(
+                Convert.ToString(getValue(x)), Convert.ToString(getValue(y))));
+        }
+    }
+}

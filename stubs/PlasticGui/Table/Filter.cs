@@ -1,0 +1,22 @@
+// Stand-in for PlasticGui: the text typed to filter a table, and what it matches.
+using System;
+
+namespace PlasticGui
+{
+    public class Filter
+    {
+        public string Text { get { return mText; } }
+
+        public Filter(string text)
+        {
+            mText = text ?? string.Empty;
+        }
+
+        public bool MatchFull(string value)
+        {
+            return value != null && value.Contains(mText, StringComparison.CurrentCultureIgnoreCase);
+        }
+
+        readonly string mText;
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for PlasticGui: a table column's name, width, how its cells are rendered and how its values compare.
+using System.Collections.Generic;
+
+namespace PlasticGui
+{
+    public class PlasticTableColumn
+    {
+        public string Name { get { return mName; } }
+        public int Width { get { return mWidth; } }
+        public Render RenderMode { get { return mRenderMode; } }
+
+        public PlasticTableColumn(string name, int width, Render renderMode)
+        {
+            mName = name;
+            mWidth = width;
+            mRenderMode = renderMode;
+        }
+
+        public static List<string> GetColumnNames(PlasticTableColumn[] columns)
+        {
+            List<string> result = new List<string>();
+
+            foreach (PlasticTableColumn column in columns)
+                result.Add(column.Name);
+
+            return result;
+        }
+
+        public enum Render
+        {
+            String,
+            Number
+        }
+
+        public enum Type
+        {
+            String,
+            Integer
+        }
+
+        readonly string mName;
+        readonly int mWidth;
+        readonly Render mRenderMode;
+    }
+}
