@@ -1,26 +1,17 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
-
-using AvaloniaEdit.Utils;
 
 using AppUiFramework;
-using AppUiFramework.DataGrid.Table;
 
 using Codice.Client.Common;
+
+using PlasticGui;
 
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 
@@ -28,104 +19,38 @@ using Xunit;
 
 namespace Gluon.Tests
 {
-    public class DiscoverServersDialogTests
+    public class DiscoverServersDialogTests : TempConfigDir
     {
         [AvaloniaFact]
-        public void AnnouncedServersAreSortedByColumnAndFilteredByTheFilterEntry()
+        public void ListsTheStoreServersSortedAndFilteredAndReturnsThePickedOne()
         {
-            ObservableCollection<DiscoveredServer> servers = new ObservableCollection<DiscoveredServer>();
-            PlasticTable<DiscoveredServer> table = BuildServersTable();
-            Window window = new Window();
-            FilterEntry filterEntry = new FilterEntry(table, window);
-            window.Content = new StackPanel { Children = { filterEntry, table.Table } };
-            window.Show();
-            table.FillEntriesAndSelectRows(servers, null, filterEntry.GetText());
+            Plastic.API.CreateRepository("buildbox:9095", "art");
+            Plastic.API.CreateRepository("ci:10000", "code");
+            Window owner = Ui.ShowOwner();
 
-            AutoDiscoveryClient client = new AutoDiscoveryClient();
-            client.Start();
-            Announce("gamma 900 9.0", "alpha 10000 11.0", "beta 8087 10.5", "alpha 10000 11.0");
-            WaitUntil(() =>
-            {
-                servers.AddRange(client.GetNewDiscoveredServers());
-                return servers.Count >= 3;
-            });
-            client.Stop();
+            Task<DiscoveredServer> picked = DiscoverServersDialog.DiscoverServersAsync(owner);
+            Window dialog = owner.OwnedWindows.Single();
+            TreeDataGrid table = Ui.Descendants<TreeDataGrid>(dialog).Single();
+            Ui.RunJobsUntil(() => table.Rows.Count == 3);
 
-            Assert.Equal(new[] { "alpha", "beta", "gamma" }, GetColumn(table, s => s.Address));
+            Assert.Equal(new[] { "buildbox", "ci", "localhost" }, Addresses(table));
 
-            ClickHeader(table, 1);
-            Assert.Equal(new[] { 900, 8087, 10000 }, GetColumn(table, s => s.Port));
+            Ui.Descendants<TreeDataGridColumnHeader>(dialog)[1].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal(new[] { "localhost", "buildbox", "ci" }, Addresses(table));
 
-            filterEntry.Text = "808";
-            Assert.Equal(new[] { "beta" }, GetColumn(table, s => s.Address));
+            Ui.Descendants<FilterEntry>(dialog).Single().Text = "box";
+            Assert.Equal(new[] { "buildbox" }, Addresses(table));
 
-            filterEntry.Text = "A";
-            Assert.Equal(new[] { "gamma", "beta", "alpha" }, GetColumn(table, s => s.Address));
-            Assert.Contains("gamma", GetCellTexts(table.Table, 0, 0));
+            table.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
+            Ui.Click(Ui.Descendants<Button>(dialog).First(b => b.IsDefault));
+            Ui.RunJobsUntil(() => picked.IsCompleted);
 
-            filterEntry.Dispose();
-            table.Dispose();
-            window.Close();
+            Assert.Equal(9095, picked.Result.Port);
         }
 
-        static PlasticTable<DiscoveredServer> BuildServersTable()
+        static string[] Addresses(TreeDataGrid table)
         {
-            return new PlasticTable<DiscoveredServer>(
-                ServersTableDefinition.BuildColumns(),
-                ServersTableDefinition.BuildCellRenderFunction(),
-                ServersTableDefinition.BuildSearchValueFunction(),
-                EqualityComparer<DiscoveredServer>.Default,
-                ServersTableDefinition.BuildColumnComparers(),
-                ServersTableDefinition.BuildFilterFunction(),
-                0,
-                string.Empty,
-                true,
-                ServersTableDefinition.NAME);
+            return table.Rows.Select(row => ((DiscoveredServer)row.Model).Address).ToArray();
         }
-
-        static void Announce(params string[] announcements)
-        {
-            using (UdpClient udpClient = new UdpClient())
-            {
-                foreach (string announcement in announcements)
-                {
-                    byte[] datagram = Encoding.UTF8.GetBytes(announcement);
-                    udpClient.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, DISCOVERY_PORT));
-                }
-            }
-        }
-
-        static void WaitUntil(Func<bool> condition)
-        {
-            Stopwatch stopwatch = Stopwatch.StartNew();
-
-            while (!condition() && stopwatch.ElapsedMilliseconds < TIMEOUT_MS)
-                Thread.Sleep(20);
-        }
-
-        static void ClickHeader(PlasticTable<DiscoveredServer> table, int columnIndex)
-        {
-            Dispatcher.UIThread.RunJobs();
-
-            TreeDataGridColumnHeader header = table.Table.GetVisualDescendants()
-                .OfType<TreeDataGridColumnHeader>().ElementAt(columnIndex);
-            header.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        }
-
-        static T[] GetColumn<T>(PlasticTable<DiscoveredServer> table, Func<DiscoveredServer, T> getValue)
-        {
-            return table.Table.Rows.Select(row => getValue((DiscoveredServer)row.Model)).ToArray();
-        }
-
-        static string[] GetCellTexts(TreeDataGrid table, int columnIndex, int rowIndex)
-        {
-            Dispatcher.UIThread.RunJobs();
-
-            return table.TryGetCell(columnIndex, rowIndex).GetVisualDescendants()
-                .OfType<TextBlock>().Select(textBlock => textBlock.Text).ToArray();
-        }
-
-        const int DISCOVERY_PORT = 8087;
-        const int TIMEOUT_MS = 5000;
     }
 }

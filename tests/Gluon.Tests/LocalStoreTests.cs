@@ -11,28 +11,15 @@ using Xunit;
 
 namespace Gluon.Tests
 {
-    [Collection("GLUON_CONFIG_DIR")]
-    public class LocalStoreTests : IDisposable
+    public class LocalStoreTests : TempConfigDir
     {
-        public LocalStoreTests()
-        {
-            mOldConfigDir = Environment.GetEnvironmentVariable(CONFIG_DIR_VARIABLE);
-            mTempDir = Path.Combine(Path.GetTempPath(), "gluon-store-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable(CONFIG_DIR_VARIABLE, Path.Combine(mTempDir, "config"));
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(CONFIG_DIR_VARIABLE, mOldConfigDir);
-            Directory.Delete(mTempDir, true);
-        }
 
         [Fact]
         public void CheckedInFileIsFoundWhenTheStoreIsOpenedAgain()
         {
             RepositoryInfo repInfo = Plastic.API.CreateRepository("localhost:8087", "game");
             WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
-                "game_wk", Path.Combine(mTempDir, "game_wk"), repInfo.GetRepSpec());
+                "game_wk", Path.Combine(TempDir, "game_wk"), repInfo.GetRepSpec());
 
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "readme.txt"), "hello");
             long changesetId = Store.Open().Checkin(
@@ -57,7 +44,7 @@ namespace Gluon.Tests
         {
             RepositorySpec repSpec = Plastic.API.CreateRepository("localhost:8087", "docs").GetRepSpec();
             WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
-                "docs_wk", Path.Combine(mTempDir, "docs_wk"), repSpec);
+                "docs_wk", Path.Combine(TempDir, "docs_wk"), repSpec);
             string filePath = Path.Combine(wkInfo.ClientPath, "notes", "a.txt");
 
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
@@ -65,7 +52,7 @@ namespace Gluon.Tests
             long added = Store.Open().Checkin(wkInfo, new string[] { filePath }, "add").ChangesetId;
 
             WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
-                "docs_wk2", Path.Combine(mTempDir, "docs_wk2"), repSpec);
+                "docs_wk2", Path.Combine(TempDir, "docs_wk2"), repSpec);
 
             File.Delete(filePath);
             long deleted = Store.Open().Checkin(wkInfo, new string[] { filePath }, "delete").ChangesetId;
@@ -82,10 +69,5 @@ namespace Gluon.Tests
         {
             return Encoding.UTF8.GetString(store.GetContent(repSpec, changesetId, path));
         }
-
-        readonly string mOldConfigDir;
-        readonly string mTempDir;
-
-        const string CONFIG_DIR_VARIABLE = "GLUON_CONFIG_DIR";
     }
 }

@@ -10,6 +10,7 @@ namespace AppUiFramework.ControlBuilder
         public static TextBox CreateTextBox()
         {
             TextBox result = new TextBox();
+            result.Text = string.Empty;
             result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center;
             return result;
         }

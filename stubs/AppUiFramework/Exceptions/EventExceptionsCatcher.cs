@@ -99,17 +99,20 @@ namespace AppUiFramework.Exceptions
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
         {
-            IDisposable subscription = textBox.GetObservable(TextBox.TextProperty).Subscribe(
-                new ActionObserver<string>(text => Run(() => onChanged(text))));
-            mSubscriptions[(textBox, onChanged)] = subscription;
+            EventHandler<AvaloniaPropertyChangedEventArgs> wrapper = Wrap<AvaloniaPropertyChangedEventArgs>(
+                textBox,
+                (sender, args) =>
+                {
+                    if (args.Property == TextBox.TextProperty)
+                        onChanged(textBox.Text);
+                },
+                onChanged);
+            textBox.PropertyChanged += wrapper;
         }
 
         public void UnsetObservableTextProperty(TextBox textBox, Action<string> onChanged)
         {
-            if (!mSubscriptions.Remove((textBox, onChanged), out IDisposable subscription))
-                return;
-
-            subscription.Dispose();
+            textBox.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(textBox, onChanged);
         }
 
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)
@@ -144,32 +147,7 @@ namespace AppUiFramework.Exceptions
             }
         }
 
-        class ActionObserver<T> : IObserver<T>
-        {
-            internal ActionObserver(Action<T> onNext)
-            {
-                mOnNext = onNext;
-            }
-
-            void IObserver<T>.OnNext(T value)
-            {
-                mOnNext(value);
-            }
-
-            void IObserver<T>.OnCompleted()
-            {
-            }
-
-            void IObserver<T>.OnError(Exception error)
-            {
-            }
-
-            readonly Action<T> mOnNext;
-        }
-
         readonly Dictionary<(object, Delegate), Delegate> mWrappers =
             new Dictionary<(object, Delegate), Delegate>();
-        readonly Dictionary<(object, Delegate), IDisposable> mSubscriptions =
-            new Dictionary<(object, Delegate), IDisposable>();
     }
 }

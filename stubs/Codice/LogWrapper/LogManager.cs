@@ -9,6 +9,7 @@ namespace Codice.LogWrapper
         void Debug(object message);
         void DebugFormat(string format, params object[] args);
         void Info(object message);
+        void InfoFormat(string format, params object[] args);
         void Warn(object message);
         void WarnFormat(string format, params object[] args);
         void Error(object message);
@@ -32,6 +33,7 @@ namespace Codice.LogWrapper
             void ILog.Debug(object message) { mLog.Debug(message); }
             void ILog.DebugFormat(string format, params object[] args) { mLog.DebugFormat(format, args); }
             void ILog.Info(object message) { mLog.Info(message); }
+            void ILog.InfoFormat(string format, params object[] args) { mLog.InfoFormat(format, args); }
             void ILog.Warn(object message) { mLog.Warn(message); }
             void ILog.WarnFormat(string format, params object[] args) { mLog.WarnFormat(format, args); }
             void ILog.Error(object message) { mLog.Error(message); }

@@ -24,7 +24,6 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.Configuration;
 
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces
 {

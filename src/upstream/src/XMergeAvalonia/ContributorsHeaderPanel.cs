@@ -12,7 +12,6 @@ using MergetoolGui;
 
 using AppUiFramework;
 using AppUiFramework.Theme;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace XMergeAvalonia
 {

@@ -8,7 +8,6 @@ using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 
-using ControlBuilder = AppUiFramework.ControlBuilder;
 using PlasticLocalization = PlasticGui.PlasticLocalization;
 using EntriesPacker = AppUiFramework.EntriesPacker;
 

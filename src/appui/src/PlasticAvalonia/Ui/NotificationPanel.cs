@@ -9,7 +9,6 @@ using Avalonia.Interactivity;
 using AppUiFramework;
 using AppUiFramework.Theme;
 
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.Ui
 {

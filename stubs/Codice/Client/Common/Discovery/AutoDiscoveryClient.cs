@@ -1,9 +1,11 @@
-// Stand-in for the Codice client library: listens for the UDP datagrams "address port version" that servers broadcast to announce themselves.
+// Stand-in for the Codice client's server discovery: no server answers on the network here, so it discovers the
+// servers of this machine's local store, the configured one and those its repositories were created on.
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
+using System.Reflection;
+
+using Codice.CM.Common;
+using Codice.LocalStore;
 
 namespace Codice.Client.Common
 {
@@ -11,47 +13,47 @@ namespace Codice.Client.Common
     {
         public void Start()
         {
-            mClient = new UdpClient();
-            mClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            mClient.Client.Bind(new IPEndPoint(IPAddress.Any, DISCOVERY_PORT));
+            mIsRunning = true;
         }
 
         public void Stop()
         {
-            mClient.Dispose();
+            mIsRunning = false;
         }
 
         public List<DiscoveredServer> GetNewDiscoveredServers()
         {
             List<DiscoveredServer> result = new List<DiscoveredServer>();
 
-            while (mClient.Available > 0)
-            {
-                IPEndPoint sender = null;
-                DiscoveredServer server = Parse(mClient.Receive(ref sender));
+            if (!mIsRunning)
+                return result;
 
-                if (server != null && mKnownServers.Add(server.Address + ":" + server.Port))
-                    result.Add(server);
-            }
+            AddNew(result, ClientConfig.Get().WorkspaceServer);
+
+            foreach (RepositoryInfo repInfo in Store.Open().GetRepositories())
+                AddNew(result, repInfo.Server);
 
             return result;
         }
 
-        static DiscoveredServer Parse(byte[] datagram)
+        void AddNew(List<DiscoveredServer> result, string server)
         {
-            string[] fields = Encoding.UTF8.GetString(datagram).Split(
-                ' ', StringSplitOptions.RemoveEmptyEntries);
+            string address = ResolveServer.ToDisplayString(server);
+            int separator = address.LastIndexOf(':');
 
-            if (fields.Length != 3 || !int.TryParse(fields[1], out int port))
-                return null;
+            if (separator < 0 || !int.TryParse(address.Substring(separator + 1), out int port))
+                return;
 
-            return new DiscoveredServer(fields[0], port, fields[2]);
+            if (!mKnownServers.Add(address))
+                return;
+
+            result.Add(new DiscoveredServer(address.Substring(0, separator), port, VERSION));
         }
 
-        UdpClient mClient;
+        bool mIsRunning;
 
         readonly HashSet<string> mKnownServers = new HashSet<string>();
 
-        const int DISCOVERY_PORT = 8087;
+        static readonly string VERSION = typeof(Store).Assembly.GetName().Version.ToString();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Codice client library: a server found on the network, where it answers and its version.
+// Stand-in for the Codice client library: a discovered server, where it answers and its version.
 namespace Codice.Client.Common
 {
     public class DiscoveredServer

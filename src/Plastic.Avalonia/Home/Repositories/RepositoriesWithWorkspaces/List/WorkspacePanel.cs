@@ -9,7 +9,6 @@ using Avalonia.Media;
 using AppUiFramework;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 using Codice.CM.Common;
 

@@ -12,7 +12,6 @@ using AppUiFramework;
 using AppUiFramework.Theme;
 using AppUiFramework.Exceptions;
 
-using ControlBuilder = AppUiFramework.ControlBuilder;
 using Codice.Client.Common.EventTracking;
 using Codice.CM.Common;
 using PlasticGui;

@@ -3,7 +3,6 @@ using Avalonia.Layout;
 
 using AppUiFramework;
 
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views
 {

@@ -157,10 +157,10 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
                 ServersTableDefinition.BuildColumns(),
                 ServersTableDefinition.BuildCellRenderFunction(),
                 ServersTableDefinition.BuildSearchValueFunction(),
-                ServersTableDefinition.BuildDefaultComparer(),
+                EqualityComparer<DiscoveredServer>.Default,
                 ServersTableDefinition.BuildColumnComparers(),
                 ServersTableDefinition.BuildFilterFunction(),
-                Column.ServerUrl,
+                0,
                 PlasticLocalization.GetString(PlasticLocalization.Name.NoResultsMatchFilterText),
                 true,
                 "ServersTable");

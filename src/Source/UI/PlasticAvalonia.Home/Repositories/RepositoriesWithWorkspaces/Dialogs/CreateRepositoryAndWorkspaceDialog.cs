@@ -10,7 +10,6 @@ using Avalonia.Threading;
 
 using AppUiFramework;
 using AppUiFramework.Exceptions;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
