@@ -8,13 +8,27 @@ namespace PlasticGui
     {
         public static string Build(string name, params object[] args)
         {
-            string text = SplitWords(name);
+            string text = SplitWords(WithoutRoleWords(name));
 
             if (args == null || args.Length == 0)
                 return text;
 
             string[] values = Array.ConvertAll(args, a => Convert.ToString(a));
             return text + ": " + string.Join(", ", values);
+        }
+
+        static string WithoutRoleWords(string name)
+        {
+            foreach (string suffix in mRoleSuffixes)
+            {
+                if (name.Length > suffix.Length && name.EndsWith(suffix, StringComparison.Ordinal))
+                    return name.Substring(0, name.Length - suffix.Length);
+            }
+
+            if (name.Length > BUTTON_PREFIX.Length && name.StartsWith(BUTTON_PREFIX, StringComparison.Ordinal))
+                return name.Substring(BUTTON_PREFIX.Length);
+
+            return name;
         }
 
         static string SplitWords(string name)
@@ -56,5 +70,12 @@ namespace PlasticGui
 
             return i + 1 < name.Length && char.IsLower(name[i + 1]) && char.IsUpper(prev);
         }
+
+        static readonly string[] mRoleSuffixes = new string[]
+        {
+            "WindowTitle", "DialogTitle", "LinkLabel", "ButtonLabel", "Label", "Button", "Text", "Message"
+        };
+
+        const string BUTTON_PREFIX = "Button";
     }
 }

@@ -1,42 +1,52 @@
+using System.IO;
+using System.Threading.Tasks;
+
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 
-using AppUiFramework;
+using Codice.CM.Common;
 
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.Home.Workspaces;
+
+using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs;
 using PlasticAvalonia.Ui;
 
 using Xunit;
 
 namespace Gluon.Tests
 {
-    public class InputTextDialogTests
+    public class InputTextDialogTests : TempConfigDir
     {
         [AvaloniaFact]
-        public void OkReturnsTheTypedText()
+        public void RenameRefusesAnEmptyOrTakenNameAndReturnsTheTypedOne()
         {
-            string accepted = null;
-            InputTextDialog dialog = new InputTextDialog(
-                400, 100, "Rename", null, "Rename", "Name", "old",
-                (text, closer, progress) =>
-                {
-                    accepted = text;
-                    closer.CloseDialog();
-                });
+            RepositorySpec repSpec = Plastic.API.CreateRepository("localhost:8087", "game").GetRepSpec();
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "a"), repSpec);
+            Plastic.API.CreateWorkspace("taken", Path.Combine(TempDir, "b"), repSpec);
+            Window owner = Ui.ShowOwner();
 
-            Window owner = new Window();
-            owner.Show();
+            Task<WorkspaceRenameData> renamed = RenameWorkspaceDialog.RenameWorkspaceAsync(wkInfo, owner);
+            InputTextDialog dialog = (InputTextDialog)owner.OwnedWindows[0];
 
-            Dispatcher.UIThread.Post(() =>
-            {
-                dialog.NameEntry.Text = "  new name ";
-                dialog.OkButton.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
-            });
+            string emptyError = Submit(dialog, "   ");
+            string takenError = Submit(dialog, "taken");
+            Submit(dialog, " game_wk2 ");
+            Ui.RunJobsUntil(() => renamed.IsCompleted);
 
-            DialogResult result = dialog.ShowDialogSync<DialogResult>(owner);
+            Assert.Contains("empty", emptyError);
+            Assert.Contains("already", takenError);
+            Assert.True(renamed.Result.Result);
+            Assert.Equal("game_wk2", renamed.Result.NewName);
+        }
 
-            Assert.Equal(DialogResult.Ok, result);
-            Assert.Equal("new name", accepted);
+        static string Submit(InputTextDialog dialog, string name)
+        {
+            dialog.NotificationLabel.Text = string.Empty;
+            dialog.NameEntry.Text = name;
+            Ui.Click(dialog.OkButton);
+            Ui.RunJobsUntil(() => !string.IsNullOrEmpty(dialog.NotificationLabel.Text) || !dialog.IsVisible);
+            return dialog.NotificationLabel.Text;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace AppUiFramework.ControlBuilder
             result.Content = text;
             result.MinWidth = text == null ? 0 : BUTTON_MIN_WIDTH;
             result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center;
+            result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center;
             return result;
         }
 

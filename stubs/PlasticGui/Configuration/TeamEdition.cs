@@ -120,6 +120,7 @@ namespace PlasticGui.Configuration.TeamEdition
             IPlasticWebRestApi restApi)
         {
             string server = userAssistant.GetProposedServer();
+            SEIDWorkingMode serverWorkingMode = workingMode;
 
             hideErrors();
             showProgress(string.Format(CHECKING, server));
@@ -129,8 +130,9 @@ namespace PlasticGui.Configuration.TeamEdition
             waiter.Execute(
                 delegate
                 {
+                    serverWorkingMode = ServerUsers.GetWorkingMode(server);
                     ServerUsers.CheckCredentials(server, user, password);
-                    SaveConfiguration(server, workingMode);
+                    SaveConfiguration(server, serverWorkingMode);
                 },
                 delegate
                 {
@@ -143,7 +145,7 @@ namespace PlasticGui.Configuration.TeamEdition
                         return;
                     }
 
-                    setWorkingMode(workingMode);
+                    setWorkingMode(serverWorkingMode);
                     onSignedIn(true);
                 });
         }

@@ -10,7 +10,7 @@ namespace Codice.Client.Common
     public class ClientConfig
     {
         public string WorkspaceServer { get; set; } = DEFAULT_SERVER;
-        public SEIDWorkingMode WorkingMode { get; set; } = SEIDWorkingMode.NameWorkingMode;
+        public SEIDWorkingMode WorkingMode { get; set; } = SEIDWorkingMode.ServerWorkingMode;
         public string CacheServer { get; set; } = string.Empty;
         public List<string> CloudOrganizations { get; set; } = new List<string>();
 
