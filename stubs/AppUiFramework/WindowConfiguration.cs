@@ -1,0 +1,55 @@
+// Stand-in for the AppUiFramework UI toolkit: keeps each window's size, position and state in a section of a config file.
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+using Avalonia;
+using Avalonia.Controls;
+
+namespace AppUiFramework
+{
+    public static class WindowConfiguration
+    {
+        public static void LoadWindowConfig(
+            Window window, double defaultWidth, double defaultHeight, string configFile, string section)
+        {
+            JsonObject config = ReadFile(configFile)[section] as JsonObject;
+
+            window.Width = (double?)config?["Width"] ?? defaultWidth;
+            window.Height = (double?)config?["Height"] ?? defaultHeight;
+
+            if (config == null)
+                return;
+
+            window.WindowStartupLocation = WindowStartupLocation.Manual;
+            window.Position = new PixelPoint((int)config["X"], (int)config["Y"]);
+
+            if ((bool)config["Maximized"])
+                window.WindowState = WindowState.Maximized;
+        }
+
+        public static void SaveWindowConfig(Window window, string configFile, string section)
+        {
+            JsonObject file = ReadFile(configFile);
+            file[section] = new JsonObject
+            {
+                ["Width"] = window.Width,
+                ["Height"] = window.Height,
+                ["X"] = window.Position.X,
+                ["Y"] = window.Position.Y,
+                ["Maximized"] = window.WindowState == WindowState.Maximized
+            };
+
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+            File.WriteAllText(configFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
+
+        static JsonObject ReadFile(string configFile)
+        {
+            if (!File.Exists(configFile))
+                return new JsonObject();
+
+            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+        }
+    }
+}

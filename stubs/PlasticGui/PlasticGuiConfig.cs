@@ -1,0 +1,67 @@
+// Stand-in for PlasticGui's configuration: the GUI settings, kept in the Configuration section of guiclient.conf in
+// the client config folder (the windows keep their sections in the same file).
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+using Codice.Client.Common;
+
+namespace PlasticGui
+{
+    public class PlasticGuiConfig
+    {
+        public class GuiConfiguration
+        {
+            public string ComparisonMethod { get; set; } = string.Empty;
+            public string TextEditorFontFamily { get; set; } = string.Empty;
+        }
+
+        public GuiConfiguration Configuration { get { return mConfiguration; } }
+
+        public static string GetConfigFile()
+        {
+            return Path.Combine(ClientConfigFolder.Get(), CONFIG_FILE);
+        }
+
+        public static PlasticGuiConfig Get()
+        {
+            string configFile = GetConfigFile();
+
+            if (mInstance == null || mInstance.mConfigFile != configFile)
+                mInstance = new PlasticGuiConfig(configFile);
+
+            return mInstance;
+        }
+
+        public void Save()
+        {
+            JsonObject file = ReadFile(mConfigFile);
+            file[SECTION] = JsonSerializer.SerializeToNode(mConfiguration);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(mConfigFile));
+            File.WriteAllText(mConfigFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
+
+        PlasticGuiConfig(string configFile)
+        {
+            mConfigFile = configFile;
+            mConfiguration = ReadFile(configFile)[SECTION]?.Deserialize<GuiConfiguration>() ?? new GuiConfiguration();
+        }
+
+        static JsonObject ReadFile(string configFile)
+        {
+            if (!File.Exists(configFile))
+                return new JsonObject();
+
+            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+        }
+
+        readonly string mConfigFile;
+        readonly GuiConfiguration mConfiguration;
+
+        static PlasticGuiConfig mInstance;
+
+        const string CONFIG_FILE = "guiclient.conf";
+        const string SECTION = "Configuration";
+    }
+}
