@@ -1,5 +1,6 @@
 // Stand-in for PlasticGui's configuration: the GUI settings, kept in the Configuration section of guiclient.conf in
 // the client config folder (the windows keep their sections in the same file).
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -14,6 +15,11 @@ namespace PlasticGui
         {
             public string ComparisonMethod { get; set; } = string.Empty;
             public string TextEditorFontFamily { get; set; } = string.Empty;
+            public bool EditorOptionsShowWhiteSpaces { get; set; }
+            public bool EditorOptionsConvertTabsToSpaces { get; set; }
+            public bool EditorOptionsShowEOL { get; set; }
+            public int EditorOptionsTabSize { get; set; } = 4;
+            public List<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
         }
 
         public GuiConfiguration Configuration { get { return mConfiguration; } }

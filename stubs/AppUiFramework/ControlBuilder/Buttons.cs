@@ -26,6 +26,25 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        {
+            Button result = new Button();
+            result.Content = Images.CreateImage(image, SMALL_ICON_SIZE);
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            result.Padding = new Thickness(2);
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        public static Button CreateFlatDropDownButton(IImage image, ContextMenu menu)
+        {
+            Button result = CreateSmallFlatButton(image, null);
+            result.Content = new TextBlock { Text = "\u2630" };
+            result.ContextMenu = menu;
+            return result;
+        }
+
         public static Button CreateLinkLabel(string text)
         {
             Button result = new Button();
@@ -76,6 +95,7 @@ namespace AppUiFramework.ControlBuilder
         }
 
         const int BUTTON_MIN_WIDTH = 80;
+        const double SMALL_ICON_SIZE = 16;
         const int SIGN_IN_BUTTON_HEIGHT = 40;
     }
 }

@@ -24,6 +24,14 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateEmptyStateMessage(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            result.TextAlignment = TextAlignment.Center;
+            return result;
+        }
+
         public static TextBlock CreateTitle(string text)
         {
             TextBlock result = CreateTextBlock(text);

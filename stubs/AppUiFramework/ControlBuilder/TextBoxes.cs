@@ -22,6 +22,15 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBox CreateSelectableLabel()
+        {
+            TextBox result = new TextBox();
+            result.IsReadOnly = true;
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            return result;
+        }
+
         public static TextBox CreateSelectableMultilineLabel()
         {
             TextBox result = new TextBox();

@@ -115,6 +115,39 @@ namespace AppUiFramework.Exceptions
             textBox.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(textBox, onChanged);
         }
 
+        public void SetPointerMovedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerMoved += Wrap(element, handler);
+        }
+
+        public void UnsetPointerMovedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerMoved -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerExited += Wrap(element, handler);
+        }
+
+        public void UnsetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerExited -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetLayoutUpdatedEvent(Control control, EventHandler handler)
+        {
+            control.LayoutUpdated += Wrap<EventArgs>(control, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetLayoutUpdatedEvent(Control control, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(control, handler);
+
+            if (wrapper != null)
+                control.LayoutUpdated -= wrapper.Invoke;
+        }
+
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)
         {
             return Wrap<T>(source, handler, handler);

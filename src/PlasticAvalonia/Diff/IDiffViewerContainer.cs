@@ -1,0 +1,7 @@
+namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel
+{
+    internal interface IDiffViewerContainer
+    {
+        void SetDiffViewerVisible(bool isVisible, bool isCloseButtonClick = false);
+    }
+}

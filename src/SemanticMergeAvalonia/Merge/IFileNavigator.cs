@@ -1,0 +1,6 @@
+namespace SemanticMergeAvalonia.Merge
+{
+    internal interface IFileNavigator
+    {
+    }
+}

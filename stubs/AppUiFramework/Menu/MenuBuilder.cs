@@ -1,0 +1,38 @@
+// Stand-in for the AppUiFramework UI toolkit: builds menus, menu items and check menu items.
+using System;
+using System.Collections.Generic;
+
+using Avalonia.Controls;
+using Avalonia.Media;
+
+namespace AppUiFramework.Menu
+{
+    public static class MenuBuilder
+    {
+        public static MenuItem BuildMenuItem(string text)
+        {
+            return new MenuItem { Header = text };
+        }
+
+        public static CheckMenuItem BuildCheckMenuItem(string text)
+        {
+            return new CheckMenuItem(BuildMenuItem(text));
+        }
+
+        public static ColorPickerCheckMenuItem BuildColorPickerCheckMenuItem(
+            string text, Action<Color> onColorChanged)
+        {
+            return new ColorPickerCheckMenuItem(text, onColorChanged);
+        }
+
+        public static ContextMenu BuildMenu(IEnumerable<Control> items)
+        {
+            return new ContextMenu { ItemsSource = new List<Control>(items) };
+        }
+
+        public static ContextMenu BuildMenu(params Control[] items)
+        {
+            return BuildMenu((IEnumerable<Control>)items);
+        }
+    }
+}

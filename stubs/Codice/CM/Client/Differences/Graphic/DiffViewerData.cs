@@ -1,0 +1,48 @@
+// Stand-in for the Codice differences library: what a diff viewer shows, the two sides (a file or a text each, its
+// name and encoding), a message, the file where edits of the right side are saved, and which files are temporary.
+using System.Text;
+
+using Codice.CM.Client.Differences.Merge;
+
+namespace Codice.CM.Client.Differences.Graphic
+{
+    public class EntryData
+    {
+        public string File { get; set; }
+        public string SymbolicName { get; set; }
+        public Encoding Encoding { get; set; }
+        public string Content { get; set; }
+        public bool IsPurged { get; set; }
+    }
+
+    public class DiffViewerData
+    {
+        public EntryData Left { get; set; }
+        public EntryData Right { get; set; }
+        public string Message { get; set; }
+        public string PathForEdition { get; set; }
+        public bool DeleteLeftFile { get; set; }
+        public bool DeleteRightFile { get; set; }
+
+        public static DiffViewerData From(MergeToolInfo mergeToolInfo)
+        {
+            return new DiffViewerData
+            {
+                Left = BuildEntry(mergeToolInfo.Left),
+                Right = BuildEntry(mergeToolInfo.Right),
+                PathForEdition = mergeToolInfo.IsReadOnly ? null : mergeToolInfo.Right.FileName
+            };
+        }
+
+        static EntryData BuildEntry(MergeToolInfo.Contributor contributor)
+        {
+            return new EntryData
+            {
+                File = contributor.FileName,
+                SymbolicName = string.IsNullOrEmpty(contributor.SymbolicName) ?
+                    System.IO.Path.GetFileName(contributor.FileName) : contributor.SymbolicName,
+                Encoding = contributor.Encoding
+            };
+        }
+    }
+}
