@@ -19,6 +19,10 @@ namespace GluonAvalonia
             {
                 Source = new Uri("avares://Avalonia.Controls.TreeDataGrid/Themes/Fluent.axaml")
             });
+            Styles.Add(new StyleInclude(new Uri("avares://Gluon/"))
+            {
+                Source = new Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
+            });
         }
 
         public override void OnFrameworkInitializationCompleted()
