@@ -51,7 +51,6 @@ namespace DiffAvalonia
         internal Button PreviousDifferenceButton { get { return mPreviousButton; } }
         internal OptionsContextMenuButton OptionsContextMenuButton { get { return mOptionsButton; } }
         internal SaveChangesPanel SaveChangesPanel { get { return mSaveChangesPanel; } }
-        internal MessagePanel MessagePanel { get { return mMessagePanel; } }
         internal Button CloseButton { get { return mCloseButton; } }
 
         internal DiffControl(

@@ -14,7 +14,6 @@ namespace DiffAvalonia
     internal class SaveChangesPanel : StackPanel
     {
         internal Button SaveButton { get { return mSaveButton; } }
-        internal Button DiscardButton { get { return mDiscardButton; } }
 
         internal SaveChangesPanel(ISaveChangesListener listener)
         {

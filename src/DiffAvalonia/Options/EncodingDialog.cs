@@ -16,9 +16,6 @@ namespace DiffAvalonia.Options
 {
     internal class EncodingDialog : PlasticDialog
     {
-        internal ListBox EncodingsList { get { return mEncodingsList; } }
-        internal Button OkButton { get { return mOkButton; } }
-
         internal static async Task<Encoding> RequestEncodingAsync(Window parentWindow, Encoding currentEncoding)
         {
             EncodingDialog dialog = new EncodingDialog(currentEncoding);
@@ -66,20 +63,19 @@ namespace DiffAvalonia.Options
             };
             mEncodingsList.SelectedItem = encodings.FirstOrDefault(e => e.CodePage == currentEncoding?.CodePage);
 
-            mOkButton = ControlBuilder.Buttons.CreatePrimaryButton(
+            Button okButton = ControlBuilder.Buttons.CreatePrimaryButton(
                 PlasticLocalization.GetString(PlasticLocalization.Name.Accept));
             Button cancelButton = ControlBuilder.Buttons.CreateButton(
                 PlasticLocalization.GetString(PlasticLocalization.Name.CancelButton));
 
-            mEventExceptionsCatcher.SetClickEvent(mOkButton, OkButton_Click);
+            mEventExceptionsCatcher.SetClickEvent(okButton, OkButton_Click);
             mEventExceptionsCatcher.SetClickEvent(cancelButton, CancelButton_Click);
 
             AddComponents(mEncodingsList);
-            AddButtons(mOkButton, cancelButton);
+            AddButtons(okButton, cancelButton);
         }
 
         ListBox mEncodingsList;
-        Button mOkButton;
 
         readonly EventExceptionsCatcher mEventExceptionsCatcher = new EventExceptionsCatcher();
     }

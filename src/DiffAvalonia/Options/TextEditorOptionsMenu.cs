@@ -16,8 +16,6 @@ namespace DiffAvalonia.Options
 {
     internal class TextEditorOptionsMenu
     {
-        internal CheckMenuItem ViewWhitespacesMenuItem { get { return mViewWhitespacesMenuItem; } }
-
         internal static TextEditorOptionsMenu BuildForSubmenu(MenuItem parentMenu)
         {
             TextEditorOptionsMenu result = new TextEditorOptionsMenu();

@@ -1,6 +1,6 @@
-// Stand-in for the MergetoolGui library: builds what a diff or merge tool works on from its command line options,
-// -s/-d/-b the source, destination and base files, -sn/-dn/-bn their names, -e the encoding, -i the comparison
-// method and -ro a read-only destination.
+// Stand-in for the MergetoolGui library: builds what a diff tool works on from its command line options, -s/-d the
+// source and destination files, -sn/-dn their names, -e the encoding, -i the comparison method and -ro a read-only
+// destination.
 using System.Collections.Specialized;
 using System.Text;
 
@@ -21,7 +21,6 @@ namespace MergetoolGui.Merge
             {
                 Left = BuildContributor(commands["s"], commands["sn"], encoding),
                 Right = BuildContributor(commands["d"], commands["dn"], encoding),
-                Base = BuildContributor(commands["b"], commands["bn"], encoding),
                 ComparisonMethod = comparisonMethod,
                 IsReadOnly = commands.ContainsKey("ro")
             };

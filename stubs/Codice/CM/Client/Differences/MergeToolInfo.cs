@@ -1,5 +1,5 @@
-// Stand-in for the Codice merge tool library: the files a diff or merge tool is launched on (left, right and base,
-// each with its name and encoding), the comparison method and whether the right side may be edited.
+// Stand-in for the Codice merge tool library: the files a diff tool is launched on (left and right, each with its
+// name and encoding), the comparison method and whether the right side may be edited.
 using System.Text;
 
 namespace Codice.CM.Client.Differences.Merge
@@ -15,7 +15,6 @@ namespace Codice.CM.Client.Differences.Merge
 
         public Contributor Left { get; set; } = new Contributor();
         public Contributor Right { get; set; } = new Contributor();
-        public Contributor Base { get; set; } = new Contributor();
         public ComparisonMethodTypes ComparisonMethod { get; set; }
         public bool IsReadOnly { get; set; }
     }

@@ -12,7 +12,6 @@ namespace Codice.CM.Client.Differences.Graphic
         public string SymbolicName { get; set; }
         public Encoding Encoding { get; set; }
         public string Content { get; set; }
-        public bool IsPurged { get; set; }
     }
 
     public class DiffViewerData
