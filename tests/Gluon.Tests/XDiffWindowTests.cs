@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -44,6 +46,9 @@ namespace Gluon.Tests
 
             Assert.Equal("uno\n2\n", File.ReadAllText(Path.Combine(TempDir, "right.txt")));
             Assert.False(diff.HasUnsavedChanges());
+
+            ((Window)TopLevel.GetTopLevel(diff)).Close();
+            Assert.Contains("diffwindow", File.ReadAllText(PlasticGui.PlasticGuiConfig.GetConfigFile()));
         }
 
         [AvaloniaFact]
@@ -60,11 +65,26 @@ namespace Gluon.Tests
             Assert.Equal("IgnoreEolWhitespaces", PlasticGui.PlasticGuiConfig.Get().Configuration.ComparisonMethod);
         }
 
-        DiffControl Launch(string left, string right, string options)
+        [AvaloniaFact]
+        public void HighlightsByTheFileLanguageAndRereadsASideInThePickedEncoding()
         {
-            string leftFile = Path.Combine(TempDir, "left.txt");
-            string rightFile = Path.Combine(TempDir, "right.txt");
-            File.WriteAllText(leftFile, left);
+            DiffControl diff = Launch("class A {}\n", "class A {}\n", string.Empty, ".cs", Encoding.Unicode);
+            Assert.Single(diff.Differences);
+
+            MenuItem leftEncodings = diff.OptionsContextMenuButton.LeftEncodingMenu.GetMenuItem();
+            Click((MenuItem)((List<Control>)leftEncodings.ItemsSource)[UNICODE_ITEM]);
+
+            Assert.Empty(diff.Differences);
+            Assert.Equal("class A {}\n", diff.SrcTextView.Text);
+            MenuItem syntaxMenu = (MenuItem)((List<Control>)diff.OptionsContextMenuButton.Menu.ItemsSource)[SYNTAX_ITEM];
+            Assert.Contains((List<MenuItem>)syntaxMenu.ItemsSource, item => item.IsChecked && (string)item.Header == "C#");
+        }
+
+        DiffControl Launch(string left, string right, string options, string extension = ".txt", Encoding leftEncoding = null)
+        {
+            string leftFile = Path.Combine(TempDir, "left" + extension);
+            string rightFile = Path.Combine(TempDir, "right" + extension);
+            File.WriteAllBytes(leftFile, (leftEncoding ?? Encoding.UTF8).GetBytes(left));
             File.WriteAllText(rightFile, right);
 
             XDiffWindow window = null;
@@ -82,5 +102,8 @@ namespace Gluon.Tests
         {
             menuItem.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
         }
+
+        const int SYNTAX_ITEM = 1;
+        const int UNICODE_ITEM = 2;
     }
 }
