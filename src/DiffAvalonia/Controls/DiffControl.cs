@@ -82,6 +82,8 @@ namespace DiffAvalonia
                 TimeSpan.FromMilliseconds(RECALCULATE_DELAY_MS), DispatcherPriority.Background, RecalculateTimer_Tick);
             mRecalculateTimer.Stop();
 
+            LoadTextEditorOptions();
+
             AppTheme.AddChangeListener(this);
             CodeEditorSettingsUpdater.AddChangeListener(this);
         }
@@ -221,6 +223,9 @@ namespace DiffAvalonia
 
         void CodeEditorSettingsUpdater.IChangeListener.OnTabSizeChanged(int tabSize)
         {
+            if (tabSize < 1)
+                return;
+
             foreach (TextEditor editor in GetEditors())
                 editor.Options.IndentationSize = tabSize;
         }
@@ -396,6 +401,17 @@ namespace DiffAvalonia
 
             mPreviousButton.IsEnabled = mCurrentDifference > 0;
             mNextButton.IsEnabled = mCurrentDifference < mDifferences.Count - 1;
+        }
+
+        void LoadTextEditorOptions()
+        {
+            PlasticGuiConfig.GuiConfiguration config = PlasticGuiConfig.Get().Configuration;
+            CodeEditorSettingsUpdater.IChangeListener listener = this;
+
+            listener.OnViewWhitespacesChanged(config.EditorOptionsShowWhiteSpaces);
+            listener.OnViewEOLChanged(config.EditorOptionsShowEOL);
+            listener.OnConvertTabsToWhitespacesChanged(config.EditorOptionsConvertTabsToSpaces);
+            listener.OnTabSizeChanged(config.EditorOptionsTabSize);
         }
 
         TextEditor[] GetEditors()
