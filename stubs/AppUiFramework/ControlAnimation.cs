@@ -27,6 +27,13 @@ namespace AppUiFramework
                 splitter.IsVisible = true;
             }
 
+            public static void ExpandRow(
+                RowDefinition row, double size, double minSize, Control container)
+            {
+                row.MinHeight = minSize;
+                row.Height = new GridLength(size, GridUnitType.Pixel);
+            }
+
             public static void MinimizeColumn(
                 ColumnDefinition column, GridSplitter splitter,
                 ColumnDefinition splitterColumn, Grid grid)
@@ -45,6 +52,12 @@ namespace AppUiFramework
                 row.Height = new GridLength(0, GridUnitType.Pixel);
                 splitterRow.Height = new GridLength(0);
                 splitter.IsVisible = false;
+            }
+
+            public static void MinimizeRow(RowDefinition row, Control container)
+            {
+                row.MinHeight = 0;
+                row.Height = new GridLength(0, GridUnitType.Pixel);
             }
 
             public static void SetColumnMaxWidth(ColumnDefinition column, double maxWidth)

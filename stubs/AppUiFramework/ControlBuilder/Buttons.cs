@@ -1,6 +1,7 @@
-// Stand-in for the AppUiFramework UI toolkit: builds the buttons of the UI.
+// Stand-in for the AppUiFramework UI toolkit: builds the buttons of the UI (text, image and toggle buttons).
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 
 using AppUiFramework.Theme;
@@ -23,6 +24,31 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateButton(text);
             result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreateButton(IImage image, string tooltip, double imageSize)
+        {
+            Button result = CreateButton();
+            result.Content = Images.CreateImage(image, imageSize);
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            return result;
+        }
+
+        public static ToggleButton CreateToggleButton(string text)
+        {
+            ToggleButton result = new ToggleButton();
+            result.Content = text;
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Center;
+            result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center;
             return result;
         }
 
@@ -77,5 +103,6 @@ namespace AppUiFramework.ControlBuilder
 
         const int BUTTON_MIN_WIDTH = 80;
         const int SIGN_IN_BUTTON_HEIGHT = 40;
+        const double SMALL_IMAGE_SIZE = 16;
     }
 }

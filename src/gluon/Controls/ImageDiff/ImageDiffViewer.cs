@@ -8,10 +8,8 @@ using Avalonia.Media.Imaging;
 
 using Codice.CM.Client.Differences;
 using Codice.CM.Client.Differences.Graphic;
-using Codice.CM.Common.Diff;
 using Codice.Client.Common.Threading;
 using DiffAvalonia;
-using XDiffGui;
 using ImagesAvalonia.ImageDiff.Toolbar;
 using ImagesAvalonia.ItemPreview.Factories;
 using ImagesAvalonia.ImageDiff.Views.SideBySide;
@@ -20,11 +18,9 @@ using ImagesGui;
 using ImagesGui.ImageDiff;
 using ImagesGui.ItemPreview;
 using ImagesGui.ItemPreview.Readers;
-using ImagesGui.ItemPreview.DataStore;
 using PlasticAvalonia.Ui;
 using AppUiFramework;
 using PlasticGui;
-using SemanticMergeAvalonia.Merge;
 
 namespace ImagesAvalonia.ImageDiff
 {

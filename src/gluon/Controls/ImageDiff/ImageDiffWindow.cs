@@ -9,8 +9,6 @@ using ImagesAvalonia.ItemPreview.Factories;
 using PlasticAvalonia.Ui;
 using PlasticGui;
 using ImagesGui;
-using PlasticAvalonia.DiffMerge.Views;
-using PlasticAvalonia.Ui.Utils;
 
 namespace ImagesAvalonia.ImageDiff
 {
