@@ -88,11 +88,14 @@ namespace Gluon.Tests
             File.WriteAllText(rightFile, right);
 
             XDiffWindow window = null;
-            Window.WindowOpenedEvent.AddClassHandler<XDiffWindow>((opened, e) => window = opened);
+            bool bLaunched;
 
-            bool bLaunched = ((IToolLauncher)new XDiffLauncher()).Launch(
-                "xdiff", string.Format("-s=\"{0}\" -d=\"{1}\" {2}", leftFile, rightFile, options), null);
-            Ui.RunJobsUntil(() => window != null);
+            using (Window.WindowOpenedEvent.AddClassHandler<XDiffWindow>((opened, e) => window = opened))
+            {
+                bLaunched = ((IToolLauncher)new XDiffLauncher()).Launch(
+                    "xdiff", string.Format("-s=\"{0}\" -d=\"{1}\" {2}", leftFile, rightFile, options), null);
+                Ui.RunJobsUntil(() => window != null);
+            }
 
             Assert.True(bLaunched);
             return window.DiffControl;

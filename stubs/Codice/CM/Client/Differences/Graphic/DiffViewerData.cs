@@ -16,8 +16,8 @@ namespace Codice.CM.Client.Differences.Graphic
 
     public class DiffViewerData
     {
-        public EntryData Left { get; set; }
-        public EntryData Right { get; set; }
+        public EntryData Left { get; set; } = new EntryData();
+        public EntryData Right { get; set; } = new EntryData();
         public string Message { get; set; }
         public string PathForEdition { get; set; }
         public bool DeleteLeftFile { get; set; }
