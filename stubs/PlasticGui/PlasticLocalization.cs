@@ -1,4 +1,5 @@
-// Stand-in for the PlasticGui localization resources: English text made from the name's words.
+// Stand-in for the PlasticGui localization resources: English text made from the name's words, and the keys of
+// the common shortcuts.
 using System;
 using System.Text;
 
@@ -8,7 +9,7 @@ namespace PlasticGui
     {
         public static string GetString(Name name)
         {
-            return TextFromName.Build(name.ToString());
+            return Shortcuts.TryGetGesture(name.ToString()) ?? TextFromName.Build(name.ToString());
         }
 
         public static string GetString(Name name, params object[] args)

@@ -3,7 +3,9 @@ using System.IO;
 using System.Text;
 
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 
 using Codice.Client.Commands;
 
@@ -42,7 +44,8 @@ namespace Gluon.Tests
             diff.DstTextView.Document.Replace(0, 3, "uno");
             Assert.True(diff.SaveChangesPanel.IsVisible);
 
-            Ui.Click(diff.SaveChangesPanel.SaveButton);
+            diff.DstTextView.TextArea.Focus();
+            ((Window)TopLevel.GetTopLevel(diff)).KeyPress(Key.S, RawInputModifiers.Control, PhysicalKey.S, "s");
 
             Assert.Equal("uno\n2\n", File.ReadAllText(Path.Combine(TempDir, "right.txt")));
             Assert.False(diff.HasUnsavedChanges());
