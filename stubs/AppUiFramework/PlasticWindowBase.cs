@@ -18,8 +18,6 @@ namespace AppUiFramework
             ShowPlasticWindowZoomOptionsControl
         }
 
-        public ZoomResizeBehaviour ZoomBehaviour { get { return mZoomResizeBehaviour; } }
-
         public PlasticWindowBase(ZoomResizeBehaviour zoomResizeBehaviour)
         {
             mZoomResizeBehaviour = zoomResizeBehaviour;

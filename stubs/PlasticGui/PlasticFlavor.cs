@@ -14,10 +14,5 @@ namespace PlasticGui
         {
             return flavor == PlasticFlavor.Plastic;
         }
-
-        public static bool IsGluon(this PlasticFlavor flavor)
-        {
-            return flavor == PlasticFlavor.Gluon;
-        }
     }
 }

@@ -106,7 +106,6 @@ namespace AppUiFramework.ControlBuilder
     {
         public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
         public static Thickness DefaultTop { get; } = new Thickness(0, DEFAULT, 0, 0);
-        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
         public static Thickness DefaultBottom { get; } = new Thickness(0, 0, 0, DEFAULT);
         public static Thickness DefaultVertical { get; } = new Thickness(0, DEFAULT);
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);

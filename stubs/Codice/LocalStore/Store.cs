@@ -57,22 +57,6 @@ namespace Codice.LocalStore
             return mData.Repositories.Select(rep => rep.Info).ToList();
         }
 
-        public void RenameRepository(RepositorySpec repSpec, string newName)
-        {
-            if (FindRepository(newName) != null)
-                throw new InvalidOperationException(
-                    string.Format("The repository '{0}' already exists.", newName));
-
-            GetRepository(repSpec).Info.Name = newName;
-            Save();
-        }
-
-        public void DeleteRepository(RepositorySpec repSpec)
-        {
-            mData.Repositories.Remove(GetRepository(repSpec));
-            Save();
-        }
-
         public WorkspaceInfo CreateWorkspace(string name, string path, RepositorySpec repSpec)
         {
             string clientPath = FullPath(path);
@@ -100,18 +84,6 @@ namespace Codice.LocalStore
         public List<WorkspaceInfo> GetWorkspaces()
         {
             return mData.Workspaces.Select(wk => wk.Info).ToList();
-        }
-
-        public void RenameWorkspace(WorkspaceInfo wkInfo, string newName)
-        {
-            GetWorkspace(wkInfo).Info.Name = newName;
-            Save();
-        }
-
-        public void DeleteWorkspace(WorkspaceInfo wkInfo)
-        {
-            mData.Workspaces.Remove(GetWorkspace(wkInfo));
-            Save();
         }
 
         public WorkspaceInfo GetWorkspaceFromPath(string path)

@@ -13,6 +13,5 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
 
         public WorkspaceInfo Info { get; }
         public RepositorySpec RepSpec { get; }
-        public string Location { get { return Info.ClientPath; } }
     }
 }

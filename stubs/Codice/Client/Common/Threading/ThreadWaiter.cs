@@ -32,11 +32,6 @@ namespace Codice.Client.Common.Threading
             return new BackgroundWaiter();
         }
 
-        public static IThreadWaiter GetModalWaiter()
-        {
-            return new BackgroundWaiter();
-        }
-
         public static IPlasticTimer GetTimer(int intervalMs, PlasticThreadDelegate tick)
         {
             return new DispatcherPlasticTimer(intervalMs, tick);
