@@ -21,6 +21,11 @@ namespace Avalonia.Controls
             AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom));
         }
 
+        public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)
+        {
+            AddChildren<Control>(panel, null, left, null, right);
+        }
+
         public static void AddChildren<T>(
             this DockPanel panel,
             T[] top,

@@ -10,6 +10,11 @@ namespace AppUiFramework
 {
     public static class GetForegroundWindow
     {
+        public static Window ForApp(Application application)
+        {
+            return BuildFunction(application)();
+        }
+
         public static Func<Window> BuildFunction(Application application)
         {
             return () =>

@@ -9,17 +9,21 @@ using Codice.Client.Common;
 
 namespace PlasticGui
 {
+    public class PlasticGuiConfigData
+    {
+        public string ComparisonMethod { get; set; } = string.Empty;
+        public string TextEditorFontFamily { get; set; } = string.Empty;
+        public bool EditorOptionsShowWhiteSpaces { get; set; }
+        public bool EditorOptionsConvertTabsToSpaces { get; set; }
+        public bool EditorOptionsShowEOL { get; set; }
+        public int EditorOptionsTabSize { get; set; } = 4;
+        public List<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
+    }
+
     public class PlasticGuiConfig
     {
-        public class GuiConfiguration
+        public class GuiConfiguration : PlasticGuiConfigData
         {
-            public string ComparisonMethod { get; set; } = string.Empty;
-            public string TextEditorFontFamily { get; set; } = string.Empty;
-            public bool EditorOptionsShowWhiteSpaces { get; set; }
-            public bool EditorOptionsConvertTabsToSpaces { get; set; }
-            public bool EditorOptionsShowEOL { get; set; }
-            public int EditorOptionsTabSize { get; set; } = 4;
-            public List<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
         }
 
         public GuiConfiguration Configuration { get { return mConfiguration; } }

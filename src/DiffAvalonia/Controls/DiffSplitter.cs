@@ -35,6 +35,20 @@ namespace DiffAvalonia
             InvalidateVisual();
         }
 
+        internal IBrush Background { get; set; }
+
+        internal void SetDrawingInfo(DiffSplitterDrawingInfo drawingInfo)
+        {
+            SetDrawingInfo(
+                new TextBoxDrawingInfo(drawingInfo.Left, new Dictionary<int, List<ColorInsideLineTextRegion>>()),
+                new TextBoxDrawingInfo(drawingInfo.Right, new Dictionary<int, List<ColorInsideLineTextRegion>>()));
+        }
+
+        internal void Redraw()
+        {
+            InvalidateVisual();
+        }
+
         internal void Dispose()
         {
             mSrcTextEditor.TextArea.TextView.ScrollOffsetChanged -= TextView_ScrollOffsetChanged;
@@ -44,6 +58,9 @@ namespace DiffAvalonia
         public override void Render(DrawingContext context)
         {
             base.Render(context);
+
+            if (Background != null)
+                context.FillRectangle(Background, new Rect(Bounds.Size));
 
             if (mSrcDrawingInfo == null)
                 return;

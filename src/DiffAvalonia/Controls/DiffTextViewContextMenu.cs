@@ -1,5 +1,6 @@
 using System;
 
+using Avalonia;
 using Avalonia.Controls;
 
 using AvaloniaEdit;
@@ -31,6 +32,21 @@ namespace DiffAvalonia
 
             result.Opening += (sender, e) => EnableEditItems(textEditor, undo, redo, cut, paste, delete);
             textEditor.ContextMenu = result;
+
+            mTextEditor = textEditor;
+            mMenu = result;
+        }
+
+        internal void Popup(Control target, Point position)
+        {
+            mMenu.PlacementRect = new Rect(position, new Size(1, 1));
+            mMenu.Open(target);
+        }
+
+        internal void Dispose()
+        {
+            mMenu.Close();
+            mTextEditor.ContextMenu = null;
         }
 
         static void EnableEditItems(TextEditor textEditor, params MenuItem[] editItems)
@@ -38,5 +54,8 @@ namespace DiffAvalonia
             foreach (MenuItem item in editItems)
                 item.IsEnabled = !textEditor.IsReadOnly;
         }
+
+        readonly TextEditor mTextEditor;
+        readonly ContextMenu mMenu;
     }
 }

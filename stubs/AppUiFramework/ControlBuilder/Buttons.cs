@@ -1,9 +1,13 @@
-// Stand-in for the AppUiFramework UI toolkit: builds the buttons of the UI (text, image and toggle buttons).
+// Stand-in for the AppUiFramework UI toolkit: builds the buttons of the UI (text, image, toggle and drop-down buttons).
+using System.Collections.Generic;
+using System.Linq;
+
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 
+using AppUiFramework.Controls.DropDownButton;
 using AppUiFramework.Theme;
 
 namespace AppUiFramework.ControlBuilder
@@ -35,6 +39,14 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateFlatButton()
+        {
+            Button result = CreateButton();
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            return result;
+        }
+
         public static Button CreateSmallFlatButton(IImage image, string tooltip)
         {
             Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
@@ -57,6 +69,13 @@ namespace AppUiFramework.ControlBuilder
             Button result = CreateSmallFlatButton(image, null);
             result.Content = new TextBlock { Text = "\u2630" };
             result.ContextMenu = menu;
+            return result;
+        }
+
+        public static Button CreateDropDownButton(string text, IDropDownMenu dropDownMenu)
+        {
+            Button result = CreateButton(text + " \u25BE");
+            result.Click += (sender, args) => ShowDropDownMenu(result, dropDownMenu);
             return result;
         }
 
@@ -100,6 +119,17 @@ namespace AppUiFramework.ControlBuilder
         public static void SetSignInWithEmailStyle(Button button)
         {
             SetSignInStyle(button, ThemeBrushes.Name.ButtonBorder);
+        }
+
+        static void ShowDropDownMenu(Button button, IDropDownMenu dropDownMenu)
+        {
+            List<Control> items = dropDownMenu.GetItems();
+
+            foreach (MenuItem item in items.OfType<MenuItem>())
+                item.Click += (sender, args) => dropDownMenu.OnClick(item.Tag as string);
+
+            ContextMenu menu = new ContextMenu { ItemsSource = items };
+            menu.Open(button);
         }
 
         static void SetSignInStyle(Button button, ThemeBrushes.Name border)

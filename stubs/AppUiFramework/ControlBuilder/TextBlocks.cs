@@ -32,6 +32,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            return result;
+        }
+
         public static TextBlock CreateTitle(string text)
         {
             TextBlock result = CreateTextBlock(text);

@@ -31,6 +31,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBox CreateSelectableLabel(string text)
+        {
+            TextBox result = CreateSelectableLabel();
+            result.Text = text;
+            return result;
+        }
+
         public static TextBox CreateSelectableMultilineLabel()
         {
             TextBox result = new TextBox();

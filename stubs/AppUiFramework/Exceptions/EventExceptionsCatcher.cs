@@ -9,6 +9,9 @@ using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 
+using AvaloniaEdit.Document;
+using AvaloniaEdit.Rendering;
+
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -146,6 +149,79 @@ namespace AppUiFramework.Exceptions
 
             if (wrapper != null)
                 control.LayoutUpdated -= wrapper.Invoke;
+        }
+
+        public void SetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
+        {
+            element.PointerPressed += Wrap(element, handler);
+        }
+
+        public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
+        {
+            element.PointerReleased += Wrap(element, handler);
+        }
+
+        public void UnsetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
+        {
+            element.PointerReleased -= Unwrap<PointerReleasedEventArgs>(element, handler);
+        }
+
+        public void SetPointerWheelEvent(InputElement element, EventHandler<PointerWheelEventArgs> handler)
+        {
+            element.PointerWheelChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPointerWheelEvent(InputElement element, EventHandler<PointerWheelEventArgs> handler)
+        {
+            element.PointerWheelChanged -= Unwrap<PointerWheelEventArgs>(element, handler);
+        }
+
+        public void AddHandler<T>(Interactive element, RoutedEvent<T> routedEvent, EventHandler<T> handler)
+            where T : RoutedEventArgs
+        {
+            element.AddHandler(routedEvent, Wrap(element, handler));
+        }
+
+        public void RemoveHandler<T>(Interactive element, RoutedEvent<T> routedEvent, EventHandler<T> handler)
+            where T : RoutedEventArgs
+        {
+            EventHandler<T> wrapper = Unwrap<T>(element, handler);
+
+            if (wrapper != null)
+                element.RemoveHandler(routedEvent, wrapper);
+        }
+
+        public void SetScrollOffsetChangedEvent(TextView textView, EventHandler handler)
+        {
+            textView.ScrollOffsetChanged += Wrap<EventArgs>(textView, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetScrollOffsetChangedEvent(TextView textView, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(textView, handler);
+
+            if (wrapper != null)
+                textView.ScrollOffsetChanged -= wrapper.Invoke;
+        }
+
+        public void SetDocumentChangingEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
+        {
+            document.Changing += Wrap(document, handler);
+        }
+
+        public void UnsetDocumentChangingEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
+        {
+            document.Changing -= Unwrap<DocumentChangeEventArgs>(document, handler);
+        }
+
+        public void SetDocumentChangedEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
+        {
+            document.Changed += Wrap(document, handler);
+        }
+
+        public void UnsetDocumentChangedEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
+        {
+            document.Changed -= Unwrap<DocumentChangeEventArgs>(document, handler);
         }
 
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)

@@ -13,6 +13,11 @@ namespace AppUiFramework.Threading
             Dispatcher.UIThread.Post(action);
         }
 
+        public static void Post(Action action, DispatcherPriority priority)
+        {
+            Dispatcher.UIThread.Post(action, priority);
+        }
+
         public static Task InvokeAsync(Action action)
         {
             return Dispatcher.UIThread.InvokeAsync(action).GetTask();

@@ -31,9 +31,9 @@ namespace MergetoolGui.Merge
             return result;
         }
 
-        static MergeToolInfo.Contributor BuildContributor(string fileName, string symbolicName, Encoding encoding)
+        static MergeFileInfo BuildContributor(string fileName, string symbolicName, Encoding encoding)
         {
-            return new MergeToolInfo.Contributor
+            return new MergeFileInfo
             {
                 FileName = fileName,
                 SymbolicName = symbolicName,

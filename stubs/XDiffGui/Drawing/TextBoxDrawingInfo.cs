@@ -1,5 +1,6 @@
 // Stand-in for the XDiffGui drawing library: how one side of a diff is painted, its colored blocks of lines, the
-// colored spans inside changed lines, and the colors set line by line over them (as merged annotate does).
+// colored spans inside changed lines, the colors set line by line over them (as merged annotate does), the current
+// lines, and in a merge the virtual line of each of its lines.
 using System.Collections.Generic;
 
 using Codice.CM.Client.Differences.Graphic;
@@ -10,6 +11,8 @@ namespace XDiffGui.Drawing
     {
         public List<ColorTextRegion> Regions { get { return mRegions; } }
         public Dictionary<int, List<ColorInsideLineTextRegion>> InsideLineRegions { get { return mInsideLineRegions; } }
+        public List<int> Mapping { get { return mMapping; } }
+        public CurrentLines CurrentLines { get; set; }
 
         public TextBoxDrawingInfo(
             List<ColorTextRegion> regions,
@@ -17,6 +20,15 @@ namespace XDiffGui.Drawing
         {
             mRegions = regions;
             mInsideLineRegions = insideLineRegions;
+        }
+
+        public TextBoxDrawingInfo(
+            List<ColorTextRegion> regions,
+            Dictionary<int, List<ColorInsideLineTextRegion>> insideLineRegions,
+            List<int> mapping)
+            : this(regions, insideLineRegions)
+        {
+            mMapping = mapping;
         }
 
         public ArgbColor GetLineColor(int line, ColorTextRegion region)
@@ -40,6 +52,7 @@ namespace XDiffGui.Drawing
 
         readonly List<ColorTextRegion> mRegions;
         readonly Dictionary<int, List<ColorInsideLineTextRegion>> mInsideLineRegions;
+        readonly List<int> mMapping;
         readonly Dictionary<int, ArgbColor> mLineColors = new Dictionary<int, ArgbColor>();
     }
 }

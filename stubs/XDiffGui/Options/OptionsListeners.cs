@@ -1,5 +1,5 @@
 // Stand-in for the XDiffGui options: which side of a diff an option is for, and who is told when the user picks a
-// syntax highlight or an encoding.
+// syntax highlight, an encoding or to split a merge's conflict blocks.
 using System.Text;
 
 namespace XDiffGui.Options
@@ -7,7 +7,11 @@ namespace XDiffGui.Options
     public enum TextBoxContributor
     {
         Left,
-        Right
+        Right,
+        Src,
+        Base,
+        Dst,
+        Result
     }
 
     public interface ISyntaxHighlightListener
@@ -18,5 +22,10 @@ namespace XDiffGui.Options
     public interface IEncodingListener
     {
         bool OnEncodingChanged(TextBoxContributor contributor, Encoding encoding);
+    }
+
+    public interface ISplitConflictBlocksListener
+    {
+        void OnSplitConflictBlocksChanged(bool splitConflictBlocks);
     }
 }

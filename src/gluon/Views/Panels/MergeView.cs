@@ -36,7 +36,6 @@ using DiffAvalonia.SyntaxHighlight;
 using AppUiFramework.Theme;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Theme.Icons;
 using AppUiFramework.Threading;
 
 using PlasticAvalonia.Preferences.CodeEditor;

@@ -1,14 +1,21 @@
-// Stand-in for the ImagesGui file properties reader: reads the asked properties of a file, an image's dimensions from its header.
+// Stand-in for the ImagesGui file properties reader: reads the asked properties of a file, its size, modification
+// date and permissions, and an image's dimensions from its header.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.IO;
+
+using PlasticGui;
 
 namespace ImagesGui.ItemPreview.Readers
 {
     [Flags]
     public enum FileProperties
     {
-        DisplayResolution = 1
+        DisplayResolution = 1,
+        Size = 2,
+        ModificationDate = 4,
+        Permissions = 8
     }
 
     public class FilePropertiesReader
@@ -20,19 +27,46 @@ namespace ImagesGui.ItemPreview.Readers
 
         public string GetFileSystemEntryProperties(string path, bool bIsDirectory)
         {
-            if (bIsDirectory || !mProperties.HasFlag(FileProperties.DisplayResolution))
+            if (bIsDirectory || !File.Exists(path))
                 return string.Empty;
 
+            List<string> result = new List<string>();
+
+            if (mProperties.HasFlag(FileProperties.Size))
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.SizeLabel, new FileInfo(path).Length));
+
+            if (mProperties.HasFlag(FileProperties.ModificationDate))
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.DateLabel, File.GetLastWriteTime(path)));
+
+            if (mProperties.HasFlag(FileProperties.Permissions))
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.Permissions, GetPermissions(path)));
+
+            if (mProperties.HasFlag(FileProperties.DisplayResolution))
+                AddDisplayResolution(path, result);
+
+            return string.Join(Environment.NewLine, result);
+        }
+
+        static void AddDisplayResolution(string path, List<string> properties)
+        {
             (int Width, int Height)? dimensions;
             using (FileStream stream = File.OpenRead(path))
                 dimensions = ReadDimensions(stream);
 
             if (dimensions == null)
-                return string.Empty;
+                return;
 
-            return ImagesLocalization.GetString(
+            properties.Add(ImagesLocalization.GetString(
                 ImagesLocalization.Name.DisplayResolution,
-                string.Format("{0} x {1}", dimensions.Value.Width, dimensions.Value.Height));
+                string.Format("{0} x {1}", dimensions.Value.Width, dimensions.Value.Height)));
+        }
+
+        static string GetPermissions(string path)
+        {
+            if (OperatingSystem.IsWindows())
+                return File.GetAttributes(path).ToString();
+
+            return File.GetUnixFileMode(path).ToString();
         }
 
         static (int, int)? ReadDimensions(Stream stream)

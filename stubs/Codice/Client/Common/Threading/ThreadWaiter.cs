@@ -37,6 +37,11 @@ namespace Codice.Client.Common.Threading
             return new BackgroundWaiter();
         }
 
+        public static IThreadWaiter GetModalWaiter(int progressDelayMs)
+        {
+            return new BackgroundWaiter();
+        }
+
         public static IPlasticTimer GetTimer(int intervalMs, PlasticThreadDelegate tick)
         {
             return new DispatcherPlasticTimer(intervalMs, tick);

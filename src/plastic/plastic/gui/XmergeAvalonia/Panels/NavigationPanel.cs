@@ -6,7 +6,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using AppUiFramework;
-using AppUiFramework.Controls.Buttons;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 using DiffAvalonia;

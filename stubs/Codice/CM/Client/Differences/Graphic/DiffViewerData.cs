@@ -33,7 +33,7 @@ namespace Codice.CM.Client.Differences.Graphic
             };
         }
 
-        static EntryData BuildEntry(MergeToolInfo.Contributor contributor)
+        static EntryData BuildEntry(MergeFileInfo contributor)
         {
             return new EntryData
             {

@@ -1,0 +1,41 @@
+// Stand-in for the Codice merge tool library: the files a diff or merge tool is launched on (base, source and
+// destination, each with its name and encoding), the result file and its encoding, the comparison method and options.
+using System.Text;
+
+namespace Codice.CM.Client.Differences.Merge
+{
+    public class MergeFileInfo
+    {
+        public string FileName { get; set; }
+        public string SymbolicName { get; set; }
+        public Encoding Encoding { get; set; }
+    }
+
+    public class MergeToolInfo
+    {
+        public MergeFileInfo Base { get; set; } = new MergeFileInfo();
+        public MergeFileInfo Left { get; set; } = new MergeFileInfo();
+        public MergeFileInfo Right { get; set; } = new MergeFileInfo();
+        public string ResultFile { get; set; }
+        public Encoding ResultEncoding { get; set; }
+        public ComparisonMethodTypes ComparisonMethod { get; set; }
+        public bool IsReadOnly { get; set; }
+        public bool AutoSave { get; set; }
+        public bool bSplitConflictBlock { get; set; }
+
+        public static string GetLeftFileName(MergeToolInfo mergeToolInfo)
+        {
+            return mergeToolInfo.Left.FileName;
+        }
+
+        public static string GetBaseFileName(MergeToolInfo mergeToolInfo)
+        {
+            return mergeToolInfo.Base.FileName;
+        }
+
+        public static string GetRightFileName(MergeToolInfo mergeToolInfo)
+        {
+            return mergeToolInfo.Right.FileName;
+        }
+    }
+}
