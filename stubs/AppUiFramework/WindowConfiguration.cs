@@ -1,10 +1,13 @@
-// Stand-in for the AppUiFramework UI toolkit: keeps each window's size, position and state in a section of a config file.
+// Stand-in for the AppUiFramework UI toolkit: keeps each window's size, position and state in a section of a config file
+// (a file name alone is a file of the client config folder).
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
 using Avalonia;
 using Avalonia.Controls;
+
+using Codice.Client.Common;
 
 namespace AppUiFramework
 {
@@ -13,7 +16,7 @@ namespace AppUiFramework
         public static void LoadWindowConfig(
             Window window, double defaultWidth, double defaultHeight, string configFile, string section)
         {
-            JsonObject config = ReadFile(configFile)[section] as JsonObject;
+            JsonObject config = ReadFile(GetPath(configFile))[section] as JsonObject;
 
             window.Width = (double?)config?["Width"] ?? defaultWidth;
             window.Height = (double?)config?["Height"] ?? defaultHeight;
@@ -30,6 +33,7 @@ namespace AppUiFramework
 
         public static void SaveWindowConfig(Window window, string configFile, string section)
         {
+            configFile = GetPath(configFile);
             JsonObject file = ReadFile(configFile);
             file[section] = new JsonObject
             {
@@ -42,6 +46,11 @@ namespace AppUiFramework
 
             Directory.CreateDirectory(Path.GetDirectoryName(configFile));
             File.WriteAllText(configFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
+
+        static string GetPath(string configFile)
+        {
+            return Path.IsPathRooted(configFile) ? configFile : Path.Combine(ClientConfigFolder.Get(), configFile);
         }
 
         static JsonObject ReadFile(string configFile)

@@ -4,6 +4,12 @@ using System.Threading.Tasks;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Reactive;
+using Avalonia.Styling;
 
 using AppUiFramework;
 
@@ -27,11 +33,8 @@ namespace XMergeAvalonia
             return GetLastWriteTime(toolInfo.ResultFile) > lastWriteBefore;
         }
 
-        static Task ShowAsync(Window owner, MergeToolInfo toolInfo, MergeInfo mergeInfo)
+        internal static Task ShowAndWaitClose(Window owner, Window window)
         {
-            XMergeWindow window = new XMergeWindow();
-            window.Initialize(toolInfo, mergeInfo);
-
             if (owner != null)
                 return window.ShowDialog(owner);
 
@@ -41,9 +44,56 @@ namespace XMergeAvalonia
             return closed.Task;
         }
 
+        static Task ShowAsync(Window owner, MergeToolInfo toolInfo, MergeInfo mergeInfo)
+        {
+            XMergeWindow window = new XMergeWindow();
+            window.Styles.Add(BuildEmbeddedCheckBoxStyle());
+            window.Initialize(toolInfo, mergeInfo);
+
+            return ShowAndWaitClose(owner, window);
+        }
+
         static DateTime GetLastWriteTime(string file)
         {
             return File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
         }
+
+        static Style BuildEmbeddedCheckBoxStyle()
+        {
+            Style result = new Style(selector => selector.OfType<CheckBox>().Class(EMBEDDED_CHECKBOX_CLASS));
+            result.Setters.Add(new Setter(
+                TemplatedControl.TemplateProperty,
+                new FuncControlTemplate<CheckBox>(BuildEmbeddedCheckBox)));
+            return result;
+        }
+
+        static Control BuildEmbeddedCheckBox(CheckBox checkBox, INameScope scope)
+        {
+            TextBlock checkMark = new TextBlock
+            {
+                Text = CHECK_MARK,
+                FontSize = EMBEDDED_CHECKBOX_SIZE - 2,
+                Foreground = Brushes.Black,
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+
+            checkBox.GetObservable(ToggleButton.IsCheckedProperty).Subscribe(
+                new AnonymousObserver<bool?>(isChecked => checkMark.IsVisible = isChecked == true));
+
+            return new Border
+            {
+                Width = EMBEDDED_CHECKBOX_SIZE,
+                Height = EMBEDDED_CHECKBOX_SIZE,
+                BorderThickness = new Thickness(1),
+                BorderBrush = Brushes.Gray,
+                Background = Brushes.White,
+                Child = checkMark
+            };
+        }
+
+        const string EMBEDDED_CHECKBOX_CLASS = "embeddedInTextEditor";
+        const string CHECK_MARK = "\u2713";
+        const double EMBEDDED_CHECKBOX_SIZE = 13;
     }
 }
