@@ -6,7 +6,11 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 
+using Codice.CM.Client.Differences;
 using Codice.CM.Client.Differences.Merge;
+using Codice.CM.SemanticMerge.Gui.Controller;
+
+using SemanticMergeAvalonia;
 
 using XMergeAvalonia;
 
@@ -68,6 +72,19 @@ namespace Gluon.Tests
             Assert.Equal("a\nD\nc\n", window.MergeView.ResultTextBox.Text);
             Assert.Equal(0, window.NavigationPanel.NumNotSolvedConflicts);
             window.Close();
+        }
+
+        [Fact]
+        public void TheSemanticMergeTextFallbackWritesAMergeWithoutConflictsAlone()
+        {
+            string resultFile = ResultFile;
+
+            bool bMerged = ((I3WayMergeExecutor)new ThreeWayMergeExecutor()).Merge(
+                WriteFile("base.txt", "a\nb\nc\n"), WriteFile("src.txt", "A\nb\nc\n"), WriteFile("dst.txt", "a\nb\nC\n"),
+                "base", "src", "dst", ComparisonMethodTypes.IgnoreEol, null, null, resultFile, null);
+
+            Assert.True(bMerged);
+            Assert.Equal("A\nb\nC\n", File.ReadAllText(resultFile));
         }
 
         XMergeWindow Launch(string baseText, string srcText, string dstText, out Task merge)

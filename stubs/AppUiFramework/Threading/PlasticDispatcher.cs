@@ -22,5 +22,10 @@ namespace AppUiFramework.Threading
         {
             return Dispatcher.UIThread.InvokeAsync(action).GetTask();
         }
+
+        public static Task InvokeAsync(Func<Task> action)
+        {
+            return Dispatcher.UIThread.InvokeAsync(action);
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Codice differences library: what a diff viewer shows, the two sides (a file or a text each, its
-// name and encoding), a message, the file where edits of the right side are saved, and which files are temporary.
+// name and encoding), a message, the file where edits of the right side are saved, which files are temporary, the
+// files' extension and whether only a text diff is wanted.
 using System.Text;
 
 using Codice.CM.Client.Differences.Merge;
@@ -22,6 +23,8 @@ namespace Codice.CM.Client.Differences.Graphic
         public string PathForEdition { get; set; }
         public bool DeleteLeftFile { get; set; }
         public bool DeleteRightFile { get; set; }
+        public string Extension { get; set; }
+        public bool IsTextModeOnlyDiff { get; set; }
 
         public static DiffViewerData From(MergeToolInfo mergeToolInfo)
         {

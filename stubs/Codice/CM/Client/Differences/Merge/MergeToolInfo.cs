@@ -1,9 +1,17 @@
 // Stand-in for the Codice merge tool library: the files a diff or merge tool is launched on (base, source and
-// destination, each with its name and encoding), the result file and its encoding, the comparison method and options.
+// destination, each with its name and encoding), the result file and its encoding, the comparison method and options,
+// and how a merge was asked to be resolved.
 using System.Text;
 
 namespace Codice.CM.Client.Differences.Merge
 {
+    public enum MergeResolutionType
+    {
+        Pending,
+        Partial,
+        Automatic
+    }
+
     public class MergeFileInfo
     {
         public string FileName { get; set; }
@@ -22,6 +30,9 @@ namespace Codice.CM.Client.Differences.Merge
         public bool IsReadOnly { get; set; }
         public bool AutoSave { get; set; }
         public bool bSplitConflictBlock { get; set; }
+        public bool Automatic { get; set; }
+        public MergeResolutionType MergeResolutionType { get; set; }
+        public string SyntaxType { get; set; }
 
         public static string GetLeftFileName(MergeToolInfo mergeToolInfo)
         {
