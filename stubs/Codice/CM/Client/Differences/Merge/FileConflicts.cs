@@ -130,8 +130,8 @@ namespace Codice.CM.Client.Differences.Merge
                 mDst = dstFile;
                 mComparisonMethod = comparisonMethod;
                 mbSplitConflictBlocks = bSplitConflictBlocks;
-                mSrcChanges = LineDifferences.Calculate(baseFile.Text, srcFile.Text, comparisonMethod);
-                mDstChanges = LineDifferences.Calculate(baseFile.Text, dstFile.Text, comparisonMethod);
+                mSrcChanges = CalculateChanges(baseFile, srcFile, comparisonMethod);
+                mDstChanges = CalculateChanges(baseFile, dstFile, comparisonMethod);
             }
 
             internal bool HasChanges()
@@ -226,6 +226,15 @@ namespace Codice.CM.Client.Differences.Merge
             static string GetText(MergeFileContent file, LineRange range)
             {
                 return string.Concat(file.Lines.GetRange(range.Start, range.Count));
+            }
+
+            static List<LineDifference> CalculateChanges(
+                MergeFileContent baseFile, MergeFileContent file, ComparisonMethodTypes comparisonMethod)
+            {
+                return LineDifferences.Calculate(baseFile.Text, file.Text, comparisonMethod).ConvertAll(
+                    change => new LineDifference(
+                        change.SrcLine, Math.Min(change.SrcCount, baseFile.Lines.Count - change.SrcLine),
+                        change.DstLine, Math.Min(change.DstCount, file.Lines.Count - change.DstLine)));
             }
 
             static int NextStart(List<LineDifference> changes, int next)
