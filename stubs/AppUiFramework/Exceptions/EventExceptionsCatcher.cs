@@ -62,6 +62,11 @@ namespace AppUiFramework.Exceptions
             element.KeyDown += Wrap(element, handler);
         }
 
+        public void UnsetKeyDownEvent(InputElement element, EventHandler<KeyEventArgs> handler)
+        {
+            element.KeyDown -= Unwrap<KeyEventArgs>(element, handler);
+        }
+
         public void SetDoubleTappedEvent(InputElement element, EventHandler<TappedEventArgs> handler)
         {
             element.DoubleTapped += Wrap(element, handler);
