@@ -73,7 +73,8 @@ namespace PlasticGui
 
         static readonly string[] mRoleSuffixes = new string[]
         {
-            "WindowTitle", "DialogTitle", "LinkLabel", "ButtonLabel", "Label", "Button", "Text", "Message"
+            "WindowTitle", "DialogTitle", "LinkLabel", "ButtonLabel", "Label", "Button", "Text", "Message",
+            "ContextMenuOption", "MenuOption", "ActionMenu", "Menu"
         };
 
         const string BUTTON_PREFIX = "Button";
