@@ -61,6 +61,9 @@ using Codice.CM.Client.Differences.Graphic;
 using PlasticGui;
 using PlasticGui.EventTracking;
 
+using GetMergetoolShortcut = MergetoolGui.Merge.GetMergetoolShortcut;
+using OptionsContextMenuButton = SemanticMergeAvalonia.Options.OptionsContextMenuButton;
+
 namespace SemanticMergeAvalonia.Merge
 {
     public class MergeWindow : PlasticWindowBase,

@@ -128,6 +128,36 @@ namespace AppUiFramework.Exceptions
             element.PointerMoved -= Unwrap<PointerEventArgs>(element, handler);
         }
 
+        public void SetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered += Wrap(element, handler);
+        }
+
+        public void UnsetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared += Wrap(control, handler);
+        }
+
+        public void UnsetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared -= Unwrap<ContainerPreparedEventArgs>(control, handler);
+        }
+
+        public void SetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing += Wrap(control, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(control, handler);
+        }
+
         public void SetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
         {
             element.PointerExited += Wrap(element, handler);

@@ -21,7 +21,6 @@ using Codice.Tree;
 using SemanticMergeAvalonia.Merge;
 
 using DiffImages = DiffAvalonia.XDiffImages;
-using MergeImages = XMergeAvalonia.Images;
 
 namespace SemanticMergeAvalonia.ToolBar
 {
@@ -274,7 +273,7 @@ namespace SemanticMergeAvalonia.ToolBar
                 DiffImages.GetImage(DiffImages.Name.ButtonDiffPrevious),
                 SemanticLocalization.GetString(
                     SemanticLocalization.Name.PreviousConflictToolTip,
-                    XMergeAvalonia.GetMergetoolShortcut.ForPreviousConflict().ToDisplayString()),
+                    MergetoolGui.Merge.GetMergetoolShortcut.ForPreviousConflict().ToDisplayString()),
                 18);
             mEventExceptionsCatcher.SetClickEvent(
                 mPreviousConflictButton, PreviousConflictButton_Click);
@@ -292,7 +291,7 @@ namespace SemanticMergeAvalonia.ToolBar
                 DiffImages.GetImage(DiffImages.Name.ButtonDiffNext),
                 SemanticLocalization.GetString(
                     SemanticLocalization.Name.NextConflictToolTip,
-                    XMergeAvalonia.GetMergetoolShortcut.ForNextConflict().ToDisplayString()),
+                    MergetoolGui.Merge.GetMergetoolShortcut.ForNextConflict().ToDisplayString()),
                 18);
             mEventExceptionsCatcher.SetClickEvent(
                 mNextConflictButton, NextConflictButton_Click);

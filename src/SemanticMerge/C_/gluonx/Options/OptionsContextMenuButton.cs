@@ -158,7 +158,7 @@ namespace SemanticMergeAvalonia.Options
             mOptionsButton.MinHeight = 0;
         }
 
-        AppUiFramework.Controls.DropDownButton mOptionsButton;
+        Button mOptionsButton;
         ContextMenu mMenu;
         MenuItem mVisualMergeMenuItem;
         MenuItem mRunTextMergeMenuItem;

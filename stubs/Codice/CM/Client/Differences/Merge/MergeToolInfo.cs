@@ -1,6 +1,6 @@
 // Stand-in for the Codice merge tool library: the files a diff or merge tool is launched on (base, source and
 // destination, each with its name and encoding), the result file and its encoding, the comparison method and options,
-// and how a merge was asked to be resolved.
+// how a merge was asked to be resolved, its progress among the merges of an operation, and where to report it.
 using System.Text;
 
 namespace Codice.CM.Client.Differences.Merge
@@ -19,6 +19,11 @@ namespace Codice.CM.Client.Differences.Merge
         public Encoding Encoding { get; set; }
     }
 
+    public class MergeProgress
+    {
+        public string ProgressString { get; set; }
+    }
+
     public class MergeToolInfo
     {
         public MergeFileInfo Base { get; set; } = new MergeFileInfo();
@@ -33,6 +38,11 @@ namespace Codice.CM.Client.Differences.Merge
         public bool Automatic { get; set; }
         public MergeResolutionType MergeResolutionType { get; set; }
         public string SyntaxType { get; set; }
+        public bool SilentMode { get; set; }
+        public MergeProgress Progress { get; set; }
+        public string ExtraInfo { get; set; }
+        public string MergeInfoOutput { get; set; }
+        public Encoding UserResultEncoding { get; set; }
 
         public static string GetLeftFileName(MergeToolInfo mergeToolInfo)
         {

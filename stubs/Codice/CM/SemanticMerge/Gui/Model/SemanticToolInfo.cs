@@ -14,6 +14,10 @@ namespace Codice.CM.SemanticMerge.Gui.Model
     public class SemanticContributorInfo
     {
         public SemanticMergeFileInfo FileInfo { get; set; }
+        public string Branch { get; set; }
+        public string Cset { get; set; }
+        public string Owner { get; set; }
+        public string Comment { get; set; }
     }
 
     public class ItemContributors
@@ -21,8 +25,9 @@ namespace Codice.CM.SemanticMerge.Gui.Model
         public SemanticContributorInfo Base { get; }
         public SemanticContributorInfo Src { get; }
         public SemanticContributorInfo Dst { get; }
-        public string ResultFile { get; }
+        public string ResultFile { get; set; }
         public Encoding ResultEncoding { get; set; }
+        public bool HasEncodingConflict { get; set; }
 
         public ItemContributors(
             SemanticContributorInfo baseContributor,
@@ -39,7 +44,48 @@ namespace Codice.CM.SemanticMerge.Gui.Model
 
     public class SemanticToolInfo
     {
-        public List<ItemContributors> ItemContributors { get; } = new List<ItemContributors>();
+        public List<ItemContributors> ItemContributors { get; private set; } = new List<ItemContributors>();
+        public Language FileLanguage { get; set; }
+        public ParserRunnerInfo ParserRunnerInfo { get; set; }
+        public bool IsExternalParserLogEnabled { get; set; }
+        public string ExternalMergeTool { get; set; }
+        public string ExternalDiffTool { get; set; }
+        public string External2WayMergeTool { get; set; }
+        public int TabSpaces { get; set; }
+        public bool IncludeFormatChange { get; private set; }
+        public bool MergeDeclarations { get; set; }
+        public bool ProcessAllMerges { get; set; }
+        public bool IsAutomatic { get; set; }
+        public bool IsSilent { get; set; }
+        public bool NoLanguageWarning { get; set; }
+        public bool NoStructureWarning { get; set; }
+        public bool NoJVMWarning { get; set; }
+        public Encoding UserResultEncoding { get; set; }
+        public string Progress { get; set; }
+        public string ExtraInfo { get; set; }
+        public string MergeInfoOutput { get; set; }
+
+        public void SetIncludeFormatChange(bool includeFormatChange)
+        {
+            IncludeFormatChange = includeFormatChange;
+        }
+
+        public bool IsMultiFile()
+        {
+            return ItemContributors.Count > 1;
+        }
+
+        public bool HasAnyNullResult()
+        {
+            return ItemContributors.Exists(contributors => string.IsNullOrEmpty(contributors.ResultFile));
+        }
+
+        public SemanticToolInfo Clone()
+        {
+            SemanticToolInfo result = (SemanticToolInfo)MemberwiseClone();
+            result.ItemContributors = new List<ItemContributors>(ItemContributors);
+            return result;
+        }
 
         public static string GetLeftFileName(ItemContributors itemContributors)
         {
