@@ -3,6 +3,8 @@ using Avalonia.Media;
 
 using AppUiFramework.Theme;
 
+using XDiffGui.Semantic;
+
 namespace DiffAvalonia
 {
     internal static class XDiffImages
@@ -22,6 +24,16 @@ namespace DiffAvalonia
         }
 
         internal static IImage GetImage(Name name)
+        {
+            return mBlankImage;
+        }
+
+        internal static IImage GetImage(DotNetIcons.Name name)
+        {
+            return mBlankImage;
+        }
+
+        internal static IImage GetImage(JavaIcons.Name name)
         {
             return mBlankImage;
         }

@@ -11,19 +11,19 @@ namespace SemanticMergeAvalonia.Outline
         {
             switch (type)
             {
-                case DiffIconType.ADDED:
+                case DiffIconType.Added:
                     return PlasticImages.Name.Difference_Added;
 
-                case DiffIconType.DELETED:
+                case DiffIconType.Deleted:
                     return PlasticImages.Name.Difference_Deleted;
 
-                case DiffIconType.EMPTY:
+                case DiffIconType.Empty:
                     return PlasticImages.Name.Difference_Empty;
 
-                case DiffIconType.MOVED:
+                case DiffIconType.Moved:
                     return PlasticImages.Name.Difference_Moved;
 
-                case DiffIconType.RENAMED:
+                case DiffIconType.Renamed:
                     return PlasticImages.Name.Difference_Renamed;
             }
 

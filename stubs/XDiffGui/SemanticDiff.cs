@@ -1,9 +1,17 @@
-// Stand-in for the XDiffGui library: the semantic diff hooks a diff viewer takes (semantic diff is not part of the
-// text diff; these are the types its callers pass).
+// Stand-in for the XDiffGui library: the semantic diff hooks a diff viewer takes, where it gets the semantic diff
+// info of the files it shows, and the lines its text editor collapses.
+using Codice.CM.SemanticMerge;
+
 namespace XDiffGui
 {
     public interface IMultiFileSemanticDiffInfoUpdater
     {
+        SemanticDiffInfo GetSemanticDiffInfo();
+    }
+
+    public interface ISemanticDifferencesNavigator
+    {
+        void GoToDifference(Difference difference, string fileIdentifier);
     }
 
     public interface ICollapsedLinesProvider

@@ -7,7 +7,6 @@ using Avalonia.Interactivity;
 
 using AppUiFramework;
 using AppUiFramework.Exceptions;
-using AppUiFramework.PlasticImages;
 using AppUiFramework.Theme;
 
 using Codice.CM.SemanticMerge;

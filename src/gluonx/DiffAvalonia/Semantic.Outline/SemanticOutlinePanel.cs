@@ -4,7 +4,6 @@ using Avalonia.Controls;
 
 using AppUiFramework;
 using AppUiFramework.Exceptions;
-using AppUiFramework.PlasticImages;
 
 using Codice.CM.SemanticMerge;
 

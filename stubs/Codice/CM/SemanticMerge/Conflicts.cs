@@ -1,0 +1,59 @@
+// Stand-in for the Codice semantic merge library: what a 3-way merge of declarations produces, the conflicts between
+// the source and destination differences of one declaration, the contributors, and the ways to resolve a conflict.
+using System.Collections.Generic;
+
+namespace Codice.CM.SemanticMerge
+{
+    public enum Contributor
+    {
+        Base,
+        Src,
+        Dst,
+        Source = Src,
+        Destination = Dst
+    }
+
+    public enum ResolveConflictAction
+    {
+        KEEP_SRC,
+        KEEP_DST,
+        MERGE,
+        TWO_WAY_MERGE,
+        RENAME,
+        AUTOMATIC,
+        Merge = MERGE,
+        Rename = RENAME,
+        Automatic = AUTOMATIC
+    }
+
+    public enum ConflictAction
+    {
+        DIFF_CONFLICT,
+        EXPLAIN_MOVE,
+        Diff = DIFF_CONFLICT,
+        ExplainMove = EXPLAIN_MOVE
+    }
+
+    public class Conflict
+    {
+        public Difference SrcDiff { get; }
+        public Difference DstDiff { get; }
+        public string Description { get; }
+        public bool IsResolved { get; set; }
+
+        public Conflict(Difference srcDiff, Difference dstDiff, string description)
+        {
+            SrcDiff = srcDiff;
+            DstDiff = dstDiff;
+            Description = description;
+        }
+    }
+
+    public class MovedMovedConflict : Conflict
+    {
+        public MovedMovedConflict(DiffMoved srcDiff, DiffMoved dstDiff, string description)
+            : base(srcDiff, dstDiff, description)
+        {
+        }
+    }
+}
