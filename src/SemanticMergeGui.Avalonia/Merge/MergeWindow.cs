@@ -14,10 +14,8 @@ using Avalonia.Reactive;
 using Avalonia.Threading;
 
 using AppUiFramework;
-using AppUiFramework.Api;
 using AppUiFramework.Threading;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Keyboard;
 using AppUiFramework.Theme;
 
 using log4net;
@@ -33,7 +31,6 @@ using SemanticMergeAvalonia.ToolBar;
 using SemanticMergeAvalonia.Options;
 using SemanticMergeAvalonia.Outline;
 using SemanticMergeAvalonia.Diff;
-using SemanticMergeAvalonia.Translations;
 using SemanticMergeAvalonia.Scroll;
 using SemanticMergeAvalonia.Preferences;
 

@@ -17,6 +17,12 @@ namespace Codice.Utils
             return bool.TryParse(value, out bool result) ? result : defaultValue;
         }
 
+        public static int GetInt(string file, string key, int defaultValue)
+        {
+            string value = (string)GetSection(file, ROOT_SECTION)[key];
+            return int.TryParse(value, out int result) ? result : defaultValue;
+        }
+
         public static int GetInt(string file, string section, string key)
         {
             string value = (string)GetSection(file, section)[key];

@@ -21,6 +21,14 @@ namespace Codice.CM.SemanticMerge
         TWO_WAY_MERGE,
         RENAME,
         AUTOMATIC,
+        UseBaseRevision,
+        UseSourceRevisionForAll,
+        UseDestinationRevisionForAll,
+        UseBaseRevisionForAll,
+        SkipMergeAllInSameFile,
+        UseSourceRevision = KEEP_SRC,
+        UseDestinationRevision = KEEP_DST,
+        SolveConflict = MERGE,
         Merge = MERGE,
         Rename = RENAME,
         Automatic = AUTOMATIC
@@ -39,7 +47,7 @@ namespace Codice.CM.SemanticMerge
         public Difference SrcDiff { get; }
         public Difference DstDiff { get; }
         public string Description { get; }
-        public bool IsResolved { get; set; }
+        public ResolveConflictAction ConflictResolutionOption { get; private set; }
 
         public Conflict(Difference srcDiff, Difference dstDiff, string description)
         {
@@ -47,6 +55,24 @@ namespace Codice.CM.SemanticMerge
             DstDiff = dstDiff;
             Description = description;
         }
+
+        public bool IsResolved()
+        {
+            return mIsResolved;
+        }
+
+        public bool IsAutomatic()
+        {
+            return mIsResolved && ConflictResolutionOption == ResolveConflictAction.AUTOMATIC;
+        }
+
+        public void Resolve(ResolveConflictAction action)
+        {
+            mIsResolved = true;
+            ConflictResolutionOption = action;
+        }
+
+        bool mIsResolved;
     }
 
     public class MovedMovedConflict : Conflict

@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 
 using Codice.Client.Common;
+using Codice.CM.SemanticMerge.Gui;
 using Codice.CM.SemanticMerge.Gui.Model;
 using Codice.CM.SemanticMerge.Options;
 using Codice.Tree;

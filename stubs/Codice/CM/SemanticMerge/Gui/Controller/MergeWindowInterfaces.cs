@@ -38,11 +38,6 @@ namespace Codice.CM.SemanticMerge.Gui.Controller
         }
     }
 
-    public interface IConfigurationSaver
-    {
-        void SaveConfiguration(SemanticToolInfo newConfiguration);
-    }
-
     public interface IProcessAllMerges
     {
         void ProcessAllMerges();
@@ -56,6 +51,11 @@ namespace Codice.CM.SemanticMerge.Gui.Controller
 
 namespace Codice.CM.SemanticMerge.Gui
 {
+    public interface IConfigurationSaver
+    {
+        void SaveConfiguration(SemanticToolInfo newConfiguration);
+    }
+
     public interface ITextToolLauncher
     {
         void LaunchTextTool();

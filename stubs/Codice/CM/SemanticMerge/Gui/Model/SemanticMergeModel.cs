@@ -21,12 +21,12 @@ namespace Codice.CM.SemanticMerge.Gui.Model
 
         public bool HasUnsolvedConflicts()
         {
-            return ConflictList.Any(c => !c.IsResolved);
+            return ConflictList.Any(c => !c.IsResolved());
         }
 
         public bool HasResolvedConflicts()
         {
-            return ConflictList.Any(c => c.IsResolved);
+            return ConflictList.Any(c => c.IsResolved());
         }
     }
 
