@@ -1,4 +1,6 @@
 // Stand-in for the AppUiFramework UI toolkit: shows and hides the side parts of a grid (sizes set at once, no animation).
+using System;
+
 using Avalonia.Controls;
 
 namespace AppUiFramework
@@ -15,6 +17,14 @@ namespace AppUiFramework
                 column.Width = new GridLength(size, GridUnitType.Pixel);
                 splitterColumn.Width = GridLength.Auto;
                 splitter.IsVisible = true;
+            }
+
+            public static void ResizeColumn(
+                ColumnDefinition column, double fromSize, double toSize, double minSize,
+                Control container, Action onStarted, Action onCompleted)
+            {
+                column.MinWidth = Math.Min(minSize, toSize);
+                column.Width = new GridLength(toSize, GridUnitType.Pixel);
             }
 
             public static void ExpandRow(

@@ -67,7 +67,7 @@ namespace XDiffGui.Semantic
         public DiffIconPosition IconPosition { get; }
         public Declaration BaseDeclaration { get; }
         public Declaration Declaration { get; }
-        public bool IsMultiFile { get; }
+        public bool IsMultiFile { get; set; }
         public DiffIconConflictInfo ConflictInfo { get; set; }
 
         public DiffIcon(DiffIconType iconType, Declaration baseDeclaration, Declaration declaration, Declaration shown)
@@ -76,7 +76,6 @@ namespace XDiffGui.Semantic
             BaseDeclaration = baseDeclaration;
             Declaration = declaration;
             IconPosition = new DiffIconPosition(shown.StartLine);
-            IsMultiFile = baseDeclaration != null && baseDeclaration.FileName != declaration.FileName;
         }
     }
 

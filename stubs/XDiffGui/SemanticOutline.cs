@@ -108,9 +108,6 @@ namespace XDiffGui.Semantic
 
         static DifferenceCategoryType GetMovedCategoryType(DiffMoved moved)
         {
-            if (moved.BaseDeclaration.FileName != moved.Declaration.FileName)
-                return DifferenceCategoryType.MultifileMove;
-
             return MovedTypesOperator.ContainsAny(moved.MovedType, MovedType.RENAMED) ?
                 DifferenceCategoryType.Renamed : DifferenceCategoryType.Moved;
         }

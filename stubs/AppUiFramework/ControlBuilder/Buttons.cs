@@ -39,6 +39,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Image CreateButtonImage(IImage image, double imageSize)
+        {
+            return Images.CreateImage(image, imageSize);
+        }
+
         public static Button CreateFlatButton()
         {
             Button result = CreateButton();

@@ -111,6 +111,7 @@ namespace AppUiFramework.ControlBuilder
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
         public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
         public static Thickness DefaultTopRight { get; } = new Thickness(0, DEFAULT, DEFAULT, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
 
         const double DEFAULT = 10;
     }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -98,6 +99,29 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            ((ITreeSelectionModel)selection).SelectionChanged += Wrap(selection, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            ((ITreeSelectionModel)selection).SelectionChanged -=
+                Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied += Wrap(control, handler);
+        }
+
+        public void UnsetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied -= Unwrap<TemplateAppliedEventArgs>(control, handler);
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)

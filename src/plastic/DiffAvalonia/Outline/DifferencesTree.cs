@@ -54,7 +54,7 @@ namespace DiffAvalonia.Semantic.Outline
 
             mSource = BuildTreeSource();
 
-            mSource.Selection.SingleSelect = true;
+            ((ITreeSelectionModel)mSource.Selection).SingleSelect = true;
 
             mTree.BeginInit();
             mTree.Source = mSource;

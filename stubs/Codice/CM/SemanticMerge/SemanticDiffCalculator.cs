@@ -86,13 +86,18 @@ namespace Codice.CM.SemanticMerge
                 added.Remove(dst);
                 matches.Add(src, dst);
 
-                if (matches.TryGetValue(src.Parent, out TreeNode dstParent) && dstParent == dst.Parent &&
-                    src.Parent.Parent != null)
+                if (IsCarriedByParent(src, dst, matches))
                     continue;
 
                 result.Differences.Add(new DiffMoved(
                     src.Declaration, dst.Declaration, GetMovedType(src, dst), false));
             }
+        }
+
+        static bool IsCarriedByParent(TreeNode src, TreeNode dst, Dictionary<TreeNode, TreeNode> matches)
+        {
+            return src.Declaration.Name == dst.Declaration.Name &&
+                matches.TryGetValue(src.Parent, out TreeNode dstParent) && dstParent == dst.Parent;
         }
 
         static void AddUnmatched(

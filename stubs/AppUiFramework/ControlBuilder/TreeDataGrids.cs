@@ -1,0 +1,34 @@
+// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and lights up the row under the
+// pointer.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class TreeDataGrids
+    {
+        public static TreeDataGrid CreateTreeDataGrid(Thickness borderThickness)
+        {
+            TreeDataGrid result = new TreeDataGrid();
+            result.BorderThickness = borderThickness;
+            result.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderColor);
+            return result;
+        }
+
+        public static void AddRowHoverHighlight(TreeDataGridRow row)
+        {
+            if (row == null || row.Classes.Contains(HOVER_HIGHLIGHT))
+                return;
+
+            row.Classes.Add(HOVER_HIGHLIGHT);
+            row.PointerEntered += (sender, args) =>
+                row.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.HighlightListItem);
+            row.PointerExited += (sender, args) => row.ClearValue(TemplatedControl.BackgroundProperty);
+        }
+
+        const string HOVER_HIGHLIGHT = "hoverHighlight";
+    }
+}
