@@ -1,5 +1,6 @@
-// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown.
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, and tells the focused element.
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Threading;
 
 namespace AppUiFramework
@@ -9,6 +10,11 @@ namespace AppUiFramework
         public static void FocusAsync(this Control control)
         {
             Dispatcher.UIThread.Post(() => control.Focus(), DispatcherPriority.Loaded);
+        }
+
+        public static IInputElement GetFocusedElement(this TopLevel topLevel)
+        {
+            return topLevel.FocusManager?.GetFocusedElement();
         }
 
         public static void SelectAllAndFocusAsync(this TextBox textBox)

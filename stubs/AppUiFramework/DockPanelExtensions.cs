@@ -5,7 +5,8 @@ namespace Avalonia.Controls
 {
     public enum DockPanelChildrenOrder
     {
-        Default
+        Default,
+        LastToFirst
     }
 
     public static class DockPanelExtensions
@@ -16,9 +17,15 @@ namespace Avalonia.Controls
             Control left,
             Control fill,
             Control right = null,
-            Control bottom = null)
+            Control bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
         {
             AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom));
+        }
+
+        public static void AddChildren(this DockPanel panel, Control fill)
+        {
+            AddChildren<Control>(panel, null, null, fill, null);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)

@@ -69,14 +69,20 @@ namespace XDiffGui.Semantic
         public Declaration Declaration { get; }
         public bool IsMultiFile { get; set; }
         public DiffIconConflictInfo ConflictInfo { get; set; }
+        public Declaration TargetBaseDeclaration { get { return mShown == Declaration ? BaseDeclaration : null; } }
+        public Declaration TargetDeclaration { get { return mShown == Declaration ? null : Declaration; } }
+        public int TargetStartLine { get { return (TargetBaseDeclaration ?? TargetDeclaration).StartLine - 1; } }
 
         public DiffIcon(DiffIconType iconType, Declaration baseDeclaration, Declaration declaration, Declaration shown)
         {
             IconType = iconType;
             BaseDeclaration = baseDeclaration;
             Declaration = declaration;
-            IconPosition = new DiffIconPosition(shown.StartLine);
+            IconPosition = new DiffIconPosition(shown.StartLine - 1);
+            mShown = shown;
         }
+
+        readonly Declaration mShown;
     }
 
     public class DiffIcons

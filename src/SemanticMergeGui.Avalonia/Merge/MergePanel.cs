@@ -242,7 +242,7 @@ namespace SemanticMergeAvalonia.Merge
 
         List<DiffIconButtonData> GetIconButtons(SemanticDiffInfo diffInfo, Codice.Tree.TreeNode tree)
         {
-            DiffIcons icons = DiffIconsCalculator.CalculateDiffIcons(
+            XDiffGui.Semantic.DiffIcons icons = DiffIconsCalculator.CalculateDiffIcons(
                 diffInfo.DiffResult, tree.Declaration.FileIdentifier);
 
             return DiffIconButtonDataCalculator.GetDiffIconButtonsForContentControl(
@@ -257,7 +257,7 @@ namespace SemanticMergeAvalonia.Merge
                 return;
 
             drawingInfo.CurrentLines = range == null ? null : CurrentLines.From(
-                new Codice.CM.Client.Differences.Graphic.ColorTextRegion(range.StartLine, range.EndLine + 1, null));
+                new Codice.CM.Client.Differences.Graphic.ColorTextRegion(range.StartLine, range.EndLine + 1, default));
         }
 
         void InvalidateEditors()

@@ -30,7 +30,6 @@ using SemanticMergeAvalonia.Merge;
 using SemanticMergeAvalonia.ToolBar;
 using SemanticMergeAvalonia.Options;
 using SemanticMergeAvalonia.Outline;
-using SemanticMergeAvalonia.Diff;
 using SemanticMergeAvalonia.Scroll;
 using SemanticMergeAvalonia.Preferences;
 
@@ -59,6 +58,7 @@ using PlasticGui;
 using PlasticGui.EventTracking;
 
 using GetMergetoolShortcut = MergetoolGui.Merge.GetMergetoolShortcut;
+using Language = XDiffGui.Options.Language;
 using OptionsContextMenuButton = SemanticMergeAvalonia.Options.OptionsContextMenuButton;
 
 namespace SemanticMergeAvalonia.Merge
@@ -1139,7 +1139,7 @@ namespace SemanticMergeAvalonia.Merge
                         toolbarLeftPanel,
                     },
                 null,
-                new Panel[]
+                new Control[]
                     {
                         toolbarRightButtonsPanel,
                         mOptionsContextMenuButton.GetButton()

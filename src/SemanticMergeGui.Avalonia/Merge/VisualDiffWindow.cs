@@ -6,6 +6,7 @@ using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.SemanticMerge;
 using Codice.CM.SemanticMerge.Gui.Controller;
 using Codice.CM.SemanticMerge.Gui.Model;
+using Codice.CM.SemanticMerge.Gui.VisualDiff;
 using Codice.Tree;
 
 using DiffAvalonia;
@@ -30,11 +31,7 @@ namespace SemanticMergeAvalonia.Merge
             IDifferencesExecutor diffExecutor)
             : this(toolInfo)
         {
-            TreeNode leftTree = srcTree ?? baseTree;
-
-            ShowData(
-                BuildFileEntry(leftTree.Declaration.FileName),
-                BuildFileEntry(dstTree.Declaration.FileName));
+            ShowData(VisualDiffSides.ForTrees(srcTree, dstTree, baseTree));
         }
 
         internal VisualDiffWindow(
@@ -44,9 +41,7 @@ namespace SemanticMergeAvalonia.Merge
             IDifferencesExecutor diffExecutor)
             : this(toolInfo)
         {
-            ShowData(
-                BuildContentEntry(explanation.Conflict.SrcDiff.Declaration),
-                BuildContentEntry(explanation.Conflict.DstDiff.Declaration));
+            ShowData(VisualDiffSides.ForMove(explanation));
         }
 
         VisualDiffWindow(SemanticToolInfo toolInfo)
@@ -69,30 +64,23 @@ namespace SemanticMergeAvalonia.Merge
             base.OnClosed(e);
         }
 
-        void ShowData(EntryData left, EntryData right)
+        void ShowData(VisualDiffSide[] sides)
         {
-            Title = DiffWindowTitle.GetWindowTitle(left.SymbolicName, right.SymbolicName);
+            Title = DiffWindowTitle.GetWindowTitle(sides[0].Name, sides[1].Name);
 
             DiffViewerData data = new DiffViewerData();
-            data.Left = left;
-            data.Right = right;
+            data.Left = BuildEntry(sides[0]);
+            data.Right = BuildEntry(sides[1]);
 
             mDiffControl.ShowData(data);
         }
 
-        static EntryData BuildFileEntry(string file)
+        static EntryData BuildEntry(VisualDiffSide side)
         {
             EntryData result = new EntryData();
-            result.File = file;
-            result.SymbolicName = System.IO.Path.GetFileName(file);
-            return result;
-        }
-
-        static EntryData BuildContentEntry(Declaration declaration)
-        {
-            EntryData result = new EntryData();
-            result.SymbolicName = declaration.FullName;
-            result.Content = declaration.GetText();
+            result.SymbolicName = side.Name;
+            result.File = side.File;
+            result.Content = side.Text;
             return result;
         }
 

@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators and splitters.
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators, splitters and
+// borders, and styles list box items.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -77,6 +78,34 @@ namespace AppUiFramework.ControlBuilder
             result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
             return result;
         }
+    }
+
+    public static class Borders
+    {
+        public static Border CreateBorder(Control child, Thickness thickness)
+        {
+            Border result = new Border();
+            result.Child = child;
+            result.BorderThickness = thickness;
+            result.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+    }
+
+    public static class ListBoxItems
+    {
+        public static void SetFlatClass(ListBoxItem item)
+        {
+            item.Classes.Add(FLAT_CLASS);
+        }
+
+        public static void SetNoHoverHighlightClass(ListBoxItem item)
+        {
+            item.Classes.Add(NO_HOVER_HIGHLIGHT_CLASS);
+        }
+
+        const string FLAT_CLASS = "flat";
+        const string NO_HOVER_HIGHLIGHT_CLASS = "noHoverHighlight";
     }
 
     public static class Splitters

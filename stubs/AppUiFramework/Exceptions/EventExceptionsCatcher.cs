@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -88,6 +89,18 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ISelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<SelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged += Wrap(control, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged -= Unwrap<SelectionChangedEventArgs>(control, handler);
         }
 
         public void SetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)

@@ -14,6 +14,11 @@ namespace AppUiFramework.Menu
             return new MenuItem { Header = text };
         }
 
+        public static MenuItem BuildMenuItem(string text, object tag)
+        {
+            return new MenuItem { Header = text, Tag = tag };
+        }
+
         public static CheckMenuItem BuildCheckMenuItem(string text)
         {
             return new CheckMenuItem(BuildMenuItem(text));

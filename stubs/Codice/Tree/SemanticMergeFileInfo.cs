@@ -8,5 +8,6 @@ namespace Codice.Tree
         public string FileName { get; set; }
         public string SymbolicName { get; set; }
         public Encoding Encoding { get; set; }
+        public string DescriptorFile { get; set; }
     }
 }

@@ -11,7 +11,10 @@ namespace XDiffGui.Options
         Src,
         Base,
         Dst,
-        Result
+        Result,
+        BasePlasticResult,
+        SrcPlasticResult,
+        DstPlasticResult
     }
 
     public interface ISyntaxHighlightListener

@@ -87,7 +87,7 @@ namespace SemanticMergeAvalonia
 
             mEventExceptionsCatcher.SetClickEvent(showParsingErrorsButton, ShowParsingErrorsButton_Click);
 
-            AddChildren(
+            this.AddChildren(
                 null, messagePanelWarnIcon,
                 messagePanelText, showParsingErrorsButton,
                 null, DockPanelChildrenOrder.LastToFirst);

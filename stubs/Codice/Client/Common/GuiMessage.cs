@@ -17,7 +17,9 @@ namespace Codice.Client.Common
         {
             Positive,
             Neutral,
-            Negative
+            Negative,
+            No = Neutral,
+            Cancel = Negative
         }
 
         public interface IGuiMessage

@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 using Codice.CM.SemanticMerge.Gui.Controller;
 using Codice.CM.SemanticMerge.Gui.Model;
-using Codice.CM.SemanticMerge.Gui.VisualDiff;
+using Codice.CM.SemanticMerge.Gui;
 using Codice.Tree;
 
 using XDiffGui.Semantic;

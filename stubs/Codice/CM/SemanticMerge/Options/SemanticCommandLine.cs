@@ -1,5 +1,6 @@
 // Stand-in for the Codice semantic tool command line: the arguments the tool is launched with, plus those the user
-// saved in the tool's configuration file, and the tool info (files and options) they describe.
+// saved in the tool's configuration file, the tool info (files and options) they describe, and the external parsers
+// configured by file extension.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,24 @@ using Codice.Tree;
 
 namespace Codice.CM.SemanticMerge.Gui
 {
+    public static class SemanticParserCache
+    {
+        public static string GetParserPath(string extension)
+        {
+            foreach (string line in SemanticConfigFile.ReadArguments(EXTERNAL_PARSERS_FILE))
+            {
+                string[] parts = line.Split('=', 2);
+
+                if (parts.Length == 2 && parts[0].Trim() == extension)
+                    return parts[1].Trim();
+            }
+
+            return null;
+        }
+
+        const string EXTERNAL_PARSERS_FILE = "externalparsers.conf";
+    }
+
     public enum ExternalToolType
     {
         Diff,

@@ -1,0 +1,18 @@
+// Stand-in for the Codice semantic tool options: the comparison method the semantic tools' text merges use, kept in
+// the GUI configuration.
+using Codice.CM.Client.Differences;
+
+using PlasticGui;
+
+namespace Codice.CM.SemanticMerge
+{
+    public static class ComparisonMethodConfiguration
+    {
+        public static void Save(ComparisonMethodTypes comparisonMethod)
+        {
+            PlasticGuiConfig config = PlasticGuiConfig.Get();
+            config.Configuration.ComparisonMethod = comparisonMethod.ToString();
+            config.Save();
+        }
+    }
+}
