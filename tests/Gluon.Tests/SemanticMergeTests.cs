@@ -54,6 +54,23 @@ namespace Gluon.Tests
                 File.ReadAllText(toolInfo.ResultFile));
         }
 
+        [AvaloniaFact]
+        public void AnAutomaticMergeWithoutConflictsWritesTheResultWithoutTheWindow()
+        {
+            MergeToolInfo toolInfo = BuildToolInfo(".cs",
+                Class("int A() { return 1; }", "int B() { return 1; }"),
+                Class("int A() { return 2; }", "int B() { return 1; }"),
+                Class("int A() { return 1; }", "int B() { return 3; }"));
+            toolInfo.MergeResolutionType = MergeResolutionType.Automatic;
+
+            Task<bool> merge = SemanticMergeLauncher.LaunchFromMergeToolInfo(Ui.ShowOwner(), toolInfo);
+
+            Assert.True(merge.IsCompleted && merge.Result);
+            Assert.Equal(
+                Class("int A() { return 2; }", "int B() { return 3; }"),
+                File.ReadAllText(toolInfo.ResultFile));
+        }
+
         [Fact]
         public void AMethodChangedOnOneSideMergesAlone()
         {

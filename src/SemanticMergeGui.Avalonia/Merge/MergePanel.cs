@@ -129,11 +129,10 @@ namespace SemanticMergeAvalonia.Merge
             List<Conflict> conflicts, List<Difference> srcDiffs, List<Difference> dstDiffs)
         {
             mResultSummary.Text = string.Join("    ",
-                SemanticLocalization.GetString(
-                    SemanticLocalization.Name.MergeCurrentAndTotalConflictsNumber,
-                    conflicts.Count(c => c.IsResolved()), conflicts.Count, conflicts.Count(c => !c.IsResolved())),
-                string.Format(SemanticLocalization.GetString(SemanticLocalization.Name.FileChanges), srcDiffs.Count),
-                string.Format(SemanticLocalization.GetString(SemanticLocalization.Name.MergeOtherFileChanges), dstDiffs.Count));
+                SemanticLocalization.GetString(SemanticLocalization.Name.ResolveConflictsUnresolved,
+                    conflicts.Count(c => !c.IsResolved())),
+                SemanticLocalization.GetString(SemanticLocalization.Name.FileChanges, srcDiffs.Count),
+                SemanticLocalization.GetString(SemanticLocalization.Name.MergeOtherFileChanges, dstDiffs.Count));
         }
 
         internal void SetCurrentConflict(
