@@ -104,8 +104,6 @@ namespace Codice.CM.SemanticMerge
         public List<Difference> Differences { get; } = new List<Difference>();
         public List<Difference> Added { get { return OfType(DifferenceType.ADDED); } }
         public List<Difference> Deleted { get { return OfType(DifferenceType.DELETED); } }
-        public List<Difference> Changed { get { return OfType(DifferenceType.CHANGED); } }
-        public List<Difference> Moved { get { return OfType(DifferenceType.MOVED); } }
 
         List<Difference> OfType(DifferenceType type)
         {

@@ -74,7 +74,8 @@ namespace Codice.CM.SemanticMerge
         static void AddMovedByText(
             DiffResult result, List<TreeNode> srcNodes, List<TreeNode> dstNodes, Dictionary<TreeNode, TreeNode> matches)
         {
-            List<TreeNode> added = dstNodes.Where(n => !matches.ContainsValue(n)).ToList();
+            HashSet<TreeNode> matchedDst = new HashSet<TreeNode>(matches.Values);
+            List<TreeNode> added = dstNodes.Where(n => !matchedDst.Contains(n)).ToList();
 
             foreach (TreeNode src in srcNodes.Where(n => !matches.ContainsKey(n)).ToList())
             {
