@@ -137,7 +137,8 @@ namespace XDiffGui.Semantic
             List<string> result = new List<string>();
 
             if (MovedTypesOperator.ContainsAny(moved.MovedType, MovedType.RENAMED))
-                result.Add(string.Format("Renamed from {0} to {1}", moved.BaseDeclaration.Name, moved.Declaration.Name));
+                result.Add(string.Format(
+                    "Renamed from {0} to {1}", moved.BaseDeclaration.Name, moved.Declaration.Name));
 
             if (MovedTypesOperator.ContainsAny(moved.MovedType, MovedType.MOVED))
                 result.Add(DescribeMove(moved));
@@ -155,7 +156,8 @@ namespace XDiffGui.Semantic
 
         string GetParentName(Declaration declaration)
         {
-            return mParents.TryGetValue(declaration, out Declaration parent) ? parent.Alias + " " + parent.Name : string.Empty;
+            return mParents.TryGetValue(declaration, out Declaration parent) ?
+                parent.Alias + " " + parent.Name : string.Empty;
         }
 
         void AddParents(TreeNode tree)

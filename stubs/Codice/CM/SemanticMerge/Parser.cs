@@ -205,7 +205,8 @@ namespace Codice.CM.SemanticMerge
         static LocationSpan BuildSpan(SyntaxTree tree, Microsoft.CodeAnalysis.Text.TextSpan span)
         {
             FileLinePositionSpan lines = tree.GetLineSpan(span);
-            return new LocationSpan(span.Start, span.End, lines.StartLinePosition.Line + 1, lines.EndLinePosition.Line + 1);
+            return new LocationSpan(
+                span.Start, span.End, lines.StartLinePosition.Line + 1, lines.EndLinePosition.Line + 1);
         }
 
         static long StableId(string key)
