@@ -56,7 +56,6 @@ namespace SemanticMergeAvalonia.Merge
         {
             mParentWindow = parentWindow;
             mCurrentConflictUpdater = currentConflictUpdater;
-            mConflictResolver = conflictResolver;
             mHeaderPrinter = headerPrinter;
             mExplanationUpdater = explanationUpdater;
             mController = controller;
@@ -385,7 +384,6 @@ namespace SemanticMergeAvalonia.Merge
         readonly TextPositionAnimation mAnimation;
         readonly Window mParentWindow;
         readonly ICurrentConflictUpdater mCurrentConflictUpdater;
-        readonly IConflictResolver mConflictResolver;
         readonly IHeaderPrinter mHeaderPrinter;
         readonly IExplanationUpdater mExplanationUpdater;
         readonly MergeController mController;

@@ -18,13 +18,13 @@ namespace Codice.CM.SemanticMerge.Gui.Controller
 
     internal class MergeNode
     {
-        internal TreeNode Base;
-        internal TreeNode Src;
-        internal TreeNode Dst;
-        internal MergeNodeState State;
-        internal MergeNodeState Resolution = MergeNodeState.Conflict;
-        internal string ResolvedText;
-        internal List<MergeNode> Children = new List<MergeNode>();
+        internal TreeNode Base { get; set; }
+        internal TreeNode Src { get; set; }
+        internal TreeNode Dst { get; set; }
+        internal MergeNodeState State { get; set; }
+        internal MergeNodeState Resolution { get; set; } = MergeNodeState.Conflict;
+        internal string ResolvedText { get; set; }
+        internal List<MergeNode> Children { get; } = new List<MergeNode>();
 
         internal bool IsDeletion { get { return Src == null || Dst == null; } }
 

@@ -241,6 +241,7 @@ namespace Codice.CM.SemanticMerge.Gui.Controller
             mMatchedIds[target.Declaration] = target.Declaration.Id;
             target.Declaration.Id = source.Declaration.Id;
             CalculateMerge();
+            CalculateDrawingInfo();
         }
 
         public void Unmatch(Contributor contributor, DiffChanged diff)
@@ -250,6 +251,7 @@ namespace Codice.CM.SemanticMerge.Gui.Controller
 
             diff.Declaration.Id = id;
             CalculateMerge();
+            CalculateDrawingInfo();
         }
 
         public bool IsRestartNeededAfterConfigurationChanges(SemanticToolInfo newConfiguration)
