@@ -337,7 +337,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
                 mOptionsButton = Buttons.CreateSmallFlatButton(
                     PlasticImages.GetImage(PlasticImages.Name.ThreeDotsMenu));
-                mOptionsButton.Cursor = Avalonia.Input.Cursors.Hand;
+                mOptionsButton.Cursor = Cursors.Hand;
                 mOptionsButton.IsVisible = false;
 
                 mEditFilterTextBox = TextBoxes.CreateTextBox();
@@ -350,13 +350,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                     PlasticImages.GetImage(PlasticImages.Name.IconCircledTick));
                 mSaveButton.Padding = new Avalonia.Thickness(4);
                 mSaveButton.MinHeight = 0;
-                mSaveButton.Cursor = Avalonia.Input.Cursors.Hand;
+                mSaveButton.Cursor = Cursors.Hand;
 
                 mCancelButton = Buttons.CreateSmallFlatButton(
                     PlasticImages.GetImage(PlasticImages.Name.IconCircledCross));
                 mCancelButton.Padding = new Avalonia.Thickness(4);
                 mCancelButton.MinHeight = 0;
-                mCancelButton.Cursor = Avalonia.Input.Cursors.Hand;
+                mCancelButton.Cursor = Cursors.Hand;
 
                 StackPanel saveAndCancelButtonsPanel = new StackPanel();
                 saveAndCancelButtonsPanel.Margin = new Avalonia.Thickness(0, 0, 2, 0);

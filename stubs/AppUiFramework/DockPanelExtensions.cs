@@ -5,7 +5,8 @@ namespace Avalonia.Controls
 {
     public enum DockPanelChildrenOrder
     {
-        Default
+        Default,
+        Bottom
     }
 
     public static class DockPanelExtensions
@@ -16,9 +17,21 @@ namespace Avalonia.Controls
             Control left,
             Control fill,
             Control right = null,
-            Control bottom = null)
+            Control bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
         {
-            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom));
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
+        }
+
+        public static void AddChildren(
+            this DockPanel panel, Control centerContent = null, Control[] left = null, Control[] right = null)
+        {
+            AddChildren<Control>(panel, null, left, centerContent, right);
+        }
+
+        public static void AddChildren<T>(this DockPanel panel, T[] top, T[] left, T fill) where T : Control
+        {
+            AddChildren<T>(panel, top, left, fill, null);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)
@@ -35,6 +48,13 @@ namespace Avalonia.Controls
             T[] bottom = null,
             DockPanelChildrenOrder order = DockPanelChildrenOrder.Default) where T : Control
         {
+            if (order == DockPanelChildrenOrder.Bottom)
+            {
+                Add(panel, left, Dock.Left, false);
+                Add(panel, right, Dock.Right, true);
+                left = right = null;
+            }
+
             Add(panel, top, Dock.Top, false);
             Add(panel, bottom, Dock.Bottom, true);
             Add(panel, left, Dock.Left, false);

@@ -27,9 +27,9 @@ namespace AppUiFramework
             return CreatePanel(Orientation.Horizontal, spacing, controls);
         }
 
-        public static Panel CreateVPanel(double spacing, params Control[] controls)
+        public static Panel CreateVPanel(double padding, params Control[] controls)
         {
-            return CreatePanel(Orientation.Vertical, spacing, controls);
+            return CreatePanel(Orientation.Vertical, padding, controls);
         }
 
         public static void SetComponentLayoutForDialog(bool isFirstGroup, params Control[] controls)

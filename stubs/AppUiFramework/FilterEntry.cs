@@ -25,6 +25,17 @@ namespace AppUiFramework
             return Text ?? string.Empty;
         }
 
+        public void SetFocus()
+        {
+            Focus();
+        }
+
+        public void EnableDynamicWidth()
+        {
+            Width = double.NaN;
+            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+        }
+
         public void Dispose()
         {
             mWindow.RemoveHandler(KeyDownEvent, Window_KeyDown);

@@ -21,6 +21,11 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetCurrentBottomRightIcon(IImage icon)
+        {
+            return icon;
+        }
+
         public static WindowIcon GetApplicationWindowIcon()
         {
             if (mApplicationWindowIcon == null)

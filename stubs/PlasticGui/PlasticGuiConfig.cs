@@ -52,6 +52,21 @@ namespace PlasticGui
             File.WriteAllText(mConfigFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
 
+        public static JsonNode ReadSection(string section)
+        {
+            return ReadFile(GetConfigFile())[section]?.DeepClone();
+        }
+
+        public static void WriteSection(string section, JsonNode value)
+        {
+            string configFile = GetConfigFile();
+            JsonObject file = ReadFile(configFile);
+            file[section] = value;
+
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+            File.WriteAllText(configFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        }
+
         PlasticGuiConfig(string configFile)
         {
             mConfigFile = configFile;

@@ -47,12 +47,17 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        public static Button CreateSmallFlatButton(IImage image, string tooltip = null)
         {
             Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
             result.Background = Brushes.Transparent;
             result.BorderThickness = new Thickness(0);
             return result;
+        }
+
+        public static RadioButton CreateRadioButton(string text)
+        {
+            return new RadioButton { Content = text };
         }
 
         public static ToggleButton CreateToggleButton(string text)

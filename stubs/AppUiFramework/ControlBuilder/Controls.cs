@@ -10,10 +10,10 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Checkboxes
     {
-        public static CheckBox CreateCheckBox(string text)
+        public static CheckBox CreateCheckBox(object content = null)
         {
             CheckBox result = new CheckBox();
-            result.Content = text;
+            result.Content = content;
             result.IsChecked = false;
             return result;
         }
@@ -28,6 +28,14 @@ namespace AppUiFramework.ControlBuilder
             result.Width = size;
             result.Height = size;
             return result;
+        }
+    }
+
+    public static class ToggleSwitches
+    {
+        public static ToggleSwitch CreateToggleSwitch()
+        {
+            return new ToggleSwitch();
         }
     }
 
@@ -111,6 +119,8 @@ namespace AppUiFramework.ControlBuilder
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
         public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
         public static Thickness DefaultTopRight { get; } = new Thickness(0, DEFAULT, DEFAULT, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
+        public static Thickness DialogButtonsMargin { get; } = new Thickness(DEFAULT * 2, DEFAULT);
 
         const double DEFAULT = 10;
     }

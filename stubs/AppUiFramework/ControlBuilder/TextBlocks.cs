@@ -24,6 +24,22 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineLabelTextBlock(string text)
+        {
+            return CreateMultilineTextBlock(text);
+        }
+
+        public static TextBlock CreateTextBlockAutoTooltip()
+        {
+            TextBlock result = CreateTextBlock();
+            result.PropertyChanged += (sender, args) =>
+            {
+                if (args.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
         public static TextBlock CreateEmptyStateMessage(string text)
         {
             TextBlock result = CreateMultilineTextBlock(text);

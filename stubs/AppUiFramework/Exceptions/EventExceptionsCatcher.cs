@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -12,6 +13,7 @@ using Avalonia.Interactivity;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
 
+using AppUiFramework.Controls;
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -222,6 +224,89 @@ namespace AppUiFramework.Exceptions
         public void UnsetDocumentChangedEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
         {
             document.Changed -= Unwrap<DocumentChangeEventArgs>(document, handler);
+        }
+
+        public void SetClearFilterClickEvent(FilterButton button, EventHandler<RoutedEventArgs> handler)
+        {
+            AddHandler(button, FilterButton.ClearFilterClickEvent, handler);
+        }
+
+        public void UnsetClearFilterClickEvent(FilterButton button, EventHandler<RoutedEventArgs> handler)
+        {
+            RemoveHandler(button, FilterButton.ClearFilterClickEvent, handler);
+        }
+
+        public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler handler)
+        {
+            flyout.Opened += Wrap<EventArgs>(flyout, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(flyout, handler);
+
+            if (wrapper != null)
+                flyout.Opened -= wrapper.Invoke;
+        }
+
+        public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
+        {
+            textBox.TextChanged += Wrap(textBox, handler);
+        }
+
+        public void UnsetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
+        {
+            textBox.TextChanged -= Unwrap<TextChangedEventArgs>(textBox, handler);
+        }
+
+        public void SetSelectedDatesChangedEvent(Calendar calendar, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            calendar.SelectedDatesChanged += Wrap(calendar, handler);
+        }
+
+        public void UnsetSelectedDatesChangedEvent(Calendar calendar, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            calendar.SelectedDatesChanged -= Unwrap<SelectionChangedEventArgs>(calendar, handler);
+        }
+
+        public void SetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
+        {
+            element.GotFocus += Wrap(element, handler);
+        }
+
+        public void UnsetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
+        {
+            element.GotFocus -= Unwrap<GotFocusEventArgs>(element, handler);
+        }
+
+        public void SetLostFocusEvent(InputElement element, EventHandler<RoutedEventArgs> handler)
+        {
+            element.LostFocus += Wrap(element, handler);
+        }
+
+        public void UnsetLostFocusEvent(InputElement element, EventHandler<RoutedEventArgs> handler)
+        {
+            element.LostFocus -= Unwrap<RoutedEventArgs>(element, handler);
+        }
+
+        public void SetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered += Wrap(element, handler);
+        }
+
+        public void UnsetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            list.ContainerClearing += Wrap(list, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
         }
 
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)

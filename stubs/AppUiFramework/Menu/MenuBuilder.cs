@@ -25,6 +25,11 @@ namespace AppUiFramework.Menu
             return new ColorPickerCheckMenuItem(text, onColorChanged);
         }
 
+        public static MenuFlyout BuildMenuFlyout(params MenuItem[] items)
+        {
+            return new MenuFlyout { ItemsSource = items };
+        }
+
         public static ContextMenu BuildMenu(IEnumerable<Control> items)
         {
             return new ContextMenu { ItemsSource = new List<Control>(items) };

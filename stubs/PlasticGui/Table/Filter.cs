@@ -6,6 +6,7 @@ namespace PlasticGui
     public class Filter
     {
         public string Text { get { return mText; } }
+        public bool IsEmpty { get { return mText.Length == 0; } }
 
         public Filter(string text)
         {

@@ -19,7 +19,7 @@ using PlasticGui.WorkspaceWindow.Filters;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
 {
-    internal class ListFilterPopup<TModel, TFilter> : DockPanel,
+    internal partial class ListFilterPopup<TModel, TFilter> : DockPanel,
         FilterList<TModel, TFilter>.IFilterPopup,
         SavedFiltersPanel<TFilter>.ISavedFiltersOperations
         where TModel : IListFilterModel<TModel>

@@ -1,4 +1,6 @@
 // Stand-in for the Codice model of users: a user or group id, the server's authentication mode, and credentials.
+using System;
+
 namespace Codice.CM.Common
 {
     public enum SEIDWorkingMode
@@ -20,6 +22,17 @@ namespace Codice.CM.Common
             Data = data;
             IsGroup = isGroup;
             Password = password;
+        }
+
+        public override bool Equals(object obj)
+        {
+            SEID other = obj as SEID;
+            return other != null && other.Data == Data && other.IsGroup == IsGroup;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(Data, IsGroup);
         }
     }
 

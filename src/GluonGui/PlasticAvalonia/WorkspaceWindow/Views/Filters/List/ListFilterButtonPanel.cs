@@ -9,7 +9,7 @@ using PlasticGui.WorkspaceWindow.Filters;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
 {
-    internal class ListFilterButtonPanel<TModel, TFilter> :
+    internal partial class ListFilterButtonPanel<TModel, TFilter> :
         Avalonia.Controls.Panel,
         ListFilterPopup<TModel, TFilter>.IFilterButton,
         ListFilterPopup<TModel, TFilter>.IFilterNameChangeListener

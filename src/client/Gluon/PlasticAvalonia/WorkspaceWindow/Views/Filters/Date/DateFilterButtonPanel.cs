@@ -15,7 +15,7 @@ using Codice.Client.BaseCommands.LayoutFilters;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.Configuration;
-using FiltersPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
 {
