@@ -1,11 +1,12 @@
 // Stand-in for the AppUiFramework UI toolkit: a button that opens a filter's popup and shows the filter applied, with
-// a clear button that raises ClearFilterClick.
+// a clear button that raises ClearFilterClick; its popups are as wide as their content.
 using System;
 
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Styling;
 
 namespace AppUiFramework.Controls
 {
@@ -54,6 +55,11 @@ namespace AppUiFramework.Controls
             panel.Children.Add(mClearButton);
             panel.Children.Add(mFilterText);
             Content = panel;
+
+            Styles.Add(new Style(selector => selector.OfType<FlyoutPresenter>())
+            {
+                Setters = { new Setter(MaxWidthProperty, double.PositiveInfinity) }
+            });
 
             UpdateFilterVisibility();
         }
