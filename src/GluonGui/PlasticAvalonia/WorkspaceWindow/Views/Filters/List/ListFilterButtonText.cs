@@ -6,10 +6,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
         {
             mFilterPopup.LoadFilters();
 
-            ((ListFilterPopup<TModel, TFilter>.IFilterButton)this).UpdateText(mConfig.GetCurrentFilter());
+            UpdateText(mConfig.GetCurrentFilter());
         }
 
         void ListFilterPopup<TModel, TFilter>.IFilterButton.UpdateText(TFilter filter)
+        {
+            UpdateText(filter);
+        }
+
+        void UpdateText(TFilter filter)
         {
             mFilterButton.FilterText = filter?.FilterName ?? string.Empty;
         }
