@@ -7,6 +7,8 @@ namespace AppUiFramework
         Ok,
         Cancel,
         Yes,
-        No
+        No,
+        OK = Ok,
+        Close = Cancel
     }
 }

@@ -39,6 +39,24 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateButton(IImage image, double imageSize)
+        {
+            Button result = CreateButton();
+            result.Content = Images.CreateImage(image, imageSize);
+            return result;
+        }
+
+        public static Button CreateImageAndTextButton(IImage image, string text, double imageSize)
+        {
+            StackPanel content = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 4 };
+            content.Children.Add(Images.CreateImage(image, imageSize));
+            content.Children.Add(new TextBlock { Text = text, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center });
+
+            Button result = CreateButton();
+            result.Content = content;
+            return result;
+        }
+
         public static Button CreateFlatButton()
         {
             Button result = CreateButton();

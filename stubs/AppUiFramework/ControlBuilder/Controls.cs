@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators and splitters.
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, button groups, images, progress bars, separators and splitters.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -16,6 +16,25 @@ namespace AppUiFramework.ControlBuilder
             result.Content = text;
             result.IsChecked = false;
             return result;
+        }
+    }
+
+    public static class ComboBoxes
+    {
+        public static ComboBox CreateComboBox(bool isEditable = false)
+        {
+            ComboBox result = new ComboBox();
+            result.IsEditable = isEditable;
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            return result;
+        }
+    }
+
+    public static class ButtonGroups
+    {
+        public static AppUiFramework.Controls.ButtonGroup CreateButtonGroup()
+        {
+            return new AppUiFramework.Controls.ButtonGroup();
         }
     }
 
@@ -105,6 +124,7 @@ namespace AppUiFramework.ControlBuilder
     public static class Margin
     {
         public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
         public static Thickness DefaultTop { get; } = new Thickness(0, DEFAULT, 0, 0);
         public static Thickness DefaultBottom { get; } = new Thickness(0, 0, 0, DEFAULT);
         public static Thickness DefaultVertical { get; } = new Thickness(0, DEFAULT);

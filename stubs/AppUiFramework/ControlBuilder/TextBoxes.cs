@@ -15,6 +15,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBox CreateTextBox(string text, string watermark)
+        {
+            TextBox result = CreateTextBox();
+            result.Text = text;
+            result.Watermark = watermark;
+            return result;
+        }
+
+        public static TextBox CreateSearchTextBox()
+        {
+            TextBox result = CreateTextBox();
+            result.Classes.Add(CLEAR_BUTTON_CLASS);
+            return result;
+        }
+
         public static TextBox CreatePasswordTextBox()
         {
             TextBox result = CreateTextBox();
@@ -50,5 +65,6 @@ namespace AppUiFramework.ControlBuilder
         }
 
         const char PASSWORD_CHAR = '*';
+        const string CLEAR_BUTTON_CLASS = "clearButton";
     }
 }

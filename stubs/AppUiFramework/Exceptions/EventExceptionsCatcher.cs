@@ -14,6 +14,8 @@ using AvaloniaEdit.Rendering;
 
 using Codice.Client.Common.Threading;
 
+using AppUiFramework.Controls;
+
 namespace AppUiFramework.Exceptions
 {
     public class EventExceptionsCatcher
@@ -98,6 +100,32 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged += Wrap(selection, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            buttonGroup.SelectedSegmentChanged += Wrap<EventArgs>(
+                buttonGroup, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(buttonGroup, handler);
+
+            if (wrapper != null)
+                buttonGroup.SelectedSegmentChanged -= wrapper.Invoke;
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)

@@ -1,5 +1,6 @@
 // Stand-in for the Codice configuration utilities: keyed values, optionally in sections, of a named file in the
-// client config folder, read on first use and written on Save.
+// client config folder, read on first use and written on Save; lists kept as separated text.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -13,13 +14,13 @@ namespace Codice.Utils
     {
         public static bool GetBool(string file, string key, bool defaultValue)
         {
-            string value = (string)GetSection(file, ROOT_SECTION)[key];
+            string value = (string)GetSectionValues(file, ROOT_SECTION)[key];
             return bool.TryParse(value, out bool result) ? result : defaultValue;
         }
 
         public static int GetInt(string file, string section, string key)
         {
-            string value = (string)GetSection(file, section)[key];
+            string value = (string)GetSectionValues(file, section)[key];
             return int.TryParse(value, out int result) ? result : int.MinValue;
         }
 
@@ -30,7 +31,12 @@ namespace Codice.Utils
 
         public static void SetEntry(string file, string section, string key, string value)
         {
-            GetSection(file, section)[key] = value;
+            GetSectionValues(file, section)[key] = value;
+        }
+
+        public static ConfigurationSection GetSection(string file, string section)
+        {
+            return new ConfigurationSection(GetSectionValues(file, section));
         }
 
         public static void Save(string file)
@@ -40,7 +46,7 @@ namespace Codice.Utils
             File.WriteAllText(path, GetFile(file).ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
 
-        static JsonObject GetSection(string file, string section)
+        static JsonObject GetSectionValues(string file, string section)
         {
             JsonObject config = GetFile(file);
 
@@ -73,5 +79,51 @@ namespace Codice.Utils
         static readonly Dictionary<string, JsonObject> mFiles = new Dictionary<string, JsonObject>();
 
         const string ROOT_SECTION = "General";
+    }
+
+    public class ConfigurationSection
+    {
+        internal ConfigurationSection(JsonObject values)
+        {
+            mValues = values;
+        }
+
+        public string GetString(string key)
+        {
+            return (string)mValues[key];
+        }
+
+        public bool GetBool(string key, bool defaultValue)
+        {
+            return bool.TryParse(GetString(key), out bool result) ? result : defaultValue;
+        }
+
+        public void SetString(string key, string value)
+        {
+            mValues[key] = value;
+        }
+
+        public void SetBool(string key, bool value)
+        {
+            SetString(key, value.ToString());
+        }
+
+        readonly JsonObject mValues;
+    }
+
+    public static class ConvertSetting
+    {
+        public static List<string> ToList(string value, string separator)
+        {
+            if (string.IsNullOrEmpty(value))
+                return new List<string>();
+
+            return new List<string>(value.Split(separator, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        public static string ToString(List<string> values, string separator)
+        {
+            return values == null ? string.Empty : string.Join(separator, values);
+        }
     }
 }

@@ -29,13 +29,16 @@ namespace PlasticGui
         public enum Render
         {
             String,
-            Number
+            Number,
+            Custom
         }
 
         public enum Type
         {
             String,
-            Integer
+            Integer,
+            Text = String,
+            Numerical = Integer
         }
 
         readonly string mName;

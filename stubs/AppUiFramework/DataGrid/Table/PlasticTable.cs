@@ -16,7 +16,7 @@ using PlasticGui;
 
 namespace AppUiFramework.DataGrid.Table
 {
-    public class PlasticTable<T> : IFilterableTable where T : class
+    public class PlasticTable<T> : IFilterableTable, IPlasticTable<T> where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
 
@@ -49,6 +49,24 @@ namespace AppUiFramework.DataGrid.Table
             mTable = new TreeDataGrid();
             mTable.Name = name;
             mTable.Source = mSource;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int defaultSortColumnIdx,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Avalonia.Thickness borderThickness)
+            : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
+                  filterFunction, defaultSortColumnIdx, emptyText, withFooter, name)
+        {
+            mTable.BorderThickness = borderThickness;
         }
 
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)

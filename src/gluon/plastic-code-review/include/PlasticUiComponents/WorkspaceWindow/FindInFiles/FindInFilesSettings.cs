@@ -10,7 +10,7 @@ namespace PlasticAvalonia.WorkspaceWindow.FindInFiles
 {
     public static class FindInFilesSettings
     {
-        public static FindInFilesOptions GetFindInFilesSettings(string configFile, Guid wkId)
+        public static FindInFilesOptions GetFindInFilesSettings(string configFile, string wkId)
         {
             ConfigurationSection section = ConfigurationManager.GetSection(configFile, wkId.ToString());
 
@@ -25,7 +25,7 @@ namespace PlasticAvalonia.WorkspaceWindow.FindInFiles
         }
 
         public static void SaveFindInFilesSettings(
-            string configFile, Guid wkId, FindInFilesOptions value)
+            string configFile, string wkId, FindInFilesOptions value)
         {
             ConfigurationSection section = ConfigurationManager.GetSection(configFile, wkId.ToString());
 

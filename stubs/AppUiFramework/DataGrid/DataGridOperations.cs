@@ -1,0 +1,45 @@
+// Stand-in for the AppUiFramework UI toolkit: moves the selected row of a table up and down, in the shown order.
+using Avalonia.Controls;
+
+namespace AppUiFramework.DataGrid
+{
+    public static class DataGridOperations
+    {
+        public static bool CanSelectPreviousRow(TreeDataGrid table)
+        {
+            return GetSelectedRowIndex(table) > 0;
+        }
+
+        public static bool CanSelectNextRow(TreeDataGrid table)
+        {
+            int row = GetSelectedRowIndex(table);
+            return row >= 0 && row < table.Rows.Count - 1;
+        }
+
+        public static void SelectPreviousRow(TreeDataGrid table)
+        {
+            if (CanSelectPreviousRow(table))
+                SelectRowIndex(table, GetSelectedRowIndex(table) - 1);
+        }
+
+        public static void SelectNextOrFirstRow(TreeDataGrid table)
+        {
+            if (table.Rows.Count == 0)
+                return;
+
+            SelectRowIndex(table, CanSelectNextRow(table) ? GetSelectedRowIndex(table) + 1 : 0);
+        }
+
+        static int GetSelectedRowIndex(TreeDataGrid table)
+        {
+            IndexPath selected = table.RowSelection.SelectedIndex;
+            return selected.Count == 0 ? -1 : table.Rows.ModelIndexToRowIndex(selected);
+        }
+
+        static void SelectRowIndex(TreeDataGrid table, int row)
+        {
+            table.RowSelection.SelectedIndex = table.Rows.RowIndexToModelIndex(row);
+            table.RowsPresenter?.BringIntoView(row);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for the AppUiFramework UI toolkit: runs an action once calls to Run stop for a delay, or at most a
+// maximum delay after the first of them.
+using System;
+
+using Avalonia.Threading;
+
+namespace AppUiFramework
+{
+    public class DelayedActionRunner
+    {
+        public DelayedActionRunner(int delayMs, int maxDelayMs, Action action)
+        {
+            mDelay = TimeSpan.FromMilliseconds(delayMs);
+            mMaxDelay = TimeSpan.FromMilliseconds(maxDelayMs);
+            mAction = action;
+
+            mTimer = new DispatcherTimer();
+            mTimer.Tick += Timer_Tick;
+        }
+
+        public void Run()
+        {
+            if (!mTimer.IsEnabled)
+                mFirstRun = DateTime.UtcNow;
+
+            TimeSpan untilMaxDelay = mFirstRun + mMaxDelay - DateTime.UtcNow;
+
+            mTimer.Stop();
+            mTimer.Interval = untilMaxDelay < mDelay ? Max(untilMaxDelay, MIN_INTERVAL) : mDelay;
+            mTimer.Start();
+        }
+
+        void Timer_Tick(object sender, EventArgs e)
+        {
+            mTimer.Stop();
+            mAction();
+        }
+
+        static TimeSpan Max(TimeSpan a, TimeSpan b)
+        {
+            return a > b ? a : b;
+        }
+
+        DateTime mFirstRun;
+
+        readonly TimeSpan mDelay;
+        readonly TimeSpan mMaxDelay;
+        readonly Action mAction;
+        readonly DispatcherTimer mTimer;
+
+        static readonly TimeSpan MIN_INTERVAL = TimeSpan.FromMilliseconds(1);
+    }
+}
