@@ -26,7 +26,7 @@ namespace AppUiFramework
             TimeSpan untilMaxDelay = mFirstRun + mMaxDelay - DateTime.UtcNow;
 
             mTimer.Stop();
-            mTimer.Interval = untilMaxDelay < mDelay ? Max(untilMaxDelay, MIN_INTERVAL) : mDelay;
+            mTimer.Interval = untilMaxDelay < mDelay ? Max(untilMaxDelay, TimeSpan.FromMilliseconds(MIN_INTERVAL_MS)) : mDelay;
             mTimer.Start();
         }
 
@@ -48,6 +48,6 @@ namespace AppUiFramework
         readonly Action mAction;
         readonly DispatcherTimer mTimer;
 
-        static readonly TimeSpan MIN_INTERVAL = TimeSpan.FromMilliseconds(1);
+        const int MIN_INTERVAL_MS = 1;
     }
 }

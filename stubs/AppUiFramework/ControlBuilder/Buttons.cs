@@ -48,9 +48,11 @@ namespace AppUiFramework.ControlBuilder
 
         public static Button CreateImageAndTextButton(IImage image, string text, double imageSize)
         {
-            StackPanel content = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 4 };
+            StackPanel content = new StackPanel();
+            content.Orientation = Avalonia.Layout.Orientation.Horizontal;
+            content.Spacing = IMAGE_AND_TEXT_SPACING;
             content.Children.Add(Images.CreateImage(image, imageSize));
-            content.Children.Add(new TextBlock { Text = text, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center });
+            content.Children.Add(new TextBlock { Text = text });
 
             Button result = CreateButton();
             result.Content = content;
@@ -160,5 +162,6 @@ namespace AppUiFramework.ControlBuilder
         const int BUTTON_MIN_WIDTH = 80;
         const int SIGN_IN_BUTTON_HEIGHT = 40;
         const double SMALL_IMAGE_SIZE = 16;
+        const double IMAGE_AND_TEXT_SPACING = 4;
     }
 }

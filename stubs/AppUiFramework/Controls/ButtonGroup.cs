@@ -34,6 +34,8 @@ namespace AppUiFramework.Controls
             foreach (string text in texts)
             {
                 ToggleButton button = new ToggleButton { Content = text };
+                button.HorizontalAlignment = HorizontalAlignment.Stretch;
+                button.HorizontalContentAlignment = HorizontalAlignment.Center;
                 button.Click += Segment_Click;
                 mButtons.Add(button);
                 ((Panel)Content).Children.Add(button);

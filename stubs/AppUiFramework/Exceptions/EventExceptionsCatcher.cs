@@ -103,13 +103,15 @@ namespace AppUiFramework.Exceptions
         }
 
         public void SetSelectionChangedEvent(
-            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
         {
             selection.SelectionChanged += Wrap(selection, handler);
         }
 
         public void UnsetSelectionChangedEvent(
-            ITreeDataGridRowSelectionModel selection, EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
         }

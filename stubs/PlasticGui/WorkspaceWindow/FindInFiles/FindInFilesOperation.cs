@@ -60,7 +60,7 @@ namespace PlasticGui.WorkspaceWindow.FindInFiles
             if (mRun == null)
                 return Task.CompletedTask;
 
-            mRun.IsCanceled = true;
+            mRun.Cancel();
             return mRun.Ended.Task;
         }
 
@@ -123,9 +123,9 @@ namespace PlasticGui.WorkspaceWindow.FindInFiles
 
         class FindRun
         {
-            internal readonly TaskCompletionSource Ended = new TaskCompletionSource();
-            internal readonly CodeReviewFindResults Results = new CodeReviewFindResults();
-            internal volatile bool IsCanceled;
+            internal TaskCompletionSource Ended { get { return mEnded; } }
+            internal CodeReviewFindResults Results { get { return mResults; } }
+            internal bool IsCanceled { get { return mbIsCanceled; } }
 
             internal FindRun(
                 List<DiffViewEntry> entries, FindInFilesOptions options, DiffViewManager diffViewManager)
@@ -134,6 +134,11 @@ namespace PlasticGui.WorkspaceWindow.FindInFiles
                 mOptions = options;
                 mDiffViewManager = diffViewManager;
                 mStatus.TotalFiles = entries.Count;
+            }
+
+            internal void Cancel()
+            {
+                mbIsCanceled = true;
             }
 
             internal FindStatus GetStatus()
@@ -161,8 +166,10 @@ namespace PlasticGui.WorkspaceWindow.FindInFiles
                         mStatus.CurrentPath = mEntries[i].Path;
                     }
 
-                    FindInSide(mEntries[i], mEntries[i].Left, FindResultType.SourceChange, Results.SourceFindResults);
-                    FindInSide(mEntries[i], mEntries[i].Right, FindResultType.DestinationChange, Results.DestinationFindResults);
+                    FindInSide(mEntries[i], mEntries[i].Left,
+                        FindResultType.SourceChange, mResults.SourceFindResults);
+                    FindInSide(mEntries[i], mEntries[i].Right,
+                        FindResultType.DestinationChange, mResults.DestinationFindResults);
                 }
             }
 
@@ -219,6 +226,10 @@ namespace PlasticGui.WorkspaceWindow.FindInFiles
                 return result;
             }
 
+            volatile bool mbIsCanceled;
+
+            readonly TaskCompletionSource mEnded = new TaskCompletionSource();
+            readonly CodeReviewFindResults mResults = new CodeReviewFindResults();
             readonly FindStatus mStatus = new FindStatus();
             readonly List<DiffViewEntry> mEntries;
             readonly FindInFilesOptions mOptions;
