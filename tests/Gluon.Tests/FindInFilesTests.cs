@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -59,13 +60,13 @@ namespace Gluon.Tests
             Ui.Click(dialog.FindButton);
             Ui.RunJobsUntil(() => panel.Table.Rows.Count == 2);
 
-            List<string> rows = Enumerable.Range(0, 2)
+            List<(string, string, FindResultType)> rows = Enumerable.Range(0, 2)
                 .Select(i => (FindInFileResult)panel.Table.Rows[i].Model)
-                .Select(r => r.Path + ":" + r.DisplayLineNumber + ":" + r.Type)
+                .Select(r => (r.Path, r.DisplayLineNumber, r.Type))
                 .ToList();
             Assert.True(panel.IsVisible);
-            Assert.Contains("/a.txt:2:SourceChange", rows);
-            Assert.Contains("/a.txt:3:DestinationChange", rows);
+            Assert.Contains(("/a.txt", "2", FindResultType.SourceChange), rows);
+            Assert.Contains(("/a.txt", "3", FindResultType.DestinationChange), rows);
             owner.UpdateLayout();
             Assert.Contains("hello again", Ui.Descendants<TextBlock>(panel).Select(t => t.Text));
         }
@@ -102,6 +103,34 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TargetRevisionChoosesTheEntriesShownInTheViewOrTheOthers()
+        {
+            DiffViewEntry shown = WriteLocalFile("shown.cs", "x");
+            DiffViewEntry hidden = WriteLocalFile("hidden.cs", "x");
+            Entries entries = new Entries(shown, hidden) { Visible = new List<DiffViewEntry> { shown } };
+
+            Assert.Equal(new[] { "/shown.cs" }, Find(entries, EnumTargetRevision.OnlyRevisionsInCurrentView));
+            Assert.Equal(new[] { "/hidden.cs" }, Find(entries, EnumTargetRevision.OnlyRevisionsNotInCurrentView));
+            Assert.Equal(2, Find(entries, EnumTargetRevision.AllRevisions).Count);
+        }
+
+        [AvaloniaFact]
+        public void StoppedSearchReportsItIsCanceledBeforeTheStopEnds()
+        {
+            Results results = new Results();
+            FindInFilesOperation operation = new FindInFilesOperation();
+
+            operation.StartOperation(
+                new Entries(WriteLocalFile("a.cs", "x")), new FindInFilesOptions { SearchTerm = "x" },
+                new DiffViewManager(new WorkspaceInfo("wk-1", "wk", TempDir)), results);
+            Task stopped = operation.StopOperation();
+            Ui.RunJobsUntil(() => stopped.IsCompleted);
+
+            Assert.True(results.IsCanceled);
+            Assert.Null(results.Found);
+        }
+
+        [AvaloniaFact]
         public void TheDialogOpensWithTheLastSearchOfTheWorkspace()
         {
             WorkspaceInfo wkInfo = new WorkspaceInfo("wk-1", "wk", TempDir);
@@ -132,17 +161,26 @@ namespace Gluon.Tests
         List<FindInFileResult> Find(
             string term, bool isMatchCase, List<string> extensions, params DiffViewEntry[] entries)
         {
-            FindInFilesOptions options = new FindInFilesOptions
+            return Find(new Entries(entries), new FindInFilesOptions
             {
                 SearchTerm = term,
                 IsMatchCase = isMatchCase,
                 Extensions = extensions
-            };
+            });
+        }
+
+        List<string> Find(Entries entries, EnumTargetRevision targetRevision)
+        {
+            return Find(entries, new FindInFilesOptions { SearchTerm = "x", TargetRevision = targetRevision })
+                .Select(r => r.Path).ToList();
+        }
+
+        List<FindInFileResult> Find(Entries entries, FindInFilesOptions options)
+        {
             Results results = new Results();
 
             new FindInFilesOperation().StartOperation(
-                new Entries(entries), options,
-                new DiffViewManager(new WorkspaceInfo("wk-1", "wk", TempDir)), results);
+                entries, options, new DiffViewManager(new WorkspaceInfo("wk-1", "wk", TempDir)), results);
             Ui.RunJobsUntil(() => results.Found != null);
 
             return results.Found.DestinationFindResults;
@@ -150,9 +188,12 @@ namespace Gluon.Tests
 
         class Entries : IGetDiffViewEntries
         {
+            internal List<DiffViewEntry> Visible { get; set; }
+
             internal Entries(params DiffViewEntry[] entries)
             {
                 mEntries = entries.ToList();
+                Visible = mEntries;
             }
 
             List<DiffViewEntry> IGetDiffViewEntries.GetAllEntries()
@@ -162,7 +203,7 @@ namespace Gluon.Tests
 
             List<DiffViewEntry> IGetDiffViewEntries.GetVisibleEntries()
             {
-                return mEntries;
+                return Visible;
             }
 
             DiffViewEntry IGetDiffViewEntries.GetCurrentEntry()
@@ -176,6 +217,7 @@ namespace Gluon.Tests
         class Results : FindInFilesOperation.IFindInFilesResults
         {
             internal CodeReviewFindResults Found { get; private set; }
+            internal bool IsCanceled { get; private set; }
 
             void FindInFilesOperation.IFindInFilesResults.FindStarted(FindInFilesOptions options)
             {
@@ -193,6 +235,7 @@ namespace Gluon.Tests
 
             void FindInFilesOperation.IFindInFilesResults.FindCanceled(CodeReviewFindResults results)
             {
+                IsCanceled = true;
             }
         }
 
