@@ -1,6 +1,6 @@
 // Stand-in for the Codice differences library: what a diff viewer shows, the two sides (a file or a text each, its
-// name and encoding), a message, the file where edits of the right side are saved, which files are temporary, the
-// files' extension and whether only a text diff is wanted.
+// name and encoding, whether its content was purged), a message, the file where edits of the right side are saved,
+// which files are temporary, the files' extension and whether only a text diff is wanted.
 using System.Text;
 
 using Codice.CM.Client.Differences.Merge;
@@ -13,6 +13,7 @@ namespace Codice.CM.Client.Differences.Graphic
         public string SymbolicName { get; set; }
         public Encoding Encoding { get; set; }
         public string Content { get; set; }
+        public bool IsPurged { get; set; }
     }
 
     public class DiffViewerData
