@@ -236,6 +236,7 @@ namespace AppUiFramework.Theme
             new KeyValuePair<string, string>("Amber", "#E69500"),
             new KeyValuePair<string, string>("Success", "#2E7D32"),
             new KeyValuePair<string, string>("Green", "#2E7D32"),
+            new KeyValuePair<string, string>("InfoNotificationText", "#1E3A5F"),
             new KeyValuePair<string, string>("InfoNotification", "#E3EEFB"),
             new KeyValuePair<string, string>("NotificationText", "#FFFFFF"),
             new KeyValuePair<string, string>("NotificationBackground", "#1E6FD9"),
