@@ -1,5 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: runs an action once calls to Run stop for a delay, or at most a
-// maximum delay after the first of them.
+// Stand-in for the AppUiFramework UI toolkit: runs an action once calls to Run pause for a delay, or a maximum delay after the first.
 using System;
 
 using Avalonia.Threading;

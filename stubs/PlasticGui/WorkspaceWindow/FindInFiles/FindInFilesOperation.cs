@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's find in files: searches the text of the revisions of a diff's entries for a term on a
-// background thread, reporting progress, the lines found, or the partial results when stopped.
+// Stand-in for PlasticGui's find in files: searches the revisions of a diff's entries for a term on a background thread, reporting progress and the lines found.
 using System;
 using System.Collections.Generic;
 using System.IO;

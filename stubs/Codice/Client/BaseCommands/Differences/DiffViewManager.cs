@@ -1,5 +1,4 @@
-// Stand-in for the Codice differences manager: gives the text of either side of a diff entry, the workspace file
-// for local data, else the revision's content in the local store.
+// Stand-in for the Codice differences manager: the text of either side of a diff entry, the workspace file or the revision's content in the local store.
 using System;
 using System.IO;
 
