@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -128,6 +129,16 @@ namespace AppUiFramework.Exceptions
 
             if (wrapper != null)
                 buttonGroup.SelectedSegmentChanged -= wrapper.Invoke;
+        }
+
+        public void SetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied += Wrap(control, handler);
+        }
+
+        public void UnsetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied -= Unwrap<TemplateAppliedEventArgs>(control, handler);
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
