@@ -16,6 +16,8 @@ using AvaloniaEdit.Rendering;
 using AppUiFramework.Controls;
 using Codice.Client.Common.Threading;
 
+using AppUiFramework.Controls;
+
 namespace AppUiFramework.Exceptions
 {
     public class EventExceptionsCatcher
@@ -100,6 +102,44 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged += Wrap(selection, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            buttonGroup.SelectedSegmentChanged += Wrap<EventArgs>(
+                buttonGroup, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(buttonGroup, handler);
+
+            if (wrapper != null)
+                buttonGroup.SelectedSegmentChanged -= wrapper.Invoke;
+        }
+
+        public void SetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied += Wrap(control, handler);
+        }
+
+        public void UnsetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied -= Unwrap<TemplateAppliedEventArgs>(control, handler);
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
