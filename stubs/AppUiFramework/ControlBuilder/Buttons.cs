@@ -39,6 +39,26 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateButton(IImage image, double imageSize)
+        {
+            Button result = CreateButton();
+            result.Content = Images.CreateImage(image, imageSize);
+            return result;
+        }
+
+        public static Button CreateImageAndTextButton(IImage image, string text, double imageSize)
+        {
+            StackPanel content = new StackPanel();
+            content.Orientation = Avalonia.Layout.Orientation.Horizontal;
+            content.Spacing = IMAGE_AND_TEXT_SPACING;
+            content.Children.Add(Images.CreateImage(image, imageSize));
+            content.Children.Add(new TextBlock { Text = text });
+
+            Button result = CreateButton();
+            result.Content = content;
+            return result;
+        }
+
         public static Image CreateButtonImage(IImage image, double imageSize)
         {
             return Images.CreateImage(image, imageSize);
@@ -52,12 +72,17 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        public static Button CreateSmallFlatButton(IImage image, string tooltip = null)
         {
             Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
             result.Background = Brushes.Transparent;
             result.BorderThickness = new Thickness(0);
             return result;
+        }
+
+        public static RadioButton CreateRadioButton(string text)
+        {
+            return new RadioButton { Content = text };
         }
 
         public static ToggleButton CreateToggleButton(string text)
@@ -147,5 +172,6 @@ namespace AppUiFramework.ControlBuilder
         const int BUTTON_MIN_WIDTH = 80;
         const int SIGN_IN_BUTTON_HEIGHT = 40;
         const double SMALL_IMAGE_SIZE = 16;
+        const double IMAGE_AND_TEXT_SPACING = 4;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators, splitters and
-// borders, and styles list box items.
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, button groups, images, progress bars,
+// separators, splitters and borders, and styles list box items.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -11,12 +11,31 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Checkboxes
     {
-        public static CheckBox CreateCheckBox(string text)
+        public static CheckBox CreateCheckBox(object content = null)
         {
             CheckBox result = new CheckBox();
-            result.Content = text;
+            result.Content = content;
             result.IsChecked = false;
             return result;
+        }
+    }
+
+    public static class ComboBoxes
+    {
+        public static ComboBox CreateComboBox(bool isEditable = false)
+        {
+            ComboBox result = new ComboBox();
+            result.IsEditable = isEditable;
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            return result;
+        }
+    }
+
+    public static class ButtonGroups
+    {
+        public static AppUiFramework.Controls.ButtonGroup CreateButtonGroup()
+        {
+            return new AppUiFramework.Controls.ButtonGroup();
         }
     }
 
@@ -29,6 +48,14 @@ namespace AppUiFramework.ControlBuilder
             result.Width = size;
             result.Height = size;
             return result;
+        }
+    }
+
+    public static class ToggleSwitches
+    {
+        public static ToggleSwitch CreateToggleSwitch()
+        {
+            return new ToggleSwitch();
         }
     }
 
@@ -134,13 +161,14 @@ namespace AppUiFramework.ControlBuilder
     public static class Margin
     {
         public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
         public static Thickness DefaultTop { get; } = new Thickness(0, DEFAULT, 0, 0);
         public static Thickness DefaultBottom { get; } = new Thickness(0, 0, 0, DEFAULT);
         public static Thickness DefaultVertical { get; } = new Thickness(0, DEFAULT);
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
         public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
         public static Thickness DefaultTopRight { get; } = new Thickness(0, DEFAULT, DEFAULT, 0);
-        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
+        public static Thickness DialogButtonsMargin { get; } = new Thickness(DEFAULT * 2, DEFAULT);
 
         const double DEFAULT = 10;
     }

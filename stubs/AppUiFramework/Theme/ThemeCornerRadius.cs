@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the theme's corner radii (all corners, or only some of them) and box
-// shadows, by name.
+// Stand-in for the AppUiFramework UI toolkit: the theme's corner radii, whole or on some sides of a control, and its
+// box shadows, by name.
 using Avalonia;
 using Avalonia.Media;
 
@@ -7,19 +7,16 @@ namespace AppUiFramework.Theme
 {
     public static class ThemeCornerRadius
     {
-        public enum Name
-        {
-            Value0,
-            Medium,
-            MediumTop,
-            MediumRight,
-            MediumTopRight
-        }
-
         public static CornerRadius GetCornerRadius(Name name)
         {
             switch (name)
             {
+                case Name.Left:
+                    return new CornerRadius(RADIUS, 0, 0, RADIUS);
+                case Name.TopLeft_Bottom:
+                    return new CornerRadius(RADIUS, RADIUS, RADIUS, RADIUS);
+                case Name.Top_Right_Bottom:
+                    return new CornerRadius(0, RADIUS, RADIUS, 0);
                 case Name.Medium:
                     return new CornerRadius(MEDIUM);
                 case Name.MediumTop:
@@ -33,6 +30,19 @@ namespace AppUiFramework.Theme
             }
         }
 
+        public enum Name
+        {
+            Left,
+            TopLeft_Bottom,
+            Top_Right_Bottom,
+            Value0,
+            Medium,
+            MediumTop,
+            MediumRight,
+            MediumTopRight
+        }
+
+        const double RADIUS = 4;
         const double MEDIUM = 6;
     }
 
