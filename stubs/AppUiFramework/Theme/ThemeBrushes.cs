@@ -230,6 +230,9 @@ namespace AppUiFramework.Theme
 
         static readonly KeyValuePair<string, string>[] mColorRules = new KeyValuePair<string, string>[]
         {
+            new KeyValuePair<string, string>("Background_Error", "#FDECEA"),
+            new KeyValuePair<string, string>("Background_Warning", "#FFF4E0"),
+            new KeyValuePair<string, string>("WarningBackground", "#FFF4E0"),
             new KeyValuePair<string, string>("Error", "#D32F2F"),
             new KeyValuePair<string, string>("Red", "#D32F2F"),
             new KeyValuePair<string, string>("Warning", "#E69500"),
