@@ -1,4 +1,7 @@
-// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown.
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, and refills a combo box.
+using System.Collections.Generic;
+using System.Linq;
+
 using Avalonia.Controls;
 using Avalonia.Threading;
 
@@ -9,6 +12,12 @@ namespace AppUiFramework
         public static void FocusAsync(this Control control)
         {
             Dispatcher.UIThread.Post(() => control.Focus(), DispatcherPriority.Loaded);
+        }
+
+        public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)
+        {
+            comboBox.ItemsSource = items.ToList();
+            comboBox.SelectedItem = selectedItem;
         }
 
         public static void SelectAllAndFocusAsync(this TextBox textBox)

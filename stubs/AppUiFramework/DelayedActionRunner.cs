@@ -17,6 +17,16 @@ namespace AppUiFramework
             mTimer.Tick += Timer_Tick;
         }
 
+        public DelayedActionRunner(int delayMs, Action action)
+            : this(delayMs, int.MaxValue, action)
+        {
+        }
+
+        public void Stop()
+        {
+            mTimer.Stop();
+        }
+
         public void Run()
         {
             if (!mTimer.IsEnabled)

@@ -16,9 +16,10 @@ namespace Avalonia.Controls
             Control left,
             Control fill,
             Control right = null,
-            Control bottom = null)
+            Control bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
         {
-            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom));
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)

@@ -22,6 +22,26 @@ namespace AppUiFramework
             return result;
         }
 
+        public static Panel CreateEntriesHPanel(int labelWidth, Control label, Control entry, Control button)
+        {
+            DockPanel entryWithButton = new DockPanel();
+            button.Margin = ControlBuilder.Margin.DefaultLeft;
+            entryWithButton.AddChildren(null, null, entry, button);
+
+            return CreateEntriesHPanel(labelWidth, label, entryWithButton);
+        }
+
+        public static Panel CreateEntryHPanel(int labelWidth, Control entry)
+        {
+            entry.Margin = new Thickness(labelWidth, 0, 0, 0);
+            return CreateVPanel(entry);
+        }
+
+        public static Panel CreateVPanel(params Control[] controls)
+        {
+            return CreatePanel(Orientation.Vertical, 0, controls);
+        }
+
         public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             return CreatePanel(Orientation.Horizontal, spacing, controls);

@@ -67,6 +67,28 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateFlatButton(string text)
+        {
+            Button result = CreateFlatButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static Button CreateSmallLinkButton(IImage image, string tooltip)
+        {
+            Button result = CreateSmallFlatButton(image, tooltip);
+            result.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+            return result;
+        }
+
+        public static void SetLinkLabelStyle(Button button)
+        {
+            button.Background = Brushes.Transparent;
+            button.BorderThickness = new Thickness(0);
+            button.Padding = new Thickness(0);
+            button.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Active);
+        }
+
         public static Button CreateSmallFlatButton(IImage image, string tooltip)
         {
             Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
@@ -103,10 +125,7 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = new Button();
             result.Content = text;
-            result.Background = Brushes.Transparent;
-            result.BorderThickness = new Thickness(0);
-            result.Padding = new Thickness(0);
-            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Active);
+            SetLinkLabelStyle(result);
             result.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
             return result;
         }

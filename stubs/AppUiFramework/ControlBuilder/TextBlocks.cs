@@ -47,6 +47,33 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SelectableTextBlock CreateSelectableTextBlock()
+        {
+            SelectableTextBlock result = new SelectableTextBlock();
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.LabelsText);
+            result.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center;
+            return result;
+        }
+
+        public static SelectableTextBlock CreateSelectableTextBlockAutoTooltip()
+        {
+            SelectableTextBlock result = CreateSelectableTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, args) =>
+            {
+                if (args.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
+        public static void AddH5Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h5");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.MEDIUM);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+
         public static void AddH4Class(TextBlock textBlock)
         {
             textBlock.Classes.Add("h4");

@@ -3,6 +3,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 
+using AppUiFramework.Controls;
+
 namespace AppUiFramework.ControlBuilder
 {
     public static class TextBoxes
@@ -28,6 +30,28 @@ namespace AppUiFramework.ControlBuilder
             TextBox result = CreateTextBox();
             result.Classes.Add(CLEAR_BUTTON_CLASS);
             return result;
+        }
+
+        public static TextBox CreateTextBoxMultiline(string text)
+        {
+            TextBox result = CreateTextBox();
+            result.Text = text;
+            result.AcceptsReturn = true;
+            result.TextWrapping = TextWrapping.Wrap;
+            result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Top;
+            return result;
+        }
+
+        public static DropDownTextBox CreateDropDownTextBox(string text, ContextMenu menu)
+        {
+            DropDownTextBox result = new DropDownTextBox(menu);
+            result.Text = text;
+            return result;
+        }
+
+        public static void RemovePasteSanitizer(DropDownTextBox textBox)
+        {
+            textBox.RemovePasteSanitizer();
         }
 
         public static TextBox CreatePasswordTextBox()

@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -166,6 +167,28 @@ namespace AppUiFramework.Exceptions
         public void UnsetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
         {
             element.PointerExited -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered += Wrap(element, handler);
+        }
+
+        public void UnsetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged += Wrap(control, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged -= Unwrap<SelectionChangedEventArgs>(control, handler);
         }
 
         public void SetLayoutUpdatedEvent(Control control, EventHandler handler)

@@ -158,6 +158,95 @@ namespace Codice.LocalStore
                 .ToList();
         }
 
+        public void UpdateComment(RepositorySpec repSpec, long objectId, string comment)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            rep.Branches.Cast<RepObjectInfo>()
+                .Concat(rep.Changesets)
+                .Concat(rep.Revisions)
+                .Concat(rep.Attributes)
+                .First(obj => obj.Id == objectId).Comment = comment;
+
+            Save();
+        }
+
+        public List<AttributeInfo> GetAttributes(RepositorySpec repSpec)
+        {
+            return GetRepository(repSpec).Attributes.ToList();
+        }
+
+        public AttributeInfo CreateAttribute(RepositorySpec repSpec, string name, string comment)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            if (FindAttribute(rep, name) != null)
+                throw new InvalidOperationException(
+                    string.Format("The attribute '{0}' already exists.", name));
+
+            AttributeInfo result = NewObject(rep, new AttributeInfo());
+            result.Name = name;
+            result.Comment = comment;
+
+            rep.Attributes.Add(result);
+            Save();
+            return result;
+        }
+
+        public List<string> GetAttributeValues(RepositorySpec repSpec, string attributeName)
+        {
+            return GetRepository(repSpec).AttributeRealizations
+                .Where(realization => realization.AttributeName == attributeName)
+                .Select(realization => realization.Value)
+                .Distinct()
+                .ToList();
+        }
+
+        public List<AttributeRealizationInfo> GetAttributeRealizations(RepositorySpec repSpec, long objectId)
+        {
+            return GetRepository(repSpec).AttributeRealizations
+                .Where(realization => realization.ObjectId == objectId)
+                .ToList();
+        }
+
+        public AttributeRealizationInfo ApplyAttribute(
+            RepositorySpec repSpec, long objectId, string attributeName, string value)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            if (FindAttribute(rep, attributeName) == null)
+                throw new InvalidOperationException(
+                    string.Format("The attribute '{0}' does not exist.", attributeName));
+
+            AttributeRealizationInfo result = rep.AttributeRealizations.FirstOrDefault(
+                realization => realization.ObjectId == objectId && realization.AttributeName == attributeName);
+
+            if (result == null)
+            {
+                result = new AttributeRealizationInfo();
+                result.Id = ++rep.LastObjectId;
+                result.ObjectId = objectId;
+                result.AttributeName = attributeName;
+                rep.AttributeRealizations.Add(result);
+            }
+
+            result.Value = value;
+            Save();
+            return result;
+        }
+
+        public void DeleteAttributeRealization(RepositorySpec repSpec, long realizationId)
+        {
+            GetRepository(repSpec).AttributeRealizations.RemoveAll(
+                realization => realization.Id == realizationId);
+            Save();
+        }
+
+        static AttributeInfo FindAttribute(RepositoryData rep, string name)
+        {
+            return rep.Attributes.FirstOrDefault(attribute => attribute.Name == name);
+        }
+
         void CheckinPath(
             RepositoryData rep,
             BranchInfo branch,

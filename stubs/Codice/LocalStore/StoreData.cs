@@ -22,6 +22,9 @@ namespace Codice.LocalStore
         public Dictionary<string, long> Items { get; set; } = new Dictionary<string, long>();
         public Dictionary<long, Dictionary<string, long>> Trees { get; set; } =
             new Dictionary<long, Dictionary<string, long>>();
+        public List<AttributeInfo> Attributes { get; set; } = new List<AttributeInfo>();
+        public List<AttributeRealizationInfo> AttributeRealizations { get; set; } =
+            new List<AttributeRealizationInfo>();
     }
 
     public class WorkspaceData

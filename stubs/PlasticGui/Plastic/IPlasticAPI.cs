@@ -23,5 +23,7 @@ namespace PlasticGui
             long[] objIds,
             EnumDataType[] dataTypes,
             ulong[] extraData);
+        string GetUserName(string server, string owner);
+        void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
     }
 }

@@ -75,6 +75,17 @@ namespace PlasticGui
                 .ToList();
         }
 
+        string IPlasticAPI.GetUserName(string server, string owner)
+        {
+            return owner;
+        }
+
+        void IPlasticAPI.UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
+        {
+            Store.Open().UpdateComment(repSpec, repObject.Id, comment);
+            repObject.Comment = comment;
+        }
+
         static EnumDataType GetDataType(RepObjectInfo obj)
         {
             if (obj is BranchInfo)

@@ -30,9 +30,13 @@ namespace Codice.CM.Common
         }
     }
 
-    public class BranchInfo : RepObjectInfo
+    public class ObjectInfo : RepObjectInfo
     {
         public string Name { get; set; }
+    }
+
+    public class BranchInfo : ObjectInfo
+    {
         public long Changeset { get; set; }
 
         public bool IsMainBranch()

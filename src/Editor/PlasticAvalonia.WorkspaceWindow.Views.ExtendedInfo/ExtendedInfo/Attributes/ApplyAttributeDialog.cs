@@ -13,7 +13,6 @@ using AppUiFramework;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Progress;
 
 using Codice.CM.Common;
 

@@ -188,7 +188,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
             {
                 propertiesPanel = new PropertiesPanel(
                     repSpec, this, workspaceWindow,
-                    showHeader: true, showPending: true);
+                    bIsObjectLinkClickable: false);
 
                 DockPanel.SetDock(propertiesPanel, Dock.Top);
 

@@ -1,0 +1,40 @@
+// Stand-in for the AppUiFramework UI toolkit: a user's avatar, the initial of the user or group name in a circle.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.Controls
+{
+    public class AvatarImage : Border
+    {
+        public string UserName
+        {
+            set { mInitial.Text = string.IsNullOrEmpty(value) ? string.Empty : value.Substring(0, 1).ToUpperInvariant(); }
+        }
+
+        public bool IsGroup
+        {
+            set { CornerRadius = new CornerRadius(value ? 4 : 100); }
+        }
+
+        public AvatarImage()
+        {
+            mInitial = new TextBlock
+            {
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center,
+                Foreground = Brushes.White,
+                FontWeight = FontWeight.SemiBold
+            };
+
+            Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.AccentIconControl);
+            CornerRadius = new CornerRadius(100);
+            Child = mInitial;
+        }
+
+        readonly TextBlock mInitial;
+    }
+}
