@@ -24,12 +24,7 @@ namespace Markdown.Avalonia
     {
         public string Markdown
         {
-            get { return mMarkdown; }
-            set
-            {
-                mMarkdown = value;
-                Content = mEngine.Transform(value ?? string.Empty);
-            }
+            set { Content = mEngine.Transform(value ?? string.Empty); }
         }
 
         public IStyle MarkdownStyle
@@ -44,8 +39,6 @@ namespace Markdown.Avalonia
         public IMarkdownEngine Engine { get { return mEngine; } }
 
         protected override Type StyleKeyOverride { get { return typeof(ScrollViewer); } }
-
-        string mMarkdown;
 
         readonly TextEngine mEngine = new TextEngine();
     }

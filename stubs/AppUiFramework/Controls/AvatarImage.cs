@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: a user's avatar, the initial of the user or group name in a circle.
+// Stand-in for the AppUiFramework UI toolkit: a user's avatar, the initial of the user name in a circle.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -13,11 +13,6 @@ namespace AppUiFramework.Controls
         public string UserName
         {
             set { mInitial.Text = string.IsNullOrEmpty(value) ? string.Empty : value.Substring(0, 1).ToUpperInvariant(); }
-        }
-
-        public bool IsGroup
-        {
-            set { CornerRadius = new CornerRadius(value ? 4 : 100); }
         }
 
         public AvatarImage()

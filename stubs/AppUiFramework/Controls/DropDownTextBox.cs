@@ -12,7 +12,6 @@ namespace AppUiFramework.Controls
     {
         public int SelectedIndex
         {
-            get { return Array.IndexOf(mItems, Text); }
             set { Text = value < 0 || value >= mItems.Length ? string.Empty : mItems[value]; }
         }
 

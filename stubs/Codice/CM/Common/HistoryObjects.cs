@@ -3,9 +3,13 @@ namespace Codice.CM.Common
 {
     public enum EnumRevisionType
     {
-        eText,
-        eBinary,
-        eDirectory
+        ChangedInChangeset,
+        Text,
+        eDirectory,
+        eTextFile,
+        eUnknown,
+        enDirectory,
+        enTextFile
     }
 
     public class MarkerInfo : ObjectInfo
