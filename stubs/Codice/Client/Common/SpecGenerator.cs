@@ -1,4 +1,4 @@
-// Stand-in for the Codice client's object specs: br:/main@rep@server and lb:name@rep@server.
+// Stand-in for the Codice client's object specs: the spec of a branch or label, as br:/main@rep:name@repserver:server.
 using Codice.CM.Common;
 
 namespace Codice.Client.Common
