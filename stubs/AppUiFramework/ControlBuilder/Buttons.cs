@@ -59,6 +59,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Image CreateButtonImage(IImage image, double imageSize)
+        {
+            return Images.CreateImage(image, imageSize);
+        }
+
         public static Button CreateFlatButton()
         {
             Button result = CreateButton();
@@ -89,12 +94,17 @@ namespace AppUiFramework.ControlBuilder
             button.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Active);
         }
 
-        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        public static Button CreateSmallFlatButton(IImage image, string tooltip = null)
         {
             Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
             result.Background = Brushes.Transparent;
             result.BorderThickness = new Thickness(0);
             return result;
+        }
+
+        public static RadioButton CreateRadioButton(string text)
+        {
+            return new RadioButton { Content = text };
         }
 
         public static ToggleButton CreateToggleButton(string text)

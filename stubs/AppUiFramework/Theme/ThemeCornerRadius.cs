@@ -17,8 +17,6 @@ namespace AppUiFramework.Theme
                 case Name.MediumRight:
                 case Name.Top_Right_Bottom:
                     return new CornerRadius(0, RADIUS, RADIUS, 0);
-                case Name.TopLeft_Bottom:
-                    return new CornerRadius(RADIUS, 0, RADIUS, RADIUS);
                 case Name.MediumTop:
                     return new CornerRadius(RADIUS, RADIUS, 0, 0);
                 case Name.MediumTopRight:
