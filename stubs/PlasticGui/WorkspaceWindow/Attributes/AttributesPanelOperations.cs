@@ -22,7 +22,7 @@ namespace PlasticGui.WorkspaceWindow.Attributes
             IProgressControls progressControls,
             IAttributesPanel attributesPanel)
         {
-            Run(repSpec, objId, progressControls, attributesPanel, store => { });
+            Run(repSpec, objId, progressControls, attributesPanel, null);
         }
 
         public static void ApplyAttribute(
@@ -55,7 +55,7 @@ namespace PlasticGui.WorkspaceWindow.Attributes
                 () =>
                 {
                     Store store = Store.Open();
-                    change(store);
+                    change?.Invoke(store);
                     result = store.GetAttributeRealizations(repSpec, objId).ToArray();
                 },
                 () => attributesPanel.Fill(result),
