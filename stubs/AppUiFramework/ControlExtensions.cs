@@ -1,4 +1,8 @@
-// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, and tells the focused element.
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, tells the focused element, and
+// refills a combo box.
+using System.Collections.Generic;
+using System.Linq;
+
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Threading;
@@ -15,6 +19,12 @@ namespace AppUiFramework
         public static IInputElement GetFocusedElement(this TopLevel topLevel)
         {
             return topLevel.FocusManager?.GetFocusedElement();
+        }
+
+        public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)
+        {
+            comboBox.ItemsSource = items.ToList();
+            comboBox.SelectedItem = selectedItem;
         }
 
         public static void SelectAllAndFocusAsync(this TextBox textBox)

@@ -22,6 +22,11 @@ namespace AppUiFramework
             mTimer.Tick += Timer_Tick;
         }
 
+        public void Stop()
+        {
+            mTimer.Stop();
+        }
+
         public void Run()
         {
             if (!mTimer.IsEnabled)

@@ -1,7 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the theme's corner radii, whole or on some sides of a control, and its
-// box shadows, by name.
+// Stand-in for the AppUiFramework UI toolkit: the theme's corner radii, whole or on some sides of a control.
 using Avalonia;
-using Avalonia.Media;
 
 namespace AppUiFramework.Theme
 {
@@ -11,56 +9,55 @@ namespace AppUiFramework.Theme
         {
             switch (name)
             {
+                case Name.Value0:
+                case Name.Zero:
+                    return new CornerRadius(0);
                 case Name.Left:
                     return new CornerRadius(RADIUS, 0, 0, RADIUS);
-                case Name.TopLeft_Bottom:
-                    return new CornerRadius(RADIUS, RADIUS, RADIUS, RADIUS);
+                case Name.MediumRight:
                 case Name.Top_Right_Bottom:
                     return new CornerRadius(0, RADIUS, RADIUS, 0);
-                case Name.Medium:
-                    return new CornerRadius(MEDIUM);
                 case Name.MediumTop:
-                    return new CornerRadius(MEDIUM, MEDIUM, 0, 0);
-                case Name.MediumRight:
-                    return new CornerRadius(0, MEDIUM, MEDIUM, 0);
+                    return new CornerRadius(RADIUS, RADIUS, 0, 0);
                 case Name.MediumTopRight:
-                    return new CornerRadius(0, MEDIUM, 0, 0);
+                    return new CornerRadius(0, RADIUS, 0, 0);
+                case Name.TopLeftRounded:
+                    return new CornerRadius(RADIUS, 0, 0, 0);
+                case Name.Small:
+                case Name.CornerRadiusLight:
+                    return new CornerRadius(SMALL_RADIUS);
+                case Name.SemiRound:
+                    return new CornerRadius(ROUND_RADIUS);
                 default:
-                    return new CornerRadius(0);
+                    return new CornerRadius(RADIUS);
             }
         }
 
         public enum Name
         {
+            Border,
+            ControlsOuterCornerRadius,
+            CornerRadiusLight,
+            Default,
             Left,
+            Medium,
+            MediumRight,
+            MediumTop,
+            MediumTopRight,
+            Normal,
+            NotificationBar,
+            Primary,
+            SemiRound,
+            Small,
+            TopLeftRounded,
             TopLeft_Bottom,
             Top_Right_Bottom,
             Value0,
-            Medium,
-            MediumTop,
-            MediumRight,
-            MediumTopRight
+            Zero
         }
 
+        const double SMALL_RADIUS = 3;
         const double RADIUS = 4;
-        const double MEDIUM = 6;
-    }
-
-    public static class ThemeBoxShadows
-    {
-        public enum Name
-        {
-            Medium
-        }
-
-        public static BoxShadows GetBoxShadows(Name name)
-        {
-            return new BoxShadows(new BoxShadow
-            {
-                OffsetY = 1,
-                Blur = 4,
-                Color = Color.FromArgb(0x40, 0, 0, 0)
-            });
-        }
+        const double ROUND_RADIUS = 12;
     }
 }
