@@ -37,6 +37,13 @@ namespace AppUiFramework
             return CreateVPanel(entry);
         }
 
+        public static Panel CreateLeftAlignedButtonsPanel(params Button[] buttons)
+        {
+            Panel result = CreateHPanel(BUTTONS_SPACING, buttons);
+            result.HorizontalAlignment = HorizontalAlignment.Left;
+            return result;
+        }
+
         public static Panel CreateVPanel(params Control[] controls)
         {
             return CreatePanel(Orientation.Vertical, 0, controls);
@@ -74,5 +81,7 @@ namespace AppUiFramework
 
             return result;
         }
+
+        const double BUTTONS_SPACING = 5;
     }
 }

@@ -18,6 +18,7 @@ namespace PlasticGui
         public bool EditorOptionsShowEOL { get; set; }
         public int EditorOptionsTabSize { get; set; } = 4;
         public List<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
+        public bool ShowEmbeddedShelveDiffs { get; set; }
     }
 
     public class PlasticGuiConfig

@@ -1,7 +1,11 @@
-// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and lights up the row under the
-// pointer.
+// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and their template columns, and
+// lights up the row under the pointer.
+using System;
+
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
+using Avalonia.Controls.Templates;
 using Avalonia.Controls.Primitives;
 
 using AppUiFramework.Theme;
@@ -16,6 +20,12 @@ namespace AppUiFramework.ControlBuilder
             result.BorderThickness = borderThickness;
             result.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderColor);
             return result;
+        }
+
+        public static TemplateColumn<T> CreateTemplateColumn<T>(Func<Control> buildCell)
+        {
+            return new TemplateColumn<T>(
+                null, new FuncDataTemplate<T>((node, scope) => buildCell()), null, GridLength.Star);
         }
 
         public static void AddRowHoverHighlight(TreeDataGridRow row)

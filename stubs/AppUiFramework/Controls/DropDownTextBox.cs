@@ -15,6 +15,8 @@ namespace AppUiFramework.Controls
             set { Text = value < 0 || value >= mItems.Length ? string.Empty : mItems[value]; }
         }
 
+        public ContextMenu DropDown { get { return mMenu; } }
+
         public DropDownTextBox(ContextMenu menu)
         {
             mMenu = menu;
@@ -30,6 +32,11 @@ namespace AppUiFramework.Controls
         {
             mItems = items;
             mMenu.ItemsSource = items.Select(BuildMenuItem).ToList();
+        }
+
+        public int IndexOfItem(string item)
+        {
+            return Array.IndexOf(mItems, item);
         }
 
         internal void RemovePasteSanitizer()

@@ -1,4 +1,9 @@
-// Stand-in for the AppUiFramework UI toolkit: moves the selected row of a table up and down, in the shown order.
+// Stand-in for the AppUiFramework UI toolkit: moves the selected row of a table up and down, in the shown order, and
+// finds the rows to keep selected when a table's rows change.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 using Avalonia.Controls;
 
 namespace AppUiFramework.DataGrid
@@ -28,6 +33,24 @@ namespace AppUiFramework.DataGrid
                 return;
 
             SelectRowIndex(table, CanSelectNextRow(table) ? GetSelectedRowIndex(table) + 1 : 0);
+        }
+
+        public static T GetNodeAtRow<T>(TreeDataGrid table, int row)
+        {
+            return (T)table.Rows[row].Model;
+        }
+
+        public static List<object> GetSelectedOrNearestNode(
+            TreeDataGrid table, List<object> shownNodes, List<object> newNodes)
+        {
+            List<object> result = table.RowSelection.SelectedItems.Where(newNodes.Contains).ToList();
+
+            if (result.Count > 0 || table.RowSelection.Count == 0 || shownNodes == null || newNodes.Count == 0)
+                return result;
+
+            int index = Math.Min(shownNodes.IndexOf(table.RowSelection.SelectedItem), newNodes.Count - 1);
+            result.Add(newNodes[Math.Max(index, 0)]);
+            return result;
         }
 
         static int GetSelectedRowIndex(TreeDataGrid table)

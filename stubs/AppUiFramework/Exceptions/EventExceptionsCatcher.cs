@@ -371,6 +371,38 @@ namespace AppUiFramework.Exceptions
             list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
         }
 
+        public void SetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetCellPreparedEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            table.CellPrepared += Wrap(table, handler);
+        }
+
+        public void UnsetCellPreparedEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            table.CellPrepared -= Unwrap<TreeDataGridCellEventArgs>(table, handler);
+        }
+
+        public void SetCellClearingEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            table.CellClearing += Wrap(table, handler);
+        }
+
+        public void UnsetCellClearingEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            table.CellClearing -= Unwrap<TreeDataGridCellEventArgs>(table, handler);
+        }
+
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)
         {
             return Wrap<T>(source, handler, handler);

@@ -11,7 +11,7 @@ using Codice.CM.Common;
 
 namespace Codice.LocalStore
 {
-    public class Store
+    public partial class Store
     {
         public static Store Open()
         {

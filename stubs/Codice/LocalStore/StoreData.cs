@@ -25,6 +25,14 @@ namespace Codice.LocalStore
         public List<AttributeInfo> Attributes { get; set; } = new List<AttributeInfo>();
         public List<AttributeRealizationInfo> AttributeRealizations { get; set; } =
             new List<AttributeRealizationInfo>();
+        public long LastShelveId { get; set; }
+        public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
+    }
+
+    public class ShelveData
+    {
+        public ChangesetInfo Info { get; set; }
+        public Dictionary<string, string> Changes { get; set; } = new Dictionary<string, string>();
     }
 
     public class WorkspaceData

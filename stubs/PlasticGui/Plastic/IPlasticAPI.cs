@@ -7,7 +7,7 @@ using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
 namespace PlasticGui
 {
-    public interface IPlasticAPI
+    public partial interface IPlasticAPI
     {
         RepositoryInfo CreateRepository(string server, string name);
         List<RepositoryInfo> GetAllRepositories(string server, bool includeDeleted, RepositoryType type);

@@ -10,7 +10,7 @@ using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
 namespace PlasticGui
 {
-    public class PlasticAPI : IPlasticAPI
+    public partial class PlasticAPI : IPlasticAPI
     {
         RepositoryInfo IPlasticAPI.CreateRepository(string server, string name)
         {

@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui: the text typed to filter a table, and what it matches.
+// Stand-in for PlasticGui: the text typed to filter a table, and what it matches (`column:text` terms match one column).
 using System;
 
 namespace PlasticGui
@@ -7,6 +7,8 @@ namespace PlasticGui
     {
         public string Text { get { return mText; } }
         public bool IsEmpty { get { return mText.Length == 0; } }
+        public string FilterString { get { return mText; } }
+        public bool IsNonParameterizedFilter { get { return !mText.Contains(PARAMETER_SEPARATOR); } }
 
         public Filter(string text)
         {
@@ -15,9 +17,32 @@ namespace PlasticGui
 
         public bool MatchFull(string value)
         {
-            return value != null && value.Contains(mText, StringComparison.CurrentCultureIgnoreCase);
+            return MatchFull(value, mText);
+        }
+
+        public bool MatchParameter(string value, string columnName)
+        {
+            foreach (string term in mText.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int separator = term.IndexOf(PARAMETER_SEPARATOR);
+
+                if (separator <= 0 || !columnName.StartsWith(term.Substring(0, separator), StringComparison.CurrentCultureIgnoreCase))
+                    continue;
+
+                if (!MatchFull(value, term.Substring(separator + 1)))
+                    return false;
+            }
+
+            return true;
+        }
+
+        static bool MatchFull(string value, string text)
+        {
+            return value != null && value.Contains(text, StringComparison.CurrentCultureIgnoreCase);
         }
 
         readonly string mText;
+
+        const char PARAMETER_SEPARATOR = ':';
     }
 }

@@ -16,6 +16,12 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
+        public PlasticTableColumn(
+            string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -30,13 +36,22 @@ namespace PlasticGui
         {
             String,
             Number,
-            Custom
+            Custom,
+            Text,
+            IconAndText,
+            ReviewIcons
+        }
+
+        public enum Alignment
+        {
+            Left
         }
 
         public enum Type
         {
             String,
             Integer,
+            LocalDateTime,
             Text = String,
             Numerical = Integer
         }

@@ -18,12 +18,11 @@ using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Table;
 using AppUiFramework.Exceptions;
 
-using PlasticAvalonia.WorkspaceWindow.Menues;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Shelves;
-using PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
+using static PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
 using AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
@@ -207,7 +206,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
             }
         }
 
-        void SelectShelve(ChangesetInfo shelveToSelect)
+        internal void SelectShelve(ChangesetInfo shelveToSelect)
         {
             object shelveToSelectNodes = null;
 

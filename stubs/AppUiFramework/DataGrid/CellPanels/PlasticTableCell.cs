@@ -26,17 +26,24 @@ namespace AppUiFramework.DataGrid.CellPanels
             if (image != null)
                 Children.Add(ControlBuilder.Images.CreateImage(image, IMAGE_SIZE));
 
-            Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
+            TextBlock textBlock = ControlBuilder.TextBlocks.CreateTextBlock(text);
+            textBlock.Foreground = PlasticTableCellBuilder.GetTextBlockForeground(styleType, colorType);
+            textBlock.FontWeight = PlasticTableCellBuilder.GetTextBlockFontWeight(styleType);
+            Children.Add(textBlock);
         }
 
         public enum StyleType
         {
-            Normal
+            Normal,
+            Primary,
+            Secondary,
+            Current
         }
 
         public enum ColorType
         {
-            Normal
+            Normal,
+            Primary
         }
 
         const double SPACING = 4;

@@ -17,6 +17,11 @@ namespace Codice.CM.Common
         public long Changeset { get; set; }
     }
 
+    public class MarkerExtendedInfo : MarkerInfo
+    {
+        public string BranchName { get; set; }
+    }
+
     public class HistoryRevision : RepObjectInfo
     {
         public long ChangeSet { get; set; }
@@ -32,6 +37,7 @@ namespace Codice.CM.Common
 
     public class RemovedRealizationInfo : RepObjectInfo
     {
+        public string CmPath { get; set; }
         public RevisionInfo DirRev { get; set; }
     }
 }

@@ -16,7 +16,7 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.QueryViews;
-using PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
+using static PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 {

@@ -18,7 +18,7 @@ using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
 {
-    internal class FillShelvesView
+    internal partial class FillShelvesView
     {
         internal interface IShowContentView
         {
@@ -159,8 +159,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
             List<object> filteredShelves = QueryViewsOperations.FilterObjects(
                 mShelves, mBranches, mConfig?.ShelvesViewFilters);
 
-            shelvesList.Fill(filteredShelves,
-                mGetFilter.Get(), mRepSpec);
+            ((IShelvesList)shelvesList).Fill(filteredShelves,
+                null, mGetFilter.Get());
 
             if (shelveToSelect != null)
             {

@@ -22,7 +22,23 @@ namespace Codice.Client.BaseCommands.LayoutFilters
 
         public bool Contains(BranchFilterModel model)
         {
-            return BranchGuids.Contains(model.Guid);
+            return Contains(model.Guid);
+        }
+
+        public bool Contains(Guid branchGuid)
+        {
+            return BranchGuids.Contains(branchGuid);
+        }
+
+        public void UpdateBranchNames(List<BranchInfo> branches)
+        {
+            for (int i = 0; i < BranchGuids.Count; i++)
+            {
+                BranchInfo branch = branches.FirstOrDefault(candidate => candidate.GUID == BranchGuids[i]);
+
+                if (branch != null)
+                    BranchNames[i] = branch.Name;
+            }
         }
     }
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Serialization;
 
 using Codice.CM.Common;
 using Codice.Client.Common;
@@ -14,11 +15,17 @@ namespace Codice.Client.BaseCommands.LayoutFilters
         public List<string> UserNames { get; }
         public string FilterName { get; set; }
 
+        [JsonConstructor]
         public UserFilter(List<SEID> seids, List<string> userNames, string filterName)
         {
             Seids = seids;
             UserNames = userNames;
             FilterName = filterName;
+        }
+
+        public UserFilter(List<SEID> seids, string filterName)
+            : this(seids, seids.Select(seid => seid?.Data).ToList(), filterName)
+        {
         }
 
         public bool Contains(UserFilterModel model)

@@ -1,0 +1,13 @@
+// Stand-in for the AppUiFramework UI toolkit: which key a key event is.
+using Avalonia.Input;
+
+namespace AppUiFramework
+{
+    public static class KeyboardEvents
+    {
+        public static bool IsEnterPressed(KeyEventArgs keyEvent)
+        {
+            return keyEvent.Key == Key.Enter || keyEvent.Key == Key.Return;
+        }
+    }
+}

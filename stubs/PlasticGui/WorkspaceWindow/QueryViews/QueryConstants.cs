@@ -1,0 +1,23 @@
+// Stand-in for PlasticGui's query views: the queries the views build from their filters.
+using Codice.Client.BaseCommands.LayoutFilters;
+
+namespace PlasticGui.WorkspaceWindow.QueryViews
+{
+    public static class QueryConstants
+    {
+        public static string BuildQueryFromDateFilter(string query, DateFilter dateFilter)
+        {
+            string result = string.Format(SINCE_CONDITION, query, dateFilter.StartDate.ToString(DATE_FORMAT));
+
+            if (!dateFilter.EndDateEnabled)
+                return result;
+
+            return string.Format(UNTIL_CONDITION, result, dateFilter.EndDate.ToString(DATE_FORMAT));
+        }
+
+        internal const string DATE_FORMAT = "yyyy-MM-dd";
+
+        const string SINCE_CONDITION = "{0} where date >= '{1}'";
+        const string UNTIL_CONDITION = "{0} and date <= '{1}'";
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for PlasticGui's query views: the text of a repository object's column, by the column's shown name.
+using System;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+namespace PlasticGui.WorkspaceWindow.QueryViews
+{
+    public static class RepObjectInfoView
+    {
+        public static RepObjectInfo GetRepObjectInfo(object objectInfo)
+        {
+            ViewQueryResult.ExtendedRepObjectInfo extended = objectInfo as ViewQueryResult.ExtendedRepObjectInfo;
+
+            return extended != null ? extended.RepObjectInfo : (RepObjectInfo)objectInfo;
+        }
+
+        public static bool IsHighlighted(object highlightedTag, object objectInfo)
+        {
+            return highlightedTag != null && GetRepObjectInfo(highlightedTag).Equals(GetRepObjectInfo(objectInfo));
+        }
+
+        public static string GetColumnText(RepositorySpec repSpec, RepObjectInfo repObject, string columnName)
+        {
+            foreach (KeyValuePair<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>> column in mColumns)
+            {
+                if (PlasticLocalization.GetString(column.Key) == columnName)
+                    return column.Value(repSpec, repObject);
+            }
+
+            return string.Empty;
+        }
+
+        static string GetNumber(RepositorySpec repSpec, RepObjectInfo repObject)
+        {
+            ChangesetInfo changeset = repObject as ChangesetInfo;
+
+            return Math.Abs(changeset != null ? changeset.ChangesetId : repObject.Id).ToString();
+        }
+
+        static string GetOwner(RepositorySpec repSpec, RepObjectInfo repObject)
+        {
+            return Plastic.API.GetUserName(repSpec?.Server, repObject.Owner);
+        }
+
+        static readonly Dictionary<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>> mColumns =
+            new Dictionary<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>>
+            {
+                { PlasticLocalization.Name.IdColumn, GetNumber },
+                { PlasticLocalization.Name.ShelveColumn, GetNumber },
+                { PlasticLocalization.Name.OwnerColumn, GetOwner },
+                { PlasticLocalization.Name.ShelveOwnerColumn, GetOwner },
+                { PlasticLocalization.Name.CreatedByColumn, GetOwner },
+                { PlasticLocalization.Name.CommentColumn, (repSpec, repObject) => repObject.Comment },
+                { PlasticLocalization.Name.CreationDateColumn, (repSpec, repObject) => repObject.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.GUIDColumn, (repSpec, repObject) => repObject.GUID.ToString() },
+                { PlasticLocalization.Name.RepositoryColumn, (repSpec, repObject) => repSpec?.ToString() },
+            };
+    }
+}
