@@ -78,10 +78,13 @@ namespace PlasticGui
         }
 
         static readonly Regex mShelvesQuery = new Regex(
-            @"^\s*find\s+shelves?(\s+where\s+(?<condition>date\s*[<>]=\s*'[\d-]+')(\s+and\s+(?<condition>date\s*[<>]=\s*'[\d-]+'))*)?\s*$",
+            @"^\s*find\s+shelves?(\s+where\s+(?<condition>" + DATE_CONDITION +
+            @")(\s+and\s+(?<condition>" + DATE_CONDITION + @"))*)?\s*$",
             RegexOptions.IgnoreCase);
         static readonly Regex mDateCondition = new Regex(@"(?<op>[<>]=)\s*'(?<date>[\d-]+)'");
 
-        const string UNSUPPORTED_QUERY = "The query '{0}' is not supported: use find shelves [where date >= 'yyyy-mm-dd' [and date <= 'yyyy-mm-dd']].";
+        const string DATE_CONDITION = @"date\s*[<>]=\s*'[\d-]+'";
+        const string UNSUPPORTED_QUERY =
+            "The query '{0}' is not supported: use find shelves [where date >= 'yyyy-mm-dd' [and date <= ...]].";
     }
 }

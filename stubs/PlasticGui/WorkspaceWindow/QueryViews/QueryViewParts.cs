@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui's query views: what a query view's logic asks of the view (repository, query text, table filter).
+// Stand-in for PlasticGui's query views: what a query view's logic asks of its view (repository, query, table filter).
 using Codice.CM.Common;
 
 namespace PlasticGui.WorkspaceWindow.QueryViews

@@ -1,8 +1,9 @@
 // Stand-in for PlasticGui's query views: the users and branches of a query result, the workspace's branch, and the
-// display filters (date, user, branch) applied to the rows.
+// display filters (date, user, branch) applied to the rows, reset by a query of the user's own (not a date filter's).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
@@ -17,11 +18,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
     {
         public static bool ShouldResetDisplayFilters(string query, string defaultQuery, ViewFilters filters)
         {
-            if (query == defaultQuery || !HasFilters(filters))
-                return false;
-
-            return filters.DateFilter == null ||
-                query != QueryConstants.BuildQueryFromDateFilter(defaultQuery, filters.DateFilter);
+            return HasFilters(filters) && mDateConditions.Replace(query, string.Empty) != defaultQuery;
         }
 
         public static List<ResolvedUser> ResolveUsers(QueryResult queryResult)
@@ -82,7 +79,9 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
 
         static bool IsShown(RepObjectInfo repObject, List<BranchInfo> branches, ViewFilters filters)
         {
-            if (filters.UserFilter != null && !filters.UserFilter.Seids.Contains(new SEID(repObject.Owner, false, null)))
+            SEID owner = new SEID(repObject.Owner, false, null);
+
+            if (filters.UserFilter != null && !filters.UserFilter.Seids.Contains(owner))
                 return false;
 
             if (filters.BranchFilter != null && !IsOnBranch(repObject as ChangesetInfo, branches, filters.BranchFilter))
@@ -111,5 +110,8 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return filters != null &&
                 (filters.DateFilter != null || filters.BranchFilter != null || filters.UserFilter != null);
         }
+
+        static readonly Regex mDateConditions = new Regex(
+            @"\s+where\s+date\s*>=\s*'[\d-]+'(\s+and\s+date\s*<=\s*'[\d-]+')?\s*$");
     }
 }

@@ -22,7 +22,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
 
         public static string GetColumnText(RepositorySpec repSpec, RepObjectInfo repObject, string columnName)
         {
-            foreach (KeyValuePair<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>> column in mColumns)
+            foreach (KeyValuePair<PlasticLocalization.Name, ColumnText> column in mColumns)
             {
                 if (PlasticLocalization.GetString(column.Key) == columnName)
                     return column.Value(repSpec, repObject);
@@ -43,18 +43,20 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return Plastic.API.GetUserName(repSpec?.Server, repObject.Owner);
         }
 
-        static readonly Dictionary<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>> mColumns =
-            new Dictionary<PlasticLocalization.Name, Func<RepositorySpec, RepObjectInfo, string>>
+        delegate string ColumnText(RepositorySpec repSpec, RepObjectInfo repObject);
+
+        static readonly Dictionary<PlasticLocalization.Name, ColumnText> mColumns =
+            new Dictionary<PlasticLocalization.Name, ColumnText>
             {
                 { PlasticLocalization.Name.IdColumn, GetNumber },
                 { PlasticLocalization.Name.ShelveColumn, GetNumber },
                 { PlasticLocalization.Name.OwnerColumn, GetOwner },
                 { PlasticLocalization.Name.ShelveOwnerColumn, GetOwner },
                 { PlasticLocalization.Name.CreatedByColumn, GetOwner },
-                { PlasticLocalization.Name.CommentColumn, (repSpec, repObject) => repObject.Comment },
-                { PlasticLocalization.Name.CreationDateColumn, (repSpec, repObject) => repObject.LocalTimeStamp.ToString() },
-                { PlasticLocalization.Name.GUIDColumn, (repSpec, repObject) => repObject.GUID.ToString() },
-                { PlasticLocalization.Name.RepositoryColumn, (repSpec, repObject) => repSpec?.ToString() },
+                { PlasticLocalization.Name.CommentColumn, (rep, obj) => obj.Comment },
+                { PlasticLocalization.Name.CreationDateColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.GUIDColumn, (rep, obj) => obj.GUID.ToString() },
+                { PlasticLocalization.Name.RepositoryColumn, (rep, obj) => rep?.ToString() },
             };
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui's query views: the rows of a query result, tagged with their repository when there are several.
+// Stand-in for PlasticGui's query views: the rows of a query result, tagged with their repository if there are several.
 using System.Collections.Generic;
 using System.Linq;
 
