@@ -16,7 +16,7 @@ namespace Avalonia.Controls
             this DockPanel panel,
             Control top,
             Control left,
-            Control fill,
+            Control fill = null,
             Control right = null,
             Control bottom = null,
             DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)

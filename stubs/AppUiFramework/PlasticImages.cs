@@ -21,6 +21,11 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
         {
             return icon;

@@ -79,6 +79,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateFlatButton(IImage image)
+        {
+            Button result = CreateFlatButton();
+            result.Content = CreateButtonImage(image, SMALL_IMAGE_SIZE);
+            return result;
+        }
+
         public static Button CreateSmallLinkButton(IImage image, string tooltip)
         {
             Button result = CreateSmallFlatButton(image, tooltip);

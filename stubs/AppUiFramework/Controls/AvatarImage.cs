@@ -15,6 +15,11 @@ namespace AppUiFramework.Controls
             set { mInitial.Text = string.IsNullOrEmpty(value) ? string.Empty : value.Substring(0, 1).ToUpperInvariant(); }
         }
 
+        public PlasticImages.Name OverlayIcon
+        {
+            set { mOverlay.Source = value == PlasticImages.Name.None ? null : PlasticImages.GetImage(value); }
+        }
+
         public bool IsGroup
         {
             set { CornerRadius = new CornerRadius(value ? 4 : 100); }
@@ -30,11 +35,22 @@ namespace AppUiFramework.Controls
                 FontWeight = FontWeight.SemiBold
             };
 
+            mOverlay = new Image
+            {
+                Width = OVERLAY_SIZE,
+                Height = OVERLAY_SIZE,
+                HorizontalAlignment = HorizontalAlignment.Right,
+                VerticalAlignment = VerticalAlignment.Bottom
+            };
+
             Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.AccentIconControl);
             CornerRadius = new CornerRadius(100);
-            Child = mInitial;
+            Child = new Panel { Children = { mInitial, mOverlay } };
         }
 
         readonly TextBlock mInitial;
+        readonly Image mOverlay;
+
+        const double OVERLAY_SIZE = 12;
     }
 }

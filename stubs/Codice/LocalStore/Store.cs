@@ -121,8 +121,12 @@ namespace Codice.LocalStore
             Dictionary<string, long> tree = new Dictionary<string, long>(rep.Trees[wk.ChangesetId]);
             long changesetId = rep.Changesets.Count;
 
-            foreach (string path in paths)
-                CheckinPath(rep, branch, changesetId, wkInfo.ClientPath, path, tree);
+            List<string> serverPaths = paths.Select(path => ServerPath(wkInfo.ClientPath, path)).ToList();
+
+            KeepMovedItems(rep, wkInfo.ClientPath, serverPaths, tree);
+
+            foreach (string serverPath in serverPaths)
+                CheckinPath(rep, branch, changesetId, wkInfo.ClientPath, serverPath, tree);
 
             ChangesetInfo result = AddChangeset(rep, branch, wk.ChangesetId, comment, tree);
             wk.ChangesetId = result.ChangesetId;
@@ -145,6 +149,38 @@ namespace Codice.LocalStore
                 return null;
 
             return ReadBlob(rep.Revisions.First(rev => rev.Id == revisionId));
+        }
+
+        public Dictionary<string, RevisionInfo> GetRevisions(RepositorySpec repSpec, long changesetId)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            return rep.Trees[changesetId].ToDictionary(
+                entry => entry.Key, entry => rep.Revisions.First(rev => rev.Id == entry.Value));
+        }
+
+        public List<RepObjectInfo> GetItemHistory(RepositorySpec repSpec, long itemId)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+            Dictionary<long, RevisionInfo> revisions = rep.Revisions.ToDictionary(rev => rev.Id);
+            List<RepObjectInfo> result = new List<RepObjectInfo>();
+
+            foreach (ChangesetInfo cset in rep.Changesets)
+            {
+                KeyValuePair<string, long> current = FindItem(rep, revisions, cset.ChangesetId, itemId);
+                KeyValuePair<string, long> previous = FindItem(rep, revisions, cset.ParentId, itemId);
+
+                if (current.Key != null && current.Value != previous.Value)
+                    result.Add(ToHistoryRevision(revisions[current.Value], cset));
+
+                if (current.Key != null && previous.Key != null && current.Key != previous.Key)
+                    result.Add(ToMoveRealization(cset, previous.Key, current.Key));
+
+                if (current.Key == null && previous.Key != null)
+                    result.Add(ToRemovedRealization(cset));
+            }
+
+            return result;
         }
 
         public List<RepObjectInfo> GetObjects(RepositorySpec repSpec, long[] ids)
@@ -247,16 +283,95 @@ namespace Codice.LocalStore
             return rep.Attributes.FirstOrDefault(attribute => attribute.Name == name);
         }
 
+        static KeyValuePair<string, long> FindItem(
+            RepositoryData rep, Dictionary<long, RevisionInfo> revisions, long changesetId, long itemId)
+        {
+            if (changesetId < 0)
+                return new KeyValuePair<string, long>(null, -1);
+
+            return rep.Trees[changesetId].FirstOrDefault(entry => revisions[entry.Value].ItemId == itemId);
+        }
+
+        HistoryRevision ToHistoryRevision(RevisionInfo rev, ChangesetInfo cset)
+        {
+            HistoryRevision result = NewRealization(new HistoryRevision(), rev);
+            result.Comment = cset.Comment;
+            result.ChangeSet = rev.Changeset;
+            result.BranchId = rev.BranchId;
+            result.ParentRevisionId = rev.ParentId;
+            result.Size = rev.Size;
+            result.Type = Array.IndexOf(ReadBlob(rev), (byte)0) < 0 ?
+                EnumRevisionType.enTextFile : EnumRevisionType.enBinaryFile;
+            return result;
+        }
+
+        static MoveRealizationInfo ToMoveRealization(ChangesetInfo cset, string srcPath, string dstPath)
+        {
+            MoveRealizationInfo result = NewRealization(new MoveRealizationInfo(), cset);
+            result.SrcCmPath = srcPath;
+            result.DstCmPath = dstPath;
+            result.SrcDirRev = DirRevision(cset.ParentId, cset.BranchId);
+            result.DstDirRev = DirRevision(cset.ChangesetId, cset.BranchId);
+            return result;
+        }
+
+        static RemovedRealizationInfo ToRemovedRealization(ChangesetInfo cset)
+        {
+            RemovedRealizationInfo result = NewRealization(new RemovedRealizationInfo(), cset);
+            result.DirRev = DirRevision(cset.ChangesetId, cset.BranchId);
+            return result;
+        }
+
+        static T NewRealization<T>(T realization, RepObjectInfo source) where T : RepObjectInfo
+        {
+            realization.Id = source.Id;
+            realization.GUID = source.GUID;
+            realization.Owner = source.Owner;
+            realization.Comment = source.Comment;
+            realization.UtcTimeStamp = source.UtcTimeStamp;
+            return realization;
+        }
+
+        static RevisionInfo DirRevision(long changesetId, long branchId)
+        {
+            RevisionInfo result = new RevisionInfo();
+            result.Changeset = changesetId;
+            result.BranchId = branchId;
+            return result;
+        }
+
+        void KeepMovedItems(
+            RepositoryData rep, string clientPath, List<string> serverPaths, Dictionary<string, long> tree)
+        {
+            List<string> added = serverPaths
+                .Where(path => !tree.ContainsKey(path) && File.Exists(FullPath(clientPath, path)))
+                .ToList();
+
+            foreach (string src in serverPaths.Where(path => tree.ContainsKey(path) && !File.Exists(FullPath(clientPath, path))))
+            {
+                RevisionInfo rev = rep.Revisions.First(r => r.Id == tree[src]);
+                string dst = added.FirstOrDefault(path => Hash(File.ReadAllBytes(FullPath(clientPath, path))) == rev.Hash);
+
+                if (dst == null)
+                    continue;
+
+                tree[dst] = tree[src];
+                tree.Remove(src);
+                rep.Items[dst] = rev.ItemId;
+                rep.Items.Remove(src);
+                added.Remove(dst);
+            }
+        }
+
         void CheckinPath(
             RepositoryData rep,
             BranchInfo branch,
             long changesetId,
             string clientPath,
-            string path,
+            string serverPath,
             Dictionary<string, long> tree)
         {
-            string fullPath = Path.GetFullPath(Path.Combine(clientPath, path));
-            string serverPath = "/" + Path.GetRelativePath(clientPath, fullPath).Replace('\\', '/');
+            string fullPath = FullPath(clientPath, serverPath);
 
             if (!File.Exists(fullPath))
             {
@@ -266,6 +381,10 @@ namespace Codice.LocalStore
 
             byte[] content = File.ReadAllBytes(fullPath);
             long parentId;
+
+            if (tree.TryGetValue(serverPath, out parentId) &&
+                rep.Revisions.First(r => r.Id == parentId).Hash == Hash(content))
+                return;
 
             RevisionInfo rev = NewObject(rep, new RevisionInfo());
             rev.ItemId = GetItemId(rep, serverPath);
@@ -332,9 +451,25 @@ namespace Codice.LocalStore
             return obj;
         }
 
+        static string ServerPath(string clientPath, string path)
+        {
+            string fullPath = Path.GetFullPath(Path.Combine(clientPath, path));
+            return "/" + Path.GetRelativePath(clientPath, fullPath).Replace('\\', '/');
+        }
+
+        static string FullPath(string clientPath, string serverPath)
+        {
+            return Path.Combine(clientPath, serverPath.TrimStart('/'));
+        }
+
+        static string Hash(byte[] content)
+        {
+            return Convert.ToHexString(SHA256.HashData(content));
+        }
+
         string WriteBlob(byte[] content)
         {
-            string hash = Convert.ToHexString(SHA256.HashData(content));
+            string hash = Hash(content);
             string blobPath = Path.Combine(mRoot, BLOBS_FOLDER, hash);
 
             Directory.CreateDirectory(Path.GetDirectoryName(blobPath));

@@ -1,4 +1,6 @@
 // Stand-in for the Codice history model: labels, revisions of an item's history, moves and removals.
+using System;
+
 namespace Codice.CM.Common
 {
     public enum EnumRevisionType
@@ -9,7 +11,8 @@ namespace Codice.CM.Common
         eTextFile,
         eUnknown,
         enDirectory,
-        enTextFile
+        enTextFile,
+        enBinaryFile
     }
 
     public class MarkerInfo : ObjectInfo
@@ -21,12 +24,23 @@ namespace Codice.CM.Common
     {
         public long ChangeSet { get; set; }
         public long BranchId { get; set; }
+        public long ParentRevisionId { get; set; }
         public long Size { get; set; }
         public EnumRevisionType Type { get; set; }
+        public DataAvailability DataStatus { get; set; }
+
+        public enum DataAvailability
+        {
+            Available,
+            Purged
+        }
     }
 
     public class MoveRealizationInfo : RepObjectInfo
     {
+        public string SrcCmPath { get; set; }
+        public string DstCmPath { get; set; }
+        public RevisionInfo SrcDirRev { get; set; }
         public RevisionInfo DstDirRev { get; set; }
     }
 

@@ -17,6 +17,7 @@ namespace Codice.CM.Common
         public string Owner { get; set; }
         public string Comment { get; set; }
         public DateTime UtcTimeStamp { get; set; }
+        public DateTime LocalTimeStamp { get { return UtcTimeStamp.ToLocalTime(); } }
 
         public override bool Equals(object obj)
         {

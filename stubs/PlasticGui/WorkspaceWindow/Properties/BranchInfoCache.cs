@@ -14,5 +14,10 @@ namespace PlasticGui.WorkspaceWindow
                 .OfType<BranchInfo>()
                 .First();
         }
+
+        public static string GetProtectedBranchName(RepositorySpec repSpec, long branchId)
+        {
+            return GetBranch(repSpec, branchId).Name;
+        }
     }
 }
