@@ -1,4 +1,4 @@
-// Stand-in for the version-control server and client library: repositories, changesets, contents and workspaces kept as files.
+// Stand-in for the version-control server and client library: repositories, changesets, contents, item histories with their moves, and workspaces kept as files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -346,11 +346,15 @@ namespace Codice.LocalStore
             List<string> added = serverPaths
                 .Where(path => !tree.ContainsKey(path) && File.Exists(FullPath(clientPath, path)))
                 .ToList();
+            List<string> deleted = serverPaths
+                .Where(path => tree.ContainsKey(path) && !File.Exists(FullPath(clientPath, path)))
+                .ToList();
 
-            foreach (string src in serverPaths.Where(path => tree.ContainsKey(path) && !File.Exists(FullPath(clientPath, path))))
+            foreach (string src in deleted)
             {
                 RevisionInfo rev = rep.Revisions.First(r => r.Id == tree[src]);
-                string dst = added.FirstOrDefault(path => Hash(File.ReadAllBytes(FullPath(clientPath, path))) == rev.Hash);
+                string dst = added.FirstOrDefault(
+                    path => Hash(File.ReadAllBytes(FullPath(clientPath, path))) == rev.Hash);
 
                 if (dst == null)
                     continue;
