@@ -8,7 +8,9 @@ namespace AppUiFramework
         Cancel,
         Yes,
         No,
+        Shelved,
         OK = Ok,
+        Cancelled = Cancel,
         Close = Cancel
     }
 }

@@ -22,6 +22,16 @@ namespace AppUiFramework
             return result;
         }
 
+        public static Panel CreateEntriesHPanel(int labelWidth, Control label, Control entry, Control button)
+        {
+            Grid result = (Grid)CreateEntriesHPanel(labelWidth, label, entry);
+            result.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+            button.Margin = ControlBuilder.Margin.DefaultLeft;
+            Grid.SetColumn(button, 2);
+            result.Children.Add(button);
+            return result;
+        }
+
         public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             return CreatePanel(Orientation.Horizontal, spacing, controls);

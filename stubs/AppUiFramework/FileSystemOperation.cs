@@ -19,5 +19,18 @@ namespace AppUiFramework
 
             return file?.TryGetLocalPath();
         }
+
+        public static async Task<string> GetSaveDestinationPath(
+            Window parent, string title, string defaultFile, string initialDirectory)
+        {
+            IStorageFile file = await parent.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+            {
+                Title = title,
+                SuggestedFileName = defaultFile,
+                SuggestedStartLocation = await parent.StorageProvider.TryGetFolderFromPathAsync(initialDirectory)
+            });
+
+            return file?.TryGetLocalPath();
+        }
     }
 }

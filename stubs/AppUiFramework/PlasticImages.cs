@@ -21,6 +21,16 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
         {
             return icon;

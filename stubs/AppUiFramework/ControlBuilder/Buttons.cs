@@ -59,6 +59,19 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateImageAndTextButton(IImage image, string text, double imageSize, bool bIsFlat)
+        {
+            Button result = CreateImageAndTextButton(image, text, imageSize);
+
+            if (bIsFlat)
+            {
+                result.Background = Brushes.Transparent;
+                result.BorderThickness = new Thickness(0);
+            }
+
+            return result;
+        }
+
         public static Image CreateButtonImage(IImage image, double imageSize)
         {
             return Images.CreateImage(image, imageSize);

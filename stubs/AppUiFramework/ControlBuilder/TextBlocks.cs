@@ -48,6 +48,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            return CreateDescriptionTextBlock(text);
+        }
+
         public static TextBlock CreateDescriptionTextBlock(string text)
         {
             TextBlock result = CreateMultilineTextBlock(text);

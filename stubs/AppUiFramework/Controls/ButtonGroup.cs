@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
@@ -29,7 +30,7 @@ namespace AppUiFramework.Controls
             Content = new StackPanel { Orientation = Orientation.Horizontal };
         }
 
-        public void AddSegments(string[] texts)
+        public void AddSegments(params string[] texts)
         {
             foreach (string text in texts)
             {
@@ -48,6 +49,12 @@ namespace AppUiFramework.Controls
         {
             foreach (ToggleButton button in mButtons)
                 button.MinHeight = minHeight;
+        }
+
+        public void SetButtonsPadding(Thickness padding)
+        {
+            foreach (ToggleButton button in mButtons)
+                button.Padding = padding;
         }
 
         public void MakeUniformWidths()

@@ -18,6 +18,11 @@ namespace AppUiFramework.DataGrid
             action();
         }
 
+        public interface IPlasticContextMenu
+        {
+            void Popup(Control control, Avalonia.Point position);
+        }
+
         static bool IsOnRowOf(TreeDataGrid table, Control source)
         {
             TreeDataGridRow row = source?.FindAncestorOfType<TreeDataGridRow>(true);

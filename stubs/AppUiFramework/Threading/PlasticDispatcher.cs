@@ -23,6 +23,11 @@ namespace AppUiFramework.Threading
             return Dispatcher.UIThread.InvokeAsync(action).GetTask();
         }
 
+        public static Task InvokeAsync(Action action, DispatcherPriority priority)
+        {
+            return Dispatcher.UIThread.InvokeAsync(action, priority).GetTask();
+        }
+
         public static Task InvokeAsync(Func<Task> action)
         {
             return Dispatcher.UIThread.InvokeAsync(action);

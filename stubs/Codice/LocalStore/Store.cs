@@ -147,6 +147,14 @@ namespace Codice.LocalStore
             return ReadBlob(rep.Revisions.First(rev => rev.Id == revisionId));
         }
 
+        public Dictionary<string, RevisionInfo> GetRevisions(RepositorySpec repSpec, long changesetId)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            return rep.Trees[changesetId].ToDictionary(
+                entry => entry.Key, entry => rep.Revisions.First(rev => rev.Id == entry.Value));
+        }
+
         public List<RepObjectInfo> GetObjects(RepositorySpec repSpec, long[] ids)
         {
             RepositoryData rep = GetRepository(repSpec);

@@ -14,6 +14,12 @@ namespace PlasticGui
                     Convert.ToInt64(getValue(x)).CompareTo(Convert.ToInt64(getValue(y))));
             }
 
+            if (type == PlasticTableColumn.Type.DateTime)
+            {
+                return Comparer<T>.Create((x, y) =>
+                    Convert.ToDateTime(getValue(x)).CompareTo(Convert.ToDateTime(getValue(y))));
+            }
+
             return Comparer<T>.Create((x, y) => StringComparer.CurrentCultureIgnoreCase.Compare(
                 Convert.ToString(getValue(x)), Convert.ToString(getValue(y))));
         }

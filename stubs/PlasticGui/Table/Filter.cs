@@ -19,5 +19,10 @@ namespace PlasticGui
         }
 
         readonly string mText;
+
+        public interface IFilterableRow
+        {
+            string GetColumnText(string columnName);
+        }
     }
 }

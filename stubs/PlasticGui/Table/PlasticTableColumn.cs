@@ -30,13 +30,16 @@ namespace PlasticGui
         {
             String,
             Number,
-            Custom
+            Custom,
+            IconText,
+            TextFormatted
         }
 
         public enum Type
         {
             String,
             Integer,
+            DateTime,
             Text = String,
             Numerical = Integer
         }

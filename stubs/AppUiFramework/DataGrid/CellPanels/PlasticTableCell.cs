@@ -1,7 +1,11 @@
-// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it.
+// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
+// in a regular, bold or grey style, its text given as plain text or as colored runs.
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Layout;
 using Avalonia.Media;
+
+using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
@@ -29,9 +33,34 @@ namespace AppUiFramework.DataGrid.CellPanels
             Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
         }
 
+        public PlasticTableCell(
+            string text,
+            IImage image,
+            StyleType styleType,
+            ColorType colorType,
+            InlineCollection inlines,
+            bool bTrimText)
+            : this(text, image, styleType, colorType)
+        {
+            TextBlock textBlock = (TextBlock)Children[Children.Count - 1];
+            textBlock.FontWeight = PlasticTableCellBuilder.GetTextBlockFontWeight(styleType);
+
+            if (styleType == StyleType.Grey)
+                textBlock.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+
+            if (bTrimText)
+                textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
+
+            if (inlines != null)
+                textBlock.Inlines = inlines;
+        }
+
         public enum StyleType
         {
-            Normal
+            Normal,
+            Regular = Normal,
+            Bold,
+            Grey
         }
 
         public enum ColorType
@@ -41,5 +70,13 @@ namespace AppUiFramework.DataGrid.CellPanels
 
         const double SPACING = 4;
         const double IMAGE_SIZE = 16;
+    }
+
+    public static class PlasticTableCellBuilder
+    {
+        public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
+        {
+            return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+        }
     }
 }

@@ -7,7 +7,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 
 using AppUiFramework;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Menu;
 using AppUiFramework.Exceptions;
 

@@ -1,7 +1,7 @@
 // Stand-in for the Codice differences library: a toolkit-free ARGB color of the diff drawings.
 namespace Codice.CM.Client.Differences.Graphic
 {
-    public readonly struct ArgbColor
+    public readonly record struct ArgbColor
     {
         public byte A { get; }
         public byte R { get; }

@@ -20,6 +20,8 @@ namespace Codice.CM.Client.Differences.Graphic
     {
         public int StartColumn { get; }
         public int Length { get; }
+        public int InitialColumn { get { return StartColumn; } }
+        public int EndColumn { get { return StartColumn + Length; } }
         public ArgbColor Color { get; set; }
 
         public ColorInsideLineTextRegion(int startColumn, int length, ArgbColor color)
