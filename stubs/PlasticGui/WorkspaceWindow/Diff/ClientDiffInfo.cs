@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using Codice.Client.Commands;
 using Codice.CM.Client.Differences.Graphic;
-using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 
 namespace PlasticGui.WorkspaceWindow.Diff

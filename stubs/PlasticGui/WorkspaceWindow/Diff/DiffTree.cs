@@ -85,7 +85,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
 
         public string GetHeaderText()
         {
-            return string.Format("{0} ({1})", GetCategoryName(mType), mShownDiffs.Count);
+            return string.Format("{0} ({1})", mType, mShownDiffs.Count);
         }
 
         internal void Filter(Filter filter, List<string> columnNames)
@@ -112,23 +112,6 @@ namespace PlasticGui.WorkspaceWindow.Diff
         string IPlasticTreeNodeKey.GetKey()
         {
             return mType.ToString();
-        }
-
-        static string GetCategoryName(ChangeCategoryType type)
-        {
-            switch (type)
-            {
-                case ChangeCategoryType.Changed:
-                    return PlasticLocalization.GetString(PlasticLocalization.Name.StatusModified);
-                case ChangeCategoryType.Moved:
-                    return PlasticLocalization.GetString(PlasticLocalization.Name.StatusMoved);
-                case ChangeCategoryType.Added:
-                    return PlasticLocalization.GetString(PlasticLocalization.Name.StatusAdded);
-                case ChangeCategoryType.Deleted:
-                    return PlasticLocalization.GetString(PlasticLocalization.Name.StatusDeleted);
-                default:
-                    return type.ToString();
-            }
         }
 
         readonly ChangeCategoryType mType;

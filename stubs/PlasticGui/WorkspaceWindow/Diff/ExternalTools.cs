@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 using Codice.Client.BaseCommands.Config;
 using Codice.CM.Common;
@@ -20,6 +21,7 @@ namespace PlasticGui.WorkspaceWindow.ExternalTools
     public class ExternalTool
     {
         public string Name { get; set; }
+        [JsonConverter(typeof(JsonStringEnumConverter))]
         public ExternalToolTarget Target { get; set; }
         public string Executable { get; set; }
         public string Arguments { get; set; }

@@ -1,0 +1,59 @@
+// Stand-in for PlasticGui's open operations: opens the revisions of a diff, their content saved to temp files, with
+// the system's handler, a chosen program or an external tool.
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.LocalStore;
+
+using PlasticGui.WorkspaceWindow.Diff;
+using PlasticGui.WorkspaceWindow.ExternalTools;
+
+namespace PlasticGui
+{
+    public static class OpenRevisionOperation
+    {
+        public static void Open(List<RepositorySpec> repSpecs, List<ClientDiffInfo> diffs)
+        {
+            foreach (ClientDiffInfo diff in diffs)
+                Process.Start(new ProcessStartInfo(SaveToTempFile(diff)) { UseShellExecute = true });
+        }
+
+        public static void OpenWith(List<RepositorySpec> repSpecs, string exePath, List<ClientDiffInfo> diffs)
+        {
+            foreach (ClientDiffInfo diff in diffs)
+                Process.Start(exePath, new string[] { SaveToTempFile(diff) });
+        }
+
+        public static void LaunchExternalToolOnRevisions(
+            List<RepositorySpec> repSpecs, string wkPath, List<ClientDiffInfo> diffs, ExternalTool tool)
+        {
+            foreach (ClientDiffInfo diff in diffs)
+                tool.Launch(SaveToTempFile(diff), wkPath);
+        }
+
+        internal static byte[] GetRevisionContent(DiffWithMount diffWithMount)
+        {
+            Difference diff = diffWithMount.Difference;
+            bool bIsDeleted = diff.DiffType == DifferenceType.Deleted;
+
+            return Store.Open().GetContent(
+                diffWithMount.Mount.RepSpec,
+                bIsDeleted ? diff.Base.Changeset : diff.RevInfo.Changeset,
+                diff.Path);
+        }
+
+        static string SaveToTempFile(ClientDiffInfo diff)
+        {
+            string result = Path.Combine(
+                Path.GetTempPath(), "gluon-revisions", diff.DiffWithMount.Difference.RevInfo.GUID.ToString(),
+                Path.GetFileName(diff.DiffWithMount.Difference.Path));
+
+            Directory.CreateDirectory(Path.GetDirectoryName(result));
+            File.WriteAllBytes(result, GetRevisionContent(diff.DiffWithMount));
+            return result;
+        }
+    }
+}
