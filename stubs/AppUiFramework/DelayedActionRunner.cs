@@ -7,6 +7,11 @@ namespace AppUiFramework
 {
     public class DelayedActionRunner
     {
+        public DelayedActionRunner(int delayMs, Action action)
+            : this(delayMs, int.MaxValue, action)
+        {
+        }
+
         public DelayedActionRunner(int delayMs, int maxDelayMs, Action action)
         {
             mDelay = TimeSpan.FromMilliseconds(delayMs);
@@ -15,6 +20,11 @@ namespace AppUiFramework
 
             mTimer = new DispatcherTimer();
             mTimer.Tick += Timer_Tick;
+        }
+
+        public void Stop()
+        {
+            mTimer.Stop();
         }
 
         public void Run()

@@ -6,7 +6,8 @@ namespace Avalonia.Controls
     public enum DockPanelChildrenOrder
     {
         Default,
-        Bottom
+        Bottom,
+        LastToFirst
     }
 
     public static class DockPanelExtensions

@@ -24,12 +24,22 @@ namespace AppUiFramework
 
         public static Panel CreateEntriesHPanel(int labelWidth, Control label, Control entry, Control button)
         {
-            Grid result = (Grid)CreateEntriesHPanel(labelWidth, label, entry);
-            result.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+            DockPanel entryWithButton = new DockPanel();
             button.Margin = ControlBuilder.Margin.DefaultLeft;
-            Grid.SetColumn(button, 2);
-            result.Children.Add(button);
-            return result;
+            entryWithButton.AddChildren(null, null, entry, button);
+
+            return CreateEntriesHPanel(labelWidth, label, entryWithButton);
+        }
+
+        public static Panel CreateEntryHPanel(int labelWidth, Control entry)
+        {
+            entry.Margin = new Thickness(labelWidth, 0, 0, 0);
+            return CreateVPanel(entry);
+        }
+
+        public static Panel CreateVPanel(params Control[] controls)
+        {
+            return CreatePanel(Orientation.Vertical, 0, controls);
         }
 
         public static Panel CreateHPanel(double spacing, params Control[] controls)

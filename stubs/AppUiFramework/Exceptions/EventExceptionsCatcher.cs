@@ -93,6 +93,18 @@ namespace AppUiFramework.Exceptions
             selection.SelectionChanged -= Unwrap<SelectionModelSelectionChangedEventArgs>(selection, handler);
         }
 
+        public void SetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged += Wrap(control, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged -= Unwrap<SelectionChangedEventArgs>(control, handler);
+        }
+
         public void SetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged += Wrap<TreeSelectionModelSelectionChangedEventArgs>(
@@ -168,6 +180,16 @@ namespace AppUiFramework.Exceptions
         public void UnsetPointerMovedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
         {
             element.PointerMoved -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared += Wrap(control, handler);
+        }
+
+        public void UnsetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared -= Unwrap<ContainerPreparedEventArgs>(control, handler);
         }
 
         public void SetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
