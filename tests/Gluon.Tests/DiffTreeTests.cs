@@ -44,7 +44,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void RestoreWritesTheDeletedRevisionContentAtThePathChosenInTheDialog()
+        public void RestoreRefusesATakenPathAndWritesTheDeletedRevisionContentAtTheChosenOne()
         {
             CreateChangesetDiff(out WorkspaceInfo wkInfo, out List<ClientDiff> diffs);
             PlasticTree<ClientDiffInfo> tree = ShowDiffTree(diffs);
@@ -55,7 +55,12 @@ namespace Gluon.Tests
             Window owner = Ui.ShowOwner();
             Ui.WhenDialogShown(owner, dialog =>
             {
-                Ui.Descendants<TextBox>(dialog)[0].Text = restorePath;
+                TextBox pathTextBox = Ui.Descendants<TextBox>(dialog)[0];
+                pathTextBox.Text = Path.Combine(wkInfo.ClientPath, "a.txt");
+                Ui.Click(Ui.ButtonWith(dialog, "Ok"));
+                Assert.True(dialog.IsVisible);
+
+                pathTextBox.Text = restorePath;
                 Ui.Click(Ui.ButtonWith(dialog, "Ok"));
             });
 
