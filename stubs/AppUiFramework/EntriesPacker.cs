@@ -32,6 +32,20 @@ namespace AppUiFramework
             return CreatePanel(Orientation.Vertical, spacing, controls);
         }
 
+        public static Panel CreateVPanel(params Control[] controls)
+        {
+            return CreatePanel(Orientation.Vertical, 0, controls);
+        }
+
+        public static StackPanel CreateRightAlignedButtonsPanel()
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = Orientation.Horizontal;
+            result.HorizontalAlignment = HorizontalAlignment.Right;
+            result.Spacing = ControlBuilder.Margin.DefaultLeft.Left;
+            return result;
+        }
+
         public static void SetComponentLayoutForDialog(bool isFirstGroup, params Control[] controls)
         {
             foreach (Control control in controls)

@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: asks the user where to save a file, with the system's save dialog.
+// Stand-in for the AppUiFramework UI toolkit: asks the user where to save a file, which program or which folder, with the system's dialogs.
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -18,6 +19,27 @@ namespace AppUiFramework
             });
 
             return file?.TryGetLocalPath();
+        }
+
+        public static async Task<string> GetExePath(Window parent)
+        {
+            IReadOnlyList<IStorageFile> files = await parent.StorageProvider.OpenFilePickerAsync(
+                new FilePickerOpenOptions { AllowMultiple = false });
+
+            return files.Count == 0 ? null : files[0].TryGetLocalPath();
+        }
+
+        public static async Task<string> GetDirectory(Window parent, string initialDirectory)
+        {
+            IReadOnlyList<IStorageFolder> folders = await parent.StorageProvider.OpenFolderPickerAsync(
+                new FolderPickerOpenOptions
+                {
+                    AllowMultiple = false,
+                    SuggestedStartLocation = string.IsNullOrEmpty(initialDirectory) ?
+                        null : await parent.StorageProvider.TryGetFolderFromPathAsync(initialDirectory)
+                });
+
+            return folders.Count == 0 ? null : folders[0].TryGetLocalPath();
         }
     }
 }

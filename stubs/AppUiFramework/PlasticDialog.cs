@@ -84,6 +84,15 @@ namespace AppUiFramework
             }
         }
 
+        public void AddButtonsToPanel(Panel panel, params Button[] buttons)
+        {
+            foreach (Button button in buttons)
+            {
+                button.Margin = ControlBuilder.Margin.DefaultLeft;
+                panel.Children.Add(button);
+            }
+        }
+
         void IPlasticDialogCloser.CloseDialog()
         {
             Close(DialogResult.Ok);

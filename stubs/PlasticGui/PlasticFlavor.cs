@@ -14,5 +14,10 @@ namespace PlasticGui
         {
             return flavor == PlasticFlavor.Plastic;
         }
+
+        public static bool IsGluon(this PlasticFlavor flavor)
+        {
+            return flavor == PlasticFlavor.Gluon;
+        }
     }
 }

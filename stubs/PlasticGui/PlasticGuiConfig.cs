@@ -7,6 +7,8 @@ using System.Text.Json.Nodes;
 
 using Codice.Client.Common;
 
+using PlasticGui.WorkspaceWindow.PendingChanges;
+
 namespace PlasticGui
 {
     public class PlasticGuiConfigData
@@ -17,7 +19,18 @@ namespace PlasticGui
         public bool EditorOptionsConvertTabsToSpaces { get; set; }
         public bool EditorOptionsShowEOL { get; set; }
         public int EditorOptionsTabSize { get; set; } = 4;
-        public List<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
+        public IEnumerable<int> EditorOptionsColumnGuides { get; set; } = new List<int>();
+        public string Encoding { get; set; }
+        public string ResultEncoding { get; set; }
+        public string MergeResolutionType { get; set; }
+        public bool CloseMergeAndOpenPendingChanges { get; set; } = true;
+        public string DefaultWorkspaceRoot { get; set; } = string.Empty;
+        public bool HandleMetaFiles { get; set; }
+        public UndoShelveBehavior ShelvingUndoBehavior { get; set; }
+        public bool ShowEmptyCommentWarning { get; set; } = true;
+        public bool ShowEmptyShelveCommentWarning { get; set; } = true;
+        public string HeaderCommentMode { get; set; }
+        public string HeaderCommentStr { get; set; } = string.Empty;
     }
 
     public class PlasticGuiConfig

@@ -7,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 
+using AppUiFramework.Controls;
 using AppUiFramework.Controls.DropDownButton;
 using AppUiFramework.Theme;
 
@@ -77,6 +78,20 @@ namespace AppUiFramework.ControlBuilder
             Button result = CreateButton(text + " \u25BE");
             result.Click += (sender, args) => ShowDropDownMenu(result, dropDownMenu);
             return result;
+        }
+
+        public static Button CreateDropDownButton(string text, ContextMenu menu)
+        {
+            Button result = CreateButton(text);
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            result.Click += (sender, args) => menu.Open(result);
+            return result;
+        }
+
+        public static RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, List<string> texts, List<string> tooltips = null)
+        {
+            return new RadioButtonGroup(groupName, texts, tooltips);
         }
 
         public static Button CreateLinkLabel(string text)

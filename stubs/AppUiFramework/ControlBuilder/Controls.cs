@@ -1,6 +1,8 @@
-// Stand-in for the AppUiFramework UI toolkit: builds check boxes, images, progress bars, separators and splitters.
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, images, progress bars, separators, splitters
+// and the side bar of tabs of a dialog.
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -102,6 +104,35 @@ namespace AppUiFramework.ControlBuilder
         const double SPLITTER_SIZE = 4;
     }
 
+    public static class ComboBoxes
+    {
+        public static ComboBox CreateComboBox(bool isEditable = false)
+        {
+            ComboBox result = new ComboBox();
+            result.MinWidth = 100;
+            result.VerticalAlignment = VerticalAlignment.Center;
+            return result;
+        }
+    }
+
+    public static class SideBar
+    {
+        public static TabStrip CreateSideBar()
+        {
+            TabStrip result = new TabStrip();
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.PanelBackground);
+            return result;
+        }
+
+        public static TabStripItem CreateDialogSideBarItem()
+        {
+            TabStripItem result = new TabStripItem();
+            result.HorizontalContentAlignment = HorizontalAlignment.Left;
+            result.Padding = new Thickness(4, 0);
+            return result;
+        }
+    }
+
     public static class Margin
     {
         public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
@@ -111,6 +142,8 @@ namespace AppUiFramework.ControlBuilder
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
         public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
         public static Thickness DefaultTopRight { get; } = new Thickness(0, DEFAULT, DEFAULT, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
+        public static Thickness DialogButtonsMargin { get; } = new Thickness(DEFAULT * 2, DEFAULT, DEFAULT * 2, DEFAULT * 2);
 
         const double DEFAULT = 10;
     }

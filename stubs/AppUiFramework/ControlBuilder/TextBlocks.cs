@@ -24,6 +24,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateLabelTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            return result;
+        }
+
         public static TextBlock CreateEmptyStateMessage(string text)
         {
             TextBlock result = CreateMultilineTextBlock(text);

@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -98,6 +99,28 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged += Wrap(control, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            control.SelectionChanged -= Unwrap<SelectionChangedEventArgs>(control, handler);
+        }
+
+        public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
+        {
+            toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);
+        }
+
+        public void UnsetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
+        {
+            toggleButton.IsCheckedChanged -= Unwrap<RoutedEventArgs>(toggleButton, handler);
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)

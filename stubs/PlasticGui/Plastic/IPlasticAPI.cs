@@ -1,6 +1,9 @@
 // Stand-in for the client library API: the repository and workspace calls that the views make.
 using System.Collections.Generic;
 
+using Codice.Client.BaseCommands.Config;
+using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
@@ -16,6 +19,13 @@ namespace PlasticGui
         WorkspaceInfo[] GetAllWorkspacesArray();
         RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo);
         WorkspaceInfo GetWorkspaceFromPath(string path);
+        string ResolveServerFromUserInput(string server);
+        IPlasticIssueTrackerExtensionFactory GetExtensionFactoryFromConfigLoader(
+            ExtensionConfigurationLoader loader, WorkspaceInfo wkInfo);
+        IssueTrackerConfiguration GetAllReposIssueTrackerConfig(
+            IGlobalConfig globalConfig, string server, string issueTrackerName);
+        IssueTrackerConfiguration GetSingleRepoIssueTrackerConfig(
+            IGlobalConfig globalConfig, RepositorySpec repSpec, string issueTrackerName);
         List<RepObjectInfo> GetObjectsData(
             string proxy,
             string server,

@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Codice.Client.BaseCommands.Config;
+using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -54,6 +57,35 @@ namespace PlasticGui
             return Store.Open().GetWorkspaceFromPath(path);
         }
 
+        string IPlasticAPI.ResolveServerFromUserInput(string server)
+        {
+            string trimmed = (server ?? string.Empty).Trim();
+
+            if (trimmed.Length == 0 || trimmed.Contains(":"))
+                return trimmed;
+
+            return trimmed + DEFAULT_PORT_SUFFIX;
+        }
+
+        IPlasticIssueTrackerExtensionFactory IPlasticAPI.GetExtensionFactoryFromConfigLoader(
+            ExtensionConfigurationLoader loader, WorkspaceInfo wkInfo)
+        {
+            return loader?.CreateFactory();
+        }
+
+        IssueTrackerConfiguration IPlasticAPI.GetAllReposIssueTrackerConfig(
+            IGlobalConfig globalConfig, string server, string issueTrackerName)
+        {
+            return IssueTrackerConfigurationWriter.Read(issueTrackerName, server, null);
+        }
+
+        IssueTrackerConfiguration IPlasticAPI.GetSingleRepoIssueTrackerConfig(
+            IGlobalConfig globalConfig, RepositorySpec repSpec, string issueTrackerName)
+        {
+            return IssueTrackerConfigurationWriter.Read(issueTrackerName, repSpec.Server, repSpec.Name)
+                ?? IssueTrackerConfigurationWriter.Read(issueTrackerName, repSpec.Server, null);
+        }
+
         List<RepObjectInfo> IPlasticAPI.GetObjectsData(
             string proxy,
             string server,
@@ -85,5 +117,7 @@ namespace PlasticGui
 
             return EnumDataType.Revision;
         }
+
+        const string DEFAULT_PORT_SUFFIX = ":8087";
     }
 }

@@ -29,7 +29,8 @@ namespace PlasticGui
         public enum Render
         {
             String,
-            Number
+            Number,
+            Visible
         }
 
         public enum Type

@@ -99,7 +99,7 @@ namespace PlasticAvalonia.Preferences
             mOtherOptionsView = new OtherOptionsView(mPreferencesWindow);
             mUserProfileOptionsView = new UserProfile.UserProfileOptionsView(restApi);
             mIssueTrackersView = new IssueTrackers.IssueTrackersView(
-                Configuration.GetCurrentWorkspace.InfoFromConfig(),
+                PlasticGui.Configuration.GetCurrentWorkspace.InfoFromConfig(),
                 issueTrackerExtensionListener);
             mCodeEditorView = new CodeEditor.CodeEditorView();
 

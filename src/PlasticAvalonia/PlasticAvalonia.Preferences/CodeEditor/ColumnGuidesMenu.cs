@@ -5,7 +5,6 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 
-using AppUiFramework.Controls.Menu;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 

@@ -7,6 +7,11 @@ namespace AppUiFramework.DataGrid.CellPanels
 {
     public class PlasticTableCell : StackPanel
     {
+        public PlasticTableCell(string text)
+            : this(text, null, StyleType.Normal, default(ColorType))
+        {
+        }
+
         public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
             : this(text, null, styleType, colorType)
         {

@@ -1,16 +1,19 @@
-// Stand-in for the AppUiFramework UI toolkit: a table on TreeDataGrid whose rows are sorted by column comparers and filtered by a filter function.
+// Stand-in for the AppUiFramework UI toolkit: a table on TreeDataGrid whose rows are sorted by column comparers (unless the user
+// can't sort it) and filtered by a filter function.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Templates;
 using Avalonia.Layout;
 
 using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.Theme;
 
 using PlasticGui;
 
@@ -49,6 +52,26 @@ namespace AppUiFramework.DataGrid.Table
             mTable = new TreeDataGrid();
             mTable.Name = name;
             mTable.Source = mSource;
+            mTable.PropertyChanged += Table_PropertyChanged;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int defaultSortColumnIdx,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Thickness borderThickness)
+            : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
+                  filterFunction, defaultSortColumnIdx, emptyText, withFooter, name)
+        {
+            mTable.BorderThickness = borderThickness;
+            mTable.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderControlBrush);
         }
 
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
@@ -80,6 +103,24 @@ namespace AppUiFramework.DataGrid.Table
             mFilterText = filter.Text;
 
             Refresh(mSource.RowSelection.SelectedItems.ToList());
+        }
+
+        void Table_PropertyChanged(object sender, AvaloniaPropertyChangedEventArgs e)
+        {
+            if (e.Property != TreeDataGrid.CanUserSortColumnsProperty || mTable.CanUserSortColumns)
+                return;
+
+            List<IColumn<T>> columns = mSource.Columns.ToList<IColumn<T>>();
+            mSource.Columns.Clear();
+
+            mSource = new FlatTreeDataGridSource<T>(mSource.Items);
+            foreach (IColumn<T> column in columns)
+            {
+                column.SortDirection = null;
+                mSource.Columns.Add(column);
+            }
+
+            mTable.Source = mSource;
         }
 
         void Entries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -169,7 +210,7 @@ namespace AppUiFramework.DataGrid.Table
         string mFilterText;
 
         readonly TreeDataGrid mTable;
-        readonly FlatTreeDataGridSource<T> mSource;
+        FlatTreeDataGridSource<T> mSource;
         readonly IEqualityComparer<T> mRowComparer;
         readonly Func<string, IList<T>, IList<T>> mFilterFunction;
     }

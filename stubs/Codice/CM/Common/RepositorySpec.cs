@@ -14,6 +14,11 @@ namespace Codice.CM.Common
         public string Name { get; }
         public string Server { get; }
 
+        public static RepositorySpec BuildFromNameAndResolvedServer(string name, string resolvedServer)
+        {
+            return new RepositorySpec(name, resolvedServer);
+        }
+
         public string ToDisplayString()
         {
             return ToString();

@@ -13,6 +13,7 @@ namespace Codice.Client.Common
         public SEIDWorkingMode WorkingMode { get; set; } = SEIDWorkingMode.ServerWorkingMode;
         public string CacheServer { get; set; } = string.Empty;
         public List<string> CloudOrganizations { get; set; } = new List<string>();
+        public ClientConfigData Data { get; set; } = new ClientConfigData();
 
         public static ClientConfig Get()
         {
@@ -29,6 +30,28 @@ namespace Codice.Client.Common
             string path = GetConfigFile();
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, JsonSerializer.Serialize(this, mJsonOptions));
+        }
+
+        public ClientConfigData GetClientConfigData()
+        {
+            Data.WorkspaceServer = WorkspaceServer;
+            return Data;
+        }
+
+        public void Save(ClientConfigData data)
+        {
+            Data = data;
+            Save();
+        }
+
+        public bool MergeWithPendingChanges()
+        {
+            return Data.MergeWithPendingChanges;
+        }
+
+        public UserAction GetPendingChangesOnSwitchAction()
+        {
+            return Data.PendingChangesOnSwitchAction;
         }
 
         static string GetConfigFile()

@@ -59,6 +59,11 @@ namespace Codice.Client.Common
             mGuiMessage.ShowMessage(title, message, messageType);
         }
 
+        public static void ShowInformation(string title, string message)
+        {
+            mGuiMessage.ShowMessage(title, message, GuiMessageType.Informational);
+        }
+
         public static void ShowError(string message)
         {
             mGuiMessage.ShowError(message);

@@ -34,6 +34,13 @@ namespace Codice.Client.Common
             return mInstance;
         }
 
+        public ProfileManager GetProfileManager()
+        {
+            return mProfileManager;
+        }
+
+        readonly ProfileManager mProfileManager = new ProfileManager();
+
         static readonly CmConnection mInstance = new CmConnection();
     }
 

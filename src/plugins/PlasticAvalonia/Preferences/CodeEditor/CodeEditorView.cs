@@ -17,7 +17,6 @@ using AppUiFramework.Theme;
 using AvaloniaEdit;
 using CodiceApp;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.Threads;
 using MergetoolGui;
 using PlasticGui;
 using AppUiFramework.Theme.Style;

@@ -378,7 +378,7 @@ namespace PlasticAvalonia.Preferences.IssueTrackers
 
         static bool IsWorkspaceLoaded()
         {
-            return !string.IsNullOrEmpty(Configuration.GetCurrentWorkspace.PathFromConfig());
+            return !string.IsNullOrEmpty(PlasticGui.Configuration.GetCurrentWorkspace.PathFromConfig());
         }
 
         void BuildComponents()

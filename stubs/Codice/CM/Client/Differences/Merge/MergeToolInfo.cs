@@ -9,7 +9,9 @@ namespace Codice.CM.Client.Differences.Merge
     {
         Pending,
         Partial,
-        Automatic
+        Automatic,
+        CONFLICT,
+        SMART_MERGE
     }
 
     public class MergeFileInfo

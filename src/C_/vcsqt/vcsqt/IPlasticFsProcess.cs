@@ -1,0 +1,7 @@
+namespace PlasticAvalonia
+{
+    public interface IPlasticFsProcess
+    {
+        bool IsRunning();
+    }
+}

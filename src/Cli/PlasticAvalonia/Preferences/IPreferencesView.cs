@@ -1,0 +1,7 @@
+namespace PlasticAvalonia.Preferences
+{
+    internal interface IPreferencesView
+    {
+        bool SavePreferences();
+    }
+}

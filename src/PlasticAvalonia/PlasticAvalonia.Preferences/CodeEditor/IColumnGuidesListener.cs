@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PlasticAvalonia.Preferences.CodeEditor
+{
+    internal interface IColumnGuidesListener
+    {
+        void OnColumnGuidesChanged(IEnumerable<int> columnGuides);
+    }
+}
