@@ -1,5 +1,10 @@
-// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown.
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, tells the focused element, and
+// refills a combo box.
+using System.Collections.Generic;
+using System.Linq;
+
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Threading;
 
 namespace AppUiFramework
@@ -9,6 +14,17 @@ namespace AppUiFramework
         public static void FocusAsync(this Control control)
         {
             Dispatcher.UIThread.Post(() => control.Focus(), DispatcherPriority.Loaded);
+        }
+
+        public static IInputElement GetFocusedElement(this TopLevel topLevel)
+        {
+            return topLevel.FocusManager?.GetFocusedElement();
+        }
+
+        public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)
+        {
+            comboBox.ItemsSource = items.ToList();
+            comboBox.SelectedItem = selectedItem;
         }
 
         public static void SelectAllAndFocusAsync(this TextBox textBox)

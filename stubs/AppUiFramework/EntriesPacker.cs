@@ -22,19 +22,34 @@ namespace AppUiFramework
             return result;
         }
 
-        public static Panel CreateHPanel(double spacing, params Control[] controls)
+        public static Panel CreateEntriesHPanel(int labelWidth, Control label, Control entry, Control button)
         {
-            return CreatePanel(Orientation.Horizontal, spacing, controls);
+            DockPanel entryWithButton = new DockPanel();
+            button.Margin = ControlBuilder.Margin.DefaultLeft;
+            entryWithButton.AddChildren(null, null, entry, button);
+
+            return CreateEntriesHPanel(labelWidth, label, entryWithButton);
         }
 
-        public static Panel CreateVPanel(double spacing, params Control[] controls)
+        public static Panel CreateEntryHPanel(int labelWidth, Control entry)
         {
-            return CreatePanel(Orientation.Vertical, spacing, controls);
+            entry.Margin = new Thickness(labelWidth, 0, 0, 0);
+            return CreateVPanel(entry);
         }
 
         public static Panel CreateVPanel(params Control[] controls)
         {
             return CreatePanel(Orientation.Vertical, 0, controls);
+        }
+
+        public static Panel CreateHPanel(double spacing, params Control[] controls)
+        {
+            return CreatePanel(Orientation.Horizontal, spacing, controls);
+        }
+
+        public static Panel CreateVPanel(double padding, params Control[] controls)
+        {
+            return CreatePanel(Orientation.Vertical, padding, controls);
         }
 
         public static StackPanel CreateRightAlignedButtonsPanel()

@@ -14,10 +14,8 @@ using Avalonia.Reactive;
 using Avalonia.Threading;
 
 using AppUiFramework;
-using AppUiFramework.Api;
 using AppUiFramework.Threading;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Keyboard;
 using AppUiFramework.Theme;
 
 using log4net;
@@ -32,8 +30,6 @@ using SemanticMergeAvalonia.Merge;
 using SemanticMergeAvalonia.ToolBar;
 using SemanticMergeAvalonia.Options;
 using SemanticMergeAvalonia.Outline;
-using SemanticMergeAvalonia.Diff;
-using SemanticMergeAvalonia.Translations;
 using SemanticMergeAvalonia.Scroll;
 using SemanticMergeAvalonia.Preferences;
 
@@ -60,6 +56,10 @@ using Codice.CM.Client.Differences.Graphic;
 
 using PlasticGui;
 using PlasticGui.EventTracking;
+
+using GetMergetoolShortcut = MergetoolGui.Merge.GetMergetoolShortcut;
+using Language = XDiffGui.Options.Language;
+using OptionsContextMenuButton = SemanticMergeAvalonia.Options.OptionsContextMenuButton;
 
 namespace SemanticMergeAvalonia.Merge
 {
@@ -1139,7 +1139,7 @@ namespace SemanticMergeAvalonia.Merge
                         toolbarLeftPanel,
                     },
                 null,
-                new Panel[]
+                new Control[]
                     {
                         toolbarRightButtonsPanel,
                         mOptionsContextMenuButton.GetButton()

@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, images, progress bars, separators, splitters
-// and the side bar of tabs of a dialog.
+// Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, button groups, images, progress bars,
+// separators, splitters and borders, styles list box items, and builds the side bar of tabs of a dialog.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -12,12 +12,31 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Checkboxes
     {
-        public static CheckBox CreateCheckBox(string text)
+        public static CheckBox CreateCheckBox(object content = null)
         {
             CheckBox result = new CheckBox();
-            result.Content = text;
+            result.Content = content;
             result.IsChecked = false;
             return result;
+        }
+    }
+
+    public static class ComboBoxes
+    {
+        public static ComboBox CreateComboBox(bool isEditable = false)
+        {
+            ComboBox result = new ComboBox();
+            result.IsEditable = isEditable;
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            return result;
+        }
+    }
+
+    public static class ButtonGroups
+    {
+        public static AppUiFramework.Controls.ButtonGroup CreateButtonGroup()
+        {
+            return new AppUiFramework.Controls.ButtonGroup();
         }
     }
 
@@ -30,6 +49,14 @@ namespace AppUiFramework.ControlBuilder
             result.Width = size;
             result.Height = size;
             return result;
+        }
+    }
+
+    public static class ToggleSwitches
+    {
+        public static ToggleSwitch CreateToggleSwitch()
+        {
+            return new ToggleSwitch();
         }
     }
 
@@ -81,6 +108,34 @@ namespace AppUiFramework.ControlBuilder
         }
     }
 
+    public static class Borders
+    {
+        public static Border CreateBorder(Control child, Thickness thickness)
+        {
+            Border result = new Border();
+            result.Child = child;
+            result.BorderThickness = thickness;
+            result.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+    }
+
+    public static class ListBoxItems
+    {
+        public static void SetFlatClass(ListBoxItem item)
+        {
+            item.Classes.Add(FLAT_CLASS);
+        }
+
+        public static void SetNoHoverHighlightClass(ListBoxItem item)
+        {
+            item.Classes.Add(NO_HOVER_HIGHLIGHT_CLASS);
+        }
+
+        const string FLAT_CLASS = "flat";
+        const string NO_HOVER_HIGHLIGHT_CLASS = "noHoverHighlight";
+    }
+
     public static class Splitters
     {
         public static GridSplitter CreateVerticalSplitter()
@@ -104,17 +159,6 @@ namespace AppUiFramework.ControlBuilder
         const double SPLITTER_SIZE = 4;
     }
 
-    public static class ComboBoxes
-    {
-        public static ComboBox CreateComboBox(bool isEditable = false)
-        {
-            ComboBox result = new ComboBox();
-            result.MinWidth = 100;
-            result.VerticalAlignment = VerticalAlignment.Center;
-            return result;
-        }
-    }
-
     public static class SideBar
     {
         public static TabStrip CreateSideBar()
@@ -136,14 +180,14 @@ namespace AppUiFramework.ControlBuilder
     public static class Margin
     {
         public static Thickness DefaultLeft { get; } = new Thickness(DEFAULT, 0, 0, 0);
+        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
         public static Thickness DefaultTop { get; } = new Thickness(0, DEFAULT, 0, 0);
         public static Thickness DefaultBottom { get; } = new Thickness(0, 0, 0, DEFAULT);
         public static Thickness DefaultVertical { get; } = new Thickness(0, DEFAULT);
         public static Thickness DefaultHorizontal { get; } = new Thickness(DEFAULT, 0);
         public static Thickness DefaultAll { get; } = new Thickness(DEFAULT);
         public static Thickness DefaultTopRight { get; } = new Thickness(0, DEFAULT, DEFAULT, 0);
-        public static Thickness DefaultRight { get; } = new Thickness(0, 0, DEFAULT, 0);
-        public static Thickness DialogButtonsMargin { get; } = new Thickness(DEFAULT * 2, DEFAULT, DEFAULT * 2, DEFAULT * 2);
+        public static Thickness DialogButtonsMargin { get; } = new Thickness(DEFAULT * 2, DEFAULT);
 
         const double DEFAULT = 10;
     }

@@ -13,6 +13,7 @@ using Avalonia.Interactivity;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
 
+using AppUiFramework.Controls;
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -90,17 +91,6 @@ namespace AppUiFramework.Exceptions
             selection.SelectionChanged -= Unwrap<SelectionModelSelectionChangedEventArgs>(selection, handler);
         }
 
-        public void SetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
-        {
-            selection.SelectionChanged += Wrap<TreeSelectionModelSelectionChangedEventArgs>(
-                selection, (sender, args) => handler(sender, args), handler);
-        }
-
-        public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
-        {
-            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
-        }
-
         public void SetSelectionChangedEvent(
             SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
         {
@@ -113,6 +103,17 @@ namespace AppUiFramework.Exceptions
             control.SelectionChanged -= Unwrap<SelectionChangedEventArgs>(control, handler);
         }
 
+        public void SetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
+        {
+            selection.SelectionChanged += Wrap<TreeSelectionModelSelectionChangedEventArgs>(
+                selection, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
+        {
+            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
         public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
         {
             toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);
@@ -121,6 +122,44 @@ namespace AppUiFramework.Exceptions
         public void UnsetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
         {
             toggleButton.IsCheckedChanged -= Unwrap<RoutedEventArgs>(toggleButton, handler);
+        }
+
+        public void SetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged += Wrap(selection, handler);
+        }
+
+        public void UnsetSelectionChangedEvent(
+            ITreeDataGridRowSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler)
+        {
+            selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            buttonGroup.SelectedSegmentChanged += Wrap<EventArgs>(
+                buttonGroup, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetSelectedSegmentChangedEvent(ButtonGroup buttonGroup, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(buttonGroup, handler);
+
+            if (wrapper != null)
+                buttonGroup.SelectedSegmentChanged -= wrapper.Invoke;
+        }
+
+        public void SetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied += Wrap(control, handler);
+        }
+
+        public void UnsetTemplateAppliedEvent(TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler)
+        {
+            control.TemplateApplied -= Unwrap<TemplateAppliedEventArgs>(control, handler);
         }
 
         public void SetObservableTextProperty(TextBox textBox, Action<string> onChanged)
@@ -149,6 +188,16 @@ namespace AppUiFramework.Exceptions
         public void UnsetPointerMovedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
         {
             element.PointerMoved -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared += Wrap(control, handler);
+        }
+
+        public void UnsetContainerPreparedEvent(ItemsControl control, EventHandler<ContainerPreparedEventArgs> handler)
+        {
+            control.ContainerPrepared -= Unwrap<ContainerPreparedEventArgs>(control, handler);
         }
 
         public void SetPointerExitedEvent(InputElement element, EventHandler<PointerEventArgs> handler)
@@ -245,6 +294,89 @@ namespace AppUiFramework.Exceptions
         public void UnsetDocumentChangedEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
         {
             document.Changed -= Unwrap<DocumentChangeEventArgs>(document, handler);
+        }
+
+        public void SetClearFilterClickEvent(FilterButton button, EventHandler<RoutedEventArgs> handler)
+        {
+            AddHandler(button, FilterButton.ClearFilterClickEvent, handler);
+        }
+
+        public void UnsetClearFilterClickEvent(FilterButton button, EventHandler<RoutedEventArgs> handler)
+        {
+            RemoveHandler(button, FilterButton.ClearFilterClickEvent, handler);
+        }
+
+        public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler handler)
+        {
+            flyout.Opened += Wrap<EventArgs>(flyout, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(flyout, handler);
+
+            if (wrapper != null)
+                flyout.Opened -= wrapper.Invoke;
+        }
+
+        public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
+        {
+            textBox.TextChanged += Wrap(textBox, handler);
+        }
+
+        public void UnsetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
+        {
+            textBox.TextChanged -= Unwrap<TextChangedEventArgs>(textBox, handler);
+        }
+
+        public void SetSelectedDatesChangedEvent(Calendar calendar, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            calendar.SelectedDatesChanged += Wrap(calendar, handler);
+        }
+
+        public void UnsetSelectedDatesChangedEvent(Calendar calendar, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            calendar.SelectedDatesChanged -= Unwrap<SelectionChangedEventArgs>(calendar, handler);
+        }
+
+        public void SetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
+        {
+            element.GotFocus += Wrap(element, handler);
+        }
+
+        public void UnsetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
+        {
+            element.GotFocus -= Unwrap<GotFocusEventArgs>(element, handler);
+        }
+
+        public void SetLostFocusEvent(InputElement element, EventHandler<RoutedEventArgs> handler)
+        {
+            element.LostFocus += Wrap(element, handler);
+        }
+
+        public void UnsetLostFocusEvent(InputElement element, EventHandler<RoutedEventArgs> handler)
+        {
+            element.LostFocus -= Unwrap<RoutedEventArgs>(element, handler);
+        }
+
+        public void SetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered += Wrap(element, handler);
+        }
+
+        public void UnsetPointerEnteredEvent(InputElement element, EventHandler<PointerEventArgs> handler)
+        {
+            element.PointerEntered -= Unwrap<PointerEventArgs>(element, handler);
+        }
+
+        public void SetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            list.ContainerClearing += Wrap(list, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
         }
 
         EventHandler<T> Wrap<T>(object source, EventHandler<T> handler)

@@ -14,6 +14,11 @@ namespace AppUiFramework.Menu
             return new MenuItem { Header = text };
         }
 
+        public static MenuItem BuildMenuItem(string text, object tag)
+        {
+            return new MenuItem { Header = text, Tag = tag };
+        }
+
         public static CheckMenuItem BuildCheckMenuItem(string text)
         {
             return new CheckMenuItem(BuildMenuItem(text));
@@ -23,6 +28,11 @@ namespace AppUiFramework.Menu
             string text, Action<Color> onColorChanged)
         {
             return new ColorPickerCheckMenuItem(text, onColorChanged);
+        }
+
+        public static MenuFlyout BuildMenuFlyout(params MenuItem[] items)
+        {
+            return new MenuFlyout { ItemsSource = items };
         }
 
         public static ContextMenu BuildMenu(IEnumerable<Control> items)

@@ -230,12 +230,16 @@ namespace AppUiFramework.Theme
 
         static readonly KeyValuePair<string, string>[] mColorRules = new KeyValuePair<string, string>[]
         {
+            new KeyValuePair<string, string>("Background_Error", "#FDECEA"),
+            new KeyValuePair<string, string>("Background_Warning", "#FFF4E0"),
+            new KeyValuePair<string, string>("WarningBackground", "#FFF4E0"),
             new KeyValuePair<string, string>("Error", "#D32F2F"),
             new KeyValuePair<string, string>("Red", "#D32F2F"),
             new KeyValuePair<string, string>("Warning", "#E69500"),
             new KeyValuePair<string, string>("Amber", "#E69500"),
             new KeyValuePair<string, string>("Success", "#2E7D32"),
             new KeyValuePair<string, string>("Green", "#2E7D32"),
+            new KeyValuePair<string, string>("InfoNotificationText", "#1E3A5F"),
             new KeyValuePair<string, string>("InfoNotification", "#E3EEFB"),
             new KeyValuePair<string, string>("NotificationText", "#FFFFFF"),
             new KeyValuePair<string, string>("NotificationBackground", "#1E6FD9"),

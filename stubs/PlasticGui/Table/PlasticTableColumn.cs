@@ -30,13 +30,16 @@ namespace PlasticGui
         {
             String,
             Number,
-            Visible
+            Visible,
+            Custom
         }
 
         public enum Type
         {
             String,
-            Integer
+            Integer,
+            Text = String,
+            Numerical = Integer
         }
 
         readonly string mName;

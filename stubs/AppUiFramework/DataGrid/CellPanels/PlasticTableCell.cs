@@ -8,7 +8,7 @@ namespace AppUiFramework.DataGrid.CellPanels
     public class PlasticTableCell : StackPanel
     {
         public PlasticTableCell(string text)
-            : this(text, null, StyleType.Normal, default(ColorType))
+            : this(text, null, StyleType.Normal, ColorType.Normal)
         {
         }
 

@@ -13,13 +13,12 @@ using Avalonia.Controls.Templates;
 using Avalonia.Layout;
 
 using AppUiFramework.DataGrid.CellPanels;
-using AppUiFramework.Theme;
 
 using PlasticGui;
 
 namespace AppUiFramework.DataGrid.Table
 {
-    public class PlasticTable<T> : IFilterableTable where T : class
+    public class PlasticTable<T> : IFilterableTable, IPlasticTable<T> where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
 
@@ -66,12 +65,11 @@ namespace AppUiFramework.DataGrid.Table
             string emptyText,
             bool withFooter,
             string name,
-            Thickness borderThickness)
+            Avalonia.Thickness borderThickness)
             : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
                   filterFunction, defaultSortColumnIdx, emptyText, withFooter, name)
         {
             mTable.BorderThickness = borderThickness;
-            mTable.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderControlBrush);
         }
 
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
