@@ -1,4 +1,5 @@
-// Stand-in for the Codice client configuration: the server and sign-in settings, kept in client.conf in the client config folder.
+// Stand-in for the Codice client configuration: the server and sign-in settings and the client settings (workspace, merge,
+// tools, extensions), kept in client.conf in the client config folder.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
