@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: gives a set of buttons the width of the widest one.
+// Stand-in for the AppUiFramework UI toolkit: gives a set of controls the width of the widest one.
 using System.Linq;
 
 using Avalonia;
@@ -8,15 +8,15 @@ namespace AppUiFramework.Controls
 {
     public static class UniformControlWidth
     {
-        public static void MakeUniformWidths(Button[] buttons)
+        public static void MakeUniformWidths(Control[] controls)
         {
-            foreach (Button button in buttons)
-                button.Measure(Size.Infinity);
+            foreach (Control control in controls)
+                control.Measure(Size.Infinity);
 
-            double width = buttons.Max(button => button.DesiredSize.Width);
+            double width = controls.Max(control => control.DesiredSize.Width);
 
-            foreach (Button button in buttons)
-                button.MinWidth = width;
+            foreach (Control control in controls)
+                control.MinWidth = width;
         }
     }
 }
