@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: moves the selected row of a table up and down, in the shown order.
+// Stand-in for the AppUiFramework UI toolkit: reads, sets and moves up and down the selected row of a table, in the shown order.
 using Avalonia.Controls;
 
 namespace AppUiFramework.DataGrid
@@ -28,6 +28,17 @@ namespace AppUiFramework.DataGrid
                 return;
 
             SelectRowIndex(table, CanSelectNextRow(table) ? GetSelectedRowIndex(table) + 1 : 0);
+        }
+
+        public static int GetFirstSelectedRow(TreeDataGrid table)
+        {
+            return GetSelectedRowIndex(table);
+        }
+
+        public static void SelectRow(TreeDataGrid table, int row)
+        {
+            if (row >= 0 && row < table.Rows.Count)
+                SelectRowIndex(table, row);
         }
 
         static int GetSelectedRowIndex(TreeDataGrid table)

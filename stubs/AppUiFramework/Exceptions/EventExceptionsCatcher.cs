@@ -16,8 +16,6 @@ using AvaloniaEdit.Rendering;
 using AppUiFramework.Controls;
 using Codice.Client.Common.Threading;
 
-using AppUiFramework.Controls;
-
 namespace AppUiFramework.Exceptions
 {
     public class EventExceptionsCatcher
@@ -114,6 +112,16 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectionChangedEvent(ITreeSelectionModel selection, EventHandler handler)
         {
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
+        }
+
+        public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
+        {
+            toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);
+        }
+
+        public void UnsetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
+        {
+            toggleButton.IsCheckedChanged -= Unwrap<RoutedEventArgs>(toggleButton, handler);
         }
 
         public void SetSelectionChangedEvent(

@@ -32,7 +32,8 @@ namespace PlasticGui
             Number,
             Custom,
             IconText,
-            TextFormatted
+            TextFormatted,
+            Visible
         }
 
         public enum Type
