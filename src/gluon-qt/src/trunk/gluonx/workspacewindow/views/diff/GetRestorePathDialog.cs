@@ -57,7 +57,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
 
         void SkipButton_Click(object sender, EventArgs e)
         {
-            Close(DialogResult.Ok);
+            Close(DialogResult.Shelved);
         }
 
         void CancelButton_Click(object sender, EventArgs e)
