@@ -59,6 +59,15 @@ namespace AppUiFramework
             return CreatePanel(Orientation.Vertical, padding, controls);
         }
 
+        public static StackPanel CreateRightAlignedButtonsPanel()
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = Orientation.Horizontal;
+            result.HorizontalAlignment = HorizontalAlignment.Right;
+            result.Spacing = ControlBuilder.Margin.DefaultLeft.Left;
+            return result;
+        }
+
         public static void SetComponentLayoutForDialog(bool isFirstGroup, params Control[] controls)
         {
             foreach (Control control in controls)

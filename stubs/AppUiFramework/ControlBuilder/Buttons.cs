@@ -7,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 
+using AppUiFramework.Controls;
 using AppUiFramework.Controls.DropDownButton;
 using AppUiFramework.Theme;
 
@@ -59,6 +60,19 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateImageAndTextButton(IImage image, string text, double imageSize, bool bIsFlat)
+        {
+            Button result = CreateImageAndTextButton(image, text, imageSize);
+
+            if (bIsFlat)
+            {
+                result.Background = Brushes.Transparent;
+                result.BorderThickness = new Thickness(0);
+            }
+
+            return result;
+        }
+
         public static Image CreateButtonImage(IImage image, double imageSize)
         {
             return Images.CreateImage(image, imageSize);
@@ -76,6 +90,13 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateFlatButton();
             result.Content = text;
+            return result;
+        }
+
+        public static Button CreateFlatButton(IImage image)
+        {
+            Button result = CreateFlatButton();
+            result.Content = CreateButtonImage(image, SMALL_IMAGE_SIZE);
             return result;
         }
 
@@ -129,6 +150,20 @@ namespace AppUiFramework.ControlBuilder
             Button result = CreateButton(text + " \u25BE");
             result.Click += (sender, args) => ShowDropDownMenu(result, dropDownMenu);
             return result;
+        }
+
+        public static Button CreateDropDownButton(string text, ContextMenu menu)
+        {
+            Button result = CreateButton(text);
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            result.Click += (sender, args) => menu.Open(result);
+            return result;
+        }
+
+        public static RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, List<string> texts, List<string> tooltips = null)
+        {
+            return new RadioButtonGroup(groupName, texts, tooltips);
         }
 
         public static Button CreateLinkLabel(string text)

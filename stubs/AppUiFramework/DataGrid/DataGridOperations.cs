@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: moves the selected row of a table up and down, in the shown order, and
-// finds the rows to keep selected when a table's rows change.
+// Stand-in for the AppUiFramework UI toolkit: reads, sets and moves up and down the selected row of a table, in the
+// shown order, and finds the rows to keep selected when a table's rows change.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +51,17 @@ namespace AppUiFramework.DataGrid
             int index = Math.Min(shownNodes.IndexOf(table.RowSelection.SelectedItem), newNodes.Count - 1);
             result.Add(newNodes[Math.Max(index, 0)]);
             return result;
+        }
+
+        public static int GetFirstSelectedRow(TreeDataGrid table)
+        {
+            return GetSelectedRowIndex(table);
+        }
+
+        public static void SelectRow(TreeDataGrid table, int row)
+        {
+            if (row >= 0 && row < table.Rows.Count)
+                SelectRowIndex(table, row);
         }
 
         static int GetSelectedRowIndex(TreeDataGrid table)

@@ -12,11 +12,6 @@ namespace AppUiFramework.DataGrid
 {
     public static class ProcessDataGridEvent
     {
-        public interface IPlasticContextMenu
-        {
-            void Popup(Control control, Point position);
-        }
-
         public static void ContextRequested(
             TreeDataGrid table, IPlasticContextMenu menu, Control control, ContextRequestedEventArgs args)
         {
@@ -35,6 +30,11 @@ namespace AppUiFramework.DataGrid
                 return;
 
             action();
+        }
+
+        public interface IPlasticContextMenu
+        {
+            void Popup(Control control, Avalonia.Point position);
         }
 
         static bool IsOnRowOf(TreeDataGrid table, Control source)

@@ -1,6 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: runs the enabled menu item whose shortcut a key event matches.
-using System.Linq;
-
+// Stand-in for the AppUiFramework UI toolkit: runs the enabled menu item whose shortcut a key press matches.
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -11,21 +9,37 @@ namespace AppUiFramework.Menu
     {
         public static bool IsShortcutAvailableForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            return FindItem(menu, keyEvent) != null;
+            return FindItem(menu.Items, keyEvent) != null;
         }
 
-        public static void ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
+        public static bool ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            MenuItem item = FindItem(menu, keyEvent);
+            MenuItem item = FindItem(menu.Items, keyEvent);
 
-            if (item != null && item.IsEnabled)
-                item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            if (item == null || !item.IsEnabled)
+                return false;
+
+            item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            return true;
         }
 
-        static MenuItem FindItem(ContextMenu menu, KeyEventArgs keyEvent)
+        static MenuItem FindItem(ItemCollection items, KeyEventArgs keyEvent)
         {
-            return menu.Items.OfType<MenuItem>().FirstOrDefault(
-                item => item.InputGesture != null && item.InputGesture.Matches(keyEvent));
+            foreach (object item in items)
+            {
+                if (!(item is MenuItem menuItem) || !menuItem.IsVisible)
+                    continue;
+
+                if (menuItem.InputGesture != null && menuItem.InputGesture.Matches(keyEvent))
+                    return menuItem;
+
+                MenuItem subItem = FindItem(menuItem.Items, keyEvent);
+
+                if (subItem != null)
+                    return subItem;
+            }
+
+            return null;
         }
     }
 }

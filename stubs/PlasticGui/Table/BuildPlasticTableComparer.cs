@@ -14,10 +14,10 @@ namespace PlasticGui
                     Convert.ToInt64(getValue(x)).CompareTo(Convert.ToInt64(getValue(y))));
             }
 
-            if (type == PlasticTableColumn.Type.LocalDateTime)
+            if (type == PlasticTableColumn.Type.DateTime)
             {
                 return Comparer<T>.Create((x, y) =>
-                    ((DateTime)getValue(x)).CompareTo((DateTime)getValue(y)));
+                    Convert.ToDateTime(getValue(x)).CompareTo(Convert.ToDateTime(getValue(y))));
             }
 
             return Comparer<T>.Create((x, y) => StringComparer.CurrentCultureIgnoreCase.Compare(

@@ -44,5 +44,10 @@ namespace PlasticGui
         readonly string mText;
 
         const char PARAMETER_SEPARATOR = ':';
+
+        public interface IFilterableRow
+        {
+            string GetColumnText(string columnName);
+        }
     }
 }

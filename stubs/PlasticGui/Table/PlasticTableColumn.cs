@@ -37,6 +37,9 @@ namespace PlasticGui
             String,
             Number,
             Custom,
+            IconText,
+            TextFormatted,
+            Visible,
             Text,
             IconAndText,
             ReviewIcons
@@ -51,7 +54,8 @@ namespace PlasticGui
         {
             String,
             Integer,
-            LocalDateTime,
+            DateTime,
+            LocalDateTime = DateTime,
             Text = String,
             Numerical = Integer
         }

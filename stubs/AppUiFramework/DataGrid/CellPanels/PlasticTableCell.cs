@@ -1,7 +1,11 @@
-// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it.
+// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
+// in a regular, bold or grey style, its text given as plain text or as colored runs.
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Layout;
 using Avalonia.Media;
+
+using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
@@ -26,27 +30,63 @@ namespace AppUiFramework.DataGrid.CellPanels
             if (image != null)
                 Children.Add(ControlBuilder.Images.CreateImage(image, IMAGE_SIZE));
 
-            TextBlock textBlock = ControlBuilder.TextBlocks.CreateTextBlock(text);
-            textBlock.Foreground = PlasticTableCellBuilder.GetTextBlockForeground(styleType, colorType);
+            Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
+        }
+
+        public PlasticTableCell(
+            string text,
+            IImage image,
+            StyleType styleType,
+            ColorType colorType,
+            InlineCollection inlines,
+            bool bTrimText)
+            : this(text, image, styleType, colorType)
+        {
+            TextBlock textBlock = (TextBlock)Children[Children.Count - 1];
             textBlock.FontWeight = PlasticTableCellBuilder.GetTextBlockFontWeight(styleType);
-            Children.Add(textBlock);
+
+            if (styleType == StyleType.Grey)
+                textBlock.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+
+            if (bTrimText)
+                textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
+
+            if (inlines != null)
+                textBlock.Inlines = inlines;
         }
 
         public enum StyleType
         {
             Normal,
-            Primary,
-            Secondary,
-            Current
+            Regular = Normal,
+            Bold,
+            Grey,
+            Primary = Normal,
+            Secondary = Grey,
+            Current = Bold
         }
 
         public enum ColorType
         {
             Normal,
-            Primary
+            Primary = Normal
         }
 
         const double SPACING = 4;
         const double IMAGE_SIZE = 16;
+    }
+
+    public static class PlasticTableCellBuilder
+    {
+        public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
+        {
+            return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+        }
+
+        public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        {
+            return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
+                ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
+        }
     }
 }
