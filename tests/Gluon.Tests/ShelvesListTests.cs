@@ -37,9 +37,9 @@ namespace Gluon.Tests
         {
             ShowShelvesView();
 
-            Assert.Equal(new[] { "new level", "fix the menu" }, ShownTexts(0));
-            Assert.Contains("bob", ShownTexts(1)[0]);
-            Assert.Contains("alice", ShownTexts(1)[1]);
+            Assert.Equal(new[] { "new level", "fix the menu" }, ShownComments());
+            Assert.Contains("bob", ShownDetails()[0]);
+            Assert.Contains("alice", ShownDetails()[1]);
         }
 
         [AvaloniaFact]
@@ -51,19 +51,20 @@ namespace Gluon.Tests
             Ui.Click(Ui.Descendants<FilterListItem<UserFilterModel>>(mFiltersPanel.UserFilterButtonPanel.FilterPopup)
                 .First(item => ((UserFilterModel)item.DataContext).DisplayName == "alice").OnlyAllButton);
 
-            Assert.Equal(new[] { "fix the menu" }, ShownTexts(0));
+            Assert.Equal(new[] { "fix the menu" }, ShownComments());
         }
 
         [AvaloniaFact]
         public void DeletingTheSelectedShelveRemovesItFromTheStore()
         {
             ShowShelvesView();
-            mShelvesList.TreeDataGrid.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
+            mShelvesList.TreeDataGrid.RowSelection.Select(new IndexPath(0));
 
-            mShelvesList.TreeDataGrid.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Delete });
-            Ui.RunJobsUntil(() => ShownTexts(0).Length == 1);
+            mShelvesList.TreeDataGrid.RaiseEvent(
+                new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Delete });
+            Ui.RunJobsUntil(() => ShownComments().Length == 1);
 
-            Assert.Equal(new[] { "fix the menu" }, ShownTexts(0));
+            Assert.Equal(new[] { "fix the menu" }, ShownComments());
             Assert.Equal("fix the menu", Assert.Single(Store.Open().GetShelves(mRepSpec)).Comment);
         }
 
@@ -165,7 +166,7 @@ namespace Gluon.Tests
             window.Show();
 
             Refresh();
-            Ui.RunJobsUntil(() => ShownTexts(0).Length == 2);
+            Ui.RunJobsUntil(() => ShownComments().Length == 2);
         }
 
         static void Shelve(WorkspaceInfo wkInfo, string owner, string fileName, string comment)
@@ -174,10 +175,20 @@ namespace Gluon.Tests
             Store.Open().CreateShelve(wkInfo, owner, new[] { fileName }, comment);
         }
 
-        string[] ShownTexts(int line)
+        string[] ShownComments()
+        {
+            return ShownTexts(COMMENT_TEXT);
+        }
+
+        string[] ShownDetails()
+        {
+            return ShownTexts(DETAILS_TEXT);
+        }
+
+        string[] ShownTexts(int textIndex)
         {
             return Ui.Descendants<ShelvePanel>(mShelvesList)
-                .Select(panel => Ui.Descendants<TextBlock>(panel)[line + 1].Text)
+                .Select(panel => Ui.Descendants<TextBlock>(panel)[textIndex].Text)
                 .ToArray();
         }
 
@@ -187,5 +198,8 @@ namespace Gluon.Tests
         ShelvesList mShelvesList;
         FiltersPanel mFiltersPanel;
         ProgressControlsForViews mProgressControls;
+
+        const int COMMENT_TEXT = 1;
+        const int DETAILS_TEXT = 2;
     }
 }

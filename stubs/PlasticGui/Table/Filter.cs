@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui: the text typed to filter a table, and what it matches (`column:text` terms match one column).
+// Stand-in for PlasticGui: the text typed to filter a table, and what it matches (`column:text` terms: one column).
 using System;
 
 namespace PlasticGui
@@ -26,7 +26,8 @@ namespace PlasticGui
             {
                 int separator = term.IndexOf(PARAMETER_SEPARATOR);
 
-                if (separator <= 0 || !columnName.StartsWith(term.Substring(0, separator), StringComparison.CurrentCultureIgnoreCase))
+                if (separator <= 0 || !columnName.StartsWith(
+                        term.Substring(0, separator), StringComparison.CurrentCultureIgnoreCase))
                     continue;
 
                 if (!MatchFull(value, term.Substring(separator + 1)))

@@ -83,7 +83,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
         }
 
-        public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
         {
             return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
                 ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
