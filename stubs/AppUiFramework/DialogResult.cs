@@ -9,6 +9,8 @@ namespace AppUiFramework
         Yes,
         No,
         Shelved,
+        Positive,
+        Neutral,
         OK = Ok,
         Cancelled = Cancel,
         Close = Cancel

@@ -7,7 +7,8 @@ namespace Avalonia.Controls
     {
         Default,
         Bottom,
-        LastToFirst
+        LastToFirst,
+        Last
     }
 
     public static class DockPanelExtensions

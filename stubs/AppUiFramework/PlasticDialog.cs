@@ -30,6 +30,11 @@ namespace AppUiFramework
             base.Close(dialogResult);
         }
 
+        public DialogResult ShowDialogSync(Window owner)
+        {
+            return ShowDialogSync<DialogResult>(owner);
+        }
+
         public T ShowDialogSync<T>(Window owner)
         {
             Task<T> task = ShowDialogTask<T>(owner);

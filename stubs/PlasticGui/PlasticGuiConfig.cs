@@ -32,6 +32,7 @@ namespace PlasticGui
         public string HeaderCommentMode { get; set; }
         public string HeaderCommentStr { get; set; } = string.Empty;
         public bool ShowEmbeddedShelveDiffs { get; set; }
+        public int CommentsHistorySize { get; set; } = 20;
     }
 
     public class PlasticGuiConfig

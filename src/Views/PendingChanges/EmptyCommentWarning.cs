@@ -2,6 +2,8 @@ using System.Threading.Tasks;
 
 using Avalonia.Controls;
 
+using AppUiFramework;
+
 using PlasticGui;
 
 using Codice.Client.Common;

@@ -152,6 +152,15 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateTextBoxEmbeddedDropDownButton(
+            IImage image, double imageSize, IDropDownMenu dropDownMenu)
+        {
+            Button result = CreateFlatButton(image);
+            result.Content = CreateButtonImage(image, imageSize);
+            result.Click += (sender, args) => ShowDropDownMenu(result, dropDownMenu);
+            return result;
+        }
+
         public static Button CreateDropDownButton(string text, ContextMenu menu)
         {
             Button result = CreateButton(text);

@@ -62,6 +62,14 @@ namespace AppUiFramework.ControlBuilder
 
     public static class ProgressBars
     {
+        public static ProgressBar CreateProgressBar()
+        {
+            ProgressBar result = new ProgressBar();
+            result.Minimum = 0;
+            result.Maximum = 100;
+            return result;
+        }
+
         public static ProgressBar CreateProgressRing()
         {
             return CreateRing(PROGRESS_RING_SIZE);

@@ -1,4 +1,6 @@
 // Stand-in for the AppUiFramework UI toolkit: modal message boxes that return the button the user pressed.
+using System.Threading.Tasks;
+
 using Avalonia.Controls;
 using Avalonia.Layout;
 
@@ -77,12 +79,30 @@ namespace AppUiFramework.Controls
             return result;
         }
 
+        public static async Task<(DialogResult, bool)> ShowCustomMessageWithDontShowAgainCheckBoxAsync(
+            Window parent, string title, string message,
+            string positiveButtonText, string neutralButtonText, string negativeButtonText,
+            MessageBoxIcon icon, DialogResult defaultResult, Control dontShowAgainContent)
+        {
+            CheckBox checkBox = new CheckBox();
+            checkBox.Content = dontShowAgainContent;
+
+            MessageBoxDialog dialog = new MessageBoxDialog(
+                title, message, positiveButtonText, neutralButtonText, negativeButtonText, checkBox,
+                DialogResult.Positive, DialogResult.Neutral);
+            DialogResult result = await dialog.ShowDialog<DialogResult>(parent);
+
+            return (result, checkBox.IsChecked == true);
+        }
+
         class MessageBoxDialog : PlasticDialog
         {
             internal MessageBoxDialog(
                 string title, string message,
                 string positiveButtonText, string neutralButtonText, string negativeButtonText,
-                Control extraContent)
+                Control extraContent,
+                DialogResult positiveResult = DialogResult.Ok,
+                DialogResult neutralResult = DialogResult.Cancel)
             {
                 Title = title;
                 Width = DIALOG_WIDTH;
@@ -93,8 +113,8 @@ namespace AppUiFramework.Controls
                     AddComponents(extraContent);
 
                 AddButtons(
-                    CreateButton(positiveButtonText, DialogResult.Ok),
-                    CreateButton(neutralButtonText, DialogResult.Cancel),
+                    CreateButton(positiveButtonText, positiveResult),
+                    CreateButton(neutralButtonText, neutralResult),
                     CreateButton(negativeButtonText, DialogResult.No));
             }
 
@@ -103,10 +123,11 @@ namespace AppUiFramework.Controls
                 if (text == null)
                     return null;
 
-                Button button = result == DialogResult.Ok ?
+                bool bIsPrimary = result == DialogResult.Ok || result == DialogResult.Positive;
+                Button button = bIsPrimary ?
                     ControlBuilder.Buttons.CreatePrimaryButton(text) :
                     ControlBuilder.Buttons.CreateButton(text);
-                button.IsDefault = result == DialogResult.Ok;
+                button.IsDefault = bIsPrimary;
                 button.Click += (sender, args) => Close(result);
                 return button;
             }

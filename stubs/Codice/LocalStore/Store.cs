@@ -134,6 +134,18 @@ namespace Codice.LocalStore
             return result;
         }
 
+        public ChangesetInfo GetWorkspaceChangeset(WorkspaceInfo wkInfo)
+        {
+            return GetChangeset(GetRepositorySpec(wkInfo), GetWorkspace(wkInfo).ChangesetId);
+        }
+
+        public ChangesetInfo GetBranchHead(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+            return GetChangeset(rep.Info.GetRepSpec(), rep.Branches.First(data => data.Id == wk.BranchId).Changeset);
+        }
+
         public ChangesetInfo GetChangeset(RepositorySpec repSpec, long changesetId)
         {
             return GetRepository(repSpec).Changesets.FirstOrDefault(

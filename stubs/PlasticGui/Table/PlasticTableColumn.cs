@@ -16,6 +16,11 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
+        public PlasticTableColumn(string name, int width, Render[] renderModes)
+            : this(name, width, renderModes[0])
+        {
+        }
+
         public PlasticTableColumn(
             string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
             : this(name, width, renderMode)
@@ -42,7 +47,9 @@ namespace PlasticGui
             Visible,
             Text,
             IconAndText,
-            ReviewIcons
+            ReviewIcons,
+            Icon,
+            ItemIcon
         }
 
         public enum Alignment

@@ -72,6 +72,24 @@ namespace AppUiFramework.DataGrid.Table
             mTable.BorderThickness = borderThickness;
         }
 
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int defaultSortColumnIdx,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Avalonia.Thickness borderThickness,
+            object headerContextMenu)
+            : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
+                  filterFunction, defaultSortColumnIdx, emptyText, withFooter, name, borderThickness)
+        {
+        }
+
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
         {
             SetEntries(entries);

@@ -62,6 +62,28 @@ namespace AppUiFramework.DataGrid.Tree
             mTree.Source = mSource;
         }
 
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, int> buildLevelFunction,
+            IEqualityComparer<IPlasticTreeNode> nodeComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Thickness borderThickness,
+            object headerContextMenu,
+            object rowHeightFunction)
+            : this(columns, cellRenderFunction, searchValueFunction, expandFunction, defaultSelectionFunction,
+                  buildLevelFunction, nodeComparer, columnComparers, selectionType, emptyText, withFooter, name,
+                  borderThickness)
+        {
+        }
+
         public void FillItemsAndSelectRows(IPlasticTree tree, IList<T> rowsToSelect, Filter filter)
         {
             mPlasticTree = tree;

@@ -9,6 +9,11 @@ namespace AppUiFramework.DataGrid.Tree
 {
     public static class TreeOperations
     {
+        public static Func<IPlasticTree, IPlasticTreeNode, bool> BuildExpandAllFunction()
+        {
+            return (tree, node) => true;
+        }
+
         public static int GetFirstIndexThatMatches(TreeDataGrid tree, Func<IPlasticTreeNode, bool> match)
         {
             for (int i = 0; i < tree.Rows.Count; i++)

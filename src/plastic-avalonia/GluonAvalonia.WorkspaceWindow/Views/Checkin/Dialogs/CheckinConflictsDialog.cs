@@ -3,10 +3,9 @@ using System.Collections.Generic;
 
 using AppUiFramework;
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.DataGrid.Table;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Forms;
 
 using Avalonia;
 using Avalonia.Controls;

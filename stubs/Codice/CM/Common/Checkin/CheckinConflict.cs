@@ -1,0 +1,50 @@
+// Stand-in for the version control model's partial check-in conflicts: the changes to check in whose items changed on
+// the branch head after the workspace's changeset.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.BaseCommands;
+using Codice.LocalStore;
+
+namespace Codice.CM.Common.Checkin.Partial
+{
+    public class CheckinConflict
+    {
+        public string Description { get; }
+
+        CheckinConflict(string description)
+        {
+            Description = description;
+        }
+
+        public static List<CheckinConflict> Get(WorkspaceInfo wkInfo, List<ChangeInfo> changes)
+        {
+            Store store = Store.Open();
+            RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
+            Dictionary<string, RevisionInfo> loaded = store.GetRevisions(
+                repSpec, store.GetWorkspaceChangeset(wkInfo).ChangesetId);
+            Dictionary<string, RevisionInfo> head = store.GetRevisions(
+                repSpec, store.GetBranchHead(wkInfo).ChangesetId);
+
+            return changes
+                .Select(change => "/" + Path.GetRelativePath(wkInfo.ClientPath, change.OldPath ?? change.Path)
+                    .Replace('\\', '/'))
+                .Where(serverPath => !Same(loaded, head, serverPath))
+                .Select(serverPath => new CheckinConflict(string.Format(
+                    "The item {0} was changed on the branch after the workspace's changeset. Update the workspace " +
+                    "before checking it in.", serverPath)))
+                .ToList();
+        }
+
+        static bool Same(Dictionary<string, RevisionInfo> loaded, Dictionary<string, RevisionInfo> head, string path)
+        {
+            RevisionInfo loadedRevision;
+            RevisionInfo headRevision;
+            bool bLoaded = loaded.TryGetValue(path, out loadedRevision);
+            bool bInHead = head.TryGetValue(path, out headRevision);
+
+            return bLoaded == bInHead && (!bLoaded || loadedRevision.Id == headRevision.Id);
+        }
+    }
+}

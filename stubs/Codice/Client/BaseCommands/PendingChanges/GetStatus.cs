@@ -1,0 +1,169 @@
+// Stand-in for the client library's workspace status: the files and directories on disk compared with the
+// workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+
+using Codice.Client.Commands;
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+namespace Codice.Client.BaseCommands
+{
+    public class WorkspaceStatusResult
+    {
+        public List<ChangeInfo> Changes { get; } = new List<ChangeInfo>();
+    }
+
+    public static class GetStatus
+    {
+        public const string WORKSPACE_CONFIG_FOLDER = ".plastic";
+
+        public static WorkspaceStatusResult ForWorkspace(
+            WorkspaceInfo wkInfo, WorkspaceStatusOptions options, MovedMatchingOptions movedOptions)
+        {
+            Store store = Store.Open();
+            RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
+            long changesetId = store.GetWorkspaceChangeset(wkInfo).ChangesetId;
+            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(repSpec, changesetId);
+
+            List<ChangeInfo> privates = GetPrivates(wkInfo.ClientPath, revisions);
+            List<ChangeInfo> deleted = revisions.Keys
+                .Where(serverPath => !File.Exists(FullPath(wkInfo.ClientPath, serverPath)))
+                .Select(serverPath => new ChangeInfo(
+                    FullPath(wkInfo.ClientPath, serverPath), null, false, ChangeType.Deleted))
+                .ToList();
+
+            WorkspaceStatusResult result = new WorkspaceStatusResult();
+
+            if (Has(options, WorkspaceStatusOptions.Changed))
+                result.Changes.AddRange(GetChanged(wkInfo.ClientPath, revisions));
+
+            if (Has(options, WorkspaceStatusOptions.Moved))
+                result.Changes.AddRange(MatchMoved(
+                    deleted, privates, path => store.GetContent(repSpec, changesetId,
+                        ServerPath(wkInfo.ClientPath, path)), movedOptions));
+
+            if (Has(options, WorkspaceStatusOptions.Deleted))
+                result.Changes.AddRange(deleted);
+
+            if (Has(options, WorkspaceStatusOptions.PrivateFiles))
+                result.Changes.AddRange(privates);
+
+            return result;
+        }
+
+        static List<ChangeInfo> GetPrivates(string clientPath, Dictionary<string, RevisionInfo> revisions)
+        {
+            HashSet<string> controlledDirs = new HashSet<string>(
+                revisions.Keys.SelectMany(ParentDirectories));
+
+            return Directory.EnumerateFileSystemEntries(clientPath, "*", SearchOption.AllDirectories)
+                .Where(path => !IsWorkspaceConfig(clientPath, path))
+                .Where(path => Directory.Exists(path) ?
+                    !controlledDirs.Contains(ServerPath(clientPath, path)) :
+                    !revisions.ContainsKey(ServerPath(clientPath, path)))
+                .OrderBy(path => path, StringComparer.Ordinal)
+                .Select(path => new ChangeInfo(path, null, Directory.Exists(path), ChangeType.Private))
+                .ToList();
+        }
+
+        static IEnumerable<ChangeInfo> GetChanged(string clientPath, Dictionary<string, RevisionInfo> revisions)
+        {
+            foreach (KeyValuePair<string, RevisionInfo> entry in revisions)
+            {
+                string path = FullPath(clientPath, entry.Key);
+
+                if (File.Exists(path) && Hash(File.ReadAllBytes(path)) != entry.Value.Hash)
+                    yield return new ChangeInfo(path, null, false, ChangeType.Changed);
+            }
+        }
+
+        static List<ChangeInfo> MatchMoved(
+            List<ChangeInfo> deleted,
+            List<ChangeInfo> privates,
+            Func<string, byte[]> getOldContent,
+            MovedMatchingOptions movedOptions)
+        {
+            List<ChangeInfo> result = new List<ChangeInfo>();
+
+            foreach (ChangeInfo deletedFile in deleted.ToList())
+            {
+                byte[] oldContent = getOldContent(deletedFile.Path);
+                ChangeInfo match = privates
+                    .Where(candidate => !candidate.IsDirectory)
+                    .Where(candidate => IsMatch(deletedFile.Path, oldContent, candidate.Path, movedOptions))
+                    .OrderByDescending(candidate => movedOptions.bPreferSameNameMatch &&
+                        Path.GetFileName(candidate.Path) == Path.GetFileName(deletedFile.Path))
+                    .FirstOrDefault();
+
+                if (match == null)
+                    continue;
+
+                deleted.Remove(deletedFile);
+                privates.Remove(match);
+                result.Add(new ChangeInfo(match.Path, deletedFile.Path, false, ChangeType.Moved));
+            }
+
+            return result;
+        }
+
+        static bool IsMatch(string oldPath, byte[] oldContent, string newPath, MovedMatchingOptions movedOptions)
+        {
+            byte[] newContent = File.ReadAllBytes(newPath);
+            bool bIsText = Array.IndexOf(newContent, (byte)0) < 0;
+            bool bOnlySameExtension = bIsText ?
+                movedOptions.bTxtMatchingOnlySameExtension : movedOptions.bBinMatchingOnlySameExtension;
+
+            if (bOnlySameExtension && Path.GetExtension(oldPath) != Path.GetExtension(newPath))
+                return false;
+
+            if (Hash(newContent) == Hash(oldContent))
+                return true;
+
+            return bIsText && Similarity(oldContent, newContent) >= 1 - movedOptions.AllowedChangesPerUnit;
+        }
+
+        static double Similarity(byte[] oldContent, byte[] newContent)
+        {
+            List<string> oldLines = System.Text.Encoding.UTF8.GetString(oldContent).Split('\n').ToList();
+            string[] newLines = System.Text.Encoding.UTF8.GetString(newContent).Split('\n');
+            int common = newLines.Count(line => oldLines.Remove(line));
+
+            return (double)common / Math.Max(oldLines.Count + common, newLines.Length);
+        }
+
+        static IEnumerable<string> ParentDirectories(string serverPath)
+        {
+            for (int i = serverPath.LastIndexOf('/'); i > 0; i = serverPath.LastIndexOf('/', i - 1))
+                yield return serverPath.Substring(0, i);
+        }
+
+        static bool IsWorkspaceConfig(string clientPath, string path)
+        {
+            return ServerPath(clientPath, path).StartsWith("/" + WORKSPACE_CONFIG_FOLDER, StringComparison.Ordinal);
+        }
+
+        static bool Has(WorkspaceStatusOptions options, WorkspaceStatusOptions option)
+        {
+            return (options & option) == option;
+        }
+
+        static string ServerPath(string clientPath, string path)
+        {
+            return "/" + Path.GetRelativePath(clientPath, path).Replace('\\', '/');
+        }
+
+        static string FullPath(string clientPath, string serverPath)
+        {
+            return Path.Combine(clientPath, serverPath.TrimStart('/'));
+        }
+
+        static string Hash(byte[] content)
+        {
+            return Convert.ToHexString(SHA256.HashData(content));
+        }
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for the client library's changelists: a named group of a workspace's pending changes, kept in the
+// workspace's config folder (.plastic/changelists.conf).
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+using Codice.CM.Common;
+
+namespace Codice.Client.Commands
+{
+    public enum ChangeListType
+    {
+        Default,
+        Normal
+    }
+
+    public class ChangeListInfo
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool IsPersistent { get; set; }
+        public ChangeListType Type { get; set; }
+        public List<string> Paths { get; set; } = new List<string>();
+
+        public override bool Equals(object obj)
+        {
+            return obj is ChangeListInfo other && other.Name == Name;
+        }
+
+        public override int GetHashCode()
+        {
+            return Name?.GetHashCode() ?? 0;
+        }
+    }
+
+    public static class ChangeLists
+    {
+        public static List<ChangeListInfo> Load(WorkspaceInfo wkInfo)
+        {
+            string file = GetFile(wkInfo);
+
+            if (!File.Exists(file))
+                return new List<ChangeListInfo>();
+
+            return JsonSerializer.Deserialize<List<ChangeListInfo>>(File.ReadAllText(file));
+        }
+
+        public static void Save(WorkspaceInfo wkInfo, List<ChangeListInfo> changelists)
+        {
+            string file = GetFile(wkInfo);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, JsonSerializer.Serialize(changelists));
+        }
+
+        static string GetFile(WorkspaceInfo wkInfo)
+        {
+            return Path.Combine(wkInfo.ClientPath, ".plastic", "changelists.conf");
+        }
+    }
+}

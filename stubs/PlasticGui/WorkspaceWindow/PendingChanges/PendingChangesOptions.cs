@@ -1,0 +1,82 @@
+// Stand-in for PlasticGui's pending changes options: what to find and show, the grouping and the move detection,
+// kept in the PendingChangesOptions section of guiclient.conf.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+using Codice.Client.Commands;
+
+namespace PlasticGui.WorkspaceWindow.PendingChanges
+{
+    public class PendingChangesOptions
+    {
+        public WorkspaceStatusOptions WorkspaceStatusOptions { get; set; } = DEFAULT_STATUS_OPTIONS;
+        public MovedMatchingOptions MovedMatchingOptions { get; set; } = new MovedMatchingOptions();
+        public bool UseChangeLists { get; set; }
+        public bool GroupInCategories { get; set; } = true;
+        public bool ViewAsATree { get; set; }
+        public bool AutoRefresh { get; set; } = true;
+        public bool AlwaysSelectPrivateFiles { get; set; }
+        public bool CheckFileContentForChanged { get; set; }
+
+        public PendingChangesOptions()
+        {
+        }
+
+        public PendingChangesOptions(
+            WorkspaceStatusOptions workspaceStatusOptions,
+            MovedMatchingOptions movedMatchingOptions,
+            bool useChangeLists,
+            bool groupInCategories,
+            bool viewAsATree,
+            bool autoRefresh,
+            bool alwaysSelectPrivateFiles,
+            bool checkFileContentForChanged)
+        {
+            WorkspaceStatusOptions = workspaceStatusOptions;
+            MovedMatchingOptions = movedMatchingOptions;
+            UseChangeLists = useChangeLists;
+            GroupInCategories = groupInCategories;
+            ViewAsATree = viewAsATree;
+            AutoRefresh = autoRefresh;
+            AlwaysSelectPrivateFiles = alwaysSelectPrivateFiles;
+            CheckFileContentForChanged = checkFileContentForChanged;
+        }
+
+        public void LoadPendingChangesOptions()
+        {
+            JsonNode section = PlasticGuiConfig.ReadSection(SECTION);
+
+            if (section == null)
+                return;
+
+            PendingChangesOptions saved = section.Deserialize<PendingChangesOptions>(mJsonOptions);
+            WorkspaceStatusOptions = saved.WorkspaceStatusOptions;
+            MovedMatchingOptions = saved.MovedMatchingOptions;
+            UseChangeLists = saved.UseChangeLists;
+            GroupInCategories = saved.GroupInCategories;
+            ViewAsATree = saved.ViewAsATree;
+            AutoRefresh = saved.AutoRefresh;
+            AlwaysSelectPrivateFiles = saved.AlwaysSelectPrivateFiles;
+            CheckFileContentForChanged = saved.CheckFileContentForChanged;
+        }
+
+        public void SavePreferences()
+        {
+            PlasticGuiConfig.WriteSection(SECTION, JsonSerializer.SerializeToNode(this, mJsonOptions));
+        }
+
+        public bool AreSameOptions(PendingChangesOptions other)
+        {
+            return JsonSerializer.Serialize(this, mJsonOptions) == JsonSerializer.Serialize(other, mJsonOptions);
+        }
+
+        static readonly JsonSerializerOptions mJsonOptions = new JsonSerializerOptions { IncludeFields = true };
+
+        const WorkspaceStatusOptions DEFAULT_STATUS_OPTIONS =
+            WorkspaceStatusOptions.Checkouts | WorkspaceStatusOptions.Changed |
+            WorkspaceStatusOptions.PrivateFiles | WorkspaceStatusOptions.Deleted |
+            WorkspaceStatusOptions.Moved | WorkspaceStatusOptions.OtherViews |
+            WorkspaceStatusOptions.OtherSwitches;
+        const string SECTION = "PendingChangesOptions";
+    }
+}
