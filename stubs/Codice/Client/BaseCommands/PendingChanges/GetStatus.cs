@@ -1,5 +1,6 @@
 // Stand-in for the client library's workspace status: the files and directories on disk compared with the
-// workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask.
+// workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask; private
+// items matching a rule of the workspace's ignore.conf (a path, a name or *.ext) are ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ namespace Codice.Client.BaseCommands
     public static class GetStatus
     {
         public const string WORKSPACE_CONFIG_FOLDER = ".plastic";
+        public const string IGNORE_FILE = "ignore.conf";
 
         public static WorkspaceStatusResult ForWorkspace(
             WorkspaceInfo wkInfo, WorkspaceStatusOptions options, MovedMatchingOptions movedOptions)
@@ -30,6 +32,9 @@ namespace Codice.Client.BaseCommands
             Dictionary<string, RevisionInfo> revisions = store.GetRevisions(repSpec, changesetId);
 
             List<ChangeInfo> privates = GetPrivates(wkInfo.ClientPath, revisions);
+
+            if (!Has(options, WorkspaceStatusOptions.IgnoredFiles))
+                privates.RemoveAll(change => IsIgnored(wkInfo.ClientPath, change.Path));
             List<ChangeInfo> deleted = revisions.Keys
                 .Where(serverPath => !File.Exists(FullPath(wkInfo.ClientPath, serverPath)))
                 .Select(serverPath => new ChangeInfo(
@@ -68,6 +73,23 @@ namespace Codice.Client.BaseCommands
                 .OrderBy(path => path, StringComparer.Ordinal)
                 .Select(path => new ChangeInfo(path, null, Directory.Exists(path), ChangeType.Private))
                 .ToList();
+        }
+
+        static bool IsIgnored(string clientPath, string path)
+        {
+            string ignoreFile = Path.Combine(clientPath, IGNORE_FILE);
+
+            if (!File.Exists(ignoreFile))
+                return false;
+
+            string serverPath = ServerPath(clientPath, path);
+
+            return File.ReadAllLines(ignoreFile)
+                .Select(rule => rule.Trim())
+                .Where(rule => rule.Length > 0)
+                .Any(rule => ParentDirectories(serverPath).Append(serverPath).Any(p =>
+                    p == rule || Path.GetFileName(p) == rule ||
+                    (rule.StartsWith("*") && p.EndsWith(rule.Substring(1), StringComparison.Ordinal))));
         }
 
         static IEnumerable<ChangeInfo> GetChanged(string clientPath, Dictionary<string, RevisionInfo> revisions)
