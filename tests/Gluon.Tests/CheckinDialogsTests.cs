@@ -153,8 +153,8 @@ namespace Gluon.Tests
                     change.Type + " " + ChangeInfoView.GetPathDescription(wkInfo.ClientPath, change)));
         }
 
-        [Fact]
-        public void ChangesOfItemsChangedOnTheBranchHeadAreConflicts()
+        [AvaloniaFact]
+        public void ConflictsDialogListsTheChangesOfItemsChangedOnTheBranchHead()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFile("a.txt", "a1");
             WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
@@ -164,10 +164,25 @@ namespace Gluon.Tests
 
             WriteFile(wkInfo, "a.txt", "a3");
             WriteFile(wkInfo, "b.txt", "b1");
+            Window owner = Ui.ShowOwner();
+            CheckinConflict[] listed = null;
 
-            CheckinConflict conflict = Assert.Single(CheckinConflict.Get(
-                wkInfo, GetChanges(wkInfo, new PendingChangesOptions().WorkspaceStatusOptions)));
-            Assert.Contains("/a.txt", conflict.Description);
+            Ui.WhenDialogShown(owner, dialog =>
+            {
+                listed = Ui.Descendants<TreeDataGrid>(dialog).Single().Rows
+                    .Select(row => (CheckinConflict)row.Model).ToArray();
+                Ui.Click(Ui.ButtonWith(dialog, PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CheckinButton)));
+            });
+            CheckinUIOperation.ICheckinConflictsDialog conflictsDialog = new LaunchCheckinConflictsDialog(owner);
+            GluonGui.Dialog.Result result = conflictsDialog.Show(
+                CheckinConflict.Get(wkInfo, GetChanges(wkInfo, new PendingChangesOptions().WorkspaceStatusOptions)),
+                PlasticLocalization.Name.PendingConflicts,
+                PlasticLocalization.Name.CheckingForWkPendingChanges,
+                PlasticLocalization.Name.CheckinButton);
+
+            Assert.Equal(GluonGui.Dialog.Result.Ok, result);
+            Assert.Contains("/a.txt", Assert.Single(listed).Description);
         }
 
         static bool CanCheckin(Window owner, CommentsPanel comments)

@@ -12,6 +12,9 @@ namespace AppUiFramework.ControlBuilder
         {
             TabItem result = new TabItem();
             result.Header = header;
+            result.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Normal);
+            result.MinHeight = 0;
+            result.Padding = new Thickness(10, 6);
             return result;
         }
 

@@ -46,7 +46,7 @@ namespace AppUiFramework.DataGrid.Table
             }
 
             ((ITreeDataGridSource)mSource).SortBy(
-                mSource.Columns[defaultSortColumnIdx], ListSortDirection.Ascending);
+                mSource.Columns[Math.Min(defaultSortColumnIdx, columns.Length - 1)], ListSortDirection.Ascending);
 
             mTable = new TreeDataGrid();
             mTable.Name = name;

@@ -32,8 +32,7 @@ namespace Codice.CM.Common.Checkin.Partial
                     .Replace('\\', '/'))
                 .Where(serverPath => !Same(loaded, head, serverPath))
                 .Select(serverPath => new CheckinConflict(string.Format(
-                    "The item {0} was changed on the branch after the workspace's changeset. Update the workspace " +
-                    "before checking it in.", serverPath)))
+                    "{0} changed on the branch head. Update the workspace first.", serverPath)))
                 .ToList();
         }
 
