@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 
 using Codice.Client.Commands;
 using Codice.CM.Common;
@@ -150,8 +151,8 @@ namespace Codice.Client.BaseCommands
 
         static double Similarity(byte[] oldContent, byte[] newContent)
         {
-            List<string> oldLines = System.Text.Encoding.UTF8.GetString(oldContent).Split('\n').ToList();
-            string[] newLines = System.Text.Encoding.UTF8.GetString(newContent).Split('\n');
+            List<string> oldLines = Encoding.UTF8.GetString(oldContent).Split('\n').ToList();
+            string[] newLines = Encoding.UTF8.GetString(newContent).Split('\n');
             int common = newLines.Count(line => oldLines.Remove(line));
 
             return (double)common / Math.Max(oldLines.Count + common, newLines.Length);

@@ -1,5 +1,6 @@
 // Stand-in for GluonGui's check-in dependencies: the changes left out that chosen changes need (the private or moved
 // directories above them), which the user is asked to include.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -47,7 +48,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 
         static bool IsInside(string path, string directory)
         {
-            return path.StartsWith(directory + Path.DirectorySeparatorChar, System.StringComparison.Ordinal);
+            return path.StartsWith(directory + Path.DirectorySeparatorChar, StringComparison.Ordinal);
         }
     }
 }

@@ -42,7 +42,6 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
     [Flags]
     public enum ChangelistMenuOperations
     {
-        None = 0,
         Checkin = 1,
         Shelve = 2,
         Undo = 4,
