@@ -1,11 +1,13 @@
-// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, tells the focused element, and
-// refills a combo box.
+// Stand-in for the AppUiFramework UI toolkit: focuses a control once it is shown, tells the focused element,
+// refills a combo box and measures again the tree cell a control is in.
 using System.Collections.Generic;
 using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 
 namespace AppUiFramework
 {
@@ -19,6 +21,11 @@ namespace AppUiFramework
         public static IInputElement GetFocusedElement(this TopLevel topLevel)
         {
             return topLevel.FocusManager?.GetFocusedElement();
+        }
+
+        public static void InvalidateParentTreeDataGridTemplaceCellsMeasure(this Control control)
+        {
+            control.FindAncestorOfType<TreeDataGridTemplateCell>()?.InvalidateMeasure();
         }
 
         public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)

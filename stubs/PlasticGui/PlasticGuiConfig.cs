@@ -32,6 +32,7 @@ namespace PlasticGui
         public string HeaderCommentMode { get; set; }
         public string HeaderCommentStr { get; set; } = string.Empty;
         public bool ShowEmbeddedShelveDiffs { get; set; }
+        public bool BranchesViewAsATree { get; set; }
     }
 
     public class PlasticGuiConfig

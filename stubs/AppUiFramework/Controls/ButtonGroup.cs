@@ -30,11 +30,11 @@ namespace AppUiFramework.Controls
             Content = new StackPanel { Orientation = Orientation.Horizontal };
         }
 
-        public void AddSegments(params string[] texts)
+        public void AddSegments(params object[] contents)
         {
-            foreach (string text in texts)
+            foreach (object content in contents)
             {
-                ToggleButton button = new ToggleButton { Content = text };
+                ToggleButton button = new ToggleButton { Content = content };
                 button.HorizontalAlignment = HorizontalAlignment.Stretch;
                 button.HorizontalContentAlignment = HorizontalAlignment.Center;
                 button.Click += Segment_Click;

@@ -27,6 +27,7 @@ namespace Codice.LocalStore
             new List<AttributeRealizationInfo>();
         public long LastShelveId { get; set; }
         public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
+        public List<MergeRequestInfo> MergeRequests { get; set; } = new List<MergeRequestInfo>();
     }
 
     public class ShelveData

@@ -25,6 +25,9 @@ namespace PlasticGui
     {
         QueryResult IPlasticAPI.FindQuery(WorkspaceInfo wkInfo, string query)
         {
+            if (mBranchesKeyword.IsMatch(query))
+                return FindBranches(wkInfo, query);
+
             Match match = mShelvesQuery.Match(query);
 
             if (!match.Success)
@@ -81,6 +84,7 @@ namespace PlasticGui
             @"^\s*find\s+shelves?(\s+where\s+(?<condition>" + DATE_CONDITION +
             @")(\s+and\s+(?<condition>" + DATE_CONDITION + @"))*)?\s*$",
             RegexOptions.IgnoreCase);
+        static readonly Regex mBranchesKeyword = new Regex(@"^\s*find\s+branch", RegexOptions.IgnoreCase);
         static readonly Regex mDateCondition = new Regex(@"(?<op>[<>]=)\s*'(?<date>[\d-]+)'");
 
         const string DATE_CONDITION = @"date\s*[<>]=\s*'[\d-]+'";

@@ -10,6 +10,11 @@ namespace PlasticGui
         void Filter(Filter filter, List<string> columnNames);
     }
 
+    public interface IPlasticTree<T>
+    {
+        void FillItemsAndSelectRows(IPlasticTree tree, List<IPlasticTreeNode> nodesToSelect, Filter filter);
+    }
+
     public interface IPlasticTreeNode
     {
         int GetChildrenCount();

@@ -22,6 +22,11 @@ namespace PlasticGui
         {
         }
 
+        public PlasticTableColumn(string name, int width, Render[] cellRenderModes)
+            : this(name, width, cellRenderModes[cellRenderModes.Length - 1])
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -42,7 +47,10 @@ namespace PlasticGui
             Visible,
             Text,
             IconAndText,
-            ReviewIcons
+            ReviewIcons,
+            Icon,
+            HighlightText,
+            Badge
         }
 
         public enum Alignment

@@ -122,12 +122,6 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
 
             mQuery = query;
 
-            mFillBranchesView = new FillBranchesView(
-                wkInfo,
-                GuiHelp.ForPlastic(),
-                guiHelpEvents,
-                null, this, this, null);
-
             BuildComponents(
                 allowsMultipleSelection,
                 mFillBranchesView,
@@ -138,6 +132,9 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
                 out mOkButton,
                 out mCancelButton,
                 out mProgressControls);
+
+            mFillBranchesView = new FillBranchesView(mBranchesTree, wkInfo, mProgressControls,
+                GuiHelp.ForPlastic(), guiHelpEvents, null, null, null, null, this, null);
 
             Refresh();
         }
@@ -176,8 +173,7 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
         {
             mFillBranchesView.SwitchViewMode(
                 mBranchesTree,
-                mode,
-                mBranchesTree.GetAllSelection());
+                mode);
 
             mViewModePanel.OnViewModeChanged(mBranchesTree.Tree);
         }
@@ -220,12 +216,7 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
 
         void Refresh()
         {
-            mFillBranchesView.FillView(
-                mBranchesTree,
-                mProgressControls,
-                null, null, null,
-                null,
-                mViewModePanel.ViewMode, false, null, null, null);
+            mFillBranchesView.FillView(mQuery, null, mViewModePanel.ViewMode, false);
         }
 
         void BuildComponents(
@@ -248,9 +239,9 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
             branchesTree = new PlasticTree<BranchTreeNode>(
                 BranchesViewTreeDefinition.BuildColumns(false),
                 BranchesViewTreeDefinition.BuildCellRenderFunction(
-                    fillBranchesView.GetWorkingBranch,
+                    () => mFillBranchesView.GetWorkingBranch(),
                     () => mViewModePanel.ViewMode,
-                    () => false),
+                    () => false, null),
                 BranchesViewTreeDefinition.BuildSearchValueFunction(
                     () => mViewModePanel.ViewMode),
                 null, null, null,

@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs.
+// in a regular, bold or grey style, its text given as plain text or as colored runs, with a tooltip.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -34,6 +34,24 @@ namespace AppUiFramework.DataGrid.CellPanels
         }
 
         public PlasticTableCell(
+            string text = null,
+            string toolTip = null,
+            IImage image = null,
+            StyleType styleType = StyleType.Normal,
+            double width = IMAGE_SIZE,
+            double height = IMAGE_SIZE)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+            ToolTip.SetTip(this, toolTip);
+
+            if (image == null)
+                return;
+
+            Children[0].Width = width;
+            Children[0].Height = height;
+        }
+
+        public PlasticTableCell(
             string text,
             IImage image,
             StyleType styleType,
@@ -63,13 +81,17 @@ namespace AppUiFramework.DataGrid.CellPanels
             Grey,
             Primary = Normal,
             Secondary = Grey,
-            Current = Bold
+            Current = Bold,
+            Highlight = Bold,
+            Column = Normal,
+            Row = Normal
         }
 
         public enum ColorType
         {
             Normal,
-            Primary = Normal
+            Primary = Normal,
+            Default = Normal
         }
 
         const double SPACING = 4;

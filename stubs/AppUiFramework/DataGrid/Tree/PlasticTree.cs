@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: a tree on TreeDataGrid of a PlasticGui tree's nodes, expanded, selected
-// and filtered by the view's functions.
+// and filtered by the view's functions, a cell made of one or several cell panels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace AppUiFramework.DataGrid.Tree
         Multiple
     }
 
-    public class PlasticTree<T> : IFilterableTable where T : class
+    public class PlasticTree<T> : IFilterableTable, IPlasticTree<T> where T : class
     {
         public TreeDataGrid Tree { get { return mTree; } }
 
@@ -62,6 +62,26 @@ namespace AppUiFramework.DataGrid.Tree
             mTree.Source = mSource;
         }
 
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell[]> cellsRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, int> buildLevelFunction,
+            IEqualityComparer<IPlasticTreeNode> nodeComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Thickness borderThickness)
+            : this(columns, (column, node) => BuildCellsPanel(cellsRenderFunction(column, node)),
+                searchValueFunction, expandFunction, defaultSelectionFunction, buildLevelFunction, nodeComparer,
+                columnComparers, selectionType, emptyText, withFooter, name, borderThickness)
+        {
+        }
+
         public void FillItemsAndSelectRows(IPlasticTree tree, IList<T> rowsToSelect, Filter filter)
         {
             mPlasticTree = tree;
@@ -82,6 +102,11 @@ namespace AppUiFramework.DataGrid.Tree
             return mSource.RowSelection.SelectedItems.OfType<T>().ToList();
         }
 
+        public bool HasSelectedRows()
+        {
+            return mSource.RowSelection.Count > 0;
+        }
+
         public T GetSelectedNode()
         {
             return GetSelectedNodes().FirstOrDefault();
@@ -90,6 +115,12 @@ namespace AppUiFramework.DataGrid.Tree
         public void Dispose()
         {
             mSource.Dispose();
+        }
+
+        void IPlasticTree<T>.FillItemsAndSelectRows(
+            IPlasticTree tree, List<IPlasticTreeNode> nodesToSelect, Filter filter)
+        {
+            FillItemsAndSelectRows(tree, nodesToSelect?.OfType<T>().ToList(), filter);
         }
 
         void IFilterableTable.ApplyFilter(Filter filter)
@@ -173,6 +204,15 @@ namespace AppUiFramework.DataGrid.Tree
                 column.Width == int.MaxValue ?
                     new GridLength(1, GridUnitType.Star) : new GridLength(column.Width, GridUnitType.Pixel),
                 options);
+        }
+
+        static PlasticTableCell BuildCellsPanel(PlasticTableCell[] cells)
+        {
+            PlasticTableCell result = new PlasticTableCell(string.Empty);
+            result.Margin = new Thickness(0);
+            result.Children.Clear();
+            result.Children.AddRange(cells);
+            return result;
         }
 
         static int Compare(IComparer<T> comparer, IPlasticTreeNode x, IPlasticTreeNode y)

@@ -15,8 +15,21 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return string.Format(UNTIL_CONDITION, result, dateFilter.EndDate.ToString(DATE_FORMAT));
         }
 
+        public static string BuildBranchesQuery(DateFilter dateFilter, bool bShowHiddenBranches)
+        {
+            string query = bShowHiddenBranches ? BuildHiddenBranchesQuery() : BRANCHES_QUERY;
+
+            return dateFilter == null ? query : BuildQueryFromDateFilter(query, dateFilter);
+        }
+
+        public static string BuildHiddenBranchesQuery()
+        {
+            return BRANCHES_QUERY + " where hidden";
+        }
+
         internal const string DATE_FORMAT = "yyyy-MM-dd";
 
+        const string BRANCHES_QUERY = "find branch";
         const string SINCE_CONDITION = "{0} where date >= '{1}'";
         const string UNTIL_CONDITION = "{0} and date <= '{1}'";
     }

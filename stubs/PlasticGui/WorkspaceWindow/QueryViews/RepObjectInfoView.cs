@@ -57,6 +57,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
                 { PlasticLocalization.Name.CreationDateColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
                 { PlasticLocalization.Name.GUIDColumn, (rep, obj) => obj.GUID.ToString() },
                 { PlasticLocalization.Name.RepositoryColumn, (rep, obj) => rep?.ToString() },
+                { PlasticLocalization.Name.NameHeader, (rep, obj) => ((ObjectInfo)obj).Name },
+                { PlasticLocalization.Name.Repository, (rep, obj) => rep?.ToString() },
+                { PlasticLocalization.Name.CreatedBy, GetOwner },
+                { PlasticLocalization.Name.CreationDate, (rep, obj) => obj.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.Comment, (rep, obj) => obj.Comment },
             };
     }
 }

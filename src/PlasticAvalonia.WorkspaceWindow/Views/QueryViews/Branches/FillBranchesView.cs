@@ -125,8 +125,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             if (dateFilterChanged || showHiddenBranchesChanged)
             {
                 if (hasCustomQuery &&
-                    !FilterWarningDialog.UserWantsToResetQuery(
-                        dateFilterChanged, showHiddenBranchesChanged))
+                    !FilterWarningDialog.UserWantsToResetFilters())
                     return false;
 
                 query = LoadQueryFromFilters(

@@ -30,6 +30,11 @@ namespace Codice.Client.BaseCommands.LayoutFilters
             return BranchGuids.Contains(branchGuid);
         }
 
+        public List<long> GetBranchIds(List<BranchInfo> branches)
+        {
+            return branches.Where(branch => Contains(branch.GUID)).Select(branch => branch.Id).ToList();
+        }
+
         public void UpdateBranchNames(List<BranchInfo> branches)
         {
             for (int i = 0; i < BranchGuids.Count; i++)

@@ -223,7 +223,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             FillBranchesView.ViewMode viewMode)
         {
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.NameHeader)
-                && viewMode == FillBranchesView.ViewMode.ShowShortName)
+                && viewMode == FillBranchesView.ViewMode.Tree)
                 return ((BranchTreeNode)node).ShortBranchName;
 
             return RepObjectInfoView.GetColumnText(repSpec, node.BranchInfo, columnName);

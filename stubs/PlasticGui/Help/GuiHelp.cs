@@ -1,0 +1,51 @@
+// Stand-in for PlasticGui's contextual help: the product's help, the user's actions it learns from, and when a view
+// shows it (the view is empty and not filtered).
+using System;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+using AppUiFramework.Help;
+
+namespace PlasticGui.Help
+{
+    public class GuiHelp
+    {
+        public static GuiHelp ForPlastic()
+        {
+            return new GuiHelp();
+        }
+    }
+
+    public class GuiHelpEvents
+    {
+        public void AddGuiEvent(string eventName, DateTime time)
+        {
+            lock (mLastTimes)
+            {
+                mLastTimes[eventName] = time;
+            }
+        }
+
+        readonly Dictionary<string, DateTime> mLastTimes = new Dictionary<string, DateTime>();
+    }
+
+    public static class ShowHelp
+    {
+        public static void ForQueryView(
+            WorkspaceInfo wkInfo,
+            GuiHelp guiHelp,
+            ViewType viewType,
+            int itemsCount,
+            string filterString,
+            string query,
+            HelpPanel helpPanel,
+            bool bIsGluon)
+        {
+            if (helpPanel == null)
+                return;
+
+            helpPanel.IsVisible = itemsCount == 0 && string.IsNullOrEmpty(filterString);
+        }
+    }
+}
