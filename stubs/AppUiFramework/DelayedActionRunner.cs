@@ -3,12 +3,19 @@ using System;
 
 using Avalonia.Threading;
 
+using Codice.Client.Common.Threading;
+
 namespace AppUiFramework
 {
     public class DelayedActionRunner
     {
         public DelayedActionRunner(int delayMs, Action action)
             : this(delayMs, int.MaxValue, action)
+        {
+        }
+
+        public DelayedActionRunner(int delayMs, ThreadWaiter.TimerTick tick)
+            : this(delayMs, int.MaxValue, () => tick())
         {
         }
 

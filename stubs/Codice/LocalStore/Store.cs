@@ -134,6 +134,11 @@ namespace Codice.LocalStore
             return result;
         }
 
+        public BranchInfo GetBranch(RepositorySpec repSpec, string branchName)
+        {
+            return GetRepository(repSpec).Branches.First(branch => branch.Name == branchName);
+        }
+
         public ChangesetInfo GetChangeset(RepositorySpec repSpec, long changesetId)
         {
             return GetRepository(repSpec).Changesets.FirstOrDefault(

@@ -1,6 +1,7 @@
 // Stand-in for the client library API: the repository and workspace calls that the views make.
 using System.Collections.Generic;
 
+using Codice.Client.Commands;
 using Codice.CM.Common;
 
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
@@ -25,5 +26,6 @@ namespace PlasticGui
             ulong[] extraData);
         string GetUserName(string server, string owner);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        TreeContent GetTreeContent(RepositorySpec repSpec, string path, string branchName, bool recursive);
     }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Codice.Client.Commands;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -84,6 +85,16 @@ namespace PlasticGui
         {
             Store.Open().UpdateComment(repSpec, repObject.Id, comment);
             repObject.Comment = comment;
+        }
+
+        TreeContent IPlasticAPI.GetTreeContent(
+            RepositorySpec repSpec, string path, string branchName, bool recursive)
+        {
+            Store store = Store.Open();
+            long changesetId = store.GetBranch(repSpec, branchName).Changeset;
+
+            return TreeContent.Build(
+                store.GetChangeset(repSpec, changesetId), store.GetRevisions(repSpec, changesetId));
         }
 
         static EnumDataType GetDataType(RepObjectInfo obj)

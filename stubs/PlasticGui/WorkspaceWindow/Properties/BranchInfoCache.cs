@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's branch cache: the branches of a repository by id, read from the local store.
+// Stand-in for PlasticGui's branch cache: the branches of a repository by id, read from the local store; names queued to load are kept.
+using System.Collections.Concurrent;
 using System.Linq;
 
 using Codice.CM.Common;
@@ -17,7 +18,25 @@ namespace PlasticGui.WorkspaceWindow
 
         public static string GetProtectedBranchName(RepositorySpec repSpec, long branchId)
         {
+            string result;
+
+            if (mLoadedNames.TryGetValue(Key(repSpec, branchId), out result))
+                return result;
+
             return GetBranch(repSpec, branchId).Name;
         }
+
+        public static void QueueBranchToLoad(RepositorySpec repSpec, long branchId)
+        {
+            mLoadedNames.GetOrAdd(Key(repSpec, branchId), key => GetBranch(repSpec, branchId).Name);
+        }
+
+        static string Key(RepositorySpec repSpec, long branchId)
+        {
+            return string.Format("{0}#{1}", repSpec, branchId);
+        }
+
+        static readonly ConcurrentDictionary<string, string> mLoadedNames =
+            new ConcurrentDictionary<string, string>();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Codice client threading: runs an operation off the UI thread, then its continuation on it.
+// Stand-in for the Codice client threading: runs an operation off the UI thread, then its continuation on it (and a progress update every while, unless cancelled).
 using System;
 using System.Threading.Tasks;
 
@@ -12,6 +12,16 @@ namespace Codice.Client.Common.Threading
     {
         Exception Exception { get; }
         void Execute(PlasticThreadDelegate threadOperationDelegate, PlasticThreadDelegate afterOperationDelegate);
+        void Execute(
+            PlasticThread.Operation threadOperation,
+            PlasticThread.Operation afterOperation,
+            PlasticThread.Operation progressOperation);
+        void Cancel();
+    }
+
+    public static class PlasticThread
+    {
+        public delegate void Operation();
     }
 
     public interface IPlasticTimer
@@ -22,6 +32,8 @@ namespace Codice.Client.Common.Threading
 
     public static class ThreadWaiter
     {
+        public delegate void TimerTick();
+
         public static IThreadWaiter GetWaiter()
         {
             return new BackgroundWaiter();
@@ -29,7 +41,7 @@ namespace Codice.Client.Common.Threading
 
         public static IThreadWaiter GetWaiter(int progressDelayMs)
         {
-            return new BackgroundWaiter();
+            return new BackgroundWaiter(progressDelayMs);
         }
 
         public static IThreadWaiter GetModalWaiter()
@@ -49,32 +61,67 @@ namespace Codice.Client.Common.Threading
 
         class BackgroundWaiter : IThreadWaiter
         {
+            internal BackgroundWaiter(int progressDelayMs = DEFAULT_PROGRESS_DELAY_MS)
+            {
+                mProgressDelayMs = progressDelayMs;
+            }
+
             public Exception Exception { get { return mException; } }
 
             public void Execute(
                 PlasticThreadDelegate threadOperationDelegate,
                 PlasticThreadDelegate afterOperationDelegate)
             {
+                Execute(() => threadOperationDelegate(), () => afterOperationDelegate(), null);
+            }
+
+            public void Execute(
+                PlasticThread.Operation threadOperation,
+                PlasticThread.Operation afterOperation,
+                PlasticThread.Operation progressOperation)
+            {
+                IDisposable progressTimer = progressOperation == null ? null : DispatcherTimer.Run(
+                    () => RunProgress(progressOperation), TimeSpan.FromMilliseconds(mProgressDelayMs));
+
                 Task.Run(() =>
                 {
                     try
                     {
-                        threadOperationDelegate();
+                        threadOperation();
                     }
                     catch (Exception ex)
                     {
                         mException = ex;
                     }
 
-                    Dispatcher.UIThread.Post(() => RunAfterOperation(afterOperationDelegate));
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        progressTimer?.Dispose();
+
+                        if (!mbCancelled)
+                            RunAfterOperation(afterOperation);
+                    });
                 });
             }
 
-            static void RunAfterOperation(PlasticThreadDelegate afterOperationDelegate)
+            public void Cancel()
+            {
+                mbCancelled = true;
+            }
+
+            bool RunProgress(PlasticThread.Operation progressOperation)
+            {
+                if (!mbCancelled)
+                    RunAfterOperation(progressOperation);
+
+                return !mbCancelled;
+            }
+
+            static void RunAfterOperation(PlasticThread.Operation afterOperation)
             {
                 try
                 {
-                    afterOperationDelegate();
+                    afterOperation();
                 }
                 catch (Exception ex)
                 {
@@ -83,6 +130,11 @@ namespace Codice.Client.Common.Threading
             }
 
             Exception mException;
+            volatile bool mbCancelled;
+
+            readonly int mProgressDelayMs;
+
+            const int DEFAULT_PROGRESS_DELAY_MS = 100;
         }
 
         class DispatcherPlasticTimer : IPlasticTimer

@@ -1,0 +1,23 @@
+// Stand-in for the Codice client path helpers: item names compared as the file system does, and relative paths in server format.
+using System;
+using System.IO;
+
+namespace Codice.Client.Common
+{
+    public static class PathHelper
+    {
+        public static bool IsSameName(string name1, string name2)
+        {
+            return string.Equals(name1, name2, OperatingSystem.IsWindows() ?
+                StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
+        }
+    }
+
+    public static class WorkspacePath
+    {
+        public static string ToCMFormat(string relativePath)
+        {
+            return "/" + relativePath.Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');
+        }
+    }
+}
