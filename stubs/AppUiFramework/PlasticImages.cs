@@ -21,6 +21,11 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
         public static IImage GetFileIcon(string path)
         {
             return BlankImage;

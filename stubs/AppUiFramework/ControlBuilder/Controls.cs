@@ -1,7 +1,8 @@
 // Stand-in for the AppUiFramework UI toolkit: builds check boxes, combo boxes, button groups, images, progress bars,
-// separators, splitters and borders, and styles list box items.
+// separators, splitters and borders, styles list box items, and builds the side bar of tabs of a dialog.
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -156,6 +157,24 @@ namespace AppUiFramework.ControlBuilder
         }
 
         const double SPLITTER_SIZE = 4;
+    }
+
+    public static class SideBar
+    {
+        public static TabStrip CreateSideBar()
+        {
+            TabStrip result = new TabStrip();
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.PanelBackground);
+            return result;
+        }
+
+        public static TabStripItem CreateDialogSideBarItem()
+        {
+            TabStripItem result = new TabStripItem();
+            result.HorizontalContentAlignment = HorizontalAlignment.Left;
+            result.Padding = new Thickness(4, 0);
+            return result;
+        }
     }
 
     public static class Margin

@@ -24,6 +24,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateLabelTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            return result;
+        }
+
         public static TextBlock CreateMultilineLabelTextBlock(string text)
         {
             return CreateMultilineTextBlock(text);
@@ -46,6 +53,11 @@ namespace AppUiFramework.ControlBuilder
             result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
             result.TextAlignment = TextAlignment.Center;
             return result;
+        }
+
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            return CreateDescriptionTextBlock(text);
         }
 
         public static TextBlock CreateDescriptionTextBlock(string text)

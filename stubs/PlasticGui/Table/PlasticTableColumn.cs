@@ -30,13 +30,17 @@ namespace PlasticGui
         {
             String,
             Number,
-            Custom
+            Custom,
+            IconText,
+            TextFormatted,
+            Visible
         }
 
         public enum Type
         {
             String,
             Integer,
+            DateTime,
             Text = String,
             Numerical = Integer
         }

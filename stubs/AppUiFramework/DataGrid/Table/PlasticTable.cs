@@ -1,10 +1,12 @@
-// Stand-in for the AppUiFramework UI toolkit: a table on TreeDataGrid whose rows are sorted by column comparers and filtered by a filter function.
+// Stand-in for the AppUiFramework UI toolkit: a table on TreeDataGrid whose rows are sorted by column comparers (unless the user
+// can't sort it) and filtered by a filter function.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Templates;
@@ -49,6 +51,7 @@ namespace AppUiFramework.DataGrid.Table
             mTable = new TreeDataGrid();
             mTable.Name = name;
             mTable.Source = mSource;
+            mTable.PropertyChanged += Table_PropertyChanged;
         }
 
         public PlasticTable(
@@ -98,6 +101,24 @@ namespace AppUiFramework.DataGrid.Table
             mFilterText = filter.Text;
 
             Refresh(mSource.RowSelection.SelectedItems.ToList());
+        }
+
+        void Table_PropertyChanged(object sender, AvaloniaPropertyChangedEventArgs e)
+        {
+            if (e.Property != TreeDataGrid.CanUserSortColumnsProperty || mTable.CanUserSortColumns)
+                return;
+
+            List<IColumn<T>> columns = mSource.Columns.ToList<IColumn<T>>();
+            mSource.Columns.Clear();
+
+            mSource = new FlatTreeDataGridSource<T>(mSource.Items);
+            foreach (IColumn<T> column in columns)
+            {
+                column.SortDirection = null;
+                mSource.Columns.Add(column);
+            }
+
+            mTable.Source = mSource;
         }
 
         void Entries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -187,7 +208,7 @@ namespace AppUiFramework.DataGrid.Table
         string mFilterText;
 
         readonly TreeDataGrid mTable;
-        readonly FlatTreeDataGridSource<T> mSource;
+        FlatTreeDataGridSource<T> mSource;
         readonly IEqualityComparer<T> mRowComparer;
         readonly Func<string, IList<T>, IList<T>> mFilterFunction;
     }
