@@ -21,6 +21,11 @@ namespace AppUiFramework
             return topLevel.FocusManager?.GetFocusedElement();
         }
 
+        public static IInputElement GetFocusedElement(this Control control)
+        {
+            return TopLevel.GetTopLevel(control)?.GetFocusedElement();
+        }
+
         public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)
         {
             comboBox.ItemsSource = items.ToList();

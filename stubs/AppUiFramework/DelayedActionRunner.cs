@@ -14,8 +14,8 @@ namespace AppUiFramework
         {
         }
 
-        public DelayedActionRunner(int delayMs, ThreadWaiter.TimerTick tick)
-            : this(delayMs, int.MaxValue, () => tick())
+        public DelayedActionRunner(int delayMs, ThreadWaiter.TimerTick tick, int maxDelayMs = int.MaxValue)
+            : this(delayMs, maxDelayMs, () => tick())
         {
         }
 

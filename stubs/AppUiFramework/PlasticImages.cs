@@ -31,6 +31,16 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetBrowseRepositoryDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetBrowseRepositoryFileIcon(string name)
+        {
+            return BlankImage;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
         {
             return icon;

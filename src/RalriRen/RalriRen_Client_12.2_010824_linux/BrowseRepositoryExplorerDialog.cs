@@ -15,7 +15,6 @@ using AppUiFramework;
 using AppUiFramework.DataGrid;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.DataGrid.Tree;
-using AppUiFramework.ControlBuilder.Buttons;
 using AppUiFramework.Exceptions;
 
 using PlasticAvalonia.Ui;
@@ -212,9 +211,7 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
                 PlasticLocalization.GetString(PlasticLocalization.Name.NameColumn),
                 true,
                 "BrowseRepositoryTree",
-                new Thickness(1),
-                null,
-                null);
+                new Thickness(1));
             mItemsTree.Tree.Height = REPOSITORY_TREE_HEIGHT;
 
             mEventExceptionsCatcher.SetDoubleTappedEvent(mItemsTree.Tree, ItemsTree_DoubleTapped);
@@ -306,7 +303,7 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
         }
 
         PlasticGui.IProgressControls mProgressControls;
-        PlasticGui.WorkspaceWindow.BrowseRepository.BrowseRepositoryTree mBrowseRepositoryTree;
+        BrowseRepositoryTree mBrowseRepositoryTree;
         ItemSearch mItemSearch;
         PlasticTree<PlasticGui.WorkspaceWindow.BrowseRepository.BrowseRepositoryTreeNode> mItemsTree;
 

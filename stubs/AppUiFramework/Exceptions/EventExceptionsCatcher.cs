@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
@@ -226,6 +227,37 @@ namespace AppUiFramework.Exceptions
         public void SetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
         {
             element.PointerPressed += Wrap(element, handler);
+        }
+
+        public void UnsetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
+        {
+            element.PointerPressed -= Unwrap<PointerPressedEventArgs>(element, handler);
+        }
+
+        public void SetRowExpandingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanding += Wrap<RowEventArgs<HierarchicalRow<T>>>(
+                source, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetRowExpandingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanding -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
+        }
+
+        public void SetRowCollapsingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowCollapsing += Wrap<RowEventArgs<HierarchicalRow<T>>>(
+                source, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetRowCollapsingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowCollapsing -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
         }
 
         public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)

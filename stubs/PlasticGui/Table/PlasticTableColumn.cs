@@ -33,7 +33,9 @@ namespace PlasticGui
             Custom,
             IconText,
             TextFormatted,
-            Visible
+            Visible,
+            Icon,
+            Right
         }
 
         public enum Type

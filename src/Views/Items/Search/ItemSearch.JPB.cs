@@ -13,7 +13,6 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 
 using AppUiFramework;
-using AppUiFramework.Controls.Table;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 using PlasticGui;

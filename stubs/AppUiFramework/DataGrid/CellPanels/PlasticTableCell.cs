@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs.
+// in a regular, bold or grey style, its text given as plain text or as colored runs, aligned left or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -14,6 +14,17 @@ namespace AppUiFramework.DataGrid.CellPanels
         public PlasticTableCell(string text)
             : this(text, null, StyleType.Normal, ColorType.Normal)
         {
+        }
+
+        public PlasticTableCell(string text, IImage image)
+            : this(text, image, StyleType.Normal, ColorType.Normal)
+        {
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
+            : this(text, null, styleType, ColorType.Normal, null, false)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
         }
 
         public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
@@ -66,6 +77,12 @@ namespace AppUiFramework.DataGrid.CellPanels
         public enum ColorType
         {
             Normal
+        }
+
+        public enum Alignment
+        {
+            Left,
+            Right
         }
 
         const double SPACING = 4;

@@ -24,6 +24,7 @@ namespace AppUiFramework.DataGrid.Tree
     public class PlasticTree<T> : IFilterableTable where T : class
     {
         public TreeDataGrid Tree { get { return mTree; } }
+        public HierarchicalTreeDataGridSource<IPlasticTreeNode> Source { get { return mSource; } }
 
         public PlasticTree(
             PlasticTableColumn[] columns,
@@ -80,6 +81,11 @@ namespace AppUiFramework.DataGrid.Tree
         public List<T> GetSelectedNodes()
         {
             return mSource.RowSelection.SelectedItems.OfType<T>().ToList();
+        }
+
+        public bool HasSelectedRows()
+        {
+            return mSource.RowSelection.Count > 0;
         }
 
         public T GetSelectedNode()

@@ -1,7 +1,10 @@
-// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches.
+// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, and finds,
+// expands and selects a node by its model index.
 using System;
+using System.Collections.Generic;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 
 using PlasticGui;
 
@@ -24,6 +27,50 @@ namespace AppUiFramework.DataGrid.Tree
         {
             int index = GetFirstIndexThatMatches(tree, match);
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
+        }
+
+        public static IndexPath FindModelIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            return FindModelIndex(
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items, node, areEqual, default);
+        }
+
+        public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
+        {
+            ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex);
+        }
+
+        public static IndexPath Select(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            IndexPath result = FindModelIndex(tree, node, areEqual);
+            tree.RowSelection.Select(result);
+            return result;
+        }
+
+        static IndexPath FindModelIndex(
+            IEnumerable<IPlasticTreeNode> nodes,
+            IPlasticTreeNode node,
+            Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual,
+            IndexPath parentIndex)
+        {
+            int i = 0;
+
+            foreach (IPlasticTreeNode candidate in nodes)
+            {
+                IndexPath index = parentIndex.Append(i++);
+
+                if (areEqual(candidate, node))
+                    return index;
+
+                IndexPath childIndex = FindModelIndex(candidate.GetChildren(), node, areEqual, index);
+
+                if (childIndex != default)
+                    return childIndex;
+            }
+
+            return default;
         }
     }
 }

@@ -112,7 +112,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
 
             return new Panel {
                 Background = Avalonia.Media.Brushes.Transparent,
-                Cursor = Avalonia.Input.Cursors.Hand,
+                Cursor = Cursors.Hand,
                 Children = { infoPanel }
             };
         }

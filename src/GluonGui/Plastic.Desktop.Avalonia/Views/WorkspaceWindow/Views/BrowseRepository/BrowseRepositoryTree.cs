@@ -81,7 +81,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
             BranchInfoCache.QueueBranchToLoad(node.RepSpec, node.Node.RevInfo.BranchId);
         }
 
-        static BrowseRepositoryTreeNode SearchChildByExpanding(
+        internal static BrowseRepositoryTreeNode SearchChildByExpanding(
             BrowseRepositoryTreeNode currentTreeNode, string fullPath)
         {
             string[] toks = fullPath.Split('/', StringSplitOptions.RemoveEmptyEntries);
