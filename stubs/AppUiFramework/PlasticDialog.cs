@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons).
+// Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons, and the
+// popups a dialog lays over them).
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -138,7 +139,7 @@ namespace AppUiFramework
             content.Children.Add(mComponents);
             content.Children.Add(mButtonsArea);
 
-            Content = content;
+            Content = new Panel { Children = { content } };
         }
 
         object mDialogResult;

@@ -1,4 +1,4 @@
-// Stand-in for the keyboard shortcut texts of the PlasticGui localization resources: the common editing keys.
+// Stand-in for the keyboard shortcut texts of the PlasticGui localization resources: the common editing and search keys.
 using System.Collections.Generic;
 
 namespace PlasticGui
@@ -28,6 +28,7 @@ namespace PlasticGui
             { "Redo", "Ctrl+Y" },
             { "SelectAll", "Ctrl+A" },
             { "Find", "Ctrl+F" },
+            { "Search", "Ctrl+F" },
             { "Replace", "Ctrl+H" },
             { "GoToLine", "Ctrl+G" },
             { "SaveAs", "Ctrl+S" },

@@ -26,7 +26,7 @@ namespace PlasticGui.WorkspaceWindow.BrowseRepository
                     Column(PlasticLocalization.Name.Directory) : Path.GetExtension(node.Name).TrimStart('.');
 
             if (columnName == Column(PlasticLocalization.Name.ColumnBranch))
-                return BranchInfoCache.GetProtectedBranchName(repSpec, node.RevInfo.BranchId);
+                return BranchInfoCache.GetLoadedBranchName(repSpec, node.RevInfo.BranchId);
 
             if (columnName == Column(PlasticLocalization.Name.ColumnChangeset))
                 return node.RevInfo.Changeset.ToString();

@@ -1,7 +1,9 @@
-// Stand-in for PlasticGui's branch cache: the branches of a repository by id, read from the local store; names queued to load are kept.
+// Stand-in for PlasticGui's branch cache: the branches of a repository by id, read from the local store; the names of
+// the branches queued to load are kept for the views that show many items.
 using System.Collections.Concurrent;
 using System.Linq;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -18,22 +20,19 @@ namespace PlasticGui.WorkspaceWindow
 
         public static string GetProtectedBranchName(RepositorySpec repSpec, long branchId)
         {
-            string result;
-
-            if (mLoadedNames.TryGetValue(Key(repSpec, branchId), out result))
-                return result;
-
             return GetBranch(repSpec, branchId).Name;
         }
 
         public static void QueueBranchToLoad(RepositorySpec repSpec, long branchId)
         {
-            mLoadedNames.GetOrAdd(Key(repSpec, branchId), key => GetBranch(repSpec, branchId).Name);
+            GetLoadedBranchName(repSpec, branchId);
         }
 
-        static string Key(RepositorySpec repSpec, long branchId)
+        public static string GetLoadedBranchName(RepositorySpec repSpec, long branchId)
         {
-            return string.Format("{0}#{1}", repSpec, branchId);
+            return mLoadedNames.GetOrAdd(
+                string.Format("{0}|{1}|{2}", ClientConfigFolder.Get(), repSpec, branchId),
+                key => GetProtectedBranchName(repSpec, branchId));
         }
 
         static readonly ConcurrentDictionary<string, string> mLoadedNames =

@@ -1,4 +1,5 @@
-// Stand-in for the Codice client threading: runs an operation off the UI thread, then its continuation on it (and a progress update every while, unless cancelled).
+// Stand-in for the Codice client threading: runs an operation off the UI thread, then its continuation (and progress
+// updates, unless cancelled) on it.
 using System;
 using System.Threading.Tasks;
 
