@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI, lights up the row under the pointer,
-// and builds the column of the item search results.
+// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and their template columns (the
+// item search results' one too), and lights up the row under the pointer.
 using System;
 
 using Avalonia;
@@ -24,15 +24,10 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static void AddRowHoverHighlight(TreeDataGridRow row)
+        public static TemplateColumn<T> CreateTemplateColumn<T>(Func<Control> buildCell)
         {
-            if (row == null || row.Classes.Contains(HOVER_HIGHLIGHT))
-                return;
-
-            row.Classes.Add(HOVER_HIGHLIGHT);
-            row.PointerEntered += (sender, args) =>
-                row.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.HighlightListItem);
-            row.PointerExited += (sender, args) => row.ClearValue(TemplatedControl.BackgroundProperty);
+            return new TemplateColumn<T>(
+                null, new FuncDataTemplate<T>((node, scope) => buildCell()), null, GridLength.Star);
         }
 
         public static TemplateColumn<PathSearchResult> CreateTemplateColumn(
@@ -47,6 +42,17 @@ namespace AppUiFramework.ControlBuilder
                 null,
                 new GridLength(1, GridUnitType.Star),
                 options);
+        }
+
+        public static void AddRowHoverHighlight(TreeDataGridRow row)
+        {
+            if (row == null || row.Classes.Contains(HOVER_HIGHLIGHT))
+                return;
+
+            row.Classes.Add(HOVER_HIGHLIGHT);
+            row.PointerEntered += (sender, args) =>
+                row.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.HighlightListItem);
+            row.PointerExited += (sender, args) => row.ClearValue(TemplatedControl.BackgroundProperty);
         }
 
         const string HOVER_HIGHLIGHT = "hoverHighlight";

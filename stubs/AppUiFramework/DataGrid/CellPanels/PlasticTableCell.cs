@@ -71,12 +71,16 @@ namespace AppUiFramework.DataGrid.CellPanels
             Normal,
             Regular = Normal,
             Bold,
-            Grey
+            Grey,
+            Primary = Normal,
+            Secondary = Grey,
+            Current = Bold
         }
 
         public enum ColorType
         {
-            Normal
+            Normal,
+            Primary = Normal
         }
 
         public enum Alignment
@@ -94,6 +98,13 @@ namespace AppUiFramework.DataGrid.CellPanels
         public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
         {
             return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+        }
+
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        {
+            return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
+                ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
         }
     }
 }
