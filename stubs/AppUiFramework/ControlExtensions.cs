@@ -23,6 +23,11 @@ namespace AppUiFramework
             return topLevel.FocusManager?.GetFocusedElement();
         }
 
+        public static IInputElement GetFocusedElement(this Control control)
+        {
+            return TopLevel.GetTopLevel(control)?.GetFocusedElement();
+        }
+
         public static void InvalidateParentTreeDataGridTemplaceCellsMeasure(this Control control)
         {
             control.FindAncestorOfType<TreeDataGridTemplateCell>()?.InvalidateMeasure();

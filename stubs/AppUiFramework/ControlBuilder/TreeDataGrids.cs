@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and their template columns, and
-// lights up the row under the pointer.
+// Stand-in for the AppUiFramework UI toolkit: builds the tree data grids of the UI and their template columns (the
+// item search results' one too), and lights up the row under the pointer.
 using System;
 
 using Avalonia;
@@ -7,6 +7,8 @@ using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
+
+using Codice.Client.Common;
 
 using AppUiFramework.Theme;
 
@@ -26,6 +28,20 @@ namespace AppUiFramework.ControlBuilder
         {
             return new TemplateColumn<T>(
                 null, new FuncDataTemplate<T>((node, scope) => buildCell()), null, GridLength.Star);
+        }
+
+        public static TemplateColumn<PathSearchResult> CreateTemplateColumn(
+            Func<PathSearchResult, Control> buildCell, bool bCanUserResize)
+        {
+            TemplateColumnOptions<PathSearchResult> options = new TemplateColumnOptions<PathSearchResult>();
+            options.CanUserResizeColumn = bCanUserResize;
+
+            return new TemplateColumn<PathSearchResult>(
+                null,
+                new FuncDataTemplate<PathSearchResult>((item, scope) => buildCell(item)),
+                null,
+                new GridLength(1, GridUnitType.Star),
+                options);
         }
 
         public static void AddRowHoverHighlight(TreeDataGridRow row)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.Commands;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 
@@ -35,5 +36,6 @@ namespace PlasticGui
             ulong[] extraData);
         string GetUserName(string server, string owner);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        TreeContent GetTreeContent(RepositorySpec repSpec, string path, string branchName, bool recursive);
     }
 }

@@ -50,7 +50,8 @@ namespace PlasticGui
             ReviewIcons,
             Icon,
             HighlightText,
-            Badge
+            Badge,
+            Right
         }
 
         public enum Alignment

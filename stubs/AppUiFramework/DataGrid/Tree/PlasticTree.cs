@@ -24,6 +24,7 @@ namespace AppUiFramework.DataGrid.Tree
     public class PlasticTree<T> : IFilterableTable, IPlasticTree<T> where T : class
     {
         public TreeDataGrid Tree { get { return mTree; } }
+        public HierarchicalTreeDataGridSource<IPlasticTreeNode> Source { get { return mSource; } }
 
         public PlasticTree(
             PlasticTableColumn[] columns,
