@@ -1,24 +1,32 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 
 using AppUiFramework;
 
 using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.SemanticMerge;
-using Codice.CM.SemanticMerge.Gui.Controller;
 using Codice.CM.SemanticMerge.Gui.Model;
 using Codice.CM.SemanticMerge.Gui.VisualDiff;
 using Codice.Tree;
 
-using DiffAvalonia;
+using PlasticGui;
+
+using DiffAvalonia.Semantic.Visual;
+using DiffAvalonia.Semantic.Visual.Controls;
 
 using XDiffGui;
+using XDiffGui.Options;
 using XDiffGui.Semantic;
 
 namespace SemanticMergeAvalonia.Merge
 {
-    internal class VisualDiffWindow : PlasticWindowBase
+    internal class VisualDiffWindow : PlasticWindowBase,
+        VisualDiffPanel.ICloseListener,
+        IDiffModeListener
     {
-        internal DiffControl DiffControl { get { return mDiffControl; } }
+        internal VisualDiffPanel VisualDiffPanel { get { return mVisualDiffPanel; } }
+        internal VisualMergePanel VisualMergePanel { get { return mVisualMergePanel; } }
 
         internal VisualDiffWindow(
             SemanticToolInfo toolInfo,
@@ -29,9 +37,15 @@ namespace SemanticMergeAvalonia.Merge
             List<Difference> srcDiffs,
             List<Difference> dstDiffs,
             IDifferencesExecutor diffExecutor)
-            : this(toolInfo)
+            : this(toolInfo, diffExecutor)
         {
-            ShowData(VisualDiffSides.ForTrees(srcTree, dstTree, baseTree));
+            if (srcTree == null)
+            {
+                ShowDiff(baseTree, dstTree, dstDiffs);
+                return;
+            }
+
+            ShowMerge(srcTree, baseTree, dstTree, srcDiffs, dstDiffs);
         }
 
         internal VisualDiffWindow(
@@ -39,54 +53,111 @@ namespace SemanticMergeAvalonia.Merge
             IHeaderPrinter headerPrinter,
             MoveMoveExplanation explanation,
             IDifferencesExecutor diffExecutor)
-            : this(toolInfo)
+            : this(toolInfo, diffExecutor)
         {
-            ShowData(VisualDiffSides.ForMove(explanation));
+            MoveExplanationTrees trees = MoveExplanationTrees.Build(explanation);
+
+            ShowMerge(
+                trees.SrcTree, trees.BaseTree, trees.DstTree,
+                new List<Difference> { explanation.Conflict.SrcDiff },
+                new List<Difference> { explanation.Conflict.DstDiff });
+
+            Title = headerPrinter.Print(explanation.Conflict.SrcDiff.Declaration);
         }
 
-        VisualDiffWindow(SemanticToolInfo toolInfo)
+        VisualDiffWindow(SemanticToolInfo toolInfo, IDifferencesExecutor diffExecutor)
             : base(PlasticWindowBase.ZoomResizeBehaviour.Disabled)
         {
+            mToolInfo = toolInfo;
+            mDiffExecutor = diffExecutor;
+
             Width = DEFAULT_WIDTH;
             Height = DEFAULT_HEIGHT;
+        }
 
-            mDiffControl = new DiffControl(
-                this, null, null,
-                toolInfo.GetComparisonMethodExternalTool(),
-                null, null, null, null, null, false);
+        void VisualDiffPanel.ICloseListener.OnCloseButtonClicked()
+        {
+            Close();
+        }
 
-            Content = mDiffControl;
+        void IDiffModeListener.OnDiffModeChanged(bool isVisualMode)
+        {
+            if (isVisualMode)
+                return;
+
+            mDiffExecutor.ShowDifferences(
+                mDiffData.Left.File, mDiffData.Right.File,
+                mDiffData.Left.SymbolicName, mDiffData.Right.SymbolicName,
+                mToolInfo.GetComparisonMethodExternalTool(), mDiffData.Extension,
+                Encoding.UTF8, false);
         }
 
         protected override void OnClosed(System.EventArgs e)
         {
-            mDiffControl.Dispose();
+            mVisualDiffPanel?.Dispose();
+            mVisualMergePanel?.Dispose();
             base.OnClosed(e);
         }
 
-        void ShowData(VisualDiffSide[] sides)
+        void ShowDiff(TreeNode baseTree, TreeNode dstTree, List<Difference> differences)
         {
-            Title = DiffWindowTitle.GetWindowTitle(sides[0].Name, sides[1].Name);
+            DiffResult diffResult = new DiffResult();
+            diffResult.Differences.AddRange(differences);
 
-            DiffViewerData data = new DiffViewerData();
-            data.Left = BuildEntry(sides[0]);
-            data.Right = BuildEntry(sides[1]);
+            mDiffData = BuildDiffViewerData(baseTree, dstTree);
+            Title = DiffWindowTitle.GetWindowTitle(mDiffData.Left.SymbolicName, mDiffData.Right.SymbolicName);
 
-            mDiffControl.ShowData(data);
+            mVisualDiffPanel = new VisualDiffPanel(this, this);
+            mVisualDiffPanel.SetClosable(true);
+            mVisualDiffPanel.SetInfo(
+                mDiffData,
+                new SemanticDiffInfo(baseTree, dstTree, mToolInfo.FileLanguage, diffResult),
+                new SaveGuiClientConfig());
+            ((VisualDiffControl.IUnchangedListener)mVisualDiffPanel).Hide();
+
+            Content = mVisualDiffPanel;
         }
 
-        static EntryData BuildEntry(VisualDiffSide side)
+        void ShowMerge(
+            TreeNode srcTree,
+            TreeNode baseTree,
+            TreeNode dstTree,
+            List<Difference> srcDiffs,
+            List<Difference> dstDiffs)
         {
-            EntryData result = new EntryData();
-            result.SymbolicName = side.Name;
-            result.File = side.File;
-            result.Content = side.Text;
+            Title = string.Join(" - ", GetFileName(srcTree), GetFileName(baseTree), GetFileName(dstTree));
+
+            mVisualMergePanel = new VisualMergePanel(
+                srcTree, baseTree, dstTree, srcDiffs, dstDiffs,
+                mToolInfo.FileLanguage, new SaveGuiClientConfig());
+
+            Content = mVisualMergePanel;
+        }
+
+        DiffViewerData BuildDiffViewerData(TreeNode baseTree, TreeNode dstTree)
+        {
+            DiffViewerData result = new DiffViewerData();
+            result.Left.File = baseTree.Declaration.FileName;
+            result.Left.SymbolicName = GetFileName(baseTree);
+            result.Right.File = dstTree.Declaration.FileName;
+            result.Right.SymbolicName = GetFileName(dstTree);
+            result.Extension = Path.GetExtension(result.Right.File);
             return result;
         }
 
-        readonly DiffControl mDiffControl;
+        static string GetFileName(TreeNode tree)
+        {
+            return Path.GetFileName(tree.Declaration.FileName);
+        }
 
-        const int DEFAULT_WIDTH = 900;
-        const int DEFAULT_HEIGHT = 600;
+        VisualDiffPanel mVisualDiffPanel;
+        VisualMergePanel mVisualMergePanel;
+        DiffViewerData mDiffData;
+
+        readonly SemanticToolInfo mToolInfo;
+        readonly IDifferencesExecutor mDiffExecutor;
+
+        const int DEFAULT_WIDTH = 1000;
+        const int DEFAULT_HEIGHT = 700;
     }
 }

@@ -228,6 +228,33 @@ namespace AppUiFramework.Exceptions
             element.PointerPressed += Wrap(element, handler);
         }
 
+        public void UnsetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
+        {
+            element.PointerPressed -= Unwrap<PointerPressedEventArgs>(element, handler);
+        }
+
+        public void SetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged += Wrap(scrollViewer, handler);
+        }
+
+        public void UnsetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged -= Unwrap<ScrollChangedEventArgs>(scrollViewer, handler);
+        }
+
         public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
         {
             element.PointerReleased += Wrap(element, handler);

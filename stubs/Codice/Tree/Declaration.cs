@@ -104,6 +104,7 @@ namespace Codice.Tree
         public Declaration Declaration { get; }
         public TreeNode Parent { get; private set; }
         public List<TreeNode> Children { get; } = new List<TreeNode>();
+        public bool HasChildren { get { return Children.Count > 0; } }
 
         public TreeNode(Declaration declaration)
         {

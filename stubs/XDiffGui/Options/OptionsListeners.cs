@@ -1,5 +1,5 @@
 // Stand-in for the XDiffGui options: which side of a diff an option is for, and who is told when the user picks a
-// syntax highlight, an encoding or to split a merge's conflict blocks.
+// syntax highlight, an encoding, to split a merge's conflict blocks or to leave a semantic visual diff for the text one.
 using System.Text;
 
 namespace XDiffGui.Options
@@ -30,5 +30,10 @@ namespace XDiffGui.Options
     public interface ISplitConflictBlocksListener
     {
         void OnSplitConflictBlocksChanged(bool splitConflictBlocks);
+    }
+
+    public interface IDiffModeListener
+    {
+        void OnDiffModeChanged(bool isVisualMode);
     }
 }

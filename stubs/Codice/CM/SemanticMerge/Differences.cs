@@ -24,7 +24,9 @@ namespace Codice.CM.SemanticMerge
     {
         NONE = 0,
         MOVED = 1,
-        RENAMED = 2
+        RENAMED = 2,
+        POSITION = MOVED,
+        NAME = RENAMED
     }
 
     public static class MovedTypesOperator
@@ -96,6 +98,11 @@ namespace Codice.CM.SemanticMerge
         {
             MovedType = movedType;
             IsChanged = isChanged;
+        }
+
+        public bool IsMultiFile()
+        {
+            return BaseDeclaration.FileIdentifier != Declaration.FileIdentifier;
         }
     }
 

@@ -84,9 +84,8 @@ namespace Codice.CM.SemanticMerge
             string text = File.ReadAllText(path, encoding ?? Encoding.UTF8);
             SyntaxTree tree = CSharpSyntaxTree.ParseText(text);
 
-            TreeNode root = new TreeNode(new Declaration(
-                "file", Path.GetFileName(path), string.Empty, path, path,
-                BuildSpan(tree, tree.GetRoot().FullSpan), text, Array.Empty<string>()));
+            TreeNode root = new TreeNode(new FileDeclaration(
+                Path.GetFileName(path), path, BuildSpan(tree, tree.GetRoot().FullSpan), text));
 
             AddMembers(root, ((CompilationUnitSyntax)tree.GetRoot()).Members, tree, text);
             return root;
@@ -121,6 +120,9 @@ namespace Codice.CM.SemanticMerge
                     span, declarationText, modifiers) :
                 IsMethod(member) ?
                     new MethodDeclaration(alias, name, fullName, parent.FileName, parent.FileIdentifier,
+                        span, declarationText, modifiers) :
+                IsContainer(member) ?
+                    new ContainerDeclaration(alias, name, fullName, parent.FileName, parent.FileIdentifier,
                         span, declarationText, modifiers) :
                     new Declaration(alias, name, fullName, parent.FileName, parent.FileIdentifier,
                         span, declarationText, modifiers);
@@ -189,6 +191,11 @@ namespace Codice.CM.SemanticMerge
         static bool IsMethod(MemberDeclarationSyntax member)
         {
             return member is BaseMethodDeclarationSyntax;
+        }
+
+        static bool IsContainer(MemberDeclarationSyntax member)
+        {
+            return member is BaseNamespaceDeclarationSyntax || member is BaseTypeDeclarationSyntax;
         }
 
         static string GetSignature(MemberDeclarationSyntax member)

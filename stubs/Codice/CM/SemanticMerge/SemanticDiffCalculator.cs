@@ -1,5 +1,6 @@
 // Stand-in for the Codice semantic diff: matches the declarations of two trees by kind and full name, then the rest by
-// their text, and classifies them as added, deleted, changed (own text differs), moved or renamed.
+// their text (a matched declaration takes the id of its source), and classifies them as added, deleted, changed (own
+// text differs), moved or renamed.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -86,6 +87,7 @@ namespace Codice.CM.SemanticMerge
 
                 added.Remove(dst);
                 matches.Add(src, dst);
+                dst.Declaration.Id = src.Declaration.Id;
 
                 if (IsCarriedByParent(src, dst, matches))
                     continue;

@@ -31,7 +31,7 @@ namespace DiffAvalonia.Semantic.Visual.DrawingObjects
             }
         }
 
-        internal Controls Children
+        internal Avalonia.Controls.Controls Children
         {
             get
             {

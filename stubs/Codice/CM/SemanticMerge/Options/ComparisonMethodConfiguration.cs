@@ -8,6 +8,13 @@ namespace Codice.CM.SemanticMerge
 {
     public static class ComparisonMethodConfiguration
     {
+        public static ComparisonMethodTypes Load()
+        {
+            ComparisonMethod.TryGetTypeFromString(
+                PlasticGuiConfig.Get().Configuration.ComparisonMethod, out ComparisonMethodTypes result);
+            return result;
+        }
+
         public static void Save(ComparisonMethodTypes comparisonMethod)
         {
             PlasticGuiConfig config = PlasticGuiConfig.Get();

@@ -282,7 +282,7 @@ namespace DiffAvalonia.Semantic.Visual
                 mVisualDiffButton, VisualDiffButton_Click);
 
             buttonsDockPanel.AddChildren(
-                null,
+                (Control)null,
                 new Control[] { mDiffModeButtonGroup, mVisualDiffButton },
                 null);
 
