@@ -25,9 +25,6 @@ namespace SemanticMergeAvalonia.Merge
         VisualDiffPanel.ICloseListener,
         IDiffModeListener
     {
-        internal VisualDiffPanel VisualDiffPanel { get { return mVisualDiffPanel; } }
-        internal VisualMergePanel VisualMergePanel { get { return mVisualMergePanel; } }
-
         internal VisualDiffWindow(
             SemanticToolInfo toolInfo,
             IHeaderPrinter headerPrinter,

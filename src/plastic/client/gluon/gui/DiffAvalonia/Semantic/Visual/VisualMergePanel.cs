@@ -20,8 +20,6 @@ namespace DiffAvalonia.Semantic.Visual
     internal class VisualMergePanel : DockPanel,
         VisualDiffControl.IUnchangedListener
     {
-        internal VisualDiffControl VisualDiffControl { get { return mVisualDiffControl; } }
-
         internal VisualMergePanel(
             TreeNode srcTree,
             TreeNode baseTree,
