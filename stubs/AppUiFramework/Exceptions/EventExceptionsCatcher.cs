@@ -260,6 +260,28 @@ namespace AppUiFramework.Exceptions
             source.RowCollapsing -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
         }
 
+        public void SetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged += Wrap(scrollViewer, handler);
+        }
+
+        public void UnsetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged -= Unwrap<ScrollChangedEventArgs>(scrollViewer, handler);
+        }
+
         public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
         {
             element.PointerReleased += Wrap(element, handler);
@@ -409,18 +431,6 @@ namespace AppUiFramework.Exceptions
         public void UnsetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
         {
             list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
-        }
-
-        public void SetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged += Wrap(element, handler);
-        }
-
-        public void UnsetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
         }
 
         public void SetCellPreparedEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)
