@@ -19,6 +19,11 @@ namespace AppUiFramework.Menu
             set { mMenuItem.Header = value; }
         }
 
+        public CheckMenuItem()
+            : this(new MenuItem())
+        {
+        }
+
         public CheckMenuItem(MenuItem menuItem)
         {
             mMenuItem = menuItem;

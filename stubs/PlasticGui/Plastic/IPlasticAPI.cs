@@ -34,6 +34,7 @@ namespace PlasticGui
             EnumDataType[] dataTypes,
             ulong[] extraData);
         string GetUserName(string server, string owner);
+        string GetUserName(string server, SEID owner);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
     }
 }

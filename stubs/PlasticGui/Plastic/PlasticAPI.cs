@@ -112,6 +112,11 @@ namespace PlasticGui
             return owner;
         }
 
+        string IPlasticAPI.GetUserName(string server, SEID owner)
+        {
+            return owner.Data;
+        }
+
         void IPlasticAPI.UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
         {
             Store.Open().UpdateComment(repSpec, repObject.Id, comment);

@@ -1,5 +1,6 @@
 // Stand-in for the Codice model of users: a user or group id, the server's authentication mode, and credentials.
 using System;
+using System.Text.Json.Serialization;
 
 namespace Codice.CM.Common
 {
@@ -17,11 +18,17 @@ namespace Codice.CM.Common
         public readonly bool IsGroup;
         public readonly string Password;
 
+        [JsonConstructor]
         public SEID(string data, bool isGroup, string password)
         {
             Data = data;
             IsGroup = isGroup;
             Password = password;
+        }
+
+        public SEID(string data, bool isGroup)
+            : this(data, isGroup, null)
+        {
         }
 
         public override bool Equals(object obj)

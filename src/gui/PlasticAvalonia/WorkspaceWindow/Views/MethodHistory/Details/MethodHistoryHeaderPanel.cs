@@ -19,7 +19,6 @@ using PlasticAvalonia.WorkspaceWindow.Views.History.Details;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 
 using PlasticGui.WorkspaceWindow.MethodHistory;
 
