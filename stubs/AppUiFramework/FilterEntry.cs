@@ -25,6 +25,16 @@ namespace AppUiFramework
             return Text ?? string.Empty;
         }
 
+        public Filter GetFilter()
+        {
+            return new Filter(GetText());
+        }
+
+        public void ClearFilter()
+        {
+            Text = string.Empty;
+        }
+
         public void SetFocus()
         {
             Focus();

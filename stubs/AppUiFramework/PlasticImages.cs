@@ -36,6 +36,21 @@ namespace AppUiFramework
             return icon;
         }
 
+        public static IImage GetOkIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetNotOnDiskIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetXlinkIcon(IImage icon)
+        {
+            return icon;
+        }
+
         public static WindowIcon GetApplicationWindowIcon()
         {
             if (mApplicationWindowIcon == null)

@@ -10,7 +10,7 @@ using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Table;
-using AppUiFramework.PlasticImages;
+using static AppUiFramework.PlasticImages;
 
 using PlasticAvalonia.WorkspaceWindow.Views.Details;
 
@@ -150,7 +150,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Undelete
             };
 
             UndeleteOperation.Undelete(
-                mFillDeletedItemsTable.Get(),
+                ((IGetRepositorySpec)mFillDeletedItemsTable).Get(),
                 deletedItemInfo,
                 restorePath,
                 mProgressControls.ShowProgress,
@@ -197,7 +197,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Undelete
                     };
 
                     UndeleteOperation.Undelete(
-                        mFillDeletedItemsTable.Get(),
+                        ((IGetRepositorySpec)mFillDeletedItemsTable).Get(),
                         deletedItemInfo,
                         dialog.NameEntry.Text,
                         mProgressControls.ShowProgress,

@@ -32,6 +32,14 @@ namespace AppUiFramework.ControlBuilder
         }
     }
 
+    public static class DatePickers
+    {
+        public static CalendarDatePicker CreateDatePicker()
+        {
+            return new CalendarDatePicker();
+        }
+    }
+
     public static class ButtonGroups
     {
         public static AppUiFramework.Controls.ButtonGroup CreateButtonGroup()

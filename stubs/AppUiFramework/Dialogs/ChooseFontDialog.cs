@@ -96,7 +96,7 @@ namespace AppUiFramework.Dialogs
 
         void BuildComponents(List<string> fontNames)
         {
-            mFontsList = new ListBox();
+            mFontsList = new Avalonia.Controls.ListBox();
             mFontsList.ItemsSource = fontNames;
             mFontsList.Height = FONTS_LIST_HEIGHT;
             mEventExceptionsCatcher.SetSelectionChangedEvent(mFontsList.Selection, FontsList_SelectionChanged);
@@ -124,7 +124,7 @@ namespace AppUiFramework.Dialogs
             AddButtons(mOkButton, mCancelButton, mDefaultButton);
         }
 
-        ListBox mFontsList;
+        Avalonia.Controls.ListBox mFontsList;
         TextBlock mPreview;
         Button mOkButton;
         Button mCancelButton;

@@ -339,6 +339,18 @@ namespace AppUiFramework.Exceptions
             calendar.SelectedDatesChanged -= Unwrap<SelectionChangedEventArgs>(calendar, handler);
         }
 
+        public void SetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged += Wrap(picker, handler);
+        }
+
+        public void UnsetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged -= Unwrap<SelectionChangedEventArgs>(picker, handler);
+        }
+
         public void SetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
         {
             element.GotFocus += Wrap(element, handler);

@@ -1,4 +1,5 @@
 // Stand-in for the version-control server's database: the records that the local store saves as JSON.
+using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
@@ -27,6 +28,15 @@ namespace Codice.LocalStore
             new List<AttributeRealizationInfo>();
         public long LastShelveId { get; set; }
         public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
+        public List<LockData> Locks { get; set; } = new List<LockData>();
+    }
+
+    public class LockData
+    {
+        public string Path { get; set; }
+        public string Owner { get; set; }
+        public string Workspace { get; set; }
+        public DateTime UtcTimeStamp { get; set; }
     }
 
     public class ShelveData

@@ -25,6 +25,9 @@ namespace PlasticGui
     {
         QueryResult IPlasticAPI.FindQuery(WorkspaceInfo wkInfo, string query)
         {
+            if (mRemovedQuery.IsMatch(query))
+                return FindRemoved(wkInfo, query);
+
             Match match = mShelvesQuery.Match(query);
 
             if (!match.Success)

@@ -6,6 +6,11 @@ namespace PlasticGui
 {
     public static class BuildPlasticTableComparer<T>
     {
+        public static IComparer<T> BuildStringComparer(Func<T, string> getValue)
+        {
+            return Build(PlasticTableColumn.Type.String, row => getValue(row));
+        }
+
         public static IComparer<T> Build(PlasticTableColumn.Type type, Func<T, object> getValue)
         {
             if (type == PlasticTableColumn.Type.Integer)

@@ -22,6 +22,16 @@ namespace PlasticGui
         {
         }
 
+        public PlasticTableColumn(string name, int width, Render[] renderModes)
+            : this(name, width, renderModes[0])
+        {
+        }
+
+        public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -42,7 +52,9 @@ namespace PlasticGui
             Visible,
             Text,
             IconAndText,
-            ReviewIcons
+            ReviewIcons,
+            RightAligned,
+            TextWithOwnerIcon
         }
 
         public enum Alignment
@@ -57,7 +69,11 @@ namespace PlasticGui
             DateTime,
             LocalDateTime = DateTime,
             Text = String,
-            Numerical = Integer
+            Numerical = Integer,
+            Number = Integer,
+            Size = Integer,
+            Date = DateTime,
+            RightAligned = String
         }
 
         readonly string mName;

@@ -34,6 +34,13 @@ namespace AppUiFramework.DataGrid.CellPanels
         }
 
         public PlasticTableCell(
+            string text, IImage image, StyleType styleType, ColorType colorType, Alignment alignment)
+            : this(text, image, styleType, colorType)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(
             string text,
             IImage image,
             StyleType styleType,
@@ -63,13 +70,24 @@ namespace AppUiFramework.DataGrid.CellPanels
             Grey,
             Primary = Normal,
             Secondary = Grey,
-            Current = Bold
+            Current = Bold,
+            Highlighted = Bold,
+            Underlined = Normal
         }
 
         public enum ColorType
         {
             Normal,
-            Primary = Normal
+            Primary = Normal,
+            Regular = Normal,
+            Success,
+            Error
+        }
+
+        public enum Alignment
+        {
+            Left,
+            Right
         }
 
         const double SPACING = 4;

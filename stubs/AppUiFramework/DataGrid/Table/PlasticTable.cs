@@ -18,6 +18,12 @@ using PlasticGui;
 
 namespace AppUiFramework.DataGrid.Table
 {
+    public enum ItemClickAction
+    {
+        Select,
+        ToggleSelection
+    }
+
     public class PlasticTable<T> : IFilterableTable, IPlasticTable<T> where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
@@ -70,6 +76,28 @@ namespace AppUiFramework.DataGrid.Table
                   filterFunction, defaultSortColumnIdx, emptyText, withFooter, name)
         {
             mTable.BorderThickness = borderThickness;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            ItemClickAction itemClickAction,
+            string emptyText,
+            bool withFooter,
+            string name)
+            : this(columns, (column, row) => cellsRenderFunction(column, row)[0], searchValueFunction, rowComparer,
+                  columnComparers, filterFunction, 0, emptyText, withFooter, name)
+        {
+            mSource.RowSelection.SingleSelect = itemClickAction == ItemClickAction.Select;
+        }
+
+        public int GetSelectedRowsCount()
+        {
+            return mSource.RowSelection.Count;
         }
 
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)

@@ -63,5 +63,6 @@ namespace Codice.CM.Common
         public long BranchId { get; set; }
         public long Size { get; set; }
         public string Hash { get; set; }
+        public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
     }
 }

@@ -53,5 +53,13 @@ namespace PlasticGui.WorkspaceWindow.Open
 
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
         }
+
+        public static OpenMenuOperations ForHistoryView(History.SelectedHistoryGroupInfo info)
+        {
+            if (info.SelectedCount != 1 || info.SelectedRevisionsCount != 1)
+                return OpenMenuOperations.None;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
+        }
     }
 }

@@ -43,6 +43,21 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return Plastic.API.GetUserName(repSpec?.Server, repObject.Owner);
         }
 
+        static string GetChangeset(RepositorySpec repSpec, RepObjectInfo repObject)
+        {
+            RemovedRealizationInfo removed = repObject as RemovedRealizationInfo;
+
+            return removed != null ? removed.DirRev.Changeset.ToString() : GetNumber(repSpec, repObject);
+        }
+
+        static string GetBranch(RepositorySpec repSpec, RepObjectInfo repObject)
+        {
+            RemovedRealizationInfo removed = repObject as RemovedRealizationInfo;
+            long branchId = removed != null ? removed.DirRev.BranchId : ((ChangesetInfo)repObject).BranchId;
+
+            return BranchInfoCache.GetBranch(repSpec, branchId).Name;
+        }
+
         delegate string ColumnText(RepositorySpec repSpec, RepObjectInfo repObject);
 
         static readonly Dictionary<PlasticLocalization.Name, ColumnText> mColumns =
@@ -57,6 +72,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
                 { PlasticLocalization.Name.CreationDateColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
                 { PlasticLocalization.Name.GUIDColumn, (rep, obj) => obj.GUID.ToString() },
                 { PlasticLocalization.Name.RepositoryColumn, (rep, obj) => rep?.ToString() },
+                { PlasticLocalization.Name.ItemColumn, (rep, obj) => ((RemovedRealizationInfo)obj).CmPath },
+                { PlasticLocalization.Name.RemovedDateColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.DateModifiedColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.ChangesetColumn, GetChangeset },
+                { PlasticLocalization.Name.BranchButton, GetBranch },
             };
     }
 }

@@ -98,7 +98,8 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
 
         static readonly Dictionary<ViewType, string> mBuiltInQueries = new Dictionary<ViewType, string>
         {
-            { ViewType.ShelveQueryView, "find shelves" }
+            { ViewType.ShelveQueryView, "find shelves" },
+            { ViewType.UndeleteView, "find removed where owner = 'me'" }
         };
 
         const string SECTION = "ViewQueries";

@@ -55,6 +55,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                 case ViewType.Shelves:
                     result = Shelves.BuildColumns();
                     break;
+                case ViewType.UndeleteView:
                 case ViewType.DeletedItems:
                     result = DeletedItems.BuildColumns();
                     break;
@@ -88,6 +89,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                 case ViewType.Shelves:
                     result = Shelves.BuildColumnComparers(getRepositorySpec);
                     break;
+                case ViewType.UndeleteView:
                 case ViewType.DeletedItems:
                     result = DeletedItems.BuildColumnComparers(getRepositorySpec);
                     break;

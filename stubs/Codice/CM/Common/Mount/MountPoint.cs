@@ -28,6 +28,7 @@ namespace Codice.CM.Common.Mount
     {
         public MountPoint Mount { get; }
         public RepositorySpec RepSpec { get { return Mount.RepSpec; } }
+        public MountPoint Id { get { return Mount; } }
 
         public MountPointWithPath(MountPoint mount)
         {

@@ -1,0 +1,68 @@
+// Stand-in for the version-control server's locks: an exclusive lock on an item, taken by a user in a workspace,
+// released by its owner or removed; and the changeset a workspace is at.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+
+namespace Codice.LocalStore
+{
+    public partial class Store
+    {
+        public LockData Lock(WorkspaceInfo wkInfo, string path, string owner)
+        {
+            RepositoryData rep = GetWorkspaceRepository(wkInfo);
+            string serverPath = ServerPath(wkInfo.ClientPath, path);
+            LockData current = rep.Locks.FirstOrDefault(data => data.Path == serverPath);
+
+            if (current != null)
+                throw new InvalidOperationException(string.Format(
+                    "The item '{0}' is already locked by {1}.", serverPath, current.Owner));
+
+            LockData result = new LockData();
+            result.Path = serverPath;
+            result.Owner = owner;
+            result.Workspace = wkInfo.Name;
+            result.UtcTimeStamp = DateTime.UtcNow;
+
+            rep.Locks.Add(result);
+            Save();
+            return result;
+        }
+
+        public List<LockData> GetLocks(RepositorySpec repSpec)
+        {
+            return GetRepository(repSpec).Locks.ToList();
+        }
+
+        public void ReleaseLock(RepositorySpec repSpec, string serverPath, string user)
+        {
+            LockData current = GetRepository(repSpec).Locks.FirstOrDefault(data => data.Path == serverPath);
+
+            if (current != null && current.Owner != user)
+                throw new InvalidOperationException(string.Format(
+                    "The lock on '{0}' belongs to {1}: only its owner can release it.", serverPath, current.Owner));
+
+            RemoveLock(repSpec, serverPath);
+        }
+
+        public void RemoveLock(RepositorySpec repSpec, string serverPath)
+        {
+            GetRepository(repSpec).Locks.RemoveAll(data => data.Path == serverPath);
+            Save();
+        }
+
+        public ChangesetInfo GetWorkspaceChangeset(WorkspaceInfo wkInfo)
+        {
+            return GetWorkspaceRepository(wkInfo).Changesets.First(
+                cset => cset.ChangesetId == GetWorkspace(wkInfo).ChangesetId);
+        }
+
+        RepositoryData GetWorkspaceRepository(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            return mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+        }
+    }
+}

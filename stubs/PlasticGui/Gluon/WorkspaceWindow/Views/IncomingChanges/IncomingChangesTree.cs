@@ -1,0 +1,148 @@
+// Stand-in for Gluon's incoming changes logic: the changes of the branch head newer than the workspace's changeset,
+// grouped as file conflicts (changed both in the workspace and on the branch), new, changed, moved and deleted.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.Commands;
+using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.LocalStore;
+
+using PlasticGui.Diff;
+
+namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
+{
+    public class IncomingChangesTree : IPlasticTree
+    {
+        public static IncomingChangesTree Calculate(WorkspaceInfo wkInfo)
+        {
+            Store store = Store.Open();
+            RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
+            ChangesetInfo wkChangeset = store.GetWorkspaceChangeset(wkInfo);
+            ChangesetInfo head = store.GetChangeset(repSpec, store.GetWorkingBranch(wkInfo).Changeset);
+
+            if (head.ChangesetId == wkChangeset.ChangesetId)
+                return new IncomingChangesTree(new List<IncomingChangeCategory>());
+
+            List<ClientDiff> diffs = new GetDifferences().ForChangesets(repSpec, wkChangeset, head);
+
+            return new IncomingChangesTree(diffs
+                .GroupBy(diff => GetCategoryType(store, wkInfo, repSpec, wkChangeset, diff))
+                .OrderBy(group => group.Key)
+                .Select(group => new IncomingChangeCategory(group.Key, group, store, repSpec))
+                .ToList());
+        }
+
+        IncomingChangesTree(List<IncomingChangeCategory> categories)
+        {
+            mCategories = categories;
+        }
+
+        int IPlasticTree.GetNodesCount()
+        {
+            return mCategories.Sum(category => category.GetChildrenCount());
+        }
+
+        IEnumerable<IPlasticTreeNode> IPlasticTree.GetNodes()
+        {
+            return mCategories.Where(category => category.GetChildrenCount() > 0);
+        }
+
+        void IPlasticTree.Filter(Filter filter, List<string> columnNames)
+        {
+            foreach (IncomingChangeCategory category in mCategories)
+                category.Filter(filter, columnNames);
+        }
+
+        static IncomingChangeCategory.Type GetCategoryType(
+            Store store, WorkspaceInfo wkInfo, RepositorySpec repSpec, ChangesetInfo wkChangeset, ClientDiff diff)
+        {
+            Difference difference = diff.DiffWithMount.Difference;
+
+            switch (difference.DiffType)
+            {
+                case DifferenceType.Added:
+                    return IncomingChangeCategory.Type.New;
+                case DifferenceType.Moved:
+                    return IncomingChangeCategory.Type.Moved;
+            }
+
+            if (IsChangedInWorkspace(store, wkInfo, repSpec, wkChangeset, difference.Path))
+                return IncomingChangeCategory.Type.FileConflicts;
+
+            return difference.DiffType == DifferenceType.Deleted ?
+                IncomingChangeCategory.Type.Deleted : IncomingChangeCategory.Type.Changed;
+        }
+
+        static bool IsChangedInWorkspace(
+            Store store, WorkspaceInfo wkInfo, RepositorySpec repSpec, ChangesetInfo wkChangeset, string path)
+        {
+            string fullPath = Path.Combine(wkInfo.ClientPath, path.TrimStart('/'));
+
+            return File.Exists(fullPath) &&
+                !File.ReadAllBytes(fullPath).SequenceEqual(store.GetContent(repSpec, wkChangeset.ChangesetId, path));
+        }
+
+        readonly List<IncomingChangeCategory> mCategories;
+    }
+
+    public class IncomingChangeCategory : ICheckablePlasticTreeCategory, IPlasticTreeNodeKey
+    {
+        public Type CategoryType { get { return mType; } }
+
+        public IncomingChangeCategory(Type type, IEnumerable<ClientDiff> diffs, Store store, RepositorySpec repSpec)
+        {
+            mType = type;
+            mChanges = diffs.Select(diff => new IncomingChangeInfo(
+                this, diff, store.GetChangeset(repSpec, diff.DiffWithMount.Difference.RevInfo.Changeset).Comment))
+                .ToList();
+            mShownChanges = mChanges;
+        }
+
+        public int GetChildrenCount()
+        {
+            return mShownChanges.Count;
+        }
+
+        public string GetHeaderText()
+        {
+            return string.Format("{0} ({1})", TextFromName.Build(mType.ToString()), mShownChanges.Count);
+        }
+
+        internal void Filter(Filter filter, List<string> columnNames)
+        {
+            mShownChanges = mChanges.Where(change => filter.IsEmpty || columnNames.Any(
+                column => filter.MatchFull(change.GetColumnText(column)))).ToList();
+        }
+
+        IPlasticTreeNode IPlasticTreeNode.GetParent()
+        {
+            return null;
+        }
+
+        IEnumerable<IPlasticTreeNode> IPlasticTreeNode.GetChildren()
+        {
+            return mShownChanges;
+        }
+
+        string IPlasticTreeNodeKey.GetKey()
+        {
+            return mType.ToString();
+        }
+
+        public enum Type
+        {
+            FileConflicts,
+            FilesInConflict = FileConflicts,
+            New,
+            Changed,
+            Moved,
+            Deleted
+        }
+
+        readonly Type mType;
+        readonly List<IncomingChangeInfo> mChanges;
+        List<IncomingChangeInfo> mShownChanges;
+    }
+}
