@@ -36,20 +36,21 @@ namespace Codice.LocalStore
             return GetRepository(repSpec).Locks.ToList();
         }
 
-        public void ReleaseLock(RepositorySpec repSpec, string serverPath, string user)
+        public void ReleaseLocks(RepositorySpec repSpec, List<string> serverPaths, string user)
         {
-            LockData current = GetRepository(repSpec).Locks.FirstOrDefault(data => data.Path == serverPath);
+            LockData other = GetRepository(repSpec).Locks.FirstOrDefault(
+                data => serverPaths.Contains(data.Path) && data.Owner != user);
 
-            if (current != null && current.Owner != user)
+            if (other != null)
                 throw new InvalidOperationException(string.Format(
-                    "The lock on '{0}' belongs to {1}: only its owner can release it.", serverPath, current.Owner));
+                    "The lock on '{0}' belongs to {1}: only its owner can release it.", other.Path, other.Owner));
 
-            RemoveLock(repSpec, serverPath);
+            RemoveLocks(repSpec, serverPaths);
         }
 
-        public void RemoveLock(RepositorySpec repSpec, string serverPath)
+        public void RemoveLocks(RepositorySpec repSpec, List<string> serverPaths)
         {
-            GetRepository(repSpec).Locks.RemoveAll(data => data.Path == serverPath);
+            GetRepository(repSpec).Locks.RemoveAll(data => serverPaths.Contains(data.Path));
             Save();
         }
 

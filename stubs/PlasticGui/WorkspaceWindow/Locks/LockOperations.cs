@@ -1,5 +1,5 @@
 // Stand-in for PlasticGui's locks view logic: loads a repository's locks from the local store into the list, and
-// releases (only the owner's own locks) or removes the selected ones.
+// releases (all or none: only the owner's own locks) or removes the selected ones.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,7 +110,7 @@ namespace PlasticGui.WorkspaceWindow.Locks
         {
             string user = Plastic.API.GetCurrentUser(repSpec.Server).Name;
 
-            Run(store => locks.ForEach(info => store.ReleaseLock(repSpec, info.Path, user)),
+            Run(store => store.ReleaseLocks(repSpec, locks.Select(info => info.Path).ToList(), user),
                 locksView, refreshView, progressControls, afterOperation);
         }
 
@@ -122,7 +122,7 @@ namespace PlasticGui.WorkspaceWindow.Locks
             IProgressControls progressControls,
             Action afterOperation)
         {
-            Run(store => locks.ForEach(info => store.RemoveLock(repSpec, info.Path)),
+            Run(store => store.RemoveLocks(repSpec, locks.Select(info => info.Path).ToList()),
                 locksView, refreshView, progressControls, afterOperation);
         }
 
@@ -140,7 +140,10 @@ namespace PlasticGui.WorkspaceWindow.Locks
                 () =>
                 {
                     if (waiter.Exception != null)
+                    {
                         progressControls.ShowWarning(waiter.Exception.Message);
+                        return;
+                    }
 
                     locksView.Refresh();
                     refreshView?.RefreshView(ViewType.LocksView);
