@@ -29,6 +29,7 @@ namespace Codice.LocalStore
         public long LastShelveId { get; set; }
         public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
         public List<LockData> Locks { get; set; } = new List<LockData>();
+        public List<MergeRequestInfo> MergeRequests { get; set; } = new List<MergeRequestInfo>();
     }
 
     public class LockData

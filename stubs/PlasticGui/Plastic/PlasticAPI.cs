@@ -5,6 +5,7 @@ using System.Linq;
 
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.Commands;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -116,6 +117,16 @@ namespace PlasticGui
         {
             Store.Open().UpdateComment(repSpec, repObject.Id, comment);
             repObject.Comment = comment;
+        }
+
+        TreeContent IPlasticAPI.GetTreeContent(
+            RepositorySpec repSpec, string path, string branchName, bool recursive)
+        {
+            Store store = Store.Open();
+            long changesetId = store.GetBranch(repSpec, branchName).Changeset;
+
+            return TreeContent.Build(
+                store.GetChangeset(repSpec, changesetId), store.GetRevisions(repSpec, changesetId));
         }
 
         static EnumDataType GetDataType(RepObjectInfo obj)

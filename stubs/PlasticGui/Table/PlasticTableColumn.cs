@@ -22,8 +22,8 @@ namespace PlasticGui
         {
         }
 
-        public PlasticTableColumn(string name, int width, Render[] renderModes)
-            : this(name, width, renderModes[0])
+        public PlasticTableColumn(string name, int width, Render[] cellRenderModes)
+            : this(name, width, cellRenderModes[cellRenderModes.Length - 1])
         {
         }
 
@@ -54,7 +54,11 @@ namespace PlasticGui
             IconAndText,
             ReviewIcons,
             RightAligned,
-            TextWithOwnerIcon
+            TextWithOwnerIcon,
+            Icon,
+            HighlightText,
+            Badge,
+            Right
         }
 
         public enum Alignment

@@ -77,6 +77,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
                 { PlasticLocalization.Name.DateModifiedColumn, (rep, obj) => obj.LocalTimeStamp.ToString() },
                 { PlasticLocalization.Name.ChangesetColumn, GetChangeset },
                 { PlasticLocalization.Name.BranchButton, GetBranch },
+                { PlasticLocalization.Name.NameHeader, (rep, obj) => ((ObjectInfo)obj).Name },
+                { PlasticLocalization.Name.Repository, (rep, obj) => rep?.ToString() },
+                { PlasticLocalization.Name.CreatedBy, GetOwner },
+                { PlasticLocalization.Name.CreationDate, (rep, obj) => obj.LocalTimeStamp.ToString() },
+                { PlasticLocalization.Name.Comment, (rep, obj) => obj.Comment },
             };
     }
 }
