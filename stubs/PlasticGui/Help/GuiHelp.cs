@@ -47,5 +47,19 @@ namespace PlasticGui.Help
 
             helpPanel.IsVisible = itemsCount == 0 && string.IsNullOrEmpty(filterString);
         }
+
+        public static void ForLocks(GuiHelp guiHelp, HelpPanel helpPanel, bool isCloud, bool isLocksViewOpen)
+        {
+            helpPanel?.Show(
+                ViewType.LocksView,
+                PlasticLocalization.GetString(PlasticLocalization.Name.LocksTabTitle),
+                string.Format(LOCKS_HELP, isCloud ? CLOUD_SERVER : LOCAL_SERVER));
+        }
+
+        const string LOCKS_HELP =
+            "An item is locked when you check it out and a lock rule of the {0} matches it. " +
+            "Release your own locks, or remove any lock, from this list.";
+        const string CLOUD_SERVER = "cloud organization";
+        const string LOCAL_SERVER = "server";
     }
 }

@@ -25,6 +25,9 @@ namespace PlasticGui
     {
         QueryResult IPlasticAPI.FindQuery(WorkspaceInfo wkInfo, string query)
         {
+            if (mRemovedQuery.IsMatch(query))
+                return FindRemoved(wkInfo, query);
+
             if (mBranchesKeyword.IsMatch(query))
                 return FindBranches(wkInfo, query);
 

@@ -27,6 +27,11 @@ namespace PlasticGui
         {
         }
 
+        public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -48,6 +53,8 @@ namespace PlasticGui
             Text,
             IconAndText,
             ReviewIcons,
+            RightAligned,
+            TextWithOwnerIcon,
             Icon,
             HighlightText,
             Badge,
@@ -66,7 +73,11 @@ namespace PlasticGui
             DateTime,
             LocalDateTime = DateTime,
             Text = String,
-            Numerical = Integer
+            Numerical = Integer,
+            Number = Integer,
+            Size = Integer,
+            Date = DateTime,
+            RightAligned = String
         }
 
         readonly string mName;

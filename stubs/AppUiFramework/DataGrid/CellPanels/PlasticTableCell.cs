@@ -45,6 +45,13 @@ namespace AppUiFramework.DataGrid.CellPanels
         }
 
         public PlasticTableCell(
+            string text, IImage image, StyleType styleType, ColorType colorType, Alignment alignment)
+            : this(text, image, styleType, colorType)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(
             string text = null,
             string toolTip = null,
             IImage image = null,
@@ -93,6 +100,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Primary = Normal,
             Secondary = Grey,
             Current = Bold,
+            Highlighted = Bold,
+            Underlined = Normal,
             Highlight = Bold,
             Column = Normal,
             Row = Normal
@@ -102,6 +111,9 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
             Normal,
             Primary = Normal,
+            Regular = Normal,
+            Success,
+            Error,
             Default = Normal
         }
 
