@@ -31,7 +31,32 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetBrowseRepositoryDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetBrowseRepositoryFileIcon(string name)
+        {
+            return BlankImage;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetOkIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetNotOnDiskIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetXlinkIcon(IImage icon)
         {
             return icon;
         }

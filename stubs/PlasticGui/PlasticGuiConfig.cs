@@ -33,6 +33,7 @@ namespace PlasticGui
         public string HeaderCommentStr { get; set; } = string.Empty;
         public bool ShowEmbeddedShelveDiffs { get; set; }
         public int CommentsHistorySize { get; set; } = 20;
+        public bool BranchesViewAsATree { get; set; }
     }
 
     public class PlasticGuiConfig

@@ -5,6 +5,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
@@ -228,6 +229,59 @@ namespace AppUiFramework.Exceptions
             element.PointerPressed += Wrap(element, handler);
         }
 
+        public void UnsetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
+        {
+            element.PointerPressed -= Unwrap<PointerPressedEventArgs>(element, handler);
+        }
+
+        public void SetRowExpandingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanding += Wrap<RowEventArgs<HierarchicalRow<T>>>(
+                source, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetRowExpandingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanding -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
+        }
+
+        public void SetRowCollapsingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowCollapsing += Wrap<RowEventArgs<HierarchicalRow<T>>>(
+                source, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetRowCollapsingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowCollapsing -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
+        }
+
+        public void SetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged += Wrap(scrollViewer, handler);
+        }
+
+        public void UnsetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged -= Unwrap<ScrollChangedEventArgs>(scrollViewer, handler);
+        }
+
         public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
         {
             element.PointerReleased += Wrap(element, handler);
@@ -339,6 +393,18 @@ namespace AppUiFramework.Exceptions
             calendar.SelectedDatesChanged -= Unwrap<SelectionChangedEventArgs>(calendar, handler);
         }
 
+        public void SetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged += Wrap(picker, handler);
+        }
+
+        public void UnsetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged -= Unwrap<SelectionChangedEventArgs>(picker, handler);
+        }
+
         public void SetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
         {
             element.GotFocus += Wrap(element, handler);
@@ -377,18 +443,6 @@ namespace AppUiFramework.Exceptions
         public void UnsetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
         {
             list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
-        }
-
-        public void SetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged += Wrap(element, handler);
-        }
-
-        public void UnsetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
         }
 
         public void SetCellPreparedEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)

@@ -134,16 +134,16 @@ namespace Codice.LocalStore
             return result;
         }
 
-        public ChangesetInfo GetWorkspaceChangeset(WorkspaceInfo wkInfo)
-        {
-            return GetChangeset(GetRepositorySpec(wkInfo), GetWorkspace(wkInfo).ChangesetId);
-        }
-
         public ChangesetInfo GetBranchHead(WorkspaceInfo wkInfo)
         {
-            WorkspaceData wk = GetWorkspace(wkInfo);
-            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
-            return GetChangeset(rep.Info.GetRepSpec(), rep.Branches.First(data => data.Id == wk.BranchId).Changeset);
+            RepositoryData rep = GetWorkspaceRepository(wkInfo);
+            long branchId = GetWorkspace(wkInfo).BranchId;
+            return GetChangeset(rep.Info.GetRepSpec(), rep.Branches.First(data => data.Id == branchId).Changeset);
+        }
+
+        public BranchInfo GetBranch(RepositorySpec repSpec, string branchName)
+        {
+            return GetRepository(repSpec).Branches.First(branch => branch.Name == branchName);
         }
 
         public ChangesetInfo GetChangeset(RepositorySpec repSpec, long changesetId)

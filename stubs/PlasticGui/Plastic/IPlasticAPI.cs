@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.Commands;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 
@@ -34,6 +35,8 @@ namespace PlasticGui
             EnumDataType[] dataTypes,
             ulong[] extraData);
         string GetUserName(string server, string owner);
+        string GetUserName(string server, SEID owner);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        TreeContent GetTreeContent(RepositorySpec repSpec, string path, string branchName, bool recursive);
     }
 }

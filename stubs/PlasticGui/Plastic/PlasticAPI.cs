@@ -5,6 +5,7 @@ using System.Linq;
 
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.IssueTracker;
+using Codice.Client.Commands;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -112,10 +113,25 @@ namespace PlasticGui
             return owner;
         }
 
+        string IPlasticAPI.GetUserName(string server, SEID owner)
+        {
+            return owner.Data;
+        }
+
         void IPlasticAPI.UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
         {
             Store.Open().UpdateComment(repSpec, repObject.Id, comment);
             repObject.Comment = comment;
+        }
+
+        TreeContent IPlasticAPI.GetTreeContent(
+            RepositorySpec repSpec, string path, string branchName, bool recursive)
+        {
+            Store store = Store.Open();
+            long changesetId = store.GetBranch(repSpec, branchName).Changeset;
+
+            return TreeContent.Build(
+                store.GetChangeset(repSpec, changesetId), store.GetRevisions(repSpec, changesetId));
         }
 
         static EnumDataType GetDataType(RepObjectInfo obj)

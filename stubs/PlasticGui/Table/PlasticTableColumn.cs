@@ -16,13 +16,18 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
-        public PlasticTableColumn(string name, int width, Render[] renderModes)
-            : this(name, width, renderModes[0])
+        public PlasticTableColumn(
+            string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
+            : this(name, width, renderMode)
         {
         }
 
-        public PlasticTableColumn(
-            string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
+        public PlasticTableColumn(string name, int width, Render[] cellRenderModes)
+            : this(name, width, cellRenderModes[cellRenderModes.Length - 1])
+        {
+        }
+
+        public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
             : this(name, width, renderMode)
         {
         }
@@ -48,7 +53,12 @@ namespace PlasticGui
             Text,
             IconAndText,
             ReviewIcons,
+            RightAligned,
+            TextWithOwnerIcon,
             Icon,
+            HighlightText,
+            Badge,
+            Right,
             ItemIcon
         }
 
@@ -64,7 +74,11 @@ namespace PlasticGui
             DateTime,
             LocalDateTime = DateTime,
             Text = String,
-            Numerical = Integer
+            Numerical = Integer,
+            Number = Integer,
+            Size = Integer,
+            Date = DateTime,
+            RightAligned = String
         }
 
         readonly string mName;

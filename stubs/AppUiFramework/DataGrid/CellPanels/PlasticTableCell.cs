@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs.
+// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it
+// and a tooltip, in a regular, bold or grey style, its text plain or in colored runs, aligned left or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -14,6 +14,17 @@ namespace AppUiFramework.DataGrid.CellPanels
         public PlasticTableCell(string text)
             : this(text, null, StyleType.Normal, ColorType.Normal)
         {
+        }
+
+        public PlasticTableCell(string text, IImage image)
+            : this(text, image, StyleType.Normal, ColorType.Normal)
+        {
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
+            : this(text, null, styleType, ColorType.Normal, null, false)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
         }
 
         public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
@@ -31,6 +42,31 @@ namespace AppUiFramework.DataGrid.CellPanels
                 Children.Add(ControlBuilder.Images.CreateImage(image, IMAGE_SIZE));
 
             Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
+        }
+
+        public PlasticTableCell(
+            string text, IImage image, StyleType styleType, ColorType colorType, Alignment alignment)
+            : this(text, image, styleType, colorType)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(
+            string text = null,
+            string toolTip = null,
+            IImage image = null,
+            StyleType styleType = StyleType.Normal,
+            double width = IMAGE_SIZE,
+            double height = IMAGE_SIZE)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+            ToolTip.SetTip(this, toolTip);
+
+            if (image == null)
+                return;
+
+            Children[0].Width = width;
+            Children[0].Height = height;
         }
 
         public PlasticTableCell(
@@ -63,13 +99,28 @@ namespace AppUiFramework.DataGrid.CellPanels
             Grey,
             Primary = Normal,
             Secondary = Grey,
-            Current = Bold
+            Current = Bold,
+            Highlighted = Bold,
+            Underlined = Normal,
+            Highlight = Bold,
+            Column = Normal,
+            Row = Normal
         }
 
         public enum ColorType
         {
             Normal,
-            Primary = Normal
+            Primary = Normal,
+            Regular = Normal,
+            Success,
+            Error,
+            Default = Normal
+        }
+
+        public enum Alignment
+        {
+            Left,
+            Right
         }
 
         const double SPACING = 4;

@@ -18,6 +18,12 @@ using PlasticGui;
 
 namespace AppUiFramework.DataGrid.Table
 {
+    public enum ItemClickAction
+    {
+        Select,
+        ToggleSelection
+    }
+
     public class PlasticTable<T> : IFilterableTable, IPlasticTable<T> where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
@@ -74,6 +80,23 @@ namespace AppUiFramework.DataGrid.Table
 
         public PlasticTable(
             PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            ItemClickAction itemClickAction,
+            string emptyText,
+            bool withFooter,
+            string name)
+            : this(columns, (column, row) => cellsRenderFunction(column, row)[0], searchValueFunction, rowComparer,
+                  columnComparers, filterFunction, 0, emptyText, withFooter, name)
+        {
+            mSource.RowSelection.SingleSelect = itemClickAction == ItemClickAction.Select;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
             Func<string, T, PlasticTableCell> cellRenderFunction,
             Func<T, string> searchValueFunction,
             IEqualityComparer<T> rowComparer,
@@ -88,6 +111,11 @@ namespace AppUiFramework.DataGrid.Table
             : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
                   filterFunction, defaultSortColumnIdx, emptyText, withFooter, name, borderThickness)
         {
+        }
+
+        public int GetSelectedRowsCount()
+        {
+            return mSource.RowSelection.Count;
         }
 
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
