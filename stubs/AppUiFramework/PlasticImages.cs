@@ -36,6 +36,16 @@ namespace AppUiFramework
             return icon;
         }
 
+        public static IImage GetPendingChangesOverlayIcon(IImage icon)
+        {
+            return icon;
+        }
+
+        public static IImage GetWorkspaceIcon(bool bIsCurrent, bool bIsDynamic, ThemeBrushes.Name tint)
+        {
+            return BlankImage;
+        }
+
         public static WindowIcon GetApplicationWindowIcon()
         {
             if (mApplicationWindowIcon == null)

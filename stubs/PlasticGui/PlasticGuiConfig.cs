@@ -31,6 +31,7 @@ namespace PlasticGui
         public bool ShowEmptyShelveCommentWarning { get; set; } = true;
         public string HeaderCommentMode { get; set; }
         public string HeaderCommentStr { get; set; } = string.Empty;
+        public int RecentWorkspacesCount { get; set; } = 5;
     }
 
     public class PlasticGuiConfig

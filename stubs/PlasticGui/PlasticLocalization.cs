@@ -1001,6 +1001,7 @@ namespace PlasticGui
             ReadOnly,
             ReadyMessage,
             RealizationDetailsMovedFile,
+            RecentBranches,
             RecentCommentsTooltip,
             RedoOption,
             RedoShortcutLinux,

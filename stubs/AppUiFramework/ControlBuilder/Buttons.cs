@@ -175,6 +175,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateUnderlineLinkLabel(string text)
+        {
+            Button result = CreateLinkLabel(string.Empty);
+            result.Content = new TextBlock { Text = text, TextDecorations = TextDecorations.Underline };
+            return result;
+        }
+
         public static void SetTextAltBrushForeground(Button button)
         {
             button.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.NotificationText);

@@ -50,6 +50,13 @@ namespace AppUiFramework.ControlBuilder
             result.Height = size;
             return result;
         }
+
+        public static Image CreateMenuImage(IImage source)
+        {
+            return CreateImage(source, MENU_IMAGE_SIZE);
+        }
+
+        const double MENU_IMAGE_SIZE = 16;
     }
 
     public static class ToggleSwitches
@@ -167,6 +174,26 @@ namespace AppUiFramework.ControlBuilder
             result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.PanelBackground);
             return result;
         }
+
+        public static Button CreateSideBarButton()
+        {
+            Button result = new Button();
+            result.Background = Brushes.Transparent;
+            result.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.SeparatorLight);
+            return result;
+        }
+
+        public static Avalonia.Controls.DropDownButton CreateSideBarDropDownButton(IImage image, ContextMenu menu)
+        {
+            Avalonia.Controls.DropDownButton result = new Avalonia.Controls.DropDownButton();
+            result.Content = Images.CreateImage(image, SIDE_BAR_IMAGE_SIZE);
+            result.Background = Brushes.Transparent;
+            result.ContextMenu = menu;
+            result.Click += (sender, args) => menu.Open(result);
+            return result;
+        }
+
+        const double SIDE_BAR_IMAGE_SIZE = 16;
 
         public static TabStripItem CreateDialogSideBarItem()
         {

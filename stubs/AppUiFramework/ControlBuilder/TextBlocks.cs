@@ -67,6 +67,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static void AddDescriptionClass(TextBlock textBlock)
+        {
+            textBlock.Classes.Add(DESCRIPTION_CLASS);
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.FontSizeSmall);
+        }
+
+        public static void AddTextDescriptorClass(TextBlock textBlock)
+        {
+            textBlock.Classes.Add(TEXT_DESCRIPTOR_CLASS);
+            textBlock.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+        }
+
+        const string DESCRIPTION_CLASS = "description";
+        const string TEXT_DESCRIPTOR_CLASS = "textDescriptor";
+
         public static TextBlock CreateTitle(string text)
         {
             TextBlock result = CreateTextBlock(text);

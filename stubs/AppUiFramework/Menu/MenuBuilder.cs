@@ -19,6 +19,18 @@ namespace AppUiFramework.Menu
             return new MenuItem { Header = text, Tag = tag };
         }
 
+        public static MenuItem BuildMenuItem(string text, PlasticImages.Name image)
+        {
+            return BuildMenuItem(text, ControlBuilder.Images.CreateImage(PlasticImages.GetImage(image), MENU_IMAGE_SIZE));
+        }
+
+        public static MenuItem BuildMenuItem(string text, Image image)
+        {
+            return new MenuItem { Header = text, Icon = image };
+        }
+
+        const double MENU_IMAGE_SIZE = 16;
+
         public static CheckMenuItem BuildCheckMenuItem(string text)
         {
             return new CheckMenuItem(BuildMenuItem(text));

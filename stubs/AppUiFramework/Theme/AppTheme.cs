@@ -29,6 +29,11 @@ namespace AppUiFramework.Theme
             }
         }
 
+        public static void SwitchTheme(Name theme)
+        {
+            Application.Current.RequestedThemeVariant = theme == Name.Dark ? ThemeVariant.Dark : ThemeVariant.Light;
+        }
+
         public static void AddChangeListener(IChangeListener listener)
         {
             if (mListeners.Count == 0 && Application.Current != null)

@@ -108,6 +108,57 @@ namespace Codice.LocalStore
             return rep?.Info.GetRepSpec();
         }
 
+        public List<BranchInfo> GetBranches(RepositorySpec repSpec)
+        {
+            return GetRepository(repSpec).Branches.ToList();
+        }
+
+        public BranchInfo CreateBranch(RepositorySpec repSpec, string name, long changesetId)
+        {
+            RepositoryData rep = GetRepository(repSpec);
+
+            if (rep.Branches.Any(branch => branch.Name == name))
+                throw new InvalidOperationException(
+                    string.Format("The branch '{0}' already exists.", name));
+
+            BranchInfo result = NewObject(rep, new BranchInfo());
+            result.Name = name;
+            result.Changeset = changesetId;
+
+            rep.Branches.Add(result);
+            Save();
+            return result;
+        }
+
+        public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+
+            return mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId)
+                .Branches.First(branch => branch.Id == wk.BranchId);
+        }
+
+        public long GetWorkingChangeset(WorkspaceInfo wkInfo)
+        {
+            return GetWorkspace(wkInfo).ChangesetId;
+        }
+
+        public void SwitchToBranch(WorkspaceInfo wkInfo, string branchName)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+            BranchInfo branch = rep.Branches.First(data => data.Name == branchName);
+
+            foreach (string serverPath in rep.Trees[wk.ChangesetId].Keys)
+                File.Delete(FullPath(wkInfo.ClientPath, serverPath));
+
+            Download(rep, rep.Trees[branch.Changeset], wkInfo.ClientPath);
+
+            wk.BranchId = branch.Id;
+            wk.ChangesetId = branch.Changeset;
+            Save();
+        }
+
         public ChangesetInfo Checkin(WorkspaceInfo wkInfo, IEnumerable<string> paths, string comment)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);

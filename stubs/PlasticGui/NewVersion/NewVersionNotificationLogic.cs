@@ -15,6 +15,14 @@ namespace PlasticGui.NewVersion
             void SetNewVersionNotificationLogic(NewVersionNotificationLogic newVersionNotificationLogic);
         }
 
+        public interface IPushNotification
+        {
+            void ShowForUpdate();
+            void ShowForInstall(System.Action installNewVersionAction);
+            void Hide();
+            void NotifyDownloadNewVersionStarted();
+        }
+
         public static bool IsAutoUpgradeSupported()
         {
             return false;

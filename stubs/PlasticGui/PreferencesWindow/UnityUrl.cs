@@ -12,5 +12,18 @@ namespace PlasticGui
 
             const string DOCUMENTATION_URL = "https://docs.unity.com/ugs/manual/devops/manual/";
         }
+
+        public static class UnityDashboard
+        {
+            public static class Plastic
+            {
+                public static string Get()
+                {
+                    return DASHBOARD_URL + "plastic";
+                }
+            }
+
+            const string DASHBOARD_URL = "https://dashboard.unity3d.com/";
+        }
     }
 }

@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 
 using PlasticGui;
-using PlasticGui.Help;
 
 using AppUiFramework;
 using AppUiFramework.Controls;

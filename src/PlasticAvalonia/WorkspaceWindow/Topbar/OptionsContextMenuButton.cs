@@ -326,7 +326,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar
         {
             Grid result = new Grid();
 
-            AppUiFramework.Controls.DropDownButton menuButton = ControlBuilder.SideBar.CreateSideBarDropDownButton(
+            Avalonia.Controls.DropDownButton menuButton = ControlBuilder.SideBar.CreateSideBarDropDownButton(
                 PlasticImages.GetImage(PlasticImages.Name.Gear, ThemeBrushes.Name.TextNeutral),
                 mMenu);
             menuButton.Margin = new Thickness(5, 0);

@@ -13,6 +13,8 @@ namespace Codice.CM.Common
         public string Id { get; }
         public string Name { get; set; }
         public string ClientPath { get; }
+        public bool IsTemporary { get; set; }
+        public bool IsDynamic { get; set; }
 
         public override bool Equals(object obj)
         {
