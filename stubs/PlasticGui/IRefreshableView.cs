@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui's refreshable view: a view that reloads its data when asked.
+// Stand-in for PlasticGui: a view that loads again what it shows.
 namespace PlasticGui
 {
     public interface IRefreshableView

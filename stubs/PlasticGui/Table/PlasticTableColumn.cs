@@ -16,6 +16,12 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
+        public PlasticTableColumn(
+            string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -33,7 +39,17 @@ namespace PlasticGui
             Custom,
             IconText,
             TextFormatted,
-            Visible
+            Visible,
+            Text,
+            IconAndText,
+            ReviewIcons,
+            Icon,
+            Right
+        }
+
+        public enum Alignment
+        {
+            Left
         }
 
         public enum Type
@@ -41,6 +57,7 @@ namespace PlasticGui
             String,
             Integer,
             DateTime,
+            LocalDateTime = DateTime,
             Text = String,
             Numerical = Integer
         }

@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs.
+// in a regular, bold or grey style, its text given as plain text or as colored runs, aligned left or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -14,6 +14,17 @@ namespace AppUiFramework.DataGrid.CellPanels
         public PlasticTableCell(string text)
             : this(text, null, StyleType.Normal, ColorType.Normal)
         {
+        }
+
+        public PlasticTableCell(string text, IImage image)
+            : this(text, image, StyleType.Normal, ColorType.Normal)
+        {
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
+            : this(text, null, styleType, ColorType.Normal, null, false)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
         }
 
         public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
@@ -60,12 +71,22 @@ namespace AppUiFramework.DataGrid.CellPanels
             Normal,
             Regular = Normal,
             Bold,
-            Grey
+            Grey,
+            Primary = Normal,
+            Secondary = Grey,
+            Current = Bold
         }
 
         public enum ColorType
         {
-            Normal
+            Normal,
+            Primary = Normal
+        }
+
+        public enum Alignment
+        {
+            Left,
+            Right
         }
 
         const double SPACING = 4;
@@ -77,6 +98,13 @@ namespace AppUiFramework.DataGrid.CellPanels
         public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
         {
             return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+        }
+
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        {
+            return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
+                ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
         }
     }
 }
