@@ -6,6 +6,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Templates;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
+using Avalonia.Media;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar
 {
@@ -16,6 +17,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar
         internal DropDownButton()
         {
             Template = new FuncControlTemplate<DropDownButton>(BuildTemplate);
+            Background = Brushes.Transparent;
         }
 
         protected override void OnClick()

@@ -1,0 +1,164 @@
+using System.IO;
+using System.Linq;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+using PlasticGui;
+using PlasticGui.Gluon;
+using PlasticGui.WorkspaceWindow.Topbar;
+
+using PlasticAvalonia.WorkspaceWindow.Topbar;
+
+using GluonAvalonia.WorkspaceWindow.Topbar;
+
+using Xunit;
+
+namespace Gluon.Tests
+{
+    public class TopbarTests : TempConfigDir
+    {
+        [AvaloniaFact]
+        public void TopbarShowsTheWorkspaceBranchAndSwitchesToTheBranchPickedInItsList()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("game", "game_wk");
+            Store.Open().CreateBranch(Plastic.API.GetRepositorySpec(wkInfo), "/main", "task", "task work");
+            Fakes fakes = new Fakes();
+            WorkspaceTopbar wkTopbar = OpenInTopbar(wkInfo, fakes);
+
+            Assert.StartsWith("/main@game@", wkTopbar.WorkingObjectInfoButton.ObjectTextBlock.Text);
+
+            Click(wkTopbar.WorkingObjectInfoButton);
+            ListBox branches = wkTopbar.WorkingObjectInfoButton.BranchesListPopupPanel.BranchesListBox;
+            Assert.Equal(
+                new string[] { "/main", "/main/task" },
+                branches.ItemsSource.OfType<BranchInfo>().Select(branch => branch.Name));
+
+            branches.SelectedItem = branches.ItemsSource.OfType<BranchInfo>().Last();
+
+            Assert.Equal("/main/task", Store.Open().GetWorkingBranch(wkInfo).Name);
+            Assert.StartsWith("/main/task@game@", wkTopbar.WorkingObjectInfoButton.ObjectTextBlock.Text);
+            Assert.Equal(ViewType.WorkspaceExplorerView, fakes.RefreshedView);
+        }
+
+        [AvaloniaFact]
+        public void IncomingChangesShowOnlyWhenTheBranchHeadIsNewerThanTheWorkspace()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("art", "art_wk");
+            WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
+                "art_wk2", Path.Combine(TempDir, "art_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
+            WorkspaceTopbar wkTopbar = OpenInTopbar(wkInfo, new Fakes());
+
+            Assert.DoesNotContain("/main", IncomingChangesText(wkTopbar));
+
+            File.WriteAllText(Path.Combine(otherWkInfo.ClientPath, "a.txt"), "a");
+            Store.Open().Checkin(otherWkInfo, new string[] { "a.txt" }, "add a");
+            wkTopbar.SetWorkspace(wkInfo);
+
+            Assert.Contains("/main", IncomingChangesText(wkTopbar));
+        }
+
+        [AvaloniaFact]
+        public void SwitchWorkspaceMenuListsTheOpenedWorkspacesAndOpensThePickedOne()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("docs", "docs_wk");
+            WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
+                "docs_wk2", Path.Combine(TempDir, "docs_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
+            Fakes fakes = new Fakes();
+            WorkspaceTopbar wkTopbar = OpenInTopbar(otherWkInfo, fakes);
+            Ui.RunJobsUntil(() => MenuHeaders(wkTopbar.SwitchWorkspaceButton).Contains("docs_wk2"));
+
+            wkTopbar.SetWorkspace(wkInfo);
+            Ui.RunJobsUntil(() => MenuHeaders(wkTopbar.SwitchWorkspaceButton).Contains("docs_wk"));
+            Assert.Equal(new string[] { "docs_wk", "docs_wk2" }, MenuHeaders(wkTopbar.SwitchWorkspaceButton).Take(2));
+
+            MenuItem otherItem = wkTopbar.SwitchWorkspaceButton.ContextMenu.Items
+                .OfType<MenuItem>().First(item => (string)item.Header == "docs_wk2");
+            otherItem.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
+            Ui.RunJobsUntil(() => fakes.OpenedWorkspace != null);
+
+            Assert.Equal(otherWkInfo, fakes.OpenedWorkspace);
+        }
+
+        WorkspaceInfo CreateWorkspace(string repName, string wkName)
+        {
+            RepositoryInfo repInfo = Plastic.API.CreateRepository("localhost:8087", repName);
+            return Plastic.API.CreateWorkspace(wkName, Path.Combine(TempDir, wkName), repInfo.GetRepSpec());
+        }
+
+        static WorkspaceTopbar OpenInTopbar(WorkspaceInfo wkInfo, Fakes fakes)
+        {
+            Topbar topbar = new Topbar(PlasticFlavor.Gluon, fakes, fakes);
+            WorkspaceTopbar result = new WorkspaceTopbar(fakes, fakes, fakes, fakes, fakes);
+            topbar.SetWorkspaceTopbar(result);
+
+            Window window = new Window { Content = topbar, Width = 1000, Height = 300 };
+            window.Show();
+
+            result.SetWorkspace(wkInfo);
+            topbar.SetWorkspace(wkInfo);
+            topbar.ShowForWorkspaceView();
+            UpdateWorkspaceInfoBar.UpdateWorkspaceInfo(wkInfo, result, result);
+            return result;
+        }
+
+        static string IncomingChangesText(WorkspaceTopbar wkTopbar)
+        {
+            return string.Join(" ", Ui.Descendants<TextBlock>(wkTopbar.IncomingChangesNotificationPanel)
+                .Select(textBlock => textBlock.Text));
+        }
+
+        static string[] MenuHeaders(Control button)
+        {
+            Click(button);
+            return button.ContextMenu?.Items.OfType<MenuItem>().Select(item => (string)item.Header).ToArray() ??
+                new string[0];
+        }
+
+        static void Click(Control control)
+        {
+            Window window = (Window)TopLevel.GetTopLevel(control);
+            window.UpdateLayout();
+            Point center = control.TranslatePoint(new Point(control.Bounds.Width / 2, 10), window).Value;
+
+            window.MouseDown(center, MouseButton.Left);
+            window.MouseUp(center, MouseButton.Left);
+            Ui.Descendants<Control>(control);
+        }
+
+        class Fakes :
+            OptionsContextMenuButton.IWindowHandler,
+            Topbar.IHomeContainer,
+            IOpenWorkspace,
+            IWorkspaceWindow,
+            IRefreshView,
+            IProgressOperationHandler,
+            IGluonViewSwitcher
+        {
+            internal WorkspaceInfo OpenedWorkspace;
+            internal ViewType RefreshedView;
+
+            void OptionsContextMenuButton.IWindowHandler.LaunchPreferencesWindow() { }
+            void OptionsContextMenuButton.IWindowHandler.LaunchAboutWindow() { }
+            void OptionsContextMenuButton.IWindowHandler.LaunchNewVersionWindow() { }
+            void OptionsContextMenuButton.IWindowHandler.CloseApplication() { }
+            void Topbar.IHomeContainer.ShowHomePanel() { }
+            void Topbar.IHomeContainer.HideHomePanel() { }
+            bool Topbar.IHomeContainer.IsHomePanelVisible() { return false; }
+            void IOpenWorkspace.OpenWorkspace(WorkspaceInfo wkInfo) { OpenedWorkspace = wkInfo; }
+            void IOpenWorkspace.ShowWorkspacesView() { }
+            void IOpenWorkspace.ShowRepositoriesView() { }
+            void IWorkspaceWindow.UpdateTitle() { }
+            void IWorkspaceWindow.RefreshView(ViewType viewType) { }
+            void IRefreshView.RefreshView(ViewType viewType) { RefreshedView = viewType; }
+            bool IProgressOperationHandler.CheckOperationInProgress() { return false; }
+            void IGluonViewSwitcher.ShowIncomingChangesView() { }
+        }
+    }
+}
