@@ -14,6 +14,7 @@ using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.WorkspaceWindow.Topbar;
 
+using PlasticAvalonia.WorkspaceWindow.Banner;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 
 using GluonAvalonia.WorkspaceWindow.Topbar;
@@ -72,18 +73,34 @@ namespace Gluon.Tests
                 "docs_wk2", Path.Combine(TempDir, "docs_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
             Fakes fakes = new Fakes();
             WorkspaceTopbar wkTopbar = OpenInTopbar(otherWkInfo, fakes);
-            Ui.RunJobsUntil(() => MenuHeaders(wkTopbar.SwitchWorkspaceButton).Contains("docs_wk2"));
+            Ui.RunJobsUntil(() => MenuWorkspaces(wkTopbar.SwitchWorkspaceButton).Contains(otherWkInfo));
 
             wkTopbar.SetWorkspace(wkInfo);
-            Ui.RunJobsUntil(() => MenuHeaders(wkTopbar.SwitchWorkspaceButton).Contains("docs_wk"));
-            Assert.Equal(new string[] { "docs_wk", "docs_wk2" }, MenuHeaders(wkTopbar.SwitchWorkspaceButton).Take(2));
+            Ui.RunJobsUntil(() => MenuWorkspaces(wkTopbar.SwitchWorkspaceButton).Contains(wkInfo));
+            Assert.Equal(new WorkspaceInfo[] { wkInfo, otherWkInfo }, MenuWorkspaces(wkTopbar.SwitchWorkspaceButton));
 
             MenuItem otherItem = wkTopbar.SwitchWorkspaceButton.ContextMenu.Items
-                .OfType<MenuItem>().First(item => (string)item.Header == "docs_wk2");
+                .OfType<MenuItem>().First(item => otherWkInfo.Equals(item.Tag));
             otherItem.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
             Ui.RunJobsUntil(() => fakes.OpenedWorkspace != null);
 
             Assert.Equal(otherWkInfo, fakes.OpenedWorkspace);
+        }
+
+        [AvaloniaFact]
+        public void BannerShowsTheServerBannerOnlyWhenItHasOne()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("web", "web_wk");
+            Banner banner = new Banner();
+
+            banner.ShowForWorkspace(wkInfo);
+            Assert.False(banner.IsVisible);
+
+            File.WriteAllText(Path.Combine(ConfigDir, "store", "banner.html"), "<b>Maintenance</b> on Friday");
+            banner.ShowForWorkspace(wkInfo);
+
+            Assert.True(banner.IsVisible);
+            Assert.Contains("Maintenance", banner.HtmlText);
         }
 
         WorkspaceInfo CreateWorkspace(string repName, string wkName)
@@ -114,11 +131,11 @@ namespace Gluon.Tests
                 .Select(textBlock => textBlock.Text));
         }
 
-        static string[] MenuHeaders(Control button)
+        static WorkspaceInfo[] MenuWorkspaces(Control button)
         {
             Click(button);
-            return button.ContextMenu?.Items.OfType<MenuItem>().Select(item => (string)item.Header).ToArray() ??
-                new string[0];
+            return button.ContextMenu?.Items.OfType<MenuItem>().Select(item => item.Tag).OfType<WorkspaceInfo>()
+                .ToArray() ?? new WorkspaceInfo[0];
         }
 
         static void Click(Control control)

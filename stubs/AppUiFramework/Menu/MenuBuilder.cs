@@ -26,7 +26,7 @@ namespace AppUiFramework.Menu
 
         public static MenuItem BuildMenuItem(string text, Image image)
         {
-            return new MenuItem { Header = text, Icon = image };
+            return new MenuItem { Header = text.Replace("_", "__"), Icon = image };
         }
 
         const double MENU_IMAGE_SIZE = 16;

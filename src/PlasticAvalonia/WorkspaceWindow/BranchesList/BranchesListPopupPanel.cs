@@ -86,11 +86,10 @@ namespace PlasticAvalonia.WorkspaceWindow.BranchesList
         {
             BranchInfo branch = mListBox.SelectedItem as BranchInfo;
 
-            if (branch == null)
-                return;
-
             mListBox.SelectedItem = null;
-            mOperations.SwitchToBranch(branch);
+
+            if (branch != null)
+                mOperations.SwitchToBranch(branch);
         }
 
         void ApplyFilter()

@@ -22,7 +22,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges
             updateIncomingChanges.Show(
                 wkInfo,
                 PlasticLocalization.GetString(PlasticLocalization.Name.TabIncomingChanges, branch.Name),
-                PlasticLocalization.GetString(PlasticLocalization.Name.UpdateButton),
+                PlasticLocalization.GetString(PlasticLocalization.Name.OpenButton),
                 string.Format("{0}: cs:{1}", branch.Name, branch.Changeset),
                 Severity.Info);
         }

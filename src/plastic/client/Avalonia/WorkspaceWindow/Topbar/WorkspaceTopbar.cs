@@ -100,6 +100,8 @@ namespace GluonAvalonia.WorkspaceWindow.Topbar
 
         void BuildComponents(IOpenWorkspace openWorkspace, IGluonViewSwitcher switcher)
         {
+            ClipToBounds = true;
+
             mSwitchWorkspaceButton = new SwitchWorkspaceButton(openWorkspace);
             mWorkingObjectInfoButton = new WorkingObjectInfoButton(this);
 
