@@ -14,8 +14,11 @@ using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.WorkspaceWindow.Topbar;
 
+using AppUiFramework.Controls.Notifications;
+
 using PlasticAvalonia.WorkspaceWindow.Banner;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
+using PlasticAvalonia.WorkspaceWindow.Views.Items;
 
 using GluonAvalonia.WorkspaceWindow.Topbar;
 
@@ -101,6 +104,21 @@ namespace Gluon.Tests
 
             Assert.True(banner.IsVisible);
             Assert.Contains("Maintenance", banner.HtmlText);
+        }
+
+        [AvaloniaFact]
+        public void SmartLocksNotificationShowsUntilTheUserClosesIt()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("locks", "locks_wk");
+            Panel content = new Panel();
+            new Window { Content = content }.Show();
+
+            NewSmartLocksNotification.Build(content, wkInfo);
+            Ui.Click(Ui.ButtonWith(Assert.IsType<NotificationControl>(Assert.Single(content.Children)), "\u2715"));
+            Assert.Empty(content.Children);
+
+            NewSmartLocksNotification.Build(content, wkInfo);
+            Assert.Empty(content.Children);
         }
 
         WorkspaceInfo CreateWorkspace(string repName, string wkName)

@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's documentation links: the address of the dynamic workspaces documentation.
+// Stand-in for PlasticGui's documentation links: the addresses of the dynamic workspaces and smart locks
+// documentation, and of the cloud dashboard.
 namespace PlasticGui
 {
     public static class UnityUrl
@@ -8,6 +9,11 @@ namespace PlasticGui
             public static string DynamicWorkspaces()
             {
                 return DOCUMENTATION_URL + "dynamic-workspaces";
+            }
+
+            public static string SmartLocks()
+            {
+                return DOCUMENTATION_URL + "smart-locks";
             }
 
             const string DOCUMENTATION_URL = "https://docs.unity.com/ugs/manual/devops/manual/";

@@ -1,0 +1,36 @@
+// Stand-in for PlasticGui's notification settings: whether the user dismissed a notification, kept in the GUI
+// configuration file.
+using System.IO;
+using System.Text.Json.Nodes;
+
+namespace PlasticGui
+{
+    public static class NotificationSettings
+    {
+        public static class SmartLocks
+        {
+            public static bool IsNotificationDismissed(string configFile)
+            {
+                return ReadFile(configFile)[SMART_LOCKS_DISMISSED]?.GetValue<bool>() == true;
+            }
+
+            public static void SaveIsNotificationDismissed(string configFile, bool bIsDismissed)
+            {
+                JsonObject file = ReadFile(configFile);
+                file[SMART_LOCKS_DISMISSED] = bIsDismissed;
+
+                Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+                File.WriteAllText(configFile, file.ToJsonString());
+            }
+
+            const string SMART_LOCKS_DISMISSED = "SmartLocksNotificationDismissed";
+        }
+
+        static JsonObject ReadFile(string configFile)
+        {
+            return File.Exists(configFile) ?
+                JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject() :
+                new JsonObject();
+        }
+    }
+}
