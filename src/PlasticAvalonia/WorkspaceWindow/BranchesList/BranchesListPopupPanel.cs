@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -98,7 +99,7 @@ namespace PlasticAvalonia.WorkspaceWindow.BranchesList
                 return;
 
             mModel.ApplyFilter(new Filter(mFilterTextBox.Text));
-            mListBox.ItemsSource = new System.Collections.Generic.List<object>(mModel.ItemsSource);
+            mListBox.ItemsSource = new List<object>(mModel.ItemsSource);
 
             if (mModel.HasErrors)
                 mErrorPanel.SetError(mModel.Exception);
