@@ -260,6 +260,28 @@ namespace AppUiFramework.Exceptions
             source.RowCollapsing -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
         }
 
+        public void SetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged += Wrap(element, handler);
+        }
+
+        public void UnsetPropertyChangedEvent(
+            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
+        {
+            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged += Wrap(scrollViewer, handler);
+        }
+
+        public void UnsetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)
+        {
+            scrollViewer.ScrollChanged -= Unwrap<ScrollChangedEventArgs>(scrollViewer, handler);
+        }
+
         public void SetPointerReleasedEvent(InputElement element, EventHandler<PointerReleasedEventArgs> handler)
         {
             element.PointerReleased += Wrap(element, handler);
@@ -371,6 +393,18 @@ namespace AppUiFramework.Exceptions
             calendar.SelectedDatesChanged -= Unwrap<SelectionChangedEventArgs>(calendar, handler);
         }
 
+        public void SetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged += Wrap(picker, handler);
+        }
+
+        public void UnsetSelectedDateChangedEvent(
+            CalendarDatePicker picker, EventHandler<SelectionChangedEventArgs> handler)
+        {
+            picker.SelectedDateChanged -= Unwrap<SelectionChangedEventArgs>(picker, handler);
+        }
+
         public void SetGotFocusEvent(InputElement element, EventHandler<GotFocusEventArgs> handler)
         {
             element.GotFocus += Wrap(element, handler);
@@ -409,18 +443,6 @@ namespace AppUiFramework.Exceptions
         public void UnsetContainerClearingEvent(ItemsControl list, EventHandler<ContainerClearingEventArgs> handler)
         {
             list.ContainerClearing -= Unwrap<ContainerClearingEventArgs>(list, handler);
-        }
-
-        public void SetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged += Wrap(element, handler);
-        }
-
-        public void UnsetPropertyChangedEvent(
-            AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
-        {
-            element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
         }
 
         public void SetCellPreparedEvent(TreeDataGrid table, EventHandler<TreeDataGridCellEventArgs> handler)

@@ -1,5 +1,5 @@
 // Stand-in for the version-control server: the branches of a repository, each child named under its parent and
-// starting at the parent's head.
+// starting at the parent's head, and their merge requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +33,11 @@ namespace Codice.LocalStore
             rep.Branches.Add(result);
             Save();
             return result;
+        }
+
+        public List<MergeRequestInfo> GetMergeRequests(RepositorySpec repSpec, long branchId)
+        {
+            return GetRepository(repSpec).MergeRequests.Where(request => request.BranchId == branchId).ToList();
         }
     }
 }

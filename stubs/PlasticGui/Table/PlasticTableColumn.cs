@@ -22,6 +22,16 @@ namespace PlasticGui
         {
         }
 
+        public PlasticTableColumn(string name, int width, Render[] cellRenderModes)
+            : this(name, width, cellRenderModes[cellRenderModes.Length - 1])
+        {
+        }
+
+        public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -43,7 +53,11 @@ namespace PlasticGui
             Text,
             IconAndText,
             ReviewIcons,
+            RightAligned,
+            TextWithOwnerIcon,
             Icon,
+            HighlightText,
+            Badge,
             Right
         }
 
@@ -59,7 +73,11 @@ namespace PlasticGui
             DateTime,
             LocalDateTime = DateTime,
             Text = String,
-            Numerical = Integer
+            Numerical = Integer,
+            Number = Integer,
+            Size = Integer,
+            Date = DateTime,
+            RightAligned = String
         }
 
         readonly string mName;

@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs, aligned left or right.
+// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it
+// and a tooltip, in a regular, bold or grey style, its text plain or in colored runs, aligned left or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -45,6 +45,31 @@ namespace AppUiFramework.DataGrid.CellPanels
         }
 
         public PlasticTableCell(
+            string text, IImage image, StyleType styleType, ColorType colorType, Alignment alignment)
+            : this(text, image, styleType, colorType)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(
+            string text = null,
+            string toolTip = null,
+            IImage image = null,
+            StyleType styleType = StyleType.Normal,
+            double width = IMAGE_SIZE,
+            double height = IMAGE_SIZE)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+            ToolTip.SetTip(this, toolTip);
+
+            if (image == null)
+                return;
+
+            Children[0].Width = width;
+            Children[0].Height = height;
+        }
+
+        public PlasticTableCell(
             string text,
             IImage image,
             StyleType styleType,
@@ -74,13 +99,22 @@ namespace AppUiFramework.DataGrid.CellPanels
             Grey,
             Primary = Normal,
             Secondary = Grey,
-            Current = Bold
+            Current = Bold,
+            Highlighted = Bold,
+            Underlined = Normal,
+            Highlight = Bold,
+            Column = Normal,
+            Row = Normal
         }
 
         public enum ColorType
         {
             Normal,
-            Primary = Normal
+            Primary = Normal,
+            Regular = Normal,
+            Success,
+            Error,
+            Default = Normal
         }
 
         public enum Alignment
