@@ -1,5 +1,5 @@
-// Stand-in for the version-control server: a workspace's changeset, and its switch to the head of another branch
-// (the files of its tree replaced by the branch head's).
+// Stand-in for the version-control server: a workspace's switch to the head of another branch (the files of its
+// tree replaced by the branch head's).
 using System.IO;
 using System.Linq;
 
@@ -9,11 +9,6 @@ namespace Codice.LocalStore
 {
     public partial class Store
     {
-        public long GetWorkspaceChangesetId(WorkspaceInfo wkInfo)
-        {
-            return GetWorkspace(wkInfo).ChangesetId;
-        }
-
         public void SwitchToBranch(WorkspaceInfo wkInfo, string branchName)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);

@@ -11,7 +11,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges
         {
             Store store = Store.Open();
             BranchInfo branch = store.GetWorkingBranch(wkInfo);
-            long changesetId = store.GetWorkspaceChangesetId(wkInfo);
+            long changesetId = store.GetWorkspaceChangeset(wkInfo).ChangesetId;
 
             if (branch.Changeset <= changesetId)
             {
