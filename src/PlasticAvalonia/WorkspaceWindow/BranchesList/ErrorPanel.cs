@@ -7,6 +7,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 
 using PlasticGui;
+using PlasticGui.Help;
 
 using AppUiFramework;
 using AppUiFramework.Controls;
