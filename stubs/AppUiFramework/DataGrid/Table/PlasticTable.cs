@@ -52,7 +52,7 @@ namespace AppUiFramework.DataGrid.Table
             }
 
             ((ITreeDataGridSource)mSource).SortBy(
-                mSource.Columns[defaultSortColumnIdx], ListSortDirection.Ascending);
+                mSource.Columns[Math.Min(defaultSortColumnIdx, columns.Length - 1)], ListSortDirection.Ascending);
 
             mTable = new TreeDataGrid();
             mTable.Name = name;
@@ -93,6 +93,24 @@ namespace AppUiFramework.DataGrid.Table
                   columnComparers, filterFunction, 0, emptyText, withFooter, name)
         {
             mSource.RowSelection.SingleSelect = itemClickAction == ItemClickAction.Select;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int defaultSortColumnIdx,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Avalonia.Thickness borderThickness,
+            object headerContextMenu)
+            : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
+                  filterFunction, defaultSortColumnIdx, emptyText, withFooter, name, borderThickness)
+        {
         }
 
         public int GetSelectedRowsCount()
