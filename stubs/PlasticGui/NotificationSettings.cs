@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's notification settings: whether the user dismissed a notification, kept in the GUI
-// configuration file.
+// Stand-in for PlasticGui's notification settings: whether the user dismissed a notification, kept in the GUI configuration file.
 using System.IO;
 using System.Text.Json.Nodes;
 

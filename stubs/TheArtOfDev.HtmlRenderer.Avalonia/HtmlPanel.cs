@@ -1,5 +1,4 @@
-// Stand-in for HtmlRenderer.Avalonia, not served for Avalonia 11: HTML shown as its text, tags left out and
-// entities decoded.
+// Stand-in for HtmlRenderer.Avalonia, not served for Avalonia 11: HTML shown as its text, tags left out and entities decoded.
 using System.Net;
 using System.Text.RegularExpressions;
 

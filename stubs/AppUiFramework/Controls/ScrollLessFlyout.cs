@@ -1,5 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: a flyout that shows its content in a bordered popup with no
-// scroll viewer, so the content scrolls its own lists.
+// Stand-in for the AppUiFramework UI toolkit: a flyout that shows its content in a bordered popup with no scroll viewer, so the content scrolls its own lists.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;

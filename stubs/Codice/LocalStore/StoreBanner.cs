@@ -1,5 +1,4 @@
-// Stand-in for the version-control server: the banner its administrator writes for the users, banner.html in
-// the store's folder.
+// Stand-in for the version-control server: the banner its administrator writes for the users, banner.html in the store's folder.
 using System.IO;
 
 namespace Codice.LocalStore

@@ -1,5 +1,4 @@
-// Stand-in for the version-control server: a workspace's switch to the head of another branch (the files of its
-// tree replaced by the branch head's).
+// Stand-in for the version-control server: a workspace's switch to the head of another branch (the files of its tree replaced by the branch head's).
 using System.IO;
 using System.Linq;
 

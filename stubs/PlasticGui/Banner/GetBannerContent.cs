@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's banner: the HTML banner that the server of a workspace's repository shows to its users,
-// from the local store.
+// Stand-in for PlasticGui's banner: the HTML banner that the server of a workspace's repository shows to its users, from the local store.
 using Codice.CM.Common;
 using Codice.LocalStore;
 

@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's documentation links: the addresses of the dynamic workspaces and smart locks
-// documentation, and of the cloud dashboard.
+// Stand-in for PlasticGui's documentation links: the addresses of the dynamic workspaces and smart locks documentation, and of the cloud dashboard.
 namespace PlasticGui
 {
     public static class UnityUrl

@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's workspace mode notification: the panel told to show or hide that the workspace
-// needs an update to work in this application's mode.
+// Stand-in for PlasticGui's workspace mode notification: the panel told to show or hide that the workspace needs an update to work in this application's mode.
 namespace PlasticGui.WorkspaceWindow
 {
     public class WorkspaceModeNotificationUpdater

@@ -1,5 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: an in-panel notification, its content beside a close button that
-// removes it and tells its owner.
+// Stand-in for the AppUiFramework UI toolkit: an in-panel notification, its content beside a close button that removes it and tells its owner.
 using System;
 
 using Avalonia;

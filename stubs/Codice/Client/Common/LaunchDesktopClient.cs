@@ -1,5 +1,4 @@
-// Stand-in for the client library's launchers of the desktop clients: the Plastic and Gluon programs started
-// from the PATH on a workspace's folder.
+// Stand-in for the client library's launchers of the desktop clients: the Plastic and Gluon programs started from the PATH on a workspace's folder.
 using Codice.Client.BaseCommands;
 using Codice.CM.Common;
 

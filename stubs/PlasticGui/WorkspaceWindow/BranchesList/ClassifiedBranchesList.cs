@@ -1,5 +1,5 @@
-// Stand-in for PlasticGui's branches list: a repository's branches as the main branch, the recent ones
-// (the last changed) and the others by name, each section shown while the filter matches some.
+// Stand-in for PlasticGui's branches list: a repository's branches as the main branch, the recent ones (the last changed) and the others by name, each section shown while the filter matches some.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,7 +17,7 @@ namespace PlasticGui.WorkspaceWindow.BranchesList
         public bool AreSecondaryBranchesVisible { get { return SecondaryBranches.Count > 0; } }
         public bool AreOtherBranchesVisible { get { return OtherBranches.Count > 0; } }
 
-        public ClassifiedBranchesList(List<BranchInfo> branches, Dictionary<long, System.DateTime> lastChanges)
+        public ClassifiedBranchesList(List<BranchInfo> branches, Dictionary<long, DateTime> lastChanges)
         {
             mMainBranch = branches.FirstOrDefault(branch => branch.IsMainBranch());
 

@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's top bar update: the bars told a workspace's name and folder, and its branch, repository, server and
-// the branch's comment from the local store.
+// Stand-in for PlasticGui's top bar update: the bars told a workspace's name and folder, and its branch, repository, server and the branch's comment from the local store.
 using System;
 
 using Codice.CM.Common;

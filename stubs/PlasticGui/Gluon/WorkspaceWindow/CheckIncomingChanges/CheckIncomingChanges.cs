@@ -1,5 +1,4 @@
-// Stand-in for PlasticGui's Gluon incoming changes check: the head of the workspace's branch in the local store
-// against the workspace's changeset; newer changesets are reported as incoming changes.
+// Stand-in for PlasticGui's Gluon incoming changes check: the head of the workspace's branch in the local store against the workspace's changeset; newer changesets are reported as incoming changes.
 using Codice.CM.Common;
 using Codice.LocalStore;
 
