@@ -34,6 +34,7 @@ namespace PlasticGui
         public bool ShowEmbeddedShelveDiffs { get; set; }
         public int CommentsHistorySize { get; set; } = 20;
         public bool BranchesViewAsATree { get; set; }
+        public int RecentWorkspacesCount { get; set; } = 5;
     }
 
     public class PlasticGuiConfig

@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui's documentation links: the address of the dynamic workspaces documentation.
+// Stand-in for PlasticGui's documentation links: the addresses of the dynamic workspaces and smart locks documentation, and of the cloud dashboard.
 namespace PlasticGui
 {
     public static class UnityUrl
@@ -10,7 +10,25 @@ namespace PlasticGui
                 return DOCUMENTATION_URL + "dynamic-workspaces";
             }
 
+            public static string SmartLocks()
+            {
+                return DOCUMENTATION_URL + "smart-locks";
+            }
+
             const string DOCUMENTATION_URL = "https://docs.unity.com/ugs/manual/devops/manual/";
+        }
+
+        public static class UnityDashboard
+        {
+            public static class Plastic
+            {
+                public static string Get()
+                {
+                    return DASHBOARD_URL + "plastic";
+                }
+            }
+
+            const string DASHBOARD_URL = "https://dashboard.unity3d.com/";
         }
     }
 }
