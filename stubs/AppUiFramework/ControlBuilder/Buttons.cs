@@ -175,6 +175,14 @@ namespace AppUiFramework.ControlBuilder
             return new RadioButtonGroup(groupName, texts, tooltips);
         }
 
+        public static RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, List<string> texts, TextTrimming textTrimming)
+        {
+            RadioButtonGroup result = new RadioButtonGroup(groupName, texts, null);
+            result.RadioButtons[0].IsChecked = true;
+            return result;
+        }
+
         public static Button CreateLinkLabel(string text)
         {
             Button result = new Button();

@@ -88,6 +88,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static void AddSquareCornersClass(this TextBox textBox)
+        {
+            textBox.CornerRadius = new CornerRadius(0);
+        }
+
         const char PASSWORD_CHAR = '*';
         const string CLEAR_BUTTON_CLASS = "clearButton";
     }

@@ -10,6 +10,11 @@ namespace AppUiFramework.DataGrid
 {
     public static class DataGridOperations
     {
+        public static T GetFirstSelectedNode<T>(TreeDataGrid table) where T : class
+        {
+            return table.RowSelection?.SelectedItems.OfType<T>().FirstOrDefault();
+        }
+
         public static bool CanSelectPreviousRow(TreeDataGrid table)
         {
             return GetSelectedRowIndex(table) > 0;

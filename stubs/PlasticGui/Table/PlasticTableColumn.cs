@@ -58,6 +58,7 @@ namespace PlasticGui
             Icon,
             HighlightText,
             Badge,
+            CheckBox,
             Right,
             ItemIcon
         }

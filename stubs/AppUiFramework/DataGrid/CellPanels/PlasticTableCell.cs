@@ -95,6 +95,7 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
             Normal,
             Regular = Normal,
+            Default = Normal,
             Bold,
             Grey,
             Primary = Normal,

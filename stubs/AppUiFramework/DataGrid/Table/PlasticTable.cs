@@ -131,6 +131,11 @@ namespace AppUiFramework.DataGrid.Table
             return mSource.RowSelection.Count > 0;
         }
 
+        public List<T> GetSelectedRows()
+        {
+            return mSource.RowSelection.SelectedItems.ToList();
+        }
+
         public T GetSelectedRow()
         {
             return mSource.RowSelection.SelectedItem;

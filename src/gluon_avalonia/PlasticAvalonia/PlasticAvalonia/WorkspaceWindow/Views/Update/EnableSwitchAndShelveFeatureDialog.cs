@@ -1,3 +1,5 @@
+using System;
+
 using Avalonia.Controls;
 
 using AppUiFramework;

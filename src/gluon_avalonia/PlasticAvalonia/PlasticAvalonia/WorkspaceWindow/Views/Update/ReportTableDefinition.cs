@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 using Avalonia.Media;
 
 using AppUiFramework.DataGrid.CellPanels;

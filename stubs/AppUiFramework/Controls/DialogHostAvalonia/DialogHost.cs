@@ -1,0 +1,82 @@
+// Stand-in for the AppUiFramework UI toolkit's dialog host: a panel that shows a dialog over its content, dimmed
+// behind it, and waits for the dialog's result.
+using System.Threading;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Threading;
+
+namespace AppUiFramework.Controls.DialogHostAvalonia
+{
+    public class DialogHost : Grid
+    {
+        public Control Content
+        {
+            get { return mContent; }
+            set
+            {
+                Children.Remove(mContent);
+                mContent = value;
+                Children.Insert(0, value);
+            }
+        }
+
+        internal void Show(Border dialog, bool closeOnClickAway, System.Action close)
+        {
+            Border overlay = new Border();
+            overlay.Background = new SolidColorBrush(Colors.Black, 0.4);
+            dialog.HorizontalAlignment = HorizontalAlignment.Center;
+            dialog.VerticalAlignment = VerticalAlignment.Center;
+            dialog.Background ??= Brushes.White;
+            overlay.Child = dialog;
+
+            overlay.PointerPressed += (sender, args) =>
+            {
+                if (closeOnClickAway && args.Source == overlay)
+                    close();
+            };
+
+            Children.Add(overlay);
+        }
+
+        internal void Hide(Border dialog)
+        {
+            Children.Remove((Control)dialog.Parent);
+            ((Border)dialog.Parent).Child = null;
+        }
+
+        Control mContent;
+    }
+
+    public class DialogHostContent<T> : Border
+    {
+        public DialogHostContent(DialogHost dialogHost)
+        {
+            mDialogHost = dialogHost;
+        }
+
+        public T ShowDialog(bool closeOnClickAway)
+        {
+            mDialogHost.Show(this, closeOnClickAway, () => Close(default(T)));
+
+            using (mLoopEnd = new CancellationTokenSource())
+                Dispatcher.UIThread.MainLoop(mLoopEnd.Token);
+
+            return mResult;
+        }
+
+        public void Close(T result)
+        {
+            mResult = result;
+            mDialogHost.Hide(this);
+            mLoopEnd?.Cancel();
+        }
+
+        readonly DialogHost mDialogHost;
+        CancellationTokenSource mLoopEnd;
+        T mResult;
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the version-control server: a shelve applied to a workspace (its files written back), and the files it
+// changed that the workspace's changeset changed too since the shelve was made (conflicts).
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.CM.Common;
+
+namespace Codice.LocalStore
+{
+    public partial class Store
+    {
+        public List<string> GetShelveConflicts(WorkspaceInfo wkInfo, long shelveId)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+            ShelveData shelve = rep.Shelves.First(data => data.Info.ChangesetId == shelveId);
+
+            return shelve.Changes.Keys
+                .Where(serverPath => RevisionHash(rep, wk.ChangesetId, serverPath) !=
+                    RevisionHash(rep, shelve.Info.ParentId, serverPath))
+                .ToList();
+        }
+
+        public void ApplyShelve(WorkspaceInfo wkInfo, long shelveId)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
+            ShelveData shelve = rep.Shelves.First(data => data.Info.ChangesetId == shelveId);
+
+            foreach (KeyValuePair<string, string> change in shelve.Changes)
+            {
+                string fullPath = FullPath(wkInfo.ClientPath, change.Key);
+
+                if (change.Value == null)
+                {
+                    File.Delete(fullPath);
+                    continue;
+                }
+
+                Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+                File.WriteAllBytes(fullPath, File.ReadAllBytes(Path.Combine(mRoot, BLOBS_FOLDER, change.Value)));
+            }
+        }
+
+        static string RevisionHash(RepositoryData rep, long changesetId, string serverPath)
+        {
+            if (!rep.Trees.TryGetValue(changesetId, out Dictionary<string, long> tree) ||
+                !tree.TryGetValue(serverPath, out long revisionId))
+                return null;
+
+            return rep.Revisions.First(rev => rev.Id == revisionId).Hash;
+        }
+    }
+}

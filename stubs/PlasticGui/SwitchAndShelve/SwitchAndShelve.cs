@@ -1,0 +1,149 @@
+// Stand-in for the GUI logic library's switch and shelve: before a switch, the workspace's pending changes are shelved
+// (kept for the branch they were made on and applied back when the workspace returns to it) or brought along; a
+// shelve whose files changed on both sides asks before it is applied. Whether the feature is on is kept in
+// guiclient.conf, asked once.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+namespace PlasticGui.SwitchAndShelve
+{
+    public interface IEnableSwitchAndShelveFeatureDialog
+    {
+        bool Show();
+    }
+
+    public static class SwitchAndShelveSetting
+    {
+        public static bool? IsEnabled()
+        {
+            return PlasticGuiConfig.ReadSection(SECTION)?.GetValue<bool>();
+        }
+
+        public static void Save(bool isEnabled)
+        {
+            PlasticGuiConfig.WriteSection(SECTION, JsonValue.Create(isEnabled));
+        }
+
+        const string SECTION = "SwitchAndShelveEnabled";
+    }
+
+    public static class SwitchAndShelveOperation
+    {
+        public static bool SwitchToBranch(
+            WorkspaceInfo wkInfo,
+            string branchName,
+            IShelvePendingChangesQuestionerBuilder shelveQuestioner,
+            IApplyShelveWithConflictsQuestionerBuilder applyQuestioner,
+            IEnableSwitchAndShelveFeatureDialog enableFeatureDialog)
+        {
+            Store store = Store.Open();
+            string srcBranch = store.GetWorkingBranch(wkInfo).Name;
+            List<string> paths = GetPendingPaths(wkInfo);
+
+            if (paths.Count == 0)
+            {
+                store.SwitchToBranch(wkInfo, branchName);
+                ApplyKeptShelve(store, wkInfo, branchName, applyQuestioner);
+                return true;
+            }
+
+            ShelvePendingChangesAction action = AskAction(
+                store, wkInfo, srcBranch, branchName, shelveQuestioner, enableFeatureDialog);
+
+            if (action == ShelvePendingChangesAction.Cancel)
+                return false;
+
+            if (action == ShelvePendingChangesAction.ShelveAndSwitch)
+                DeleteKeptShelve(store, wkInfo, srcBranch);
+
+            ChangesetInfo shelve = store.CreateShelve(
+                wkInfo, Environment.UserName, paths, KeptShelveComment(srcBranch));
+
+            foreach (string path in paths)
+                File.Delete(path);
+
+            store.SwitchToBranch(wkInfo, branchName);
+
+            if (action == ShelvePendingChangesAction.DoNotShelve)
+                return ApplyShelve(store, wkInfo, shelve.ChangesetId, branchName, applyQuestioner);
+
+            ApplyKeptShelve(store, wkInfo, branchName, applyQuestioner);
+            return true;
+        }
+
+        static ShelvePendingChangesAction AskAction(
+            Store store, WorkspaceInfo wkInfo, string srcBranch, string dstBranch,
+            IShelvePendingChangesQuestionerBuilder shelveQuestioner,
+            IEnableSwitchAndShelveFeatureDialog enableFeatureDialog)
+        {
+            if (SwitchAndShelveSetting.IsEnabled() == null)
+                SwitchAndShelveSetting.Save(enableFeatureDialog.Show());
+
+            if (SwitchAndShelveSetting.IsEnabled() == false)
+                return ShelvePendingChangesAction.DoNotShelve;
+
+            return shelveQuestioner.Get().ShelvePendingChanges(
+                srcBranch, dstBranch, true, FindKeptShelve(store, wkInfo, srcBranch) != null);
+        }
+
+        static void ApplyKeptShelve(
+            Store store, WorkspaceInfo wkInfo, string branchName,
+            IApplyShelveWithConflictsQuestionerBuilder applyQuestioner)
+        {
+            ChangesetInfo kept = FindKeptShelve(store, wkInfo, branchName);
+
+            if (kept != null)
+                ApplyShelve(store, wkInfo, kept.ChangesetId, branchName, applyQuestioner);
+        }
+
+        static bool ApplyShelve(
+            Store store, WorkspaceInfo wkInfo, long shelveId, string dstBranch,
+            IApplyShelveWithConflictsQuestionerBuilder applyQuestioner)
+        {
+            if (store.GetShelveConflicts(wkInfo, shelveId).Count > 0 &&
+                applyQuestioner.Get().ApplyShelveWithConflicts(dstBranch, shelveId) ==
+                    ApplyShelveWithConflictsAction.Cancel)
+                return false;
+
+            store.ApplyShelve(wkInfo, shelveId);
+            store.DeleteShelve(store.GetRepositorySpec(wkInfo), shelveId);
+            return true;
+        }
+
+        static void DeleteKeptShelve(Store store, WorkspaceInfo wkInfo, string branchName)
+        {
+            ChangesetInfo kept = FindKeptShelve(store, wkInfo, branchName);
+
+            if (kept != null)
+                store.DeleteShelve(store.GetRepositorySpec(wkInfo), kept.ChangesetId);
+        }
+
+        static ChangesetInfo FindKeptShelve(Store store, WorkspaceInfo wkInfo, string branchName)
+        {
+            return store.GetShelves(store.GetRepositorySpec(wkInfo))
+                .FirstOrDefault(shelve => shelve.Comment == KeptShelveComment(branchName));
+        }
+
+        static List<string> GetPendingPaths(WorkspaceInfo wkInfo)
+        {
+            return GetStatus.ForWorkspace(
+                    wkInfo,
+                    WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.PrivateFiles,
+                    new MovedMatchingOptions())
+                .Changes.Where(change => !change.IsDirectory).Select(change => change.Path).ToList();
+        }
+
+        static string KeptShelveComment(string branchName)
+        {
+            return string.Format("Pending changes of branch {0} shelved before a switch", branchName);
+        }
+    }
+}
