@@ -35,6 +35,7 @@ namespace PlasticGui
         public int CommentsHistorySize { get; set; } = 20;
         public bool BranchesViewAsATree { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
+        public bool CommitUseChangeLists { get; set; }
     }
 
     public class PlasticGuiConfig

@@ -1,6 +1,7 @@
 // Stand-in for PlasticGui's open operations: the open menu's operations a selection allows and the user's "open with"
 // programs (the OpenWith section of guiclient.conf).
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 
 using PlasticGui.WorkspaceWindow.Diff;
@@ -49,6 +50,15 @@ namespace PlasticGui.WorkspaceWindow.Open
         public static OpenMenuOperations ForDiffView(SelectedDiffsGroupInfo info)
         {
             if (info.SelectedItemsCount == 0 || info.IsAnyDirectorySelected)
+                return OpenMenuOperations.None;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
+        }
+
+        public static OpenMenuOperations ForPendingChangesView(PendingChanges.SelectedChangesGroupInfo info)
+        {
+            if (info.SelectedCount == 0 || info.SelectedChanges.Any(change => change.IsDirectory ||
+                    change.Type == Codice.Client.BaseCommands.ChangeType.Deleted))
                 return OpenMenuOperations.None;
 
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;

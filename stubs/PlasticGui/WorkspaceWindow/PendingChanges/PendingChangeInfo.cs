@@ -45,17 +45,23 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
     {
         public int SelectedCount { get; }
         public int InvolvedChangelistsCount { get; }
+        public string WorkspacePath { get; }
+        public List<ChangeInfo> SelectedChanges { get; }
+        public List<ChangeListInfo> ChangelistsWithSelectedChanges { get; }
 
-        SelectedChangesGroupInfo(int selectedCount, int involvedChangelistsCount)
+        SelectedChangesGroupInfo(string wkPath, List<ChangeInfo> changes, List<ChangeListInfo> involvedChangelists)
         {
-            SelectedCount = selectedCount;
-            InvolvedChangelistsCount = involvedChangelistsCount;
+            SelectedCount = changes.Count;
+            InvolvedChangelistsCount = involvedChangelists.Count;
+            WorkspacePath = wkPath;
+            SelectedChanges = changes;
+            ChangelistsWithSelectedChanges = involvedChangelists;
         }
 
         public static SelectedChangesGroupInfo BuildFromChangeInfos(
             string wkPath, List<ChangeInfo> changes, List<ChangeListInfo> involvedChangelists)
         {
-            return new SelectedChangesGroupInfo(changes.Count, involvedChangelists.Count);
+            return new SelectedChangesGroupInfo(wkPath, changes, involvedChangelists);
         }
     }
 

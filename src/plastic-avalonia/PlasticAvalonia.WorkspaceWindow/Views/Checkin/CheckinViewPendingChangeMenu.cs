@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 using Avalonia;

@@ -47,7 +47,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
         Undo = 4,
         CreateNew = 8,
         Edit = 16,
-        Delete = 32
+        Delete = 32,
+        MoveToChangelist = 64
     }
 
     public static class ChangelistMenuUpdater
@@ -59,7 +60,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
 
             if (selectedChanges.SelectedCount > 0)
                 result |= ChangelistMenuOperations.Checkin | ChangelistMenuOperations.Shelve |
-                    ChangelistMenuOperations.Undo;
+                    ChangelistMenuOperations.Undo | ChangelistMenuOperations.MoveToChangelist;
 
             if (selectedChangelists.Count == 1 && selectedChangelists[0].Type == ChangeListType.Normal)
                 result |= ChangelistMenuOperations.Edit | ChangelistMenuOperations.Delete;

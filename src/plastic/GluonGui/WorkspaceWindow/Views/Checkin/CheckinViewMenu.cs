@@ -4,7 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 
 using Codice.CM.Common;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 
 using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Changelists;
