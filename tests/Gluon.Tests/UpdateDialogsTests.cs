@@ -2,26 +2,56 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 
 using AppUiFramework.Controls.DialogHostAvalonia;
+using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.CM.Common;
 using Codice.LocalStore;
+using GluonGui.WorkspaceWindow.Views.Checkin;
 using PlasticGui;
 using PlasticGui.SwitchAndShelve;
+using PlasticGui.WorkspaceWindow.ExternalTools;
+using PlasticGui.WorkspaceWindow.Open;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 using PlasticGui.WorkspaceWindow.Update;
 
+using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 
 using Xunit;
 
 namespace Gluon.Tests
 {
-    public class UpdateDialogsTests : TempConfigDir
+    public class UpdateDialogsTests : TempConfigDir,
+        ICheckinViewMenuOperations, IChangelistMenuOperations, IFilesFilterPatternsMenuOperations,
+        IExternalToolsMenuOperations, IOpenMenuOperations
     {
+        [AvaloniaFact]
+        public void CheckinMenuOffersToIgnoreAPrivateFileByItsExtension()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("one");
+            mSelection = SelectedChangesGroupInfo.BuildFromChangeInfos(wkInfo.ClientPath,
+                new List<ChangeInfo> { new ChangeInfo(FilePath(wkInfo), null, false, ChangeType.Private) },
+                new List<ChangeListInfo>());
+            CheckinViewPendingChangeMenu menu = new CheckinViewPendingChangeMenu(wkInfo, this, this, this, this, this);
+
+            ((IPlasticContextMenu)menu).Popup(Ui.ShowOwner(), new Point(1, 1));
+            MenuItem ignored = SubItem(SubItem(menu.Menu.Items, PlasticLocalization.Name.MenuFilterCaption).ItemsSource,
+                PlasticLocalization.Name.IgnoredFilesButton);
+            MenuItem byExtension = ignored.ItemsSource.OfType<MenuItem>().First(item => (string)item.Header == "*.txt");
+            byExtension.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Assert.True(ignored.IsEnabled);
+            Assert.Equal("Ignore Extension Add", mAddedPattern);
+        }
+
         [AvaloniaFact]
         public void UpdateReportListsTheFailedPathsAndForcedUpdateWritesThem()
         {
@@ -103,6 +133,41 @@ namespace Gluon.Tests
             Assert.Equal("mine", File.ReadAllText(FilePath(wkInfo)));
         }
 
+        static MenuItem SubItem(System.Collections.IEnumerable items, PlasticLocalization.Name name)
+        {
+            return items.OfType<MenuItem>().First(item => (string)item.Header == PlasticLocalization.GetString(name));
+        }
+
+        SelectedChangesGroupInfo ICheckinViewMenuOperations.GetSelectedChangesGroupInfo() { return mSelection; }
+        void ICheckinViewMenuOperations.UndoChanges() { }
+        void ICheckinViewMenuOperations.Checkout() { }
+        void ICheckinViewMenuOperations.Delete() { }
+        void ICheckinViewMenuOperations.CopyFilePath(bool relativePath) { }
+        void ICheckinViewMenuOperations.Diff() { }
+        void IChangelistMenuOperations.Checkin() { }
+        void IChangelistMenuOperations.Shelve() { }
+        void IChangelistMenuOperations.Undo() { }
+        void IChangelistMenuOperations.CreateNew() { }
+        void IChangelistMenuOperations.Edit() { }
+        void IChangelistMenuOperations.Delete() { }
+        void IChangelistMenuOperations.MoveToNewChangelist(List<ChangeInfo> changes) { }
+        void IChangelistMenuOperations.MoveToChangelist(List<ChangeInfo> changes, string targetChangelist) { }
+        SelectedChangesGroupInfo IChangelistMenuOperations.GetSelectedChangesGroupInfo() { return mSelection; }
+        List<ChangeListInfo> IChangelistMenuOperations.GetSelectedChangelistInfos() { return new List<ChangeListInfo>(); }
+        void IExternalToolsMenuOperations.LaunchExternalTool(ExternalTool tool) { }
+        WorkspaceInfo IExternalToolsMenuOperations.GetWorkspaceInfo() { return null; }
+        ExternalTool.ExternalToolTarget IExternalToolsMenuOperations.GetExternalToolTarget() { return default; }
+        void IOpenMenuOperations.Open() { }
+        void IOpenMenuOperations.OpenWith() { }
+        void IOpenMenuOperations.OpenWithCustom(string exePath, string args) { }
+        void IOpenMenuOperations.OpenInExplorer() { }
+
+        void IFilesFilterPatternsMenuOperations.AddFilesFilterPatterns(
+            FilterTypes type, FilterActions action, FilterOperationType operation)
+        {
+            mAddedPattern = string.Join(" ", type, action, operation);
+        }
+
         bool Switch(WorkspaceInfo wkInfo, string branchName, IShelvePendingChangesQuestionerBuilder questioner)
         {
             return SwitchAndShelveOperation.SwitchToBranch(
@@ -128,6 +193,9 @@ namespace Gluon.Tests
         {
             return Path.Combine(wkInfo.ClientPath, "a.txt");
         }
+
+        SelectedChangesGroupInfo mSelection;
+        string mAddedPattern;
 
         class Questioners :
             IShelvePendingChangesQuestionerBuilder, IShelvePendingChangesQuestioner,
