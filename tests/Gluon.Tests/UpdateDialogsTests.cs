@@ -17,11 +17,13 @@ using PlasticGui;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.Open;
+using PlasticGui.WorkspaceWindow.Items.LockRules;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 using PlasticGui.WorkspaceWindow.Update;
 
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
+using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 
@@ -131,6 +133,19 @@ namespace Gluon.Tests
 
             Assert.False(SwitchAndShelveSetting.IsEnabled());
             Assert.Equal("mine", File.ReadAllText(FilePath(wkInfo)));
+        }
+
+        [AvaloniaFact]
+        public void LockRuleDialogProposesTheFileExtension()
+        {
+            Window owner = Ui.ShowOwner();
+            Ui.WhenDialogShown(owner, dialog => Ui.Click(Ui.ButtonWith(
+                dialog, PlasticLocalization.GetString(PlasticLocalization.Name.Accept))));
+
+            LockRuleData data = ((IGetLockRuleDataDialog)new GetLockRuleDataDialog(owner)).GetLockRuleData("/art/hero.psd");
+
+            Assert.Equal("*.psd", data.Rule);
+            Assert.True(data.IsOk);
         }
 
         static MenuItem SubItem(System.Collections.IEnumerable items, PlasticLocalization.Name name)
