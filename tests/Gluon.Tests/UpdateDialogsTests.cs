@@ -17,12 +17,14 @@ using PlasticGui;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.Open;
+using PlasticGui.WorkspaceWindow.CheckShelvedChanges;
 using PlasticGui.WorkspaceWindow.Items.LockRules;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 using PlasticGui.WorkspaceWindow.Update;
 
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
+using PlasticAvalonia.WorkspaceWindow.Topbar;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 using static AppUiFramework.DataGrid.ProcessDataGridEvent;
@@ -146,6 +148,21 @@ namespace Gluon.Tests
 
             Assert.Equal("*.psd", data.Rule);
             Assert.True(data.IsOk);
+        }
+
+        [AvaloniaFact]
+        public void DiscardingTheNotifiedShelveDeletesIt()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("one");
+            ChangesetInfo shelve = Store.Open().CreateShelve(wkInfo, "alice", new[] { FilePath(wkInfo) }, "kept");
+            ShelvedChangesNotificationPanel panel = new ShelvedChangesNotificationPanel();
+            panel.SetWorkspace(wkInfo);
+
+            ((IUpdateShelvedChangesNotification)panel).Show(wkInfo, Plastic.API.GetRepositorySpec(wkInfo), shelve);
+            MenuItem discard = ((MenuFlyout)Ui.Descendants<SplitButton>(panel)[0].Flyout).Items.OfType<MenuItem>().First();
+            discard.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Assert.Empty(Store.Open().GetShelves(Plastic.API.GetRepositorySpec(wkInfo)));
         }
 
         static MenuItem SubItem(System.Collections.IEnumerable items, PlasticLocalization.Name name)

@@ -183,6 +183,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreateSplitButton(string text)
+        {
+            SplitButton result = new SplitButton();
+            result.Content = text;
+            return result;
+        }
+
         public static Button CreateLinkLabel(string text)
         {
             Button result = new Button();
