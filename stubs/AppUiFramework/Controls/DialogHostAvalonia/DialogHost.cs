@@ -4,7 +4,6 @@ using System.Threading;
 
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
@@ -26,12 +25,16 @@ namespace AppUiFramework.Controls.DialogHostAvalonia
 
         internal void Show(Border dialog, bool closeOnClickAway, System.Action close)
         {
+            Border card = new Border();
+            card.Background = Brushes.White;
+            card.CornerRadius = new CornerRadius(4);
+            card.HorizontalAlignment = HorizontalAlignment.Center;
+            card.VerticalAlignment = VerticalAlignment.Center;
+            card.Child = dialog;
+
             Border overlay = new Border();
             overlay.Background = new SolidColorBrush(Colors.Black, 0.4);
-            dialog.HorizontalAlignment = HorizontalAlignment.Center;
-            dialog.VerticalAlignment = VerticalAlignment.Center;
-            dialog.Background ??= Brushes.White;
-            overlay.Child = dialog;
+            overlay.Child = card;
 
             overlay.PointerPressed += (sender, args) =>
             {
@@ -44,8 +47,9 @@ namespace AppUiFramework.Controls.DialogHostAvalonia
 
         internal void Hide(Border dialog)
         {
-            Children.Remove((Control)dialog.Parent);
-            ((Border)dialog.Parent).Child = null;
+            Border card = (Border)dialog.Parent;
+            Children.Remove((Control)card.Parent);
+            card.Child = null;
         }
 
         Control mContent;
