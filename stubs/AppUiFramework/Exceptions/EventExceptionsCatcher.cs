@@ -15,6 +15,7 @@ using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
 
 using AppUiFramework.Controls;
+using AppUiFramework.Threading;
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -270,6 +271,19 @@ namespace AppUiFramework.Exceptions
             AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
         {
             element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetTickEvent(PlasticDispatcherTimer timer, EventHandler handler)
+        {
+            timer.Tick += Wrap<EventArgs>(timer, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetTickEvent(PlasticDispatcherTimer timer, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(timer, handler);
+
+            if (wrapper != null)
+                timer.Tick -= wrapper.Invoke;
         }
 
         public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)

@@ -41,6 +41,7 @@ namespace Codice.Client.Common
         public bool KeepRevisionFileDate { get; set; }
         public bool SupportSmbWorkspaces { get; set; }
         public bool SameFileDifferentCaseError { get; set; } = true;
+        public long MaxPreviewFileSize { get; set; } = 10 * 1024 * 1024;
 
         public void SetMergeWithPendingChanges(bool value)
         {

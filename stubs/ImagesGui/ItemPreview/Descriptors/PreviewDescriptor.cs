@@ -1,0 +1,73 @@
+// Stand-in for the ImagesGui preview descriptors: the file or directory to preview, and its status and the revision
+// the workspace has loaded, read from the local store.
+using System.Collections.Generic;
+using System.IO;
+
+using Codice.Client.BaseCommands;
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+using PlasticGui;
+
+namespace ImagesGui.ItemPreview.Descriptors
+{
+    public class PreviewDescriptor
+    {
+        public string Path { get { return mPath; } }
+        public bool IsDirectory { get { return mbIsDirectory; } }
+
+        public PreviewDescriptor(string path, bool bIsDirectory, string status)
+        {
+            mPath = path;
+            mbIsDirectory = bIsDirectory;
+            mStatus = status;
+        }
+
+        public string GetStoreProperties()
+        {
+            List<string> result = new List<string>();
+
+            if (mStatus != null)
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn, mStatus));
+
+            RevisionInfo revision = GetLoadedRevision();
+
+            if (revision != null)
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.Changeset, revision.Changeset));
+
+            if (revision != null && !File.Exists(mPath))
+                result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.SizeLabel, revision.Size));
+
+            return string.Join(System.Environment.NewLine, result);
+        }
+
+        RevisionInfo GetLoadedRevision()
+        {
+            Store store = Store.Open();
+            WorkspaceInfo wkInfo = store.GetWorkspaceFromPath(mPath);
+
+            if (wkInfo == null)
+                return null;
+
+            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(
+                store.GetRepositorySpec(wkInfo), store.GetWorkspaceChangeset(wkInfo).ChangesetId);
+
+            string serverPath = "/" + System.IO.Path.GetRelativePath(wkInfo.ClientPath, mPath).Replace('\\', '/');
+            RevisionInfo revision;
+            return revisions.TryGetValue(serverPath, out revision) ? revision : null;
+        }
+
+        readonly string mPath;
+        readonly bool mbIsDirectory;
+        readonly string mStatus;
+    }
+
+    public static class ChangeInfoDescriptor
+    {
+        public static PreviewDescriptor FromChangeInfo(ChangeInfo changeInfo)
+        {
+            return new PreviewDescriptor(
+                changeInfo.GetFullPath(), changeInfo.IsDirectory, changeInfo.Type.ToString());
+        }
+    }
+}
