@@ -39,6 +39,11 @@ namespace AppUiFramework
             comboBox.SelectedItem = selectedItem;
         }
 
+        public static void BringToFront(this Window window)
+        {
+            window.Activate();
+        }
+
         public static void SelectAllAndFocusAsync(this TextBox textBox)
         {
             Dispatcher.UIThread.Post(() =>

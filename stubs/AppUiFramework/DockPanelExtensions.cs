@@ -35,6 +35,11 @@ namespace Avalonia.Controls
             AddChildren<T>(panel, top, left, fill, null);
         }
 
+        public static void AddChildren<T>(this DockPanel panel, T[] top) where T : Control
+        {
+            AddChildren<T>(panel, top, null, null, null);
+        }
+
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)
         {
             AddChildren<Control>(panel, null, left, null, right);

@@ -25,6 +25,8 @@ namespace AppUiFramework
             BuildComponents();
         }
 
+        public Panel ButtonsPanel { get { return mButtons; } }
+
         public void Close(DialogResult dialogResult)
         {
             mDialogResult = dialogResult;

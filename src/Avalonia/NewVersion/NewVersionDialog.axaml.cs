@@ -19,7 +19,7 @@ using Codice.Utils;
 
 using PlasticGui;
 using PlasticGui.NewVersion;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using static PlasticGui.NewVersion.NewVersionUpdater;
 using PlasticGui.WorkspaceWindow.NotificationBar;
 
 namespace PlasticAvalonia.NewVersion

@@ -149,7 +149,7 @@ namespace VcsTray.Vfs
         {
             if (index < args.Length)
                 return Guid.Parse(args[index]);
-            return Guid.Parse(null);
+            return Guid.Parse((string)null);
         }
     }
 }

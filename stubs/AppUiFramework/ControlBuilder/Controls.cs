@@ -75,6 +75,11 @@ namespace AppUiFramework.ControlBuilder
             return CreateRing(PROGRESS_RING_SIZE);
         }
 
+        public static ProgressBar CreateMediumProgressRing()
+        {
+            return CreateRing(MEDIUM_PROGRESS_RING_SIZE);
+        }
+
         public static ProgressBar CreateSmallProgressRing()
         {
             return CreateRing(SMALL_PROGRESS_RING_SIZE);
@@ -93,6 +98,7 @@ namespace AppUiFramework.ControlBuilder
 
         const double PROGRESS_RING_SIZE = 16;
         const double SMALL_PROGRESS_RING_SIZE = 12;
+        const double MEDIUM_PROGRESS_RING_SIZE = 32;
     }
 
     public static class Separators

@@ -95,6 +95,19 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateBoldTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.FontWeight = FontWeight.Bold;
+            return result;
+        }
+
+        public static void AddH2Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h2");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Big);
+        }
+
         public static void AddH5Class(TextBlock textBlock)
         {
             textBlock.Classes.Add("h5");

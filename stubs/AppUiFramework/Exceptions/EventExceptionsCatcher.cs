@@ -50,6 +50,32 @@ namespace AppUiFramework.Exceptions
             control.RemoveHandler(Button.ClickEvent, wrapper);
         }
 
+        public void SetClickEvent(NativeMenuItem menuItem, EventHandler handler)
+        {
+            menuItem.Click += Wrap<EventArgs>(menuItem, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetClickEvent(NativeMenuItem menuItem, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(menuItem, handler);
+
+            if (wrapper != null)
+                menuItem.Click -= wrapper.Invoke;
+        }
+
+        public void SetUpdateNeededEvent(NativeMenu menu, EventHandler handler)
+        {
+            menu.NeedsUpdate += Wrap<EventArgs>(menu, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetUpdateNeededEvent(NativeMenu menu, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(menu, handler);
+
+            if (wrapper != null)
+                menu.NeedsUpdate -= wrapper.Invoke;
+        }
+
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
         {
             window.Closing += Wrap(window, handler);

@@ -27,5 +27,9 @@ namespace PlasticGui.NewVersion
         public void RestartAndUpgrade()
         {
         }
+
+        public void DownloadNewVersion()
+        {
+        }
     }
 }

@@ -14,6 +14,7 @@ namespace Codice.Client.Common
         public SEIDWorkingMode WorkingMode { get; set; } = SEIDWorkingMode.ServerWorkingMode;
         public string CacheServer { get; set; } = string.Empty;
         public List<string> CloudOrganizations { get; set; } = new List<string>();
+        public WebApi.Responses.NewVersionResponse NewVersion { get; set; }
         public ClientConfigData Data { get; set; } = new ClientConfigData();
 
         public static ClientConfig Get()

@@ -1,5 +1,5 @@
 // Stand-in for the web REST API of the cloud service, which is not rebuilt: it knows the cloud
-// organizations that the client configuration names, and no others.
+// organizations and the newer version that the client configuration names, and no others.
 using System.Collections.Generic;
 
 namespace Codice.Client.Common.WebApi
@@ -7,6 +7,7 @@ namespace Codice.Client.Common.WebApi
     public interface IPlasticWebRestApi
     {
         List<string> GetCloudOrganizations(string user, string token);
+        Responses.NewVersionResponse GetLastVersion();
     }
 
     public class PlasticWebRestApi : IPlasticWebRestApi
@@ -14,6 +15,11 @@ namespace Codice.Client.Common.WebApi
         List<string> IPlasticWebRestApi.GetCloudOrganizations(string user, string token)
         {
             return new List<string>(ClientConfig.Get().CloudOrganizations);
+        }
+
+        Responses.NewVersionResponse IPlasticWebRestApi.GetLastVersion()
+        {
+            return ClientConfig.Get().NewVersion;
         }
     }
 }
