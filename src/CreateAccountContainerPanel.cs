@@ -7,7 +7,7 @@ using Codice.Client.Common.WebApi;
 
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 
-using PlasticGui.WorkspaceWindow.Home.UserAccount;
+using static PlasticGui.WorkspaceWindow.Home.UserAccount;
 
 namespace PlasticAvalonia.Home.Repositories
 {

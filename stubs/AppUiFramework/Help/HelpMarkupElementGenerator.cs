@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 
 using Avalonia.Input;
+using Avalonia.Media;
+using Avalonia.Media.TextFormatting;
 using AvaloniaEdit.Rendering;
 
 using PlasticGui.Help;
@@ -52,6 +54,13 @@ namespace AppUiFramework.Help
             {
                 mLink = link;
                 mOnLinkClicked = onLinkClicked;
+            }
+
+            public override TextRun CreateTextRun(int startVisualColumn, ITextRunConstructionContext context)
+            {
+                TextRunProperties.SetForegroundBrush(context.TextView.LinkTextForegroundBrush);
+                TextRunProperties.SetTextDecorations(TextDecorations.Underline);
+                return base.CreateTextRun(startVisualColumn, context);
             }
 
             protected override void OnQueryCursor(PointerEventArgs e)
