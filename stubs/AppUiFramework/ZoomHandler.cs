@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: the zoom level of the windows, its zoom in, out and reset commands, and who listens to its changes.
+// Stand-in for the AppUiFramework UI toolkit: the zoom level of the windows and who listens to its changes.
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
@@ -15,8 +15,10 @@ namespace AppUiFramework
         public static ZoomHandler Instance { get; } = new ZoomHandler();
 
         public static ICommand ZoomInCommand { get; } = new ZoomCommand(level => level + ZOOM_STEP);
-        public static ICommand ZoomOutCommand { get; } = new ZoomCommand(level => Math.Max(MIN_ZOOM_LEVEL, level - ZOOM_STEP));
+        public static ICommand ZoomOutCommand { get; } = new ZoomCommand(level => Math.Max(ZOOM_STEP, level - ZOOM_STEP));
         public static ICommand ZoomResetCommand { get; } = new ZoomCommand(level => DEFAULT_ZOOM_LEVEL);
+
+        public double ZoomLevel { get { return mZoomLevel; } }
 
         public void RegisterChangedListener(IChangedListener listener)
         {
@@ -37,15 +39,15 @@ namespace AppUiFramework
         {
             mZoomLevel = zoomLevel;
 
-            foreach (IChangedListener listener in new List<IChangedListener>(mListeners))
+            foreach (IChangedListener listener in mListeners.ToArray())
                 listener.ZoomLevelChanged(zoomLevel);
         }
 
         class ZoomCommand : ICommand
         {
-            internal ZoomCommand(Func<double, double> nextZoomLevel)
+            internal ZoomCommand(Func<double, double> newLevel)
             {
-                mNextZoomLevel = nextZoomLevel;
+                mNewLevel = newLevel;
             }
 
             event EventHandler ICommand.CanExecuteChanged { add { } remove { } }
@@ -57,10 +59,10 @@ namespace AppUiFramework
 
             void ICommand.Execute(object parameter)
             {
-                Instance.SetZoomLevel(mNextZoomLevel(Instance.mZoomLevel));
+                Instance.SetZoomLevel(mNewLevel(Instance.mZoomLevel));
             }
 
-            readonly Func<double, double> mNextZoomLevel;
+            readonly Func<double, double> mNewLevel;
         }
 
         double mZoomLevel = DEFAULT_ZOOM_LEVEL;
@@ -68,7 +70,6 @@ namespace AppUiFramework
         readonly List<IChangedListener> mListeners = new List<IChangedListener>();
 
         const double DEFAULT_ZOOM_LEVEL = 1.0;
-        const double MIN_ZOOM_LEVEL = 0.5;
         const double ZOOM_STEP = 0.1;
     }
 }

@@ -152,6 +152,15 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateTextBoxEmbeddedDropDownButton(
+            IImage image, double imageSize, IDropDownMenu dropDownMenu)
+        {
+            Button result = CreateFlatButton(image);
+            result.Content = CreateButtonImage(image, imageSize);
+            result.Click += (sender, args) => ShowDropDownMenu(result, dropDownMenu);
+            return result;
+        }
+
         public static Button CreateDropDownButton(string text, ContextMenu menu)
         {
             Button result = CreateButton(text);
@@ -172,6 +181,13 @@ namespace AppUiFramework.ControlBuilder
             result.Content = text;
             SetLinkLabelStyle(result);
             result.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+            return result;
+        }
+
+        public static Button CreateUnderlineLinkLabel(string text)
+        {
+            Button result = CreateLinkLabel(string.Empty);
+            result.Content = new TextBlock { Text = text, TextDecorations = TextDecorations.Underline };
             return result;
         }
 

@@ -134,6 +134,13 @@ namespace Codice.LocalStore
             return result;
         }
 
+        public ChangesetInfo GetBranchHead(WorkspaceInfo wkInfo)
+        {
+            RepositoryData rep = GetWorkspaceRepository(wkInfo);
+            long branchId = GetWorkspace(wkInfo).BranchId;
+            return GetChangeset(rep.Info.GetRepSpec(), rep.Branches.First(data => data.Id == branchId).Changeset);
+        }
+
         public BranchInfo GetBranch(RepositorySpec repSpec, string branchName)
         {
             return GetRepository(repSpec).Branches.First(branch => branch.Name == branchName);

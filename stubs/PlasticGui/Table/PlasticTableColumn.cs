@@ -58,7 +58,8 @@ namespace PlasticGui
             Icon,
             HighlightText,
             Badge,
-            Right
+            Right,
+            ItemIcon
         }
 
         public enum Alignment
