@@ -31,6 +31,66 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetIgnoredDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetDeletedDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetCheckedOutDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetControlledDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetNotOnDiskDirectoryIcon()
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetIgnoredFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetDeletedFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetCheckedOutFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetChangedFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetOutOfDateFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetControlledFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
+        public static IImage GetNotOnDiskFileIcon(string path)
+        {
+            return BlankImage;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
         {
             return icon;

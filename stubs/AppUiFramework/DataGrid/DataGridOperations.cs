@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: reads, sets and moves up and down the selected row of a table, in the shown order.
+// Stand-in for the AppUiFramework UI toolkit: reads, sets and moves up and down the selected row of a table, in the shown
+// order, and gives a row's node.
 using Avalonia.Controls;
 
 namespace AppUiFramework.DataGrid
@@ -39,6 +40,11 @@ namespace AppUiFramework.DataGrid
         {
             if (row >= 0 && row < table.Rows.Count)
                 SelectRowIndex(table, row);
+        }
+
+        public static T GetNodeAtRow<T>(TreeDataGrid table, int row)
+        {
+            return (T)table.Rows[row].Model;
         }
 
         static int GetSelectedRowIndex(TreeDataGrid table)

@@ -1,4 +1,4 @@
-// Stand-in for the version-control server and client library: repositories, changesets, contents, item histories with their moves, and workspaces kept as files.
+// Stand-in for the version-control server and client library: repositories, changesets, contents, item histories with their moves, and workspaces kept as files with the paths they load.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -130,8 +130,57 @@ namespace Codice.LocalStore
 
             ChangesetInfo result = AddChangeset(rep, branch, wk.ChangesetId, comment, tree);
             wk.ChangesetId = result.ChangesetId;
+            wk.LoadedPaths?.AddRange(serverPaths.Where(path => tree.ContainsKey(path) && !wk.LoadedPaths.Contains(path)));
             Save();
             return result;
+        }
+
+        public Dictionary<string, RevisionInfo> GetWorkspaceRevisions(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            return GetRevisions(GetRepositorySpec(wkInfo), wk.ChangesetId);
+        }
+
+        public List<string> GetLoadedPaths(WorkspaceInfo wkInfo)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            return wk.LoadedPaths ?? GetWorkspaceRepository(wk).Trees[wk.ChangesetId].Keys.ToList();
+        }
+
+        public void SetLoadedPaths(WorkspaceInfo wkInfo, List<string> loadedPaths)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            RepositoryData repository = GetWorkspaceRepository(wk);
+            Dictionary<string, long> tree = repository.Trees[wk.ChangesetId];
+
+            foreach (string serverPath in GetLoadedPaths(wkInfo).Except(loadedPaths))
+                DeleteFile(wkInfo.ClientPath, serverPath);
+
+            Download(repository, tree.Where(entry => loadedPaths.Contains(entry.Key) &&
+                !File.Exists(FullPath(wkInfo.ClientPath, entry.Key))).ToDictionary(), wkInfo.ClientPath);
+
+            wk.LoadedPaths = loadedPaths.Where(tree.ContainsKey).ToList();
+            Save();
+        }
+
+        static void DeleteFile(string clientPath, string serverPath)
+        {
+            string fullPath = FullPath(clientPath, serverPath);
+
+            if (File.Exists(fullPath))
+                File.Delete(fullPath);
+
+            for (string dir = Path.GetDirectoryName(fullPath);
+                dir != clientPath && Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any();
+                dir = Path.GetDirectoryName(dir))
+            {
+                Directory.Delete(dir);
+            }
+        }
+
+        RepositoryData GetWorkspaceRepository(WorkspaceData wk)
+        {
+            return mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
         }
 
         public ChangesetInfo GetChangeset(RepositorySpec repSpec, long changesetId)

@@ -33,5 +33,6 @@ namespace Codice.LocalStore
         public long RepositoryId { get; set; }
         public long BranchId { get; set; }
         public long ChangesetId { get; set; }
+        public List<string> LoadedPaths { get; set; }
     }
 }

@@ -14,7 +14,13 @@ namespace PlasticGui
                     Convert.ToInt64(getValue(x)).CompareTo(Convert.ToInt64(getValue(y))));
             }
 
-            if (type == PlasticTableColumn.Type.DateTime)
+            if (type == PlasticTableColumn.Type.Double)
+            {
+                return Comparer<T>.Create((x, y) =>
+                    Convert.ToDouble(getValue(x)).CompareTo(Convert.ToDouble(getValue(y))));
+            }
+
+            if (type == PlasticTableColumn.Type.DateTime || type == PlasticTableColumn.Type.Date)
             {
                 return Comparer<T>.Create((x, y) =>
                     Convert.ToDateTime(getValue(x)).CompareTo(Convert.ToDateTime(getValue(y))));

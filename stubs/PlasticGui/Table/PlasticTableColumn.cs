@@ -33,7 +33,9 @@ namespace PlasticGui
             Custom,
             IconText,
             TextFormatted,
-            Visible
+            Visible,
+            ImageAndText,
+            Text
         }
 
         public enum Type
@@ -42,7 +44,11 @@ namespace PlasticGui
             Integer,
             DateTime,
             Text = String,
-            Numerical = Integer
+            Numerical = Integer,
+            ImageAndText,
+            Status,
+            Double,
+            Date
         }
 
         readonly string mName;

@@ -9,7 +9,7 @@ using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
-    public class PlasticTableCell : StackPanel
+    public class PlasticTableCell : StackPanel, PlasticTableCellBuilder.ICellPanelWithText
     {
         public PlasticTableCell(string text)
             : this(text, null, StyleType.Normal, ColorType.Normal)
@@ -33,6 +33,12 @@ namespace AppUiFramework.DataGrid.CellPanels
             Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
         }
 
+        public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
+            : this(text, null, styleType, ColorType.Normal, null, false)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
         public PlasticTableCell(
             string text,
             IImage image,
@@ -44,9 +50,10 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
             TextBlock textBlock = (TextBlock)Children[Children.Count - 1];
             textBlock.FontWeight = PlasticTableCellBuilder.GetTextBlockFontWeight(styleType);
+            textBlock.FontStyle = styleType == StyleType.Italic ? FontStyle.Italic : FontStyle.Normal;
 
-            if (styleType == StyleType.Grey)
-                textBlock.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            if (styleType == StyleType.Grey || colorType != ColorType.Normal)
+                textBlock.Foreground = PlasticTableCellBuilder.GetTextBlockForeground(styleType, colorType);
 
             if (bTrimText)
                 textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
@@ -60,12 +67,28 @@ namespace AppUiFramework.DataGrid.CellPanels
             Normal,
             Regular = Normal,
             Bold,
-            Grey
+            Grey,
+            Italic
         }
 
         public enum ColorType
         {
-            Normal
+            Normal,
+            Disabled,
+            Color,
+            Red,
+            Green
+        }
+
+        public enum Alignment
+        {
+            Left,
+            Right
+        }
+
+        void PlasticTableCellBuilder.ICellPanelWithText.SetText(string text)
+        {
+            ((TextBlock)Children[Children.Count - 1]).Text = text;
         }
 
         const double SPACING = 4;
@@ -74,6 +97,30 @@ namespace AppUiFramework.DataGrid.CellPanels
 
     public static class PlasticTableCellBuilder
     {
+        public interface ICellPanelWithText
+        {
+            void SetText(string text);
+        }
+
+        public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        {
+            switch (colorType)
+            {
+                case PlasticTableCell.ColorType.Disabled:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+                case PlasticTableCell.ColorType.Color:
+                    return Brushes.RoyalBlue;
+                case PlasticTableCell.ColorType.Red:
+                    return Brushes.Firebrick;
+                case PlasticTableCell.ColorType.Green:
+                    return Brushes.SeaGreen;
+            }
+
+            return styleType == PlasticTableCell.StyleType.Grey ?
+                ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText) :
+                ThemeBrushes.GetBrush(ThemeBrushes.Name.Text);
+        }
+
         public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
         {
             return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;

@@ -1,7 +1,10 @@
-// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches.
+// Stand-in for the AppUiFramework UI toolkit: finds, selects and expands the rows of a tree's nodes.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 
 using PlasticGui;
 
@@ -24,6 +27,45 @@ namespace AppUiFramework.DataGrid.Tree
         {
             int index = GetFirstIndexThatMatches(tree, match);
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
+        }
+    
+        public static List<T> GetSelectedNodesOfType<T>(TreeDataGrid tree)
+        {
+            return tree.RowSelection.SelectedItems.OfType<T>().ToList();
+        }
+
+        public static void ClearSelectionIfSenderOutside(TreeDataGrid tree, IPlasticTreeNode sender)
+        {
+            if (tree.RowSelection.SelectedItems.Contains(sender))
+                return;
+
+            tree.RowSelection.Clear();
+            Select(tree, sender, (x, y) => x == y);
+        }
+
+        public static int FindRowIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            return GetFirstIndexThatMatches(tree, other => areEqual == null ? other == node : areEqual(other, node));
+        }
+
+        public static IndexPath Select(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            int row = FindRowIndex(tree, node, areEqual);
+
+            if (row == -1)
+                return default(IndexPath);
+
+            IndexPath result = tree.Rows.RowIndexToModelIndex(row);
+            tree.RowSelection.Select(result);
+            return result;
+        }
+
+        public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
+        {
+            for (int i = 1; i <= modelIndex.Count; i++)
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
         }
     }
 }

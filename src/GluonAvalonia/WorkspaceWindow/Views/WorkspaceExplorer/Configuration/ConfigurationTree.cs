@@ -5,10 +5,7 @@ using System.Drawing;
 using AppUiFramework.DataGrid.CellPanels;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
-using Codice.Client.Common.FlowAnalytics;
 using Codice.CM.Common;
-using Codice.FileIcons;
-using Codice.Services;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -274,7 +271,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
         internal readonly List<ConfigurationTreeViewNode> Children =
             new List<ConfigurationTreeViewNode>();
 
-        IPlasticTreeNode IPlasticTreeNode.GetParent()
+        public IPlasticTreeNode GetParent()
         {
             return mParent;
         }

@@ -1,0 +1,52 @@
+// Stand-in for the Codice partial workspace model: an item of the repository's tree, whether the workspace loads it
+// and whether the user ticked it to be loaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+
+namespace Codice.Client.Common.GameUI
+{
+    public class ConfigurationTreeNode
+    {
+        public string Name { get; }
+        public string ServerPath { get; }
+        public bool IsDirectory { get { return RevInfo == null; } }
+        public RevisionInfo RevInfo { get; }
+        public DateTime Timestamp { get; }
+        public ConfigurationTreeNode Parent { get; }
+        public List<ConfigurationTreeNode> Children { get; } = new List<ConfigurationTreeNode>();
+        public bool HasChildren { get { return Children.Count > 0; } }
+        public bool IsChecked { get; set; }
+
+        public bool IsLoaded
+        {
+            get { return IsDirectory ? Children.Any(child => child.IsLoaded) : mbIsLoaded; }
+        }
+
+        public ConfigurationTreeNode(
+            string name, string serverPath, RevisionInfo revInfo, ConfigurationTreeNode parent, bool bIsLoaded)
+        {
+            Name = name;
+            ServerPath = serverPath;
+            RevInfo = revInfo;
+            Parent = parent;
+            Timestamp = revInfo != null ? revInfo.UtcTimeStamp : DateTime.MinValue;
+            mbIsLoaded = bIsLoaded;
+            IsChecked = bIsLoaded;
+        }
+
+        public long GetSize()
+        {
+            return IsDirectory ? Children.Sum(child => child.GetSize()) : RevInfo.Size;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        readonly bool mbIsLoaded;
+    }
+}

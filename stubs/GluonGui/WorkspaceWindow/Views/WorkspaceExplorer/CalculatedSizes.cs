@@ -1,0 +1,36 @@
+// Stand-in for GluonGui's workspace explorer: the sizes of the folders of a configuration tree, the sum of their files.
+using System.Collections.Generic;
+
+using Codice.Client.Common.GameUI;
+
+namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
+{
+    public class CalculatedSizes
+    {
+        public static CalculatedSizes Calculate(ConfigurationTreeNode root)
+        {
+            CalculatedSizes result = new CalculatedSizes();
+            result.Add(root);
+            return result;
+        }
+
+        public long GetSize(ConfigurationTreeNode node)
+        {
+            long size;
+            return mSizes.TryGetValue(node, out size) ? size : node.GetSize();
+        }
+
+        long Add(ConfigurationTreeNode node)
+        {
+            long size = node.IsDirectory ? 0 : node.RevInfo.Size;
+
+            foreach (ConfigurationTreeNode child in node.Children)
+                size += Add(child);
+
+            mSizes[node] = size;
+            return size;
+        }
+
+        readonly Dictionary<ConfigurationTreeNode, long> mSizes = new Dictionary<ConfigurationTreeNode, long>();
+    }
+}

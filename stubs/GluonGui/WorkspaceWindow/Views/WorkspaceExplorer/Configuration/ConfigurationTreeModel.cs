@@ -1,0 +1,139 @@
+// Stand-in for GluonGui's workspace configuration: the repository's items with the paths the workspace loads, the
+// user's ticks toggled on them, and applying them loads and unloads the files on disk from the local store.
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.Client.Common.GameUI;
+using Codice.CM.Common;
+using Codice.LocalStore;
+using PlasticGui;
+
+namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
+{
+    public class ConfigurationTreeModel
+    {
+        public interface IConfigurationTree
+        {
+            void SaveSettings();
+            void FillRoot(ConfigurationTreeNode root, WkExplorerCalculatedFields wkExplorerCalculatedFields);
+            void UpdateTreeSizes(CalculatedSizes calculatedSizes);
+        }
+
+        public ConfigurationTreeNode Root { get { return mRoot; } }
+
+        public ConfigurationTreeModel(
+            WorkspaceInfo wkInfo, IProgressControls progressControls, IConfigurationTree tree)
+        {
+            mWkInfo = wkInfo;
+            mProgressControls = progressControls;
+            mTree = tree;
+        }
+
+        public void Refresh()
+        {
+            Store store = Store.Open();
+            HashSet<string> loadedPaths = new HashSet<string>(store.GetLoadedPaths(mWkInfo));
+
+            mRoot = new ConfigurationTreeNode("/", "/", null, null, false);
+
+            foreach (KeyValuePair<string, RevisionInfo> entry in
+                store.GetWorkspaceRevisions(mWkInfo).OrderBy(entry => entry.Key))
+            {
+                AddFile(mRoot, entry.Key, entry.Value, loadedPaths.Contains(entry.Key));
+            }
+
+            UpdateParentChecks(mRoot);
+
+            CalculatedSizes sizes = CalculatedSizes.Calculate(mRoot);
+            mTree.FillRoot(mRoot, WkExplorerCalculatedFields.BuildForConfigurationMode(sizes));
+            mTree.UpdateTreeSizes(sizes);
+        }
+
+        public void Toggle(ConfigurationTreeNode node)
+        {
+            SetChecked(node, !ConfigurationTreeNodeCheck.IsFullCheck(node));
+
+            for (ConfigurationTreeNode parent = node.Parent; parent != null; parent = parent.Parent)
+                parent.IsChecked = parent.Children.Any(child => child.IsChecked);
+        }
+
+        public void CalculateCheckedItemSizeAndCount(ref int fileCount, ref long fileSizeInBytes)
+        {
+            foreach (ConfigurationTreeNode file in GetFiles(mRoot).Where(file => file.IsChecked && !file.IsLoaded))
+            {
+                fileCount++;
+                fileSizeInBytes += file.GetSize();
+            }
+        }
+
+        public void ApplyConfiguration()
+        {
+            mProgressControls.ShowProgress("Updating the workspace...");
+
+            Store.Open().SetLoadedPaths(mWkInfo, GetFiles(mRoot)
+                .Where(file => file.IsChecked).Select(file => file.ServerPath).ToList());
+
+            mProgressControls.HideProgress();
+            mTree.SaveSettings();
+            Refresh();
+        }
+
+        static void AddFile(ConfigurationTreeNode root, string serverPath, RevisionInfo revInfo, bool bIsLoaded)
+        {
+            string[] names = serverPath.Trim('/').Split('/');
+            ConfigurationTreeNode parent = root;
+
+            for (int i = 0; i < names.Length - 1; i++)
+                parent = GetOrAddDirectory(parent, names[i]);
+
+            parent.Children.Add(new ConfigurationTreeNode(names[^1], serverPath, revInfo, parent, bIsLoaded));
+        }
+
+        static ConfigurationTreeNode GetOrAddDirectory(ConfigurationTreeNode parent, string name)
+        {
+            ConfigurationTreeNode result = parent.Children.FirstOrDefault(
+                child => child.IsDirectory && child.Name == name);
+
+            if (result != null)
+                return result;
+
+            result = new ConfigurationTreeNode(
+                name, parent.ServerPath.TrimEnd('/') + "/" + name, null, parent, false);
+            parent.Children.Insert(parent.Children.Count(child => child.IsDirectory), result);
+            return result;
+        }
+
+        static void UpdateParentChecks(ConfigurationTreeNode node)
+        {
+            if (!node.IsDirectory)
+                return;
+
+            foreach (ConfigurationTreeNode child in node.Children)
+                UpdateParentChecks(child);
+
+            node.IsChecked = node.Children.Any(child => child.IsChecked);
+        }
+
+        static void SetChecked(ConfigurationTreeNode node, bool bChecked)
+        {
+            node.IsChecked = bChecked;
+
+            foreach (ConfigurationTreeNode child in node.Children)
+                SetChecked(child, bChecked);
+        }
+
+        static IEnumerable<ConfigurationTreeNode> GetFiles(ConfigurationTreeNode node)
+        {
+            if (node == null)
+                return Enumerable.Empty<ConfigurationTreeNode>();
+
+            return node.IsDirectory ? node.Children.SelectMany(GetFiles) : new[] { node };
+        }
+
+        ConfigurationTreeNode mRoot;
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly IProgressControls mProgressControls;
+        readonly IConfigurationTree mTree;
+    }
+}
