@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+
+using AppUiFramework.Controls;
+using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.DataGrid.Tree;
+
+using Codice.Client.Common.GameUI;
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
+
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using PlasticAvalonia.Ui;
+
+using PlasticGui;
+
+using Xunit;
+
+namespace Gluon.Tests
+{
+    public class WorkspaceExplorerTests : TempConfigDir
+    {
+        [AvaloniaFact]
+        public void UntickingAFolderAndApplyingUnloadsItsFilesAndTickingItLoadsThemAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+
+            Assert.Equal(new[] { "/", "docs", "src" }, view.GetRowNames());
+
+            view.ClickCheckBox("src");
+            Assert.Equal("0 files to download (0 bytes)", view.DownloadInfo.Text);
+            view.Model.ApplyConfiguration();
+
+            Assert.False(File.Exists(srcFile));
+            Assert.True(File.Exists(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt")));
+
+            view.ClickCheckBox("src");
+            Assert.Equal("2 files to download (10 bytes)", view.DownloadInfo.Text);
+            view.Model.ApplyConfiguration();
+
+            Assert.Equal("a = 1", File.ReadAllText(srcFile));
+        }
+
+        [AvaloniaFact]
+        public void AFolderWithSomeOfItsFilesLoadedIsPartial()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            ConfigurationTreeNode src = view.Model.Root.Children.Single(node => node.Name == "src");
+
+            view.Model.Toggle(src.Children.Single(node => node.Name == "b.cs"));
+            view.Model.ApplyConfiguration();
+            src = view.Model.Root.Children.Single(node => node.Name == "src");
+
+            Assert.Equal("Partially loaded", ConfigurationTreeInfoView.GetColumnText(src, null,
+                PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn)));
+            Assert.Contains("halfCheck", GetCheckboxClasses.ForNode(src, PlasticTableCell.ColorType.Normal));
+            Assert.False(File.Exists(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+        }
+
+        [AvaloniaFact]
+        public void SearchFindsAFileByPartOfItsName()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+
+            ConfigurationTreeSearchResult result = Assert.Single(
+                ConfigurationTreeSearchResult.Search(view.Model.Root, wkInfo.ClientPath, "READ"));
+
+            Assert.Equal("readme.txt", result.Name);
+            Assert.Equal(Path.Combine(wkInfo.ClientPath, "docs"), result.Parameters[0]);
+        }
+
+        WorkspaceInfo CreateWorkspaceWithFiles()
+        {
+            RepositoryInfo repInfo = Plastic.API.CreateRepository("localhost:8087", "game");
+            WorkspaceInfo result = Plastic.API.CreateWorkspace(
+                "game_wk", Path.Combine(TempDir, "game_wk"), repInfo.GetRepSpec());
+
+            string[] paths = { "src/a.cs", "src/b.cs", "docs/readme.txt" };
+
+            foreach (string path in paths)
+            {
+                string fullPath = Path.Combine(result.ClientPath, path);
+                Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+                File.WriteAllText(fullPath, Path.GetFileNameWithoutExtension(path) + " = 1");
+            }
+
+            Store.Open().Checkin(result, paths, "first");
+            return result;
+        }
+
+        class ConfigurationTreeView :
+            ConfigurationTreeModel.IConfigurationTree, IWorkspaceExplorerTree
+        {
+            internal ConfigurationTreeModel Model { get; }
+            internal TextBlock DownloadInfo { get; } = new TextBlock();
+
+            internal ConfigurationTreeView(WorkspaceInfo wkInfo)
+            {
+                mWkInfo = wkInfo;
+                mTree = new PlasticTree<ConfigurationTreeViewNode>(
+                    ConfigurationTreeDefinition.BuildColumns(),
+                    ConfigurationTreeDefinition.BuildCellRenderFunction(wkInfo, () => mFields, OnCheckBoxClicked),
+                    ConfigurationTreeDefinition.BuildSearchValueFunction(() => mFields),
+                    ConfigurationTreeDefinition.BuildExpandRootFunction(new ExpandedPathsCache()),
+                    null,
+                    null,
+                    new ConfigurationTreeDefinition.EqualityComparer(),
+                    ConfigurationTreeDefinition.BuildColumnComparers(() => mFields),
+                    SelectionType.Multiple,
+                    string.Empty,
+                    true,
+                    ConfigurationTreeDefinition.NAME,
+                    new Avalonia.Thickness(0));
+
+                IProgressControls progressControls = new ProgressControlsForViews(new OverlayProgressControl());
+                Model = new ConfigurationTreeModel(wkInfo, progressControls, this);
+                mActivator = new SelectionActivator(
+                    this, Model, progressControls, new DownloadInfoUpdater(DownloadInfo));
+
+                new Window { Content = mTree.Tree, Width = 900 }.Show();
+                Model.Refresh();
+            }
+
+            internal string[] GetRowNames()
+            {
+                return mTree.Tree.Rows.Select(row => ((ConfigurationTreeViewNode)row.Model).Node.Name).ToArray();
+            }
+
+            internal void ClickCheckBox(string name)
+            {
+                CheckablePlasticTableCell<IPlasticTreeNode> cell = Ui.Descendants<CheckablePlasticTableCell<IPlasticTreeNode>>(
+                    mTree.Tree).Single(c => ((ConfigurationTreeViewNode)c.DataContext).Node.Name == name);
+
+                Ui.Descendants<CheckBox>(cell)[0].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            }
+
+            void OnCheckBoxClicked(IPlasticTreeNode node, bool isChecked)
+            {
+                mActivator.OnSelectionActivated((ConfigurationTreeViewNode)node, () => mFields);
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.SaveSettings()
+            {
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.FillRoot(
+                ConfigurationTreeNode root, WkExplorerCalculatedFields fields)
+            {
+                mFields = fields;
+                mTree.FillItemsAndSelectRows(new ConfigurationTree(
+                    ConfigurationTreeViewNode.BuildTree(mWkInfo.ClientPath, root)), null, null);
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.UpdateTreeSizes(CalculatedSizes sizes)
+            {
+                mFields = WkExplorerCalculatedFields.BuildForConfigurationMode(sizes);
+                RedrawColumnInRealizedRows.ForSize(mTree.Tree, () => mFields);
+            }
+
+            Avalonia.Controls.TreeDataGrid IWorkspaceExplorerTree.Tree { get { return mTree.Tree; } }
+
+            bool IWorkspaceExplorerTree.FindAndSelectPath(string fullPath, bool bReloadParentIfNotFound)
+            {
+                return false;
+            }
+
+            void IWorkspaceExplorerTree.SetPathsToFocus(List<string> paths)
+            {
+            }
+
+            void IWorkspaceExplorerTree.Dispose()
+            {
+            }
+
+            WkExplorerCalculatedFields mFields;
+
+            readonly WorkspaceInfo mWkInfo;
+            readonly PlasticTree<ConfigurationTreeViewNode> mTree;
+            readonly ISelectionActivator mActivator;
+        }
+    }
+}
