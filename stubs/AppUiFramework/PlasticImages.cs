@@ -91,6 +91,11 @@ namespace AppUiFramework
             return BlankImage;
         }
 
+        public static IImage GetSemiTransparentIcon(IImage icon)
+        {
+            return icon;
+        }
+
         public static IImage GetCurrentBottomRightIcon(IImage icon)
         {
             return icon;

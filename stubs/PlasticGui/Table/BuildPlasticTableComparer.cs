@@ -14,13 +14,14 @@ namespace PlasticGui
                     Convert.ToInt64(getValue(x)).CompareTo(Convert.ToInt64(getValue(y))));
             }
 
-            if (type == PlasticTableColumn.Type.Double)
+            if (type == PlasticTableColumn.Type.Double || type == PlasticTableColumn.Type.NUMERIC)
             {
                 return Comparer<T>.Create((x, y) =>
                     Convert.ToDouble(getValue(x)).CompareTo(Convert.ToDouble(getValue(y))));
             }
 
-            if (type == PlasticTableColumn.Type.DateTime || type == PlasticTableColumn.Type.Date)
+            if (type == PlasticTableColumn.Type.DateTime || type == PlasticTableColumn.Type.Date ||
+                type == PlasticTableColumn.Type.DATE)
             {
                 return Comparer<T>.Create((x, y) =>
                     Convert.ToDateTime(getValue(x)).CompareTo(Convert.ToDateTime(getValue(y))));

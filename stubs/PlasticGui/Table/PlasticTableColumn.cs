@@ -35,7 +35,10 @@ namespace PlasticGui
             TextFormatted,
             Visible,
             ImageAndText,
-            Text
+            Text,
+            LEFT,
+            CENTER,
+            RIGHT
         }
 
         public enum Type
@@ -48,7 +51,12 @@ namespace PlasticGui
             ImageAndText,
             Status,
             Double,
-            Date
+            Date,
+            PATH,
+            STATUS,
+            NUMERIC,
+            DATE,
+            STRING = String
         }
 
         readonly string mName;

@@ -33,6 +33,27 @@ namespace AppUiFramework.DataGrid.CellPanels
             Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
         }
 
+        public PlasticTableCell(string text, IImage image, double imageHeight, StyleType styleType)
+            : this(text, image, IMAGE_SIZE, imageHeight, styleType, ColorType.Normal, Alignment.Left)
+        {
+        }
+
+        public PlasticTableCell(
+            string text,
+            IImage image,
+            double imageWidth,
+            double imageHeight,
+            StyleType styleType,
+            ColorType colorType,
+            Alignment alignment)
+            : this(text, styleType, alignment)
+        {
+            Image imageControl = ControlBuilder.Images.CreateImage(image, imageWidth);
+            imageControl.Height = imageHeight;
+            imageControl.IsVisible = image != null;
+            Children.Insert(0, imageControl);
+        }
+
         public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
             : this(text, null, styleType, ColorType.Normal, null, false)
         {
@@ -68,7 +89,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Regular = Normal,
             Bold,
             Grey,
-            Italic
+            Italic,
+            Small
         }
 
         public enum ColorType

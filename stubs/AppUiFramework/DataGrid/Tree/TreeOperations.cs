@@ -29,6 +29,11 @@ namespace AppUiFramework.DataGrid.Tree
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
         }
     
+        public static bool HasSelectedRows(TreeDataGrid tree)
+        {
+            return tree.RowSelection.Count > 0;
+        }
+
         public static List<T> GetSelectedNodesOfType<T>(TreeDataGrid tree)
         {
             return tree.RowSelection.SelectedItems.OfType<T>().ToList();

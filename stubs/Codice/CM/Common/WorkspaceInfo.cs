@@ -1,4 +1,4 @@
-// Stand-in for the Codice workspace model: a workspace's id, name and folder on disk.
+// Stand-in for the Codice workspace model: a workspace's id, name and folder on disk, and whether it is dynamic.
 namespace Codice.CM.Common
 {
     public class WorkspaceInfo
@@ -13,6 +13,7 @@ namespace Codice.CM.Common
         public string Id { get; }
         public string Name { get; set; }
         public string ClientPath { get; }
+        public bool IsDynamic { get; set; }
 
         public override bool Equals(object obj)
         {

@@ -1,5 +1,5 @@
 // Stand-in for the Codice partial workspace model: an item of the repository's tree, whether the workspace loads it
-// and whether the user ticked it to be loaded.
+// and whether the user ticked it to be loaded; private items are on disk only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,15 +12,15 @@ namespace Codice.Client.Common.GameUI
     {
         public string Name { get; }
         public string ServerPath { get; }
-        public bool IsDirectory { get { return RevInfo == null; } }
+        public virtual bool IsDirectory { get { return RevInfo == null; } }
         public RevisionInfo RevInfo { get; }
-        public DateTime Timestamp { get; }
+        public DateTime Timestamp { get; protected set; }
         public ConfigurationTreeNode Parent { get; }
         public List<ConfigurationTreeNode> Children { get; } = new List<ConfigurationTreeNode>();
         public bool HasChildren { get { return Children.Count > 0; } }
         public bool IsChecked { get; set; }
 
-        public bool IsLoaded
+        public virtual bool IsLoaded
         {
             get { return IsDirectory ? Children.Any(child => child.IsLoaded) : mbIsLoaded; }
         }
@@ -37,7 +37,7 @@ namespace Codice.Client.Common.GameUI
             IsChecked = bIsLoaded;
         }
 
-        public long GetSize()
+        public virtual long GetSize()
         {
             return IsDirectory ? Children.Sum(child => child.GetSize()) : RevInfo.Size;
         }
@@ -48,5 +48,28 @@ namespace Codice.Client.Common.GameUI
         }
 
         readonly bool mbIsLoaded;
+    }
+
+    public class PrivateConfigurationTreeNode : ConfigurationTreeNode
+    {
+        public override bool IsDirectory { get { return mbIsDirectory; } }
+        public override bool IsLoaded { get { return true; } }
+
+        public PrivateConfigurationTreeNode(
+            string name, string serverPath, ConfigurationTreeNode parent, bool bIsDirectory, long size, DateTime timestamp)
+            : base(name, serverPath, null, parent, true)
+        {
+            mbIsDirectory = bIsDirectory;
+            mSize = size;
+            Timestamp = timestamp;
+        }
+
+        public override long GetSize()
+        {
+            return mbIsDirectory ? base.GetSize() : mSize;
+        }
+
+        readonly bool mbIsDirectory;
+        readonly long mSize;
     }
 }

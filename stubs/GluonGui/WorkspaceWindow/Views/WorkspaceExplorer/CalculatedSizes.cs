@@ -22,7 +22,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 
         long Add(ConfigurationTreeNode node)
         {
-            long size = node.IsDirectory ? 0 : node.RevInfo.Size;
+            long size = node.IsDirectory ? 0 : node.GetSize();
 
             foreach (ConfigurationTreeNode child in node.Children)
                 size += Add(child);

@@ -5,7 +5,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.VisualTree;
 
 using AppUiFramework.DataGrid;
-using AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
+using static AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
 
 using Codice.CM.Common;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;

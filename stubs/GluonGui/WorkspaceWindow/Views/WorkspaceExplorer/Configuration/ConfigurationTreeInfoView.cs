@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's workspace configuration: the text of a configuration tree's columns for an item (its name,
-// load status, size, date, changeset and last editor).
+// load status or status on disk, size, date, changeset and last editor).
 using System.Linq;
 
 using Codice.Client.Common.GameUI;
@@ -13,7 +13,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             ConfigurationTreeNode node, WkExplorerCalculatedFields calculatedFields, string columnName)
         {
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn))
-                return GetStatus(node);
+                return GetStatus(node, calculatedFields?.GetStatusLoader());
 
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn))
                 return SizeText.Get(calculatedFields?.GetCalculatedSizes()?.GetSize(node) ?? node.GetSize());
@@ -21,8 +21,11 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.DateModifiedColumn))
                 return node.IsDirectory ? string.Empty : node.Timestamp.ToLocalTime().ToString("g");
 
+            if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.ChangesetNumberColumn))
+                return node.RevInfo == null ? string.Empty : node.RevInfo.Changeset.ToString();
+
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.OWNER_VERSION_COLUMN))
-                return node.IsDirectory ? string.Empty : node.RevInfo.Changeset.ToString();
+                return node.RevInfo == null ? string.Empty : node.RevInfo.Changeset.ToString();
 
             if (columnName == PlasticLocalization.GetString(PlasticLocalization.Name.LastEditedByColumn))
                 return GetNodeOwner(node);
@@ -40,8 +43,14 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             return node.IsChecked;
         }
 
-        static string GetStatus(ConfigurationTreeNode node)
+        static string GetStatus(ConfigurationTreeNode node, Explorer.StatusLoader statusLoader)
         {
+            if (node is PrivateConfigurationTreeNode)
+                return "Private";
+
+            if (statusLoader != null && statusLoader.IsChanged(node))
+                return "Changed";
+
             if (node.IsChecked != node.IsLoaded && !node.IsDirectory)
                 return node.IsChecked ? "To be loaded" : "To be unloaded";
 

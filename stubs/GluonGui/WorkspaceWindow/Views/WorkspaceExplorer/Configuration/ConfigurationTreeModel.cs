@@ -31,18 +31,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
 
         public void Refresh()
         {
-            Store store = Store.Open();
-            HashSet<string> loadedPaths = new HashSet<string>(store.GetLoadedPaths(mWkInfo));
-
-            mRoot = new ConfigurationTreeNode("/", "/", null, null, false);
-
-            foreach (KeyValuePair<string, RevisionInfo> entry in
-                store.GetWorkspaceRevisions(mWkInfo).OrderBy(entry => entry.Key))
-            {
-                AddFile(mRoot, entry.Key, entry.Value, loadedPaths.Contains(entry.Key));
-            }
-
-            UpdateParentChecks(mRoot);
+            mRoot = WorkspaceItemsTree.Build(mWkInfo, false);
 
             CalculatedSizes sizes = CalculatedSizes.Calculate(mRoot);
             mTree.FillRoot(mRoot, WkExplorerCalculatedFields.BuildForConfigurationMode(sizes));
@@ -76,42 +65,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             mProgressControls.HideProgress();
             mTree.SaveSettings();
             Refresh();
-        }
-
-        static void AddFile(ConfigurationTreeNode root, string serverPath, RevisionInfo revInfo, bool bIsLoaded)
-        {
-            string[] names = serverPath.Trim('/').Split('/');
-            ConfigurationTreeNode parent = root;
-
-            for (int i = 0; i < names.Length - 1; i++)
-                parent = GetOrAddDirectory(parent, names[i]);
-
-            parent.Children.Add(new ConfigurationTreeNode(names[^1], serverPath, revInfo, parent, bIsLoaded));
-        }
-
-        static ConfigurationTreeNode GetOrAddDirectory(ConfigurationTreeNode parent, string name)
-        {
-            ConfigurationTreeNode result = parent.Children.FirstOrDefault(
-                child => child.IsDirectory && child.Name == name);
-
-            if (result != null)
-                return result;
-
-            result = new ConfigurationTreeNode(
-                name, parent.ServerPath.TrimEnd('/') + "/" + name, null, parent, false);
-            parent.Children.Insert(parent.Children.Count(child => child.IsDirectory), result);
-            return result;
-        }
-
-        static void UpdateParentChecks(ConfigurationTreeNode node)
-        {
-            if (!node.IsDirectory)
-                return;
-
-            foreach (ConfigurationTreeNode child in node.Children)
-                UpdateParentChecks(child);
-
-            node.IsChecked = node.Children.Any(child => child.IsChecked);
         }
 
         static void SetChecked(ConfigurationTreeNode node, bool bChecked)

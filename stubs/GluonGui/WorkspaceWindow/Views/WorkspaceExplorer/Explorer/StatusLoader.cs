@@ -5,6 +5,7 @@ using System.IO;
 using System.Security.Cryptography;
 
 using Codice.Client.Common.GameUI;
+using Codice.Client.GameUI.Status;
 using Codice.CM.Common;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
@@ -16,9 +17,14 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             mWkInfo = wkInfo;
         }
 
+        public LocalConfigurationNodeStatus GetStatus(ConfigurationTreeNode node)
+        {
+            return node is PrivateConfigurationTreeNode ? null : new LocalConfigurationNodeStatus(IsChanged(node));
+        }
+
         public bool IsChanged(ConfigurationTreeNode node)
         {
-            if (node.IsDirectory)
+            if (node.IsDirectory || node is PrivateConfigurationTreeNode)
                 return false;
 
             string path = Path.Combine(mWkInfo.ClientPath, node.ServerPath.TrimStart('/'));
