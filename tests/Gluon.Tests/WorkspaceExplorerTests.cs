@@ -17,10 +17,12 @@ using Codice.LocalStore;
 
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using PlasticAvalonia.Ui;
 
 using PlasticGui;
@@ -82,6 +84,22 @@ namespace Gluon.Tests
 
             Assert.Equal("readme.txt", result.Name);
             Assert.Equal(Path.Combine(wkInfo.ClientPath, "docs"), result.Parameters[0]);
+        }
+
+        [AvaloniaFact]
+        public void ExplorerTreeShowsTheLoadedItemsAndThePrivateOnesWithTheirStatusOnDisk()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/src/a.cs" });
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "a = 2");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "notes.txt"), "mine");
+
+            ExplorerTreeView view = new ExplorerTreeView(wkInfo);
+
+            Assert.Equal(new[] { "/", "src", "a.cs", "notes.txt" }, view.GetRows().Select(row => row.Node.Name));
+            Assert.Equal(new[] { "Changed", "Private" }, view.GetRows().Skip(2).Select(row =>
+                ConfigurationTreeInfoView.GetColumnText(row.Node, view.Fields,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn))));
         }
 
         WorkspaceInfo CreateWorkspaceWithFiles()
@@ -169,7 +187,8 @@ namespace Gluon.Tests
             void ConfigurationTreeModel.IConfigurationTree.UpdateTreeSizes(CalculatedSizes sizes)
             {
                 mFields = WkExplorerCalculatedFields.BuildForConfigurationMode(sizes);
-                RedrawColumnInRealizedRows.ForSize(mTree.Tree, () => mFields);
+                GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration.RedrawColumnInRealizedRows
+                    .ForSize(mTree.Tree, () => mFields);
             }
 
             Avalonia.Controls.TreeDataGrid IWorkspaceExplorerTree.Tree { get { return mTree.Tree; } }
@@ -192,6 +211,72 @@ namespace Gluon.Tests
             readonly WorkspaceInfo mWkInfo;
             readonly PlasticTree<ConfigurationTreeViewNode> mTree;
             readonly ISelectionActivator mActivator;
+        }
+    
+        class ExplorerTreeView : ExplorerTreeModel.IExplorerTree
+        {
+            internal WkExplorerCalculatedFields Fields { get; private set; }
+
+            internal ExplorerTreeView(WorkspaceInfo wkInfo)
+            {
+                mWkInfo = wkInfo;
+                mTree = new PlasticTree<ExplorerTreeViewNode>(
+                    ExplorerTreeDefinition.BuildColumns(),
+                    ExplorerTreeDefinition.BuildCellRenderFunction(wkInfo, () => Fields),
+                    ExplorerTreeDefinition.BuildSearchValueFunction(() => Fields),
+                    ExplorerTreeDefinition.BuildExpandRootFunction(new ExpandedPathsCache()),
+                    null,
+                    null,
+                    new ExplorerTreeDefinition.EqualityComparer(),
+                    ExplorerTreeDefinition.BuildColumnComparers(() => Fields),
+                    SelectionType.Multiple,
+                    string.Empty,
+                    true,
+                    ExplorerTreeDefinition.NAME,
+                    new Avalonia.Thickness(0));
+
+                mModel = new ExplorerTreeModel(
+                    wkInfo, new ProgressControlsForViews(new OverlayProgressControl()), this, false);
+
+                new Window { Content = mTree.Tree, Width = 900 }.Show();
+                mModel.Refresh();
+            }
+
+            internal ExplorerTreeViewNode[] GetRows()
+            {
+                ExplorerTreeSelection.FindAndSelectPath(mWkInfo.ClientPath,
+                    Path.Combine(mWkInfo.ClientPath, "src", "a.cs"), mTree.Tree, mExplorerTree, false, true, null);
+
+                return mTree.Tree.Rows.Select(row => (ExplorerTreeViewNode)row.Model).ToArray();
+            }
+
+            void ExplorerTreeModel.IExplorerTree.FillRoot(ConfigurationTreeNode root, WkExplorerCalculatedFields fields)
+            {
+                Fields = fields;
+                mExplorerTree = new ExplorerTree(
+                    ExplorerTreeViewNode.CreateRootNode(mWkInfo.ClientPath, mModel, root, string.Empty),
+                    mWkInfo, mModel, null);
+                mExplorerTree.Expand(mExplorerTree.GetRootNode());
+                mTree.FillItemsAndSelectRows(mExplorerTree, null, null);
+            }
+
+            void ExplorerTreeModel.IExplorerTree.SaveSettings()
+            {
+            }
+
+            void ExplorerTreeModel.IExplorerTree.UpdateTreeStatusAndSizes(
+                StatusLoader statusLoader, CalculatedSizes calculatedSizes)
+            {
+                Fields = WkExplorerCalculatedFields.BuildForExplorerMode(statusLoader, calculatedSizes);
+                GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.RedrawColumnInRealizedRows
+                    .ForItemsStatusAndSize(mTree.Tree, mWkInfo, () => Fields);
+            }
+
+            ExplorerTree mExplorerTree;
+
+            readonly WorkspaceInfo mWkInfo;
+            readonly PlasticTree<ExplorerTreeViewNode> mTree;
+            readonly ExplorerTreeModel mModel;
         }
     }
 }
