@@ -9,6 +9,7 @@ using Avalonia.Interactivity;
 
 using AppUiFramework.Controls;
 using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.DataGrid.Table;
 using AppUiFramework.DataGrid.Tree;
 
 using Codice.Client.Common.GameUI;
@@ -23,6 +24,7 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
 
 using PlasticGui;
@@ -74,16 +76,29 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void SearchFindsAFileByPartOfItsName()
+        public void SearchFindsAFileByPartOfItsNameAndTheResultsTableShowsItsFolder()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            PlasticTable<ConfigurationTreeSearchResult> table = new PlasticTable<ConfigurationTreeSearchResult>(
+                SearchFilesTableDefinition.BuildColumns(false),
+                SearchFilesTableDefinition.BuildCellRenderFunction(() => null, null, false),
+                SearchFilesTableDefinition.BuildSearchValueFunction(),
+                EqualityComparer<ConfigurationTreeSearchResult>.Default,
+                SearchFilesTableDefinition.BuildColumnComparers(),
+                null,
+                1,
+                string.Empty,
+                true,
+                SearchFilesTableDefinition.NAME);
+            new Window { Content = table.Table }.Show();
 
-            ConfigurationTreeSearchResult result = Assert.Single(
-                ConfigurationTreeSearchResult.Search(view.Model.Root, wkInfo.ClientPath, "READ"));
+            table.FillEntriesAndSelectRows(
+                ConfigurationTreeSearchResult.Search(view.Model.Root, wkInfo.ClientPath, "READ"), null, null);
 
-            Assert.Equal("readme.txt", result.Name);
-            Assert.Equal(Path.Combine(wkInfo.ClientPath, "docs"), result.Parameters[0]);
+            Assert.Equal(new[] { "readme.txt", Path.Combine(wkInfo.ClientPath, "docs") },
+                Ui.Descendants<TextBlock>(table.Table).Select(text => text.Text).Where(text => text != null)
+                    .SkipWhile(text => text != "readme.txt").Take(2));
         }
 
         [AvaloniaFact]

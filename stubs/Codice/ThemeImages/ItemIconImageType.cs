@@ -15,6 +15,9 @@ namespace Codice.ThemeImages
         Copy = 32,
         ControlledOutOfDate = 64,
         CheckedoutByOther = 128,
-        Locked = 256
+        Locked = 256,
+        Private = 512,
+        CheckedOut = 1024,
+        Changed = 2048
     }
 }

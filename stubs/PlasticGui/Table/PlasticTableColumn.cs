@@ -16,6 +16,11 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
+        public PlasticTableColumn(string name, int width, Render[] renderModes)
+            : this(name, width, renderModes[0])
+        {
+        }
+
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
         {
             List<string> result = new List<string>();
@@ -38,7 +43,10 @@ namespace PlasticGui
             Text,
             LEFT,
             CENTER,
-            RIGHT
+            RIGHT,
+            FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
+            PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
+            NORMAL_TEXT
         }
 
         public enum Type

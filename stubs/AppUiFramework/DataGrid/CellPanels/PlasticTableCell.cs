@@ -90,7 +90,9 @@ namespace AppUiFramework.DataGrid.CellPanels
             Bold,
             Grey,
             Italic,
-            Small
+            Small,
+            Standard = Normal,
+            Lighter = Grey
         }
 
         public enum ColorType
@@ -99,7 +101,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Disabled,
             Color,
             Red,
-            Green
+            Green,
+            Standard = Normal
         }
 
         public enum Alignment

@@ -53,5 +53,14 @@ namespace PlasticGui.WorkspaceWindow.Open
 
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
         }
+
+        public static OpenMenuOperations ForSearchResultsDialog(
+            GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search.SelectedSearchResultsInfo info)
+        {
+            if (info.SelectedItemsCount == 0 || info.IsAnyDirectorySelected)
+                return OpenMenuOperations.None;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
+        }
     }
 }

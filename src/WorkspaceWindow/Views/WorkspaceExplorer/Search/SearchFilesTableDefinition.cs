@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Codice.Client.GameUI.Status;
 using Codice.Client.Common;
-using Codice.Client.Common.FsNodeReaders;
 using Codice.ThemeImages;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;

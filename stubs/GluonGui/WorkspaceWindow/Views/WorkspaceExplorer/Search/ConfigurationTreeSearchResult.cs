@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Codice.Client.Common.GameUI;
+using Codice.ThemeImages;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
 {
@@ -15,6 +16,17 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
         public bool IsDirectory { get { return Node.IsDirectory; } }
         public string FullPath { get; }
         public string[] Parameters { get; }
+
+        public ItemIconImageType IconImageFlags
+        {
+            get
+            {
+                if (Node is PrivateConfigurationTreeNode)
+                    return ItemIconImageType.Private;
+
+                return Node.IsLoaded ? ItemIconImageType.Controlled : ItemIconImageType.Hidden;
+            }
+        }
 
         public ConfigurationTreeSearchResult(ConfigurationTreeNode node, string wkPath)
         {
