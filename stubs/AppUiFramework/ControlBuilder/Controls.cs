@@ -72,6 +72,14 @@ namespace AppUiFramework.ControlBuilder
             return CreateRing(SMALL_PROGRESS_RING_SIZE);
         }
 
+        public static ProgressBar CreateProgressBar()
+        {
+            ProgressBar result = new ProgressBar();
+            result.Minimum = 0;
+            result.Maximum = 100;
+            return result;
+        }
+
         static ProgressBar CreateRing(double size)
         {
             ProgressBar result = new ProgressBar();
