@@ -13,6 +13,7 @@ using AppUiFramework.DataGrid.Table;
 using AppUiFramework.DataGrid.Tree;
 
 using Codice.Client.Common.GameUI;
+using Codice.Client.BaseCommands;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -115,6 +116,25 @@ namespace Gluon.Tests
             Assert.Equal(new[] { "Changed", "Private" }, view.GetRows().Skip(2).Select(row =>
                 ConfigurationTreeInfoView.GetColumnText(row.Node, view.Fields,
                     PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn))));
+        }
+
+        [AvaloniaFact]
+        public void UpdateProgressPanelShowsTheUpdateStatusAndItsCancelButtonCancelsIt()
+        {
+            UpdateProgressPanel panel = new UpdateProgressPanel();
+            UpdateProgress progress = new UpdateProgress();
+            new Window { Content = panel }.Show();
+
+            panel.SetCancellable(true);
+            panel.RefreshProgress(progress, new UpdateProgressData("Downloading", 40, "/src/a.cs"));
+            Button cancelButton = Ui.Descendants<Button>(panel).Single();
+            Ui.Click(cancelButton);
+
+            string[] texts = Ui.Descendants<TextBlock>(panel).Select(t => t.Text).ToArray();
+            Assert.Contains("Downloading", texts);
+            Assert.Contains("/src/a.cs", texts);
+            Assert.True(progress.IsCancelled);
+            Assert.False(cancelButton.IsEnabled);
         }
 
         WorkspaceInfo CreateWorkspaceWithFiles()
