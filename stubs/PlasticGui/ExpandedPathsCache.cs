@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui: the paths of the tree nodes the user expanded, kept to expand them again after a refresh.
+// Stand-in for PlasticGui's expanded paths cache: the paths of the tree nodes the user expanded, to expand them again after a refresh.
 using System.Collections.Generic;
 
 namespace PlasticGui
@@ -7,14 +7,19 @@ namespace PlasticGui
     {
         public void AddExpandedPath(string path)
         {
-            mExpandedPaths.Add(path);
+            mPaths.Add(path);
         }
 
-        public List<string> GetExpandedPaths()
+        public void RemoveExpandedPath(string path)
         {
-            return new List<string>(mExpandedPaths);
+            mPaths.Remove(path);
         }
 
-        readonly HashSet<string> mExpandedPaths = new HashSet<string>();
+        public IEnumerable<string> GetExpandedPaths()
+        {
+            return mPaths;
+        }
+
+        readonly HashSet<string> mPaths = new HashSet<string>();
     }
 }

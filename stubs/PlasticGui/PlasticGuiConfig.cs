@@ -31,6 +31,8 @@ namespace PlasticGui
         public bool ShowEmptyShelveCommentWarning { get; set; } = true;
         public string HeaderCommentMode { get; set; }
         public string HeaderCommentStr { get; set; } = string.Empty;
+        public bool ShowEmbeddedShelveDiffs { get; set; }
+        public bool BranchesViewAsATree { get; set; }
     }
 
     public class PlasticGuiConfig

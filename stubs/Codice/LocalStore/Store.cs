@@ -11,7 +11,7 @@ using Codice.CM.Common;
 
 namespace Codice.LocalStore
 {
-    public class Store
+    public partial class Store
     {
         public static Store Open()
         {
@@ -133,6 +133,11 @@ namespace Codice.LocalStore
             wk.LoadedPaths?.AddRange(serverPaths.Where(path => tree.ContainsKey(path) && !wk.LoadedPaths.Contains(path)));
             Save();
             return result;
+        }
+
+        public BranchInfo GetBranch(RepositorySpec repSpec, string branchName)
+        {
+            return GetRepository(repSpec).Branches.First(branch => branch.Name == branchName);
         }
 
         public Dictionary<string, RevisionInfo> GetWorkspaceRevisions(WorkspaceInfo wkInfo)

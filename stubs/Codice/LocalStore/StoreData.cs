@@ -1,4 +1,5 @@
 // Stand-in for the version-control server's database: the records that the local store saves as JSON.
+using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
@@ -25,6 +26,24 @@ namespace Codice.LocalStore
         public List<AttributeInfo> Attributes { get; set; } = new List<AttributeInfo>();
         public List<AttributeRealizationInfo> AttributeRealizations { get; set; } =
             new List<AttributeRealizationInfo>();
+        public long LastShelveId { get; set; }
+        public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
+        public List<LockData> Locks { get; set; } = new List<LockData>();
+        public List<MergeRequestInfo> MergeRequests { get; set; } = new List<MergeRequestInfo>();
+    }
+
+    public class LockData
+    {
+        public string Path { get; set; }
+        public string Owner { get; set; }
+        public string Workspace { get; set; }
+        public DateTime UtcTimeStamp { get; set; }
+    }
+
+    public class ShelveData
+    {
+        public ChangesetInfo Info { get; set; }
+        public Dictionary<string, string> Changes { get; set; } = new Dictionary<string, string>();
     }
 
     public class WorkspaceData

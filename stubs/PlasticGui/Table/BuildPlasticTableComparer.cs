@@ -6,6 +6,11 @@ namespace PlasticGui
 {
     public static class BuildPlasticTableComparer<T>
     {
+        public static IComparer<T> BuildStringComparer(Func<T, string> getValue)
+        {
+            return Build(PlasticTableColumn.Type.String, row => getValue(row));
+        }
+
         public static IComparer<T> Build(PlasticTableColumn.Type type, Func<T, object> getValue)
         {
             if (type == PlasticTableColumn.Type.Integer)
@@ -20,8 +25,7 @@ namespace PlasticGui
                     Convert.ToDouble(getValue(x)).CompareTo(Convert.ToDouble(getValue(y))));
             }
 
-            if (type == PlasticTableColumn.Type.DateTime || type == PlasticTableColumn.Type.Date ||
-                type == PlasticTableColumn.Type.DATE)
+            if (type == PlasticTableColumn.Type.DateTime || type == PlasticTableColumn.Type.DATE)
             {
                 return Comparer<T>.Create((x, y) =>
                     Convert.ToDateTime(getValue(x)).CompareTo(Convert.ToDateTime(getValue(y))));

@@ -16,8 +16,19 @@ namespace PlasticGui
             mRenderMode = renderMode;
         }
 
-        public PlasticTableColumn(string name, int width, Render[] renderModes)
-            : this(name, width, renderModes[0])
+        public PlasticTableColumn(
+            string name, int width, Alignment alignment, Render renderMode, Render headerRenderMode)
+            : this(name, width, renderMode)
+        {
+        }
+
+        public PlasticTableColumn(string name, int width, Render[] cellRenderModes)
+            : this(name, width, cellRenderModes[cellRenderModes.Length - 1])
+        {
+        }
+
+        public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
+            : this(name, width, renderMode)
         {
         }
 
@@ -39,8 +50,16 @@ namespace PlasticGui
             IconText,
             TextFormatted,
             Visible,
-            ImageAndText,
             Text,
+            IconAndText,
+            ReviewIcons,
+            RightAligned,
+            TextWithOwnerIcon,
+            Icon,
+            HighlightText,
+            Badge,
+            Right,
+            ImageAndText,
             LEFT,
             CENTER,
             RIGHT,
@@ -49,17 +68,26 @@ namespace PlasticGui
             NORMAL_TEXT
         }
 
+        public enum Alignment
+        {
+            Left
+        }
+
         public enum Type
         {
             String,
             Integer,
             DateTime,
+            LocalDateTime = DateTime,
             Text = String,
             Numerical = Integer,
+            Number = Integer,
+            Size = Integer,
+            Date = DateTime,
+            RightAligned = String,
             ImageAndText,
             Status,
             Double,
-            Date,
             PATH,
             STATUS,
             NUMERIC,

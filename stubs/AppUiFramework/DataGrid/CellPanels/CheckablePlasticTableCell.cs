@@ -1,11 +1,10 @@
-// Stand-in for the AppUiFramework UI toolkit: a table cell with a check box before its image and text, telling the
-// view when the user clicks it; its classes tell a whole check from a partial one.
+// Stand-in for the AppUiFramework UI toolkit: a table cell with a check box before its text, that tells the view when
+// the user checks or clears the row's item; a partial check (class halfCheck) shows faded.
 using System.Collections.Generic;
 
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
-using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Styling;
 
@@ -16,39 +15,28 @@ namespace AppUiFramework.DataGrid.CellPanels
         public delegate void OnCheckBoxClicked(T node, bool isChecked);
 
         public CheckablePlasticTableCell(
-            bool isChecked,
+            bool? isChecked,
             string text,
             IImage image,
-            StyleType styleType,
-            ColorType colorType,
+            PlasticTableCell.StyleType styleType,
+            PlasticTableCell.ColorType colorType,
             OnCheckBoxClicked onCheckBoxClicked,
             InlineCollection inlines,
             IList<string> checkBoxClasses)
             : base(text, image, styleType, colorType, inlines, false)
         {
-            mOnCheckBoxClicked = onCheckBoxClicked;
+            CheckBox checkBox = new CheckBox();
+            checkBox.IsThreeState = isChecked == null;
+            checkBox.IsChecked = isChecked;
+            checkBox.Classes.AddRange(checkBoxClasses ?? new List<string>());
+            checkBox.Click += (sender, args) => onCheckBoxClicked?.Invoke((T)DataContext, checkBox.IsChecked == true);
 
-            mCheckBox = new CheckBox { IsChecked = isChecked, MinWidth = 0 };
-
-            if (checkBoxClasses != null)
-                mCheckBox.Classes.AddRange(checkBoxClasses);
-
-            mCheckBox.Click += CheckBox_Click;
+            Children.Insert(0, checkBox);
             Styles.Add(new Style(selector => selector.OfType<CheckBox>().Class(HALF_CHECK_CLASS))
             {
                 Setters = { new Setter(Visual.OpacityProperty, HALF_CHECK_OPACITY) }
             });
-            Children.Insert(0, mCheckBox);
         }
-
-        void CheckBox_Click(object sender, RoutedEventArgs e)
-        {
-            if (mOnCheckBoxClicked != null && DataContext is T node)
-                mOnCheckBoxClicked(node, mCheckBox.IsChecked == true);
-        }
-
-        readonly CheckBox mCheckBox;
-        readonly OnCheckBoxClicked mOnCheckBoxClicked;
 
         const string HALF_CHECK_CLASS = "halfCheck";
         const double HALF_CHECK_OPACITY = 0.5;

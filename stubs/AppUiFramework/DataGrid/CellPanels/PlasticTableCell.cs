@@ -1,5 +1,6 @@
-// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it,
-// in a regular, bold or grey style, its text given as plain text or as colored runs.
+// Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it
+// and a tooltip, in a regular, bold, italic or grey style and a color, its text plain or in colored runs, aligned left
+// or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -16,21 +17,9 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
         }
 
-        public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
-            : this(text, null, styleType, colorType)
+        public PlasticTableCell(string text, IImage image)
+            : this(text, image, StyleType.Normal, ColorType.Normal)
         {
-        }
-
-        public PlasticTableCell(string text, IImage image, StyleType styleType, ColorType colorType)
-        {
-            Orientation = Orientation.Horizontal;
-            Spacing = SPACING;
-            Margin = ControlBuilder.Margin.DefaultHorizontal;
-
-            if (image != null)
-                Children.Add(ControlBuilder.Images.CreateImage(image, IMAGE_SIZE));
-
-            Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
         }
 
         public PlasticTableCell(string text, IImage image, double imageHeight, StyleType styleType)
@@ -58,6 +47,48 @@ namespace AppUiFramework.DataGrid.CellPanels
             : this(text, null, styleType, ColorType.Normal, null, false)
         {
             HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
+            : this(text, null, styleType, colorType)
+        {
+        }
+
+        public PlasticTableCell(string text, IImage image, StyleType styleType, ColorType colorType)
+        {
+            Orientation = Orientation.Horizontal;
+            Spacing = SPACING;
+            Margin = ControlBuilder.Margin.DefaultHorizontal;
+
+            if (image != null)
+                Children.Add(ControlBuilder.Images.CreateImage(image, IMAGE_SIZE));
+
+            Children.Add(ControlBuilder.TextBlocks.CreateTextBlock(text));
+        }
+
+        public PlasticTableCell(
+            string text, IImage image, StyleType styleType, ColorType colorType, Alignment alignment)
+            : this(text, image, styleType, colorType)
+        {
+            HorizontalAlignment = alignment == Alignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+        }
+
+        public PlasticTableCell(
+            string text = null,
+            string toolTip = null,
+            IImage image = null,
+            StyleType styleType = StyleType.Normal,
+            double width = IMAGE_SIZE,
+            double height = IMAGE_SIZE)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+            ToolTip.SetTip(this, toolTip);
+
+            if (image == null)
+                return;
+
+            Children[0].Width = width;
+            Children[0].Height = height;
         }
 
         public PlasticTableCell(
@@ -89,6 +120,14 @@ namespace AppUiFramework.DataGrid.CellPanels
             Regular = Normal,
             Bold,
             Grey,
+            Primary = Normal,
+            Secondary = Grey,
+            Current = Bold,
+            Highlighted = Bold,
+            Underlined = Normal,
+            Highlight = Bold,
+            Column = Normal,
+            Row = Normal,
             Italic,
             Small,
             Standard = Normal,
@@ -98,6 +137,11 @@ namespace AppUiFramework.DataGrid.CellPanels
         public enum ColorType
         {
             Normal,
+            Primary = Normal,
+            Regular = Normal,
+            Success,
+            Error,
+            Default = Normal,
             Disabled,
             Color,
             Red,
@@ -122,12 +166,18 @@ namespace AppUiFramework.DataGrid.CellPanels
 
     public static class PlasticTableCellBuilder
     {
+        public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
+        {
+            return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+        }
+
         public interface ICellPanelWithText
         {
             void SetText(string text);
         }
 
-        public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
         {
             switch (colorType)
             {
@@ -141,14 +191,8 @@ namespace AppUiFramework.DataGrid.CellPanels
                     return Brushes.SeaGreen;
             }
 
-            return styleType == PlasticTableCell.StyleType.Grey ?
-                ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText) :
-                ThemeBrushes.GetBrush(ThemeBrushes.Name.Text);
-        }
-
-        public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType styleType)
-        {
-            return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
+            return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
+                ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
         }
     }
 }

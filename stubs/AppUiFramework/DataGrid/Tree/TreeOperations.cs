@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: finds, selects and expands the rows of a tree's nodes.
+// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, finds, expands
+// and selects a node by its model index, and gives the selected nodes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +29,20 @@ namespace AppUiFramework.DataGrid.Tree
             int index = GetFirstIndexThatMatches(tree, match);
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
         }
-    
+
+        public static IndexPath FindModelIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            return FindModelIndex(
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items, node, areEqual, default);
+        }
+
+        public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
+        {
+            for (int i = 1; i <= modelIndex.Count; i++)
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
+        }
+
         public static bool HasSelectedRows(TreeDataGrid tree)
         {
             return tree.RowSelection.Count > 0;
@@ -57,20 +71,33 @@ namespace AppUiFramework.DataGrid.Tree
         public static IndexPath Select(
             TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
         {
-            int row = FindRowIndex(tree, node, areEqual);
-
-            if (row == -1)
-                return default(IndexPath);
-
-            IndexPath result = tree.Rows.RowIndexToModelIndex(row);
+            IndexPath result = FindModelIndex(tree, node, areEqual);
             tree.RowSelection.Select(result);
             return result;
         }
 
-        public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
+        static IndexPath FindModelIndex(
+            IEnumerable<IPlasticTreeNode> nodes,
+            IPlasticTreeNode node,
+            Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual,
+            IndexPath parentIndex)
         {
-            for (int i = 1; i <= modelIndex.Count; i++)
-                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
+            int i = 0;
+
+            foreach (IPlasticTreeNode candidate in nodes)
+            {
+                IndexPath index = parentIndex.Append(i++);
+
+                if (areEqual(candidate, node))
+                    return index;
+
+                IndexPath childIndex = FindModelIndex(candidate.GetChildren(), node, areEqual, index);
+
+                if (childIndex != default)
+                    return childIndex;
+            }
+
+            return default;
         }
     }
 }

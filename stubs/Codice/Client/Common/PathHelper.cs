@@ -1,4 +1,5 @@
-// Stand-in for the Codice client library: compares item names and paths as the platform's file system does.
+// Stand-in for the Codice client path helpers: item names and paths compared as the file system does, paths inside a
+// workspace joined and split with its directory separator, and relative paths in server format.
 using System;
 using System.IO;
 
@@ -21,7 +22,39 @@ namespace Codice.Client.Common
 
         static StringComparison Comparison
         {
-            get { return OperatingSystem.IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase; }
+            get { return OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal; }
+        }
+    }
+
+    public static class WorkspacePath
+    {
+        public static string ToCMFormat(string relativePath)
+        {
+            return "/" + relativePath.Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');
+        }
+
+        public static char GetDirectorySeparator(string wkPath)
+        {
+            return wkPath.Contains('\\') && !wkPath.Contains('/') ? '\\' : Path.DirectorySeparatorChar;
+        }
+
+        public static string ConcatWorkspacePath(string path, string name)
+        {
+            return ConcatWorkspacePath(path, name, GetDirectorySeparator(path));
+        }
+
+        public static string ConcatWorkspacePath(string path, string name, char separator)
+        {
+            if (string.IsNullOrEmpty(name))
+                return path;
+
+            return path.TrimEnd(separator) + separator + name.TrimStart(separator);
+        }
+
+        public static string GetWorkspaceRelativePath(string wkPath, string fullPath)
+        {
+            string result = Path.GetRelativePath(wkPath, fullPath);
+            return result == "." ? string.Empty : result;
         }
     }
 }
