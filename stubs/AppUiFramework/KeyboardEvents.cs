@@ -9,5 +9,10 @@ namespace AppUiFramework
         {
             return keyEvent.Key == Key.Enter || keyEvent.Key == Key.Return;
         }
+
+        public static bool IsSpacebarPressed(KeyEventArgs keyEvent)
+        {
+            return keyEvent.Key == Key.Space;
+        }
     }
 }

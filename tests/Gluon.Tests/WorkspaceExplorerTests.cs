@@ -25,6 +25,7 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Dialogs;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
 
@@ -135,6 +136,33 @@ namespace Gluon.Tests
             Assert.Contains("/src/a.cs", texts);
             Assert.True(progress.IsCancelled);
             Assert.False(cancelButton.IsEnabled);
+        }
+
+        [AvaloniaFact]
+        public void UpdateReportForcesTheUpdateOfTheCheckedFilesAndKeepsTheOtherErrors()
+        {
+            WorkspaceInfo wkInfo = new WorkspaceInfo("1", "wk", TempDir);
+            ErrorMessage locked = new ErrorMessage(Path.Combine(TempDir, "a.cs"), "The file is locked");
+            ErrorMessage changed = new ErrorMessage(Path.Combine(TempDir, "b.cs"), "The file has local changes");
+            Window owner = Ui.ShowOwner();
+
+            Ui.WhenDialogShown(owner, dialog =>
+            {
+                Button updateForced = Ui.ButtonWith(dialog, "Update forced");
+                Assert.False(updateForced.IsEnabled);
+
+                CheckablePlasticTableCell<ErrorMessage> lockedCell = Ui.Descendants<
+                    CheckablePlasticTableCell<ErrorMessage>>(dialog).Single(cell => cell.DataContext == locked);
+                Ui.Descendants<CheckBox>(lockedCell)[0].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                Ui.Click(updateForced);
+            });
+
+            UpdateReportResult result = UpdateReportDialog.ShowUpdateReport(
+                wkInfo, owner, new List<ErrorMessage> { locked, changed });
+
+            Assert.True(result.Result);
+            Assert.Equal(new[] { locked.Path }, result.UpdateForcedPaths);
+            Assert.Equal(new[] { changed }, result.UnaffectedErrors);
         }
 
         WorkspaceInfo CreateWorkspaceWithFiles()

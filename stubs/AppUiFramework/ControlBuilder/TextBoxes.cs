@@ -42,6 +42,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static void AddSquareCornersClass(TextBox textBox)
+        {
+            textBox.CornerRadius = new CornerRadius(0);
+        }
+
         public static DropDownTextBox CreateDropDownTextBox(string text, ContextMenu menu)
         {
             DropDownTextBox result = new DropDownTextBox(menu);

@@ -1,0 +1,16 @@
+// Stand-in for PlasticGui: the name of a report's item, by which its ".meta" pair is found.
+using System;
+using System.IO;
+
+using Codice.CM.Common;
+
+namespace PlasticGui.WorkspaceWindow
+{
+    public static class BuildGetNodeNameFunction
+    {
+        public static Func<ErrorMessage, string> ForErrorMessage()
+        {
+            return message => Path.GetFileName(message.Path);
+        }
+    }
+}
