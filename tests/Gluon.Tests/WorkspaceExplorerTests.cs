@@ -65,11 +65,11 @@ namespace Gluon.Tests
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
-            ConfigurationTreeNode src = view.Model.Root.Children.Single(node => node.Name == "src");
+            ConfigurationTreeNode src = view.Root.Children.Single(node => node.Name == "src");
 
             view.Model.Toggle(src.Children.Single(node => node.Name == "b.cs"));
             view.Model.ApplyConfiguration();
-            src = view.Model.Root.Children.Single(node => node.Name == "src");
+            src = view.Root.Children.Single(node => node.Name == "src");
 
             Assert.Equal("Partially loaded", ConfigurationTreeInfoView.GetColumnText(src, null,
                 PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn)));
@@ -96,7 +96,7 @@ namespace Gluon.Tests
             new Window { Content = table.Table }.Show();
 
             table.FillEntriesAndSelectRows(
-                ConfigurationTreeSearchResult.Search(view.Model.Root, wkInfo.ClientPath, "READ"), null, null);
+                ConfigurationTreeSearchResult.Search(view.Root, wkInfo.ClientPath, "READ"), null, null);
 
             Assert.Equal(new[] { "readme.txt", Path.Combine(wkInfo.ClientPath, "docs") },
                 Ui.Descendants<TextBlock>(table.Table).Select(text => text.Text).Where(text => text != null)
@@ -104,12 +104,13 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void ExplorerTreeShowsTheLoadedItemsAndThePrivateOnesWithTheirStatusOnDisk()
+        public void ExplorerTreeShowsTheLoadedItemsAndThePrivateOnesWithTheirStatusOnDiskAndLocks()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/src/a.cs" });
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "a = 2");
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "notes.txt"), "mine");
+            Store.Open().Lock(wkInfo, Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "someone else");
 
             ExplorerTreeView view = new ExplorerTreeView(wkInfo);
 
@@ -117,6 +118,8 @@ namespace Gluon.Tests
             Assert.Equal(new[] { "Changed", "Private" }, view.GetRows().Skip(2).Select(row =>
                 ConfigurationTreeInfoView.GetColumnText(row.Node, view.Fields,
                     PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn))));
+            Assert.Equal(ExplorerTreeDefinition.ITEM_LOCK_IMAGE_SIZE,
+                ExplorerTreeDefinition.GetNodeIconHeight(view.GetRows()[2], view.Fields));
         }
 
         [AvaloniaFact]
@@ -189,6 +192,7 @@ namespace Gluon.Tests
         {
             internal ConfigurationTreeModel Model { get; }
             internal TextBlock DownloadInfo { get; } = new TextBlock();
+            internal ConfigurationTreeNode Root { get; private set; }
 
             internal ConfigurationTreeView(WorkspaceInfo wkInfo)
             {
@@ -243,6 +247,7 @@ namespace Gluon.Tests
                 ConfigurationTreeNode root, WkExplorerCalculatedFields fields)
             {
                 mFields = fields;
+                Root = root;
                 mTree.FillItemsAndSelectRows(new ConfigurationTree(
                     ConfigurationTreeViewNode.BuildTree(mWkInfo.ClientPath, root)), null, null);
             }

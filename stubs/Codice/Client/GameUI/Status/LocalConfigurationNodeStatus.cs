@@ -1,16 +1,16 @@
-// Stand-in for the Codice partial workspace status: the status of a loaded item on disk, changed or not, and whether
-// it is locked or retained (the local store keeps no locks, so neither).
+// Stand-in for the Codice partial workspace status: whether a loaded item is locked by another user, or its lock is
+// retained by this user.
 namespace Codice.Client.GameUI.Status
 {
     public class LocalConfigurationNodeStatus
     {
-        public bool IsChanged { get; }
         public bool IsLocked { get; }
         public bool IsRetained { get; }
 
-        public LocalConfigurationNodeStatus(bool bIsChanged)
+        public LocalConfigurationNodeStatus(bool bIsLocked, bool bIsRetained)
         {
-            IsChanged = bIsChanged;
+            IsLocked = bIsLocked;
+            IsRetained = bIsRetained;
         }
     }
 }

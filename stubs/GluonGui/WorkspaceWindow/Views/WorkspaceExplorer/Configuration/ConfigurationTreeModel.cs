@@ -19,8 +19,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             void UpdateTreeSizes(CalculatedSizes calculatedSizes);
         }
 
-        public ConfigurationTreeNode Root { get { return mRoot; } }
-
         public ConfigurationTreeModel(
             WorkspaceInfo wkInfo, IProgressControls progressControls, IConfigurationTree tree)
         {

@@ -1,12 +1,15 @@
-// Stand-in for GluonGui's workspace explorer: the status of a loaded file on disk, changed when its content differs
-// from its revision's.
+// Stand-in for GluonGui's workspace explorer: the status of the loaded items, changed on disk when a file's content
+// differs from its revision's, locked when the store holds a lock on it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 
 using Codice.Client.Common.GameUI;
 using Codice.Client.GameUI.Status;
 using Codice.CM.Common;
+using Codice.LocalStore;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {
@@ -15,11 +18,18 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         public StatusLoader(WorkspaceInfo wkInfo)
         {
             mWkInfo = wkInfo;
+            mLockOwners = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))
+                .ToDictionary(data => data.Path, data => data.Owner);
         }
 
         public LocalConfigurationNodeStatus GetStatus(ConfigurationTreeNode node)
         {
-            return node is PrivateConfigurationTreeNode ? null : new LocalConfigurationNodeStatus(IsChanged(node));
+            string owner;
+
+            if (!mLockOwners.TryGetValue(node.ServerPath, out owner))
+                return null;
+
+            return new LocalConfigurationNodeStatus(owner != Environment.UserName, owner == Environment.UserName);
         }
 
         public bool IsChanged(ConfigurationTreeNode node)
@@ -34,5 +44,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         }
 
         readonly WorkspaceInfo mWkInfo;
+        readonly Dictionary<string, string> mLockOwners;
     }
 }
