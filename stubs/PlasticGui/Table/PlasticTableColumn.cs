@@ -59,7 +59,14 @@ namespace PlasticGui
             HighlightText,
             Badge,
             Right,
-            ItemIcon
+            ItemIcon,
+            ImageAndText,
+            LEFT,
+            CENTER,
+            RIGHT,
+            FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
+            PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
+            NORMAL_TEXT
         }
 
         public enum Alignment
@@ -78,7 +85,15 @@ namespace PlasticGui
             Number = Integer,
             Size = Integer,
             Date = DateTime,
-            RightAligned = String
+            RightAligned = String,
+            ImageAndText,
+            Status,
+            Double,
+            PATH,
+            STATUS,
+            NUMERIC,
+            DATE,
+            STRING = String
         }
 
         readonly string mName;

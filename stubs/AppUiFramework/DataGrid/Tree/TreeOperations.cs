@@ -1,7 +1,8 @@
-// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, and finds,
-// expands and selects a node by its model index.
+// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, finds, expands
+// and selects a node by its model index, and gives the selected nodes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
@@ -43,7 +44,33 @@ namespace AppUiFramework.DataGrid.Tree
 
         public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
         {
-            ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex);
+            for (int i = 1; i <= modelIndex.Count; i++)
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
+        }
+
+        public static bool HasSelectedRows(TreeDataGrid tree)
+        {
+            return tree.RowSelection.Count > 0;
+        }
+
+        public static List<T> GetSelectedNodesOfType<T>(TreeDataGrid tree)
+        {
+            return tree.RowSelection.SelectedItems.OfType<T>().ToList();
+        }
+
+        public static void ClearSelectionIfSenderOutside(TreeDataGrid tree, IPlasticTreeNode sender)
+        {
+            if (tree.RowSelection.SelectedItems.Contains(sender))
+                return;
+
+            tree.RowSelection.Clear();
+            Select(tree, sender, (x, y) => x == y);
+        }
+
+        public static int FindRowIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            return GetFirstIndexThatMatches(tree, other => areEqual == null ? other == node : areEqual(other, node));
         }
 
         public static IndexPath Select(
