@@ -8,7 +8,8 @@ namespace Avalonia.Controls
         Default,
         Bottom,
         LastToFirst,
-        Last
+        Last,
+        Vertical
     }
 
     public static class DockPanelExtensions

@@ -6,13 +6,17 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 
 using GluonAvalonia.WorkspaceWindow.Views.Details;
+using GluonAvalonia.WorkspaceWindow.Views.Details.History;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using ImagesAvalonia.ItemPreview.Factories;
 using PlasticAvalonia.WorkspaceWindow.Views.Details.Preview;
 
@@ -55,6 +59,33 @@ namespace Gluon.Tests
             Assert.Null(none);
             Assert.Contains("Status column: Private", panel.PropertiesPanel.TextBox.Text);
             Assert.Contains("Size: 5", panel.PropertiesPanel.TextBox.Text);
+        }
+
+        [AvaloniaFact]
+        public void ALoadedFileOffersItsPlasticLinkAndHistoryAndAPrivateOneNeither()
+        {
+            CheckinFiles();
+            File.WriteAllText(FullPath("new.txt"), "private");
+            ConfigurationTreeNode tree = WorkspaceItemsTree.Build(mWkInfo, false);
+            WorkspaceItemsTree.AddPrivateItems(tree, mWkInfo.ClientPath);
+            ExplorerTreeViewNode root = ExplorerTreeViewNode.CreateRootNode(mWkInfo.ClientPath, null, tree, "");
+            PlasticLinkPanel panel = new PlasticLinkPanel(mWkInfo.ClientPath);
+            Ui.ShowOwner().Content = panel;
+
+            panel.SetInfo(root.GetChild("a.txt", mWkInfo.ClientPath, null));
+            Ui.Click(Ui.Descendants<Button>(panel)[0]);
+
+            Assert.True(panel.IsVisible);
+            Assert.Equal("plastic://localhost:8087/repos/game/file/1/a.txt",
+                TopLevel.GetTopLevel(panel).Clipboard.GetTextAsync().Result);
+            Assert.NotNull(HistoryDescriptorFactory.FromTreeListNode(
+                mWkInfo.ClientPath, root.GetChild("a.txt", mWkInfo.ClientPath, null)));
+
+            ExplorerTreeViewNode privateFile = root.GetChild("new.txt", mWkInfo.ClientPath, null);
+            panel.SetInfo(privateFile);
+
+            Assert.False(panel.IsVisible);
+            Assert.Null(HistoryDescriptorFactory.FromTreeListNode(mWkInfo.ClientPath, privateFile));
         }
 
         ChangesetInfo CheckinFiles()

@@ -64,5 +64,10 @@ namespace Codice.CM.Common
         public long Size { get; set; }
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
+
+        public string ChangesetToString()
+        {
+            return Changeset.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

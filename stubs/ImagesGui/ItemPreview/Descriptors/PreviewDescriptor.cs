@@ -30,7 +30,7 @@ namespace ImagesGui.ItemPreview.Descriptors
             if (mStatus != null)
                 result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn, mStatus));
 
-            RevisionInfo revision = GetLoadedRevision();
+            RevisionInfo revision = LoadedRevision.ForPath(mPath);
 
             if (revision != null)
                 result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.Changeset, revision.Changeset));
@@ -39,22 +39,6 @@ namespace ImagesGui.ItemPreview.Descriptors
                 result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.SizeLabel, revision.Size));
 
             return string.Join(System.Environment.NewLine, result);
-        }
-
-        RevisionInfo GetLoadedRevision()
-        {
-            Store store = Store.Open();
-            WorkspaceInfo wkInfo = store.GetWorkspaceFromPath(mPath);
-
-            if (wkInfo == null)
-                return null;
-
-            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(
-                store.GetRepositorySpec(wkInfo), store.GetWorkspaceChangeset(wkInfo).ChangesetId);
-
-            string serverPath = "/" + System.IO.Path.GetRelativePath(wkInfo.ClientPath, mPath).Replace('\\', '/');
-            RevisionInfo revision;
-            return revisions.TryGetValue(serverPath, out revision) ? revision : null;
         }
 
         readonly string mPath;

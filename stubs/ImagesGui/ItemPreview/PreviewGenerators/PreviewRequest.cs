@@ -25,14 +25,13 @@ namespace ImagesGui.ItemPreview.PreviewGenerators
 
         Preview<T> Generate()
         {
-            FilePropertiesReader reader = new FilePropertiesReader(
-                FileProperties.DisplayResolution | FileProperties.Size | FileProperties.ModificationDate);
-
-            Preview<T> preview = TryGenerate(reader);
+            Preview<T> preview = TryGenerate(new FilePropertiesReader(
+                FileProperties.DisplayResolution | FileProperties.ModificationDate));
 
             string properties = preview != null ?
                 preview.Properties :
-                reader.GetFileSystemEntryProperties(mDescriptor.Path, mDescriptor.IsDirectory);
+                new FilePropertiesReader(FileProperties.Size | FileProperties.ModificationDate)
+                    .GetFileSystemEntryProperties(mDescriptor.Path, mDescriptor.IsDirectory);
 
             return new Preview<T>(
                 preview != null ? preview.Image : default(T),

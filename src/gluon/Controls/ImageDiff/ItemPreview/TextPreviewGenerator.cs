@@ -32,11 +32,13 @@ namespace ImagesAvalonia.ItemPreview.Factories
                 return null;
 
             string format = Path.GetExtension(path).TrimStart('.').ToUpperInvariant();
+            string size = string.Format("{0:N0} bytes", new FileInfo(path).Length);
 
             return new Preview<IImage>(
                 new TextPreviewImage(ReadFirstLines(path)),
                 string.Join(Environment.NewLine,
                     ImagesLocalization.GetString(ImagesLocalization.Name.Format, format),
+                    ImagesLocalization.GetString(ImagesLocalization.Name.Size, size),
                     propertiesReader.GetFileSystemEntryProperties(path, bIsDirectory)));
         }
 

@@ -19,6 +19,13 @@ namespace Codice.Client.Common.GameUI
         public List<ConfigurationTreeNode> Children { get; } = new List<ConfigurationTreeNode>();
         public bool HasChildren { get { return Children.Count > 0; } }
         public bool IsChecked { get; set; }
+        public virtual bool IsAdded { get { return false; } }
+
+        public RepositorySpec RepSpec
+        {
+            get { return Parent != null ? Parent.RepSpec : mRepSpec; }
+            set { mRepSpec = value; }
+        }
 
         public virtual bool IsLoaded
         {
@@ -47,6 +54,8 @@ namespace Codice.Client.Common.GameUI
             return Name;
         }
 
+        RepositorySpec mRepSpec;
+
         readonly bool mbIsLoaded;
     }
 
@@ -54,6 +63,7 @@ namespace Codice.Client.Common.GameUI
     {
         public override bool IsDirectory { get { return mbIsDirectory; } }
         public override bool IsLoaded { get { return true; } }
+        public override bool IsAdded { get { return true; } }
 
         public PrivateConfigurationTreeNode(
             string name, string serverPath, ConfigurationTreeNode parent, bool bIsDirectory, long size, DateTime timestamp)

@@ -17,6 +17,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
             Store store = Store.Open();
             HashSet<string> loadedPaths = new HashSet<string>(store.GetLoadedPaths(wkInfo));
             ConfigurationTreeNode root = new ConfigurationTreeNode("/", "/", null, null, false);
+            root.RepSpec = store.GetRepositorySpec(wkInfo);
 
             foreach (KeyValuePair<string, RevisionInfo> entry in
                 store.GetWorkspaceRevisions(wkInfo).OrderBy(entry => entry.Key))
