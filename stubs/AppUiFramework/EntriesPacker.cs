@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: lays out label/entry rows and rows or columns of controls.
+// Stand-in for the AppUiFramework UI toolkit: lays out label/entry rows, rows or columns of controls, and a dialog's components one under another.
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -73,6 +73,7 @@ namespace AppUiFramework
             foreach (Control control in controls)
             {
                 control.HorizontalAlignment = HorizontalAlignment.Stretch;
+                DockPanel.SetDock(control, Dock.Top);
 
                 if (control.Margin == default(Thickness))
                     control.Margin = ControlBuilder.Margin.DefaultBottom;

@@ -46,6 +46,11 @@ namespace AppUiFramework
             HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
         }
 
+        public void SetCustomMargin(Thickness margin)
+        {
+            Margin = margin;
+        }
+
         public void Dispose()
         {
             mWindow.RemoveHandler(KeyDownEvent, Window_KeyDown);

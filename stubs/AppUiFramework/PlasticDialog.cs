@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons, and the
+// Stand-in for the AppUiFramework UI toolkit: the base dialog window (header of title, explanation or a title panel, content, buttons, and the
 // popups a dialog lays over them).
 using System.Threading;
 using System.Threading.Tasks;
@@ -57,6 +57,13 @@ namespace AppUiFramework
         {
             mTitle.Text = title;
             mTitle.IsVisible = !string.IsNullOrEmpty(title);
+        }
+
+        public Panel HeaderPanel { get { return mHeaderPanel; } }
+
+        public void SetTitle(Control title)
+        {
+            mHeaderPanel.Children.Add(title);
         }
 
         public void SetExplanation(string explanation)
@@ -139,8 +146,11 @@ namespace AppUiFramework
 
             StackPanel content = new StackPanel();
             content.Margin = new Thickness(DIALOG_MARGIN);
-            content.Children.Add(mTitle);
-            content.Children.Add(mExplanation);
+            mHeaderPanel = new StackPanel();
+            mHeaderPanel.Children.Add(mTitle);
+            mHeaderPanel.Children.Add(mExplanation);
+
+            content.Children.Add(mHeaderPanel);
             content.Children.Add(mComponents);
             content.Children.Add(mButtonsArea);
 
@@ -151,6 +161,7 @@ namespace AppUiFramework
 
         TextBlock mTitle;
         TextBlock mExplanation;
+        StackPanel mHeaderPanel;
         StackPanel mComponents;
         DockPanel mButtonsArea;
         StackPanel mButtons;

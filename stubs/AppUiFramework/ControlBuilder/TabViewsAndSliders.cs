@@ -1,4 +1,6 @@
 // Stand-in for the AppUiFramework UI toolkit: builds tab controls with their items and header panel, and sliders.
+using System.Linq;
+
 using Avalonia;
 using Avalonia.Controls;
 
@@ -24,6 +26,11 @@ namespace AppUiFramework.ControlBuilder
             result.Padding = new Thickness(20, 10);
             result.ItemsSource = items;
             return result;
+        }
+
+        public static void AddTabItems(TabControl tabControl, params TabItem[] items)
+        {
+            tabControl.ItemsSource = tabControl.ItemsSource.Cast<TabItem>().Concat(items).ToArray();
         }
 
         public static Border CreateHeaderPanel(TabControl tabControl)

@@ -53,6 +53,11 @@ namespace AppUiFramework.DataGrid
             return result;
         }
 
+        public static List<T> GetSelectedNodes<T>(TreeDataGrid table)
+        {
+            return table.RowSelection.SelectedItems.Cast<T>().ToList();
+        }
+
         public static int GetFirstSelectedRow(TreeDataGrid table)
         {
             return GetSelectedRowIndex(table);

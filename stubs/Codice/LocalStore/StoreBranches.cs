@@ -1,5 +1,5 @@
 // Stand-in for the version-control server: the branches of a repository, each child named under its parent and
-// starting at the parent's head, and their merge requests.
+// starting at the parent's head or at a given changeset, and their merge requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,10 +15,10 @@ namespace Codice.LocalStore
             return GetRepository(repSpec).Branches.ToList();
         }
 
-        public BranchInfo CreateBranch(RepositorySpec repSpec, string parentName, string name, string comment)
+        public BranchInfo CreateBranch(
+            RepositorySpec repSpec, string parentName, string name, string comment, long changesetId = -1)
         {
             RepositoryData rep = GetRepository(repSpec);
-            BranchInfo parent = rep.Branches.First(branch => branch.Name == parentName);
             string fullName = parentName + "/" + name;
 
             if (rep.Branches.Any(branch => branch.Name == fullName))
@@ -28,7 +28,8 @@ namespace Codice.LocalStore
             BranchInfo result = NewObject(rep, new BranchInfo());
             result.Name = fullName;
             result.Comment = comment;
-            result.Changeset = parent.Changeset;
+            result.Changeset = changesetId >= 0 ?
+                changesetId : rep.Branches.First(branch => branch.Name == parentName).Changeset;
 
             rep.Branches.Add(result);
             Save();

@@ -1,4 +1,4 @@
-// Stand-in for the version-control server: a workspace's switch to the head of another branch (the files of its tree replaced by the branch head's).
+// Stand-in for the version-control server: a workspace's switch to the head of another branch (the files of its tree replaced by the branch head's; kept, with their changes, when it is at that head).
 using System.IO;
 using System.Linq;
 
@@ -14,10 +14,13 @@ namespace Codice.LocalStore
             RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
             BranchInfo branch = rep.Branches.First(data => data.Name == branchName);
 
-            foreach (string serverPath in rep.Trees[wk.ChangesetId].Keys)
-                File.Delete(FullPath(wkInfo.ClientPath, serverPath));
+            if (branch.Changeset != wk.ChangesetId)
+            {
+                foreach (string serverPath in rep.Trees[wk.ChangesetId].Keys)
+                    File.Delete(FullPath(wkInfo.ClientPath, serverPath));
 
-            Download(rep, rep.Trees[branch.Changeset], wkInfo.ClientPath);
+                Download(rep, rep.Trees[branch.Changeset], wkInfo.ClientPath);
+            }
 
             wk.BranchId = branch.Id;
             wk.ChangesetId = branch.Changeset;

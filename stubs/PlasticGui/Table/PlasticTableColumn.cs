@@ -59,7 +59,8 @@ namespace PlasticGui
             HighlightText,
             Badge,
             Right,
-            ItemIcon
+            ItemIcon,
+            NoWrap
         }
 
         public enum Alignment

@@ -23,6 +23,7 @@ namespace Codice.CM.Common
     public class MarkerExtendedInfo : MarkerInfo
     {
         public string BranchName { get; set; }
+        public long BranchId { get; set; }
     }
 
     public class HistoryRevision : RepObjectInfo

@@ -1,5 +1,6 @@
 // Stand-in for the Codice repository object model: branches, changesets and revisions.
 using System;
+using System.Text.Json.Serialization;
 
 namespace Codice.CM.Common
 {
@@ -44,6 +45,9 @@ namespace Codice.CM.Common
         {
             return Name == MAIN_BRANCH_NAME;
         }
+
+        [JsonIgnore]
+        public string BranchName { get { return Name; } }
 
         public const string MAIN_BRANCH_NAME = "/main";
     }

@@ -1,5 +1,7 @@
-// Stand-in for the Codice issue tracker library: an issue tracker's configuration (working mode and parameters) and the extension that tests it.
+// Stand-in for the Codice issue tracker library: an issue tracker's configuration (working mode and parameters) and the extension that tests it, lists its tasks and marks one as open.
 using System.Collections.Generic;
+
+using Codice.Client.BaseCommands;
 
 namespace Codice.Client.IssueTracker
 {
@@ -54,10 +56,16 @@ namespace Codice.Client.IssueTracker
     public interface IPlasticIssueTrackerExtension
     {
         bool TestConnection(IssueTrackerConfiguration configuration);
+        List<PlasticTask> GetPendingTasks();
+        List<PlasticTask> GetPendingTasks(string assignee);
+        void MarkTaskAsOpen(string taskId, string assignee);
     }
 
-    public class IssueTrackerExtension
+    public class IssueTrackerExtension : IIssueTrackerExtension
     {
+        IPlasticIssueTrackerExtension IIssueTrackerExtension.Extension { get { return mExtension; } }
+        internal IssueTrackerConfiguration Configuration { get; set; }
+
         public IssueTrackerExtension(IPlasticIssueTrackerExtension extension)
         {
             mExtension = extension;

@@ -123,8 +123,11 @@ namespace Codice.Client.BaseCommands.IssueTracker
             if (factory == null)
                 return null;
 
-            return new IssueTrackerExtension(
-                factory.GetIssueTrackerExtension(factory.GetConfiguration(null)));
+            IssueTrackerConfiguration configuration = factory.GetConfiguration(null);
+            IssueTrackerExtension result = new IssueTrackerExtension(
+                factory.GetIssueTrackerExtension(configuration));
+            result.Configuration = configuration;
+            return result;
         }
     }
 }
