@@ -96,6 +96,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void ABranchCreatedFromAChangesetStartsAtIt()
+        {
+            RepositorySpec repSpec = CreateRepository();
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), repSpec);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "first");
+            ChangesetInfo first = Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "first");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "second");
+            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "second");
+
+            Show(owner => CreateBranchDialog.CreateBranchFromChangesetAsync(
+                GlobalConfig.Instance, repSpec, first, owner, false), dialog => TryName(dialog, "fix"));
+
+            Assert.Equal(first.ChangesetId, Store.Open().GetBranch(repSpec, "/main/fix").Changeset);
+        }
+
+        [AvaloniaFact]
         public void ATaskPickedInTheTaskTabNamesTheBranchAndIsMarkedAsOpen()
         {
             ClientConfigData data = ClientConfig.Get().GetClientConfigData();
@@ -197,12 +213,18 @@ namespace Gluon.Tests
         static BranchCreationData CreateBranch(
             RepositorySpec repSpec, bool bAllowSwitch, Action<CreateBranchDialog> action)
         {
+            return Show(owner => CreateBranchDialog.CreateBranchFromLastParentBranchChangesetAsync(
+                GlobalConfig.Instance, repSpec, Store.Open().GetBranch(repSpec, "/main"), owner, bAllowSwitch),
+                action);
+        }
+
+        static BranchCreationData Show(
+            Func<Window, Task<BranchCreationData>> open, Action<CreateBranchDialog> action)
+        {
             Window owner = Ui.ShowOwner();
             Ui.WhenDialogShown(owner, dialog => action((CreateBranchDialog)dialog));
 
-            Task<BranchCreationData> creation = CreateBranchDialog.CreateBranchFromLastParentBranchChangesetAsync(
-                GlobalConfig.Instance, repSpec, Store.Open().GetBranch(repSpec, "/main"), owner, bAllowSwitch);
-
+            Task<BranchCreationData> creation = open(owner);
             Ui.RunJobsUntil(() => creation.IsCompleted);
             Assert.True(creation.IsCompleted);
             return creation.Result;
