@@ -1,5 +1,6 @@
 // Stand-in for the AppUiFramework UI toolkit: the content of a table cell, a text with an optional image before it
-// and a tooltip, in a regular, bold or grey style, its text plain or in colored runs, aligned left or right.
+// and a tooltip, in a regular, bold, italic or grey style and a color, its text plain or in colored runs, aligned left
+// or right.
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Layout;
@@ -9,7 +10,7 @@ using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
-    public class PlasticTableCell : StackPanel
+    public class PlasticTableCell : StackPanel, PlasticTableCellBuilder.ICellPanelWithText
     {
         public PlasticTableCell(string text)
             : this(text, null, StyleType.Normal, ColorType.Normal)
@@ -19,6 +20,27 @@ namespace AppUiFramework.DataGrid.CellPanels
         public PlasticTableCell(string text, IImage image)
             : this(text, image, StyleType.Normal, ColorType.Normal)
         {
+        }
+
+        public PlasticTableCell(string text, IImage image, double imageHeight, StyleType styleType)
+            : this(text, image, IMAGE_SIZE, imageHeight, styleType, ColorType.Normal, Alignment.Left)
+        {
+        }
+
+        public PlasticTableCell(
+            string text,
+            IImage image,
+            double imageWidth,
+            double imageHeight,
+            StyleType styleType,
+            ColorType colorType,
+            Alignment alignment)
+            : this(text, styleType, alignment)
+        {
+            Image imageControl = ControlBuilder.Images.CreateImage(image, imageWidth);
+            imageControl.Height = imageHeight;
+            imageControl.IsVisible = image != null;
+            Children.Insert(0, imageControl);
         }
 
         public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
@@ -80,9 +102,10 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
             TextBlock textBlock = (TextBlock)Children[Children.Count - 1];
             textBlock.FontWeight = PlasticTableCellBuilder.GetTextBlockFontWeight(styleType);
+            textBlock.FontStyle = styleType == StyleType.Italic ? FontStyle.Italic : FontStyle.Normal;
 
-            if (styleType == StyleType.Grey)
-                textBlock.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+            if (styleType == StyleType.Grey || colorType != ColorType.Normal)
+                textBlock.Foreground = PlasticTableCellBuilder.GetTextBlockForeground(styleType, colorType);
 
             if (bTrimText)
                 textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
@@ -104,7 +127,11 @@ namespace AppUiFramework.DataGrid.CellPanels
             Underlined = Normal,
             Highlight = Bold,
             Column = Normal,
-            Row = Normal
+            Row = Normal,
+            Italic,
+            Small,
+            Standard = Normal,
+            Lighter = Grey
         }
 
         public enum ColorType
@@ -114,13 +141,23 @@ namespace AppUiFramework.DataGrid.CellPanels
             Regular = Normal,
             Success,
             Error,
-            Default = Normal
+            Default = Normal,
+            Disabled,
+            Color,
+            Red,
+            Green,
+            Standard = Normal
         }
 
         public enum Alignment
         {
             Left,
             Right
+        }
+
+        void PlasticTableCellBuilder.ICellPanelWithText.SetText(string text)
+        {
+            ((TextBlock)Children[Children.Count - 1]).Text = text;
         }
 
         const double SPACING = 4;
@@ -134,9 +171,26 @@ namespace AppUiFramework.DataGrid.CellPanels
             return styleType == PlasticTableCell.StyleType.Bold ? FontWeight.Bold : FontWeight.Normal;
         }
 
+        public interface ICellPanelWithText
+        {
+            void SetText(string text);
+        }
+
         public static IBrush GetTextBlockForeground(
             PlasticTableCell.StyleType styleType, PlasticTableCell.ColorType colorType)
         {
+            switch (colorType)
+            {
+                case PlasticTableCell.ColorType.Disabled:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.SecondaryText);
+                case PlasticTableCell.ColorType.Color:
+                    return Brushes.RoyalBlue;
+                case PlasticTableCell.ColorType.Red:
+                    return Brushes.Firebrick;
+                case PlasticTableCell.ColorType.Green:
+                    return Brushes.SeaGreen;
+            }
+
             return ThemeBrushes.GetBrush(styleType == PlasticTableCell.StyleType.Grey ?
                 ThemeBrushes.Name.SecondaryText : ThemeBrushes.Name.ForegroundPrimary);
         }
