@@ -66,7 +66,8 @@ namespace PlasticGui
             RIGHT,
             FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
             PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
-            NORMAL_TEXT
+            NORMAL_TEXT,
+            NoWrap
         }
 
         public enum Alignment
