@@ -26,6 +26,19 @@ namespace Avalonia.Controls
             AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
         }
 
+        // Typed as object so that positional calls keep binding to the typed overloads; this one takes named calls.
+        public static DockPanel AddChildren(
+            this DockPanel panel,
+            object top = null,
+            object left = null,
+            object center = null,
+            object right = null,
+            object bottom = null)
+        {
+            AddChildren(panel, (Control)top, (Control)left, (Control)center, (Control)right, (Control)bottom);
+            return panel;
+        }
+
         public static void AddChildren(
             this DockPanel panel, Control centerContent = null, Control[] left = null, Control[] right = null)
         {

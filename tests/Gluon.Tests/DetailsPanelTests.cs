@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -12,6 +13,7 @@ using Codice.LocalStore;
 
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using PlasticGui;
+using PlasticGui.Diff;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 
 using GluonAvalonia.WorkspaceWindow.Views.Details;
@@ -19,6 +21,7 @@ using GluonAvalonia.WorkspaceWindow.Views.Details.History;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using ImagesAvalonia.ItemPreview.Factories;
 using PlasticAvalonia.WorkspaceWindow.Views.Details.Preview;
+using PlasticAvalonia.WorkspaceWindow.Views.Diff.Type;
 
 using SkiaSharp;
 
@@ -86,6 +89,20 @@ namespace Gluon.Tests
 
             Assert.False(panel.IsVisible);
             Assert.Null(HistoryDescriptorFactory.FromTreeListNode(mWkInfo.ClientPath, privateFile));
+        }
+
+        [AvaloniaFact]
+        public void TheDiffHeaderShowsTheChangesetItsOwnerAndShortGuid()
+        {
+            ChangesetInfo changeset = CheckinFiles();
+            HeaderPanel header = new HeaderPanel();
+            Ui.ShowOwner().Content = header;
+
+            header.SetData(new DiffViewObjectMetadata(changeset));
+
+            string[] texts = Ui.Descendants<TextBlock>(header).Select(t => t.Text).ToArray();
+            Assert.Contains("Changeset " + changeset.ChangesetId, texts);
+            Assert.Contains(texts, t => t.Contains(changeset.Owner) && t.Contains(changeset.GUID.ToString().Substring(0, 8)));
         }
 
         ChangesetInfo CheckinFiles()

@@ -13,6 +13,20 @@ namespace PlasticGui.Diff
         }
 
         public RepObjectInfo RepObject { get; }
+        public string UserName { get { return RepObject.Owner; } }
+        public System.DateTime TimeStamp { get { return RepObject.LocalTimeStamp; } }
+        public string ObjectShortGuid { get { return RepObject.GUID.ToString().Substring(0, 8); } }
+
+        public string ObjectName
+        {
+            get
+            {
+                if (RepObject is ChangesetInfo changeset)
+                    return changeset.ChangesetId.ToString();
+
+                return RepObject is ObjectInfo named ? named.Name : string.Empty;
+            }
+        }
     }
 }
 
