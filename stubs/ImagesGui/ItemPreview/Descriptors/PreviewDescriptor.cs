@@ -1,5 +1,6 @@
 // Stand-in for the ImagesGui preview descriptors: the file or directory to preview, and its status and the revision
 // the workspace has loaded, read from the local store.
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -38,7 +39,7 @@ namespace ImagesGui.ItemPreview.Descriptors
             if (revision != null && !File.Exists(mPath))
                 result.Add(PlasticLocalization.GetString(PlasticLocalization.Name.SizeLabel, revision.Size));
 
-            return string.Join(System.Environment.NewLine, result);
+            return string.Join(Environment.NewLine, result);
         }
 
         readonly string mPath;
