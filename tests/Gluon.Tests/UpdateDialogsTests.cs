@@ -13,6 +13,7 @@ using Codice.Client.Commands;
 using Codice.CM.Common;
 using Codice.LocalStore;
 using GluonGui.WorkspaceWindow.Views.Checkin;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using PlasticGui;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.ExternalTools;
@@ -23,6 +24,7 @@ using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 using PlasticGui.WorkspaceWindow.Update;
 
+using GluonAvalonia.WorkspaceWindow;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
@@ -35,8 +37,22 @@ namespace Gluon.Tests
 {
     public class UpdateDialogsTests : TempConfigDir,
         ICheckinViewMenuOperations, IChangelistMenuOperations, IFilesFilterPatternsMenuOperations,
-        IExternalToolsMenuOperations, IOpenMenuOperations
+        IExternalToolsMenuOperations, IOpenMenuOperations, ProgressOperationHandler.IProgressContainer
     {
+        [AvaloniaFact]
+        public void AnUpdateInProgressShowsItsPanelUntilItEnds()
+        {
+            ProgressOperationHandler handler = new ProgressOperationHandler(this);
+
+            ((IUpdateProgress)handler).ShowCancelableProgress();
+            Assert.True(handler.IsOperationInProgress());
+            Assert.Contains(handler.UpdateProgressPanel, mProgressPanels);
+
+            ((IUpdateProgress)handler).EndProgress();
+            Assert.False(handler.IsOperationInProgress());
+            Assert.Empty(mProgressPanels);
+        }
+
         [AvaloniaFact]
         public void CheckinMenuOffersToIgnoreAPrivateFileByItsExtension()
         {
@@ -194,6 +210,16 @@ namespace Gluon.Tests
         void IOpenMenuOperations.OpenWithCustom(string exePath, string args) { }
         void IOpenMenuOperations.OpenInExplorer() { }
 
+        void ProgressOperationHandler.IProgressContainer.AddProgressPanel(Panel panel)
+        {
+            mProgressPanels.Add(panel);
+        }
+
+        void ProgressOperationHandler.IProgressContainer.RemoveProgressPanel(Panel panel)
+        {
+            mProgressPanels.Remove(panel);
+        }
+
         void IFilesFilterPatternsMenuOperations.AddFilesFilterPatterns(
             FilterTypes type, FilterActions action, FilterOperationType operation)
         {
@@ -226,6 +252,7 @@ namespace Gluon.Tests
             return Path.Combine(wkInfo.ClientPath, "a.txt");
         }
 
+        readonly List<Panel> mProgressPanels = new List<Panel>();
         SelectedChangesGroupInfo mSelection;
         string mAddedPattern;
 

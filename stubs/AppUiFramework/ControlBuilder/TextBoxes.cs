@@ -42,6 +42,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static void AddSquareCornersClass(this TextBox textBox)
+        {
+            textBox.CornerRadius = new CornerRadius(0);
+        }
+
         public static DropDownTextBox CreateDropDownTextBox(string text, ContextMenu menu)
         {
             DropDownTextBox result = new DropDownTextBox(menu);
@@ -86,11 +91,6 @@ namespace AppUiFramework.ControlBuilder
             result.Background = Brushes.Transparent;
             result.BorderThickness = new Thickness(0);
             return result;
-        }
-
-        public static void AddSquareCornersClass(this TextBox textBox)
-        {
-            textBox.CornerRadius = new CornerRadius(0);
         }
 
         const char PASSWORD_CHAR = '*';

@@ -67,8 +67,7 @@ namespace PlasticGui.SwitchAndShelve
             ChangesetInfo shelve = store.CreateShelve(
                 wkInfo, Environment.UserName, paths, KeptShelveComment(srcBranch));
 
-            foreach (string path in paths)
-                File.Delete(path);
+            UndoChanges(store, wkInfo, paths);
 
             store.SwitchToBranch(wkInfo, branchName);
 
@@ -130,6 +129,23 @@ namespace PlasticGui.SwitchAndShelve
         {
             return store.GetShelves(store.GetRepositorySpec(wkInfo))
                 .FirstOrDefault(shelve => shelve.Comment == KeptShelveComment(branchName));
+        }
+
+        static void UndoChanges(Store store, WorkspaceInfo wkInfo, List<string> paths)
+        {
+            RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
+            long changesetId = store.GetWorkspaceChangeset(wkInfo).ChangesetId;
+            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(repSpec, changesetId);
+
+            foreach (string path in paths)
+            {
+                string serverPath = "/" + Path.GetRelativePath(wkInfo.ClientPath, path).Replace('\\', '/');
+
+                if (revisions.ContainsKey(serverPath))
+                    File.WriteAllBytes(path, store.GetContent(repSpec, changesetId, serverPath));
+                else
+                    File.Delete(path);
+            }
         }
 
         static List<string> GetPendingPaths(WorkspaceInfo wkInfo)

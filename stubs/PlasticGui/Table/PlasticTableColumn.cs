@@ -60,7 +60,15 @@ namespace PlasticGui
             Badge,
             CheckBox,
             Right,
-            ItemIcon
+            ItemIcon,
+            ImageAndText,
+            LEFT,
+            CENTER,
+            RIGHT,
+            FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
+            PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
+            NORMAL_TEXT,
+            NoWrap
         }
 
         public enum Alignment
@@ -79,7 +87,15 @@ namespace PlasticGui
             Number = Integer,
             Size = Integer,
             Date = DateTime,
-            RightAligned = String
+            RightAligned = String,
+            ImageAndText,
+            Status,
+            Double,
+            PATH,
+            STATUS,
+            NUMERIC,
+            DATE,
+            STRING = String
         }
 
         readonly string mName;

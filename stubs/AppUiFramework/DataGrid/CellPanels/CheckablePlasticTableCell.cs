@@ -1,10 +1,12 @@
 // Stand-in for the AppUiFramework UI toolkit: a table cell with a check box before its text, that tells the view when
-// the user checks or clears the row's item.
+// the user checks or clears the row's item; a partial check (class halfCheck) shows faded.
 using System.Collections.Generic;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Media;
+using Avalonia.Styling;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
@@ -30,6 +32,13 @@ namespace AppUiFramework.DataGrid.CellPanels
             checkBox.Click += (sender, args) => onCheckBoxClicked?.Invoke((T)DataContext, checkBox.IsChecked == true);
 
             Children.Insert(0, checkBox);
+            Styles.Add(new Style(selector => selector.OfType<CheckBox>().Class(HALF_CHECK_CLASS))
+            {
+                Setters = { new Setter(Visual.OpacityProperty, HALF_CHECK_OPACITY) }
+            });
         }
+
+        const string HALF_CHECK_CLASS = "halfCheck";
+        const double HALF_CHECK_OPACITY = 0.5;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the GUI logic library: an error an operation met on a path.
-namespace PlasticGui
+// Stand-in for the Codice model: an item an operation could not process, and why.
+namespace Codice.CM.Common
 {
     public class ErrorMessage
     {

@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+
+using AppUiFramework.Controls;
+using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.DataGrid.Table;
+using AppUiFramework.DataGrid.Tree;
+
+using Codice.Client.Common.GameUI;
+using Codice.Client.BaseCommands;
+using Codice.CM.Common;
+using Codice.LocalStore;
+
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
+
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Dialogs;
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
+using PlasticAvalonia.Ui;
+
+using PlasticGui;
+
+using Xunit;
+
+namespace Gluon.Tests
+{
+    public class WorkspaceExplorerTests : TempConfigDir
+    {
+        [AvaloniaFact]
+        public void UntickingAFolderAndApplyingUnloadsItsFilesAndTickingItLoadsThemAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+
+            Assert.Equal(new[] { "/", "docs", "src" }, view.GetRowNames());
+
+            view.ClickCheckBox("src");
+            Assert.Equal("0 files to download (0 bytes)", view.DownloadInfo.Text);
+            view.Model.ApplyConfiguration();
+
+            Assert.False(File.Exists(srcFile));
+            Assert.True(File.Exists(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt")));
+
+            view.ClickCheckBox("src");
+            Assert.Equal("2 files to download (10 bytes)", view.DownloadInfo.Text);
+            view.Model.ApplyConfiguration();
+
+            Assert.Equal("a = 1", File.ReadAllText(srcFile));
+        }
+
+        [AvaloniaFact]
+        public void AFolderWithSomeOfItsFilesLoadedIsPartial()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            ConfigurationTreeNode src = view.Root.Children.Single(node => node.Name == "src");
+
+            view.Model.Toggle(src.Children.Single(node => node.Name == "b.cs"));
+            view.Model.ApplyConfiguration();
+            src = view.Root.Children.Single(node => node.Name == "src");
+
+            Assert.Equal("Partially loaded", ConfigurationTreeInfoView.GetColumnText(src, null,
+                PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn)));
+            Assert.Contains("halfCheck", GetCheckboxClasses.ForNode(src, PlasticTableCell.ColorType.Normal));
+            Assert.False(File.Exists(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+        }
+
+        [AvaloniaFact]
+        public void SearchFindsAFileByPartOfItsNameAndTheResultsTableShowsItsFolder()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            ConfigurationTreeView view = new ConfigurationTreeView(wkInfo);
+            PlasticTable<ConfigurationTreeSearchResult> table = new PlasticTable<ConfigurationTreeSearchResult>(
+                SearchFilesTableDefinition.BuildColumns(false),
+                SearchFilesTableDefinition.BuildCellRenderFunction(() => null, null, false),
+                SearchFilesTableDefinition.BuildSearchValueFunction(),
+                EqualityComparer<ConfigurationTreeSearchResult>.Default,
+                SearchFilesTableDefinition.BuildColumnComparers(),
+                null,
+                1,
+                string.Empty,
+                true,
+                SearchFilesTableDefinition.NAME);
+            new Window { Content = table.Table }.Show();
+
+            table.FillEntriesAndSelectRows(
+                ConfigurationTreeSearchResult.Search(view.Root, wkInfo.ClientPath, "READ"), null, null);
+
+            Assert.Equal(new[] { "readme.txt", Path.Combine(wkInfo.ClientPath, "docs") },
+                Ui.Descendants<TextBlock>(table.Table).Select(text => text.Text).Where(text => text != null)
+                    .SkipWhile(text => text != "readme.txt").Take(2));
+        }
+
+        [AvaloniaFact]
+        public void ExplorerTreeShowsTheLoadedItemsAndThePrivateOnesWithTheirStatusOnDiskAndLocks()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/src/a.cs" });
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "a = 2");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "notes.txt"), "mine");
+            Store.Open().Lock(wkInfo, Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "someone else");
+
+            ExplorerTreeView view = new ExplorerTreeView(wkInfo);
+
+            Assert.Equal(new[] { "/", "src", "a.cs", "notes.txt" }, view.GetRows().Select(row => row.Node.Name));
+            Assert.Equal(new[] { "Changed", "Private" }, view.GetRows().Skip(2).Select(row =>
+                ConfigurationTreeInfoView.GetColumnText(row.Node, view.Fields,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn))));
+            Assert.Equal(ExplorerTreeDefinition.ITEM_LOCK_IMAGE_SIZE,
+                ExplorerTreeDefinition.GetNodeIconHeight(view.GetRows()[2], view.Fields));
+        }
+
+        [AvaloniaFact]
+        public void UpdateProgressPanelShowsTheUpdateStatusAndItsCancelButtonCancelsIt()
+        {
+            UpdateProgressPanel panel = new UpdateProgressPanel();
+            UpdateProgress progress = new UpdateProgress();
+            new Window { Content = panel }.Show();
+
+            panel.SetCancellable(true);
+            panel.RefreshProgress(progress, new UpdateProgressData("Downloading", 40, "/src/a.cs"));
+            Button cancelButton = Ui.Descendants<Button>(panel).Single();
+            Ui.Click(cancelButton);
+
+            string[] texts = Ui.Descendants<TextBlock>(panel).Select(t => t.Text).ToArray();
+            Assert.Contains("Downloading", texts);
+            Assert.Contains("/src/a.cs", texts);
+            Assert.True(progress.IsCancelled);
+            Assert.False(cancelButton.IsEnabled);
+        }
+
+        [AvaloniaFact]
+        public void UpdateReportForcesTheUpdateOfTheCheckedFilesAndKeepsTheOtherErrors()
+        {
+            WorkspaceInfo wkInfo = new WorkspaceInfo("1", "wk", TempDir);
+            ErrorMessage locked = new ErrorMessage(Path.Combine(TempDir, "a.cs"), "The file is locked");
+            ErrorMessage changed = new ErrorMessage(Path.Combine(TempDir, "b.cs"), "The file has local changes");
+            Window owner = Ui.ShowOwner();
+
+            Ui.WhenDialogShown(owner, dialog =>
+            {
+                Button updateForced = Ui.ButtonWith(dialog, "Update forced");
+                Assert.False(updateForced.IsEnabled);
+
+                CheckablePlasticTableCell<ErrorMessage> lockedCell = Ui.Descendants<
+                    CheckablePlasticTableCell<ErrorMessage>>(dialog).Single(cell => cell.DataContext == locked);
+                Ui.Descendants<CheckBox>(lockedCell)[0].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                Ui.Click(updateForced);
+            });
+
+            UpdateReportResult result = UpdateReportDialog.ShowUpdateReport(
+                wkInfo, owner, new List<ErrorMessage> { locked, changed });
+
+            Assert.True(result.Result);
+            Assert.Equal(new[] { locked.Path }, result.UpdateForcedPaths);
+            Assert.Equal(new[] { changed }, result.UnaffectedErrors);
+        }
+
+        WorkspaceInfo CreateWorkspaceWithFiles()
+        {
+            RepositoryInfo repInfo = Plastic.API.CreateRepository("localhost:8087", "game");
+            WorkspaceInfo result = Plastic.API.CreateWorkspace(
+                "game_wk", Path.Combine(TempDir, "game_wk"), repInfo.GetRepSpec());
+
+            string[] paths = { "src/a.cs", "src/b.cs", "docs/readme.txt" };
+
+            foreach (string path in paths)
+            {
+                string fullPath = Path.Combine(result.ClientPath, path);
+                Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+                File.WriteAllText(fullPath, Path.GetFileNameWithoutExtension(path) + " = 1");
+            }
+
+            Store.Open().Checkin(result, paths, "first");
+            return result;
+        }
+
+        class ConfigurationTreeView :
+            ConfigurationTreeModel.IConfigurationTree, IWorkspaceExplorerTree
+        {
+            internal ConfigurationTreeModel Model { get; }
+            internal TextBlock DownloadInfo { get; } = new TextBlock();
+            internal ConfigurationTreeNode Root { get; private set; }
+
+            internal ConfigurationTreeView(WorkspaceInfo wkInfo)
+            {
+                mWkInfo = wkInfo;
+                mTree = new PlasticTree<ConfigurationTreeViewNode>(
+                    ConfigurationTreeDefinition.BuildColumns(),
+                    ConfigurationTreeDefinition.BuildCellRenderFunction(wkInfo, () => mFields, OnCheckBoxClicked),
+                    ConfigurationTreeDefinition.BuildSearchValueFunction(() => mFields),
+                    ConfigurationTreeDefinition.BuildExpandRootFunction(new ExpandedPathsCache()),
+                    null,
+                    null,
+                    new ConfigurationTreeDefinition.EqualityComparer(),
+                    ConfigurationTreeDefinition.BuildColumnComparers(() => mFields),
+                    SelectionType.Multiple,
+                    string.Empty,
+                    true,
+                    ConfigurationTreeDefinition.NAME,
+                    new Avalonia.Thickness(0));
+
+                IProgressControls progressControls = new ProgressControlsForViews(new OverlayProgressControl());
+                Model = new ConfigurationTreeModel(wkInfo, progressControls, this);
+                mActivator = new SelectionActivator(
+                    this, Model, progressControls, new DownloadInfoUpdater(DownloadInfo));
+
+                new Window { Content = mTree.Tree, Width = 900 }.Show();
+                Model.Refresh();
+            }
+
+            internal string[] GetRowNames()
+            {
+                return mTree.Tree.Rows.Select(row => ((ConfigurationTreeViewNode)row.Model).Node.Name).ToArray();
+            }
+
+            internal void ClickCheckBox(string name)
+            {
+                CheckablePlasticTableCell<IPlasticTreeNode> cell = Ui.Descendants<CheckablePlasticTableCell<IPlasticTreeNode>>(
+                    mTree.Tree).Single(c => ((ConfigurationTreeViewNode)c.DataContext).Node.Name == name);
+
+                Ui.Descendants<CheckBox>(cell)[0].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            }
+
+            void OnCheckBoxClicked(IPlasticTreeNode node, bool isChecked)
+            {
+                mActivator.OnSelectionActivated((ConfigurationTreeViewNode)node, () => mFields);
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.SaveSettings()
+            {
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.FillRoot(
+                ConfigurationTreeNode root, WkExplorerCalculatedFields fields)
+            {
+                mFields = fields;
+                Root = root;
+                mTree.FillItemsAndSelectRows(new ConfigurationTree(
+                    ConfigurationTreeViewNode.BuildTree(mWkInfo.ClientPath, root)), null, null);
+            }
+
+            void ConfigurationTreeModel.IConfigurationTree.UpdateTreeSizes(CalculatedSizes sizes)
+            {
+                mFields = WkExplorerCalculatedFields.BuildForConfigurationMode(sizes);
+                GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration.RedrawColumnInRealizedRows
+                    .ForSize(mTree.Tree, () => mFields);
+            }
+
+            Avalonia.Controls.TreeDataGrid IWorkspaceExplorerTree.Tree { get { return mTree.Tree; } }
+
+            bool IWorkspaceExplorerTree.FindAndSelectPath(string fullPath, bool bReloadParentIfNotFound)
+            {
+                return false;
+            }
+
+            void IWorkspaceExplorerTree.SetPathsToFocus(List<string> paths)
+            {
+            }
+
+            void IWorkspaceExplorerTree.Dispose()
+            {
+            }
+
+            WkExplorerCalculatedFields mFields;
+
+            readonly WorkspaceInfo mWkInfo;
+            readonly PlasticTree<ConfigurationTreeViewNode> mTree;
+            readonly ISelectionActivator mActivator;
+        }
+    
+        class ExplorerTreeView : ExplorerTreeModel.IExplorerTree
+        {
+            internal WkExplorerCalculatedFields Fields { get; private set; }
+
+            internal ExplorerTreeView(WorkspaceInfo wkInfo)
+            {
+                mWkInfo = wkInfo;
+                mTree = new PlasticTree<ExplorerTreeViewNode>(
+                    ExplorerTreeDefinition.BuildColumns(),
+                    ExplorerTreeDefinition.BuildCellRenderFunction(wkInfo, () => Fields),
+                    ExplorerTreeDefinition.BuildSearchValueFunction(() => Fields),
+                    ExplorerTreeDefinition.BuildExpandRootFunction(new ExpandedPathsCache()),
+                    null,
+                    null,
+                    new ExplorerTreeDefinition.EqualityComparer(),
+                    ExplorerTreeDefinition.BuildColumnComparers(() => Fields),
+                    SelectionType.Multiple,
+                    string.Empty,
+                    true,
+                    ExplorerTreeDefinition.NAME,
+                    new Avalonia.Thickness(0));
+
+                mModel = new ExplorerTreeModel(
+                    wkInfo, new ProgressControlsForViews(new OverlayProgressControl()), this, false);
+
+                new Window { Content = mTree.Tree, Width = 900 }.Show();
+                mModel.Refresh();
+            }
+
+            internal ExplorerTreeViewNode[] GetRows()
+            {
+                ExplorerTreeSelection.FindAndSelectPath(mWkInfo.ClientPath,
+                    Path.Combine(mWkInfo.ClientPath, "src", "a.cs"), mTree.Tree, mExplorerTree, false, true, null);
+
+                return mTree.Tree.Rows.Select(row => (ExplorerTreeViewNode)row.Model).ToArray();
+            }
+
+            void ExplorerTreeModel.IExplorerTree.FillRoot(ConfigurationTreeNode root, WkExplorerCalculatedFields fields)
+            {
+                Fields = fields;
+                mExplorerTree = new ExplorerTree(
+                    ExplorerTreeViewNode.CreateRootNode(mWkInfo.ClientPath, mModel, root, string.Empty),
+                    mWkInfo, mModel, null);
+                mExplorerTree.Expand(mExplorerTree.GetRootNode());
+                mTree.FillItemsAndSelectRows(mExplorerTree, null, null);
+            }
+
+            void ExplorerTreeModel.IExplorerTree.SaveSettings()
+            {
+            }
+
+            void ExplorerTreeModel.IExplorerTree.UpdateTreeStatusAndSizes(
+                StatusLoader statusLoader, CalculatedSizes calculatedSizes)
+            {
+                Fields = WkExplorerCalculatedFields.BuildForExplorerMode(statusLoader, calculatedSizes);
+                GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.RedrawColumnInRealizedRows
+                    .ForItemsStatusAndSize(mTree.Tree, mWkInfo, () => Fields);
+            }
+
+            ExplorerTree mExplorerTree;
+
+            readonly WorkspaceInfo mWkInfo;
+            readonly PlasticTree<ExplorerTreeViewNode> mTree;
+            readonly ExplorerTreeModel mModel;
+        }
+    }
+}
