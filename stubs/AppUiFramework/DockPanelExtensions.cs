@@ -8,7 +8,9 @@ namespace Avalonia.Controls
         Default,
         Bottom,
         LastToFirst,
-        Last
+        Last,
+        AttachedOrder = Default,
+        RightsBeforeFill = Default
     }
 
     public static class DockPanelExtensions
@@ -20,9 +22,9 @@ namespace Avalonia.Controls
             Control fill = null,
             Control right = null,
             Control bottom = null,
-            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
+            DockPanelChildrenOrder horizontalOrder = DockPanelChildrenOrder.Default)
         {
-            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), horizontalOrder);
         }
 
         public static void AddChildren(

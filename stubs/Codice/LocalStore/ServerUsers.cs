@@ -1,8 +1,10 @@
 // Stand-in for the server's user database: the users of the local store, listed one a line as `name` or
-// `name:password` in users.conf in the client config folder. With no passwords the store trusts the user name.
+// `name:password` in users.conf in the client config folder, and its groups as `@name` lines. With no passwords
+// the store trusts the user name.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 using Codice.CM.Common;
@@ -46,17 +48,29 @@ namespace Codice.LocalStore
                 throw new ArgumentException(string.Format(INVALID_SERVER, server));
         }
 
+        public static List<string> GetUsers(string server)
+        {
+            CheckServer(server);
+            return ReadUsers().Keys.ToList();
+        }
+
+        public static List<string> GetGroups(string server)
+        {
+            CheckServer(server);
+
+            return ReadLines()
+                .Where(line => line.StartsWith(GROUP_PREFIX))
+                .Select(line => line.Substring(GROUP_PREFIX.Length).Trim())
+                .ToList();
+        }
+
         static Dictionary<string, string> ReadUsers()
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
-            string path = Path.Combine(ClientConfigFolder.Get(), USERS_FILE);
 
-            if (!File.Exists(path))
-                return result;
-
-            foreach (string line in File.ReadAllLines(path))
+            foreach (string line in ReadLines())
             {
-                if (string.IsNullOrWhiteSpace(line))
+                if (string.IsNullOrWhiteSpace(line) || line.StartsWith(GROUP_PREFIX))
                     continue;
 
                 int separator = line.IndexOf(':');
@@ -69,9 +83,16 @@ namespace Codice.LocalStore
             return result;
         }
 
+        static string[] ReadLines()
+        {
+            string path = Path.Combine(ClientConfigFolder.Get(), USERS_FILE);
+            return File.Exists(path) ? File.ReadAllLines(path) : Array.Empty<string>();
+        }
+
         static readonly Regex mServerFormat = new Regex(@"^(ssl://)?[^\s:/@]+(@[^\s:/]+)?(:\d+)?$");
 
         const string USERS_FILE = "users.conf";
+        const string GROUP_PREFIX = "@";
         const string INVALID_SERVER = "'{0}' is not a valid server: use host:port.";
         const string UNKNOWN_USER = "The user '{0}' is not a user of {1}.";
         const string WRONG_PASSWORD = "Wrong password for the user '{0}'.";

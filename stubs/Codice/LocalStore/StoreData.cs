@@ -1,4 +1,5 @@
-// Stand-in for the version-control server's database: the records that the local store saves as JSON.
+// Stand-in for the version-control server's database: the records that the local store saves as JSON, access lists
+// included.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +12,7 @@ namespace Codice.LocalStore
         public long LastRepId { get; set; }
         public List<RepositoryData> Repositories { get; set; } = new List<RepositoryData>();
         public List<WorkspaceData> Workspaces { get; set; } = new List<WorkspaceData>();
+        public AclData ServerAcl { get; set; }
     }
 
     public class RepositoryData
@@ -30,6 +32,8 @@ namespace Codice.LocalStore
         public List<ShelveData> Shelves { get; set; } = new List<ShelveData>();
         public List<LockData> Locks { get; set; } = new List<LockData>();
         public List<MergeRequestInfo> MergeRequests { get; set; } = new List<MergeRequestInfo>();
+        public AclData Acl { get; set; }
+        public List<SecuredPathData> SecuredPaths { get; set; } = new List<SecuredPathData>();
     }
 
     public class LockData
@@ -52,5 +56,28 @@ namespace Codice.LocalStore
         public long RepositoryId { get; set; }
         public long BranchId { get; set; }
         public long ChangesetId { get; set; }
+    }
+
+    public class SecuredPathData
+    {
+        public SecuredPathInfo Info { get; set; }
+        public AclData Acl { get; set; }
+    }
+
+    public class AclData
+    {
+        public string Owner { get; set; }
+        public bool OwnerIsGroup { get; set; }
+        public List<AclEntryData> Entries { get; set; } = new List<AclEntryData>();
+    }
+
+    public class AclEntryData
+    {
+        public string Name { get; set; }
+        public bool IsGroup { get; set; }
+        public List<string> Allowed { get; set; } = new List<string>();
+        public List<string> Denied { get; set; } = new List<string>();
+        public List<string> OverrideAllowed { get; set; } = new List<string>();
+        public List<string> OverrideDenied { get; set; } = new List<string>();
     }
 }

@@ -1,6 +1,10 @@
-// Stand-in for PlasticGui: builds the comparer that sorts a table column by the values of its rows.
+// Stand-in for PlasticGui: builds the comparer that sorts a table column by the values of its rows (users and groups
+// by their shown names).
 using System;
 using System.Collections.Generic;
+
+using Codice.Client.BaseCommands;
+using Codice.CM.Common;
 
 namespace PlasticGui
 {
@@ -27,6 +31,12 @@ namespace PlasticGui
 
             return Comparer<T>.Create((x, y) => StringComparer.CurrentCultureIgnoreCase.Compare(
                 Convert.ToString(getValue(x)), Convert.ToString(getValue(y))));
+        }
+
+        public static IComparer<T> BuildSeidComparer(string server, Func<T, SEID> getSeid)
+        {
+            return Build(PlasticTableColumn.Type.String,
+                row => AclSeidName.GetPrintableSeidName(server, getSeid(row)));
         }
     }
 }

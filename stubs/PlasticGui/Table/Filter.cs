@@ -1,5 +1,7 @@
-// Stand-in for PlasticGui: the text typed to filter a table, and what it matches (`column:text` terms: one column).
+// Stand-in for PlasticGui: the text typed to filter a table, and what it matches (`column:text` terms: one column; a row:
+// any of its columns).
 using System;
+using System.Collections.Generic;
 
 namespace PlasticGui
 {
@@ -18,6 +20,17 @@ namespace PlasticGui
         public bool MatchFull(string value)
         {
             return MatchFull(value, mText);
+        }
+
+        public bool IsMatch(IFilterableRow row, List<string> columnNames)
+        {
+            foreach (string columnName in columnNames)
+            {
+                if (MatchFull(row.GetColumnText(columnName)))
+                    return true;
+            }
+
+            return false;
         }
 
         public bool MatchParameter(string value, string columnName)

@@ -59,7 +59,10 @@ namespace PlasticGui
             HighlightText,
             Badge,
             Right,
-            ItemIcon
+            ItemIcon,
+            ColoredStatus,
+            SecurityMembersName,
+            SecurityMember
         }
 
         public enum Alignment
@@ -78,7 +81,9 @@ namespace PlasticGui
             Number = Integer,
             Size = Integer,
             Date = DateTime,
-            RightAligned = String
+            RightAligned = String,
+            SecurityMembersName = String,
+            SecurityMember = String
         }
 
         readonly string mName;

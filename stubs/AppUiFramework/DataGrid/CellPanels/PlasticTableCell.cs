@@ -21,6 +21,11 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
         }
 
+        public PlasticTableCell(string text, IImage image, StyleType styleType)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+        }
+
         public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
             : this(text, null, styleType, ColorType.Normal, null, false)
         {
@@ -104,7 +109,10 @@ namespace AppUiFramework.DataGrid.CellPanels
             Underlined = Normal,
             Highlight = Bold,
             Column = Normal,
-            Row = Normal
+            Row = Normal,
+            Name = Bold,
+            Text = Normal,
+            Standard = Normal
         }
 
         public enum ColorType

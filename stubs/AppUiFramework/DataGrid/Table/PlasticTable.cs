@@ -113,12 +113,35 @@ namespace AppUiFramework.DataGrid.Table
         {
         }
 
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            SelectionMode selectionMode,
+            string emptyText,
+            bool withFooter,
+            string name)
+            : this(columns, cellRenderFunction, searchValueFunction, rowComparer, columnComparers,
+                  filterFunction, 0, emptyText, withFooter, name)
+        {
+            mSource.RowSelection.SingleSelect = !selectionMode.HasFlag(SelectionMode.Multiple);
+        }
+
         public int GetSelectedRowsCount()
         {
             return mSource.RowSelection.Count;
         }
 
-        public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
+        public List<T> GetSelectedRows()
+        {
+            return mSource.RowSelection.SelectedItems.ToList();
+        }
+
+        public void FillEntriesAndSelectRows(
+            IList<T> entries, IList<T> rowsToSelect = null, string filterText = null)
         {
             SetEntries(entries);
             mFilterText = filterText;

@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, and finds,
-// expands and selects a node by its model index.
+// expands and selects a node by its model index (nodes equal by default).
 using System;
 using System.Collections.Generic;
 
@@ -34,16 +34,31 @@ namespace AppUiFramework.DataGrid.Tree
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
         }
 
+        public static IPlasticTreeNode GetFirstNode(TreeDataGrid tree)
+        {
+            return tree.Rows.Count == 0 ? null : (IPlasticTreeNode)tree.Rows[0].Model;
+        }
+
         public static IndexPath FindModelIndex(
             TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
         {
             return FindModelIndex(
-                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items, node, areEqual, default);
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items,
+                node,
+                areEqual ?? ((x, y) => x.Equals(y)),
+                default);
         }
 
         public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
         {
             ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex);
+        }
+
+        public static void Expand(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            if (node != null)
+                Expand(tree, FindModelIndex(tree, node, areEqual));
         }
 
         public static IndexPath Select(

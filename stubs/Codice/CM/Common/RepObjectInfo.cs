@@ -1,5 +1,6 @@
 // Stand-in for the Codice repository object model: branches, changesets and revisions.
 using System;
+using System.Text.Json.Serialization;
 
 namespace Codice.CM.Common
 {
@@ -39,6 +40,9 @@ namespace Codice.CM.Common
     public class BranchInfo : ObjectInfo
     {
         public long Changeset { get; set; }
+
+        [JsonIgnore]
+        public long BranchId { get { return Id; } }
 
         public bool IsMainBranch()
         {

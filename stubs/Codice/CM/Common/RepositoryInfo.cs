@@ -1,4 +1,4 @@
-// Stand-in for the Codice repository model: a repository's id, name, server and kind.
+// Stand-in for the Codice repository model: a repository's id, name, server and kind; an object with permissions.
 using System;
 using System.Text.Json.Serialization;
 
@@ -23,7 +23,7 @@ namespace Codice.CM.Common
         public long Id { get; }
     }
 
-    public class RepositoryInfo
+    public class RepositoryInfo : ObjectInfo
     {
         public RepositoryInfo(RepId id, string name, string server, Guid guid, RepositoryType type)
         {
@@ -32,12 +32,13 @@ namespace Codice.CM.Common
             Server = server;
             GUID = guid;
             Type = type;
+            base.Id = id.Id;
+            base.GUID = guid;
         }
 
-        public RepId Id { get; }
-        public string Name { get; set; }
+        public new RepId Id { get; }
         public string Server { get; }
-        public Guid GUID { get; }
+        public new Guid GUID { get; }
         public RepositoryType Type { get; }
 
         public RepositorySpec GetRepSpec()

@@ -1,4 +1,5 @@
-// Stand-in for the Codice client path helpers: item names compared as the file system does, and relative paths in server format.
+// Stand-in for the Codice client path helpers: item names compared as the file system does, and relative paths in server format
+// and back.
 using System;
 using System.IO;
 
@@ -18,6 +19,11 @@ namespace Codice.Client.Common
         public static string ToCMFormat(string relativePath)
         {
             return "/" + relativePath.Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');
+        }
+
+        public static string ConcatWorkspacePath(string wkPath, string cmPath)
+        {
+            return Path.Combine(wkPath, cmPath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
         }
     }
 }

@@ -18,7 +18,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Threading;
 
 using Codice.CM.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Security;

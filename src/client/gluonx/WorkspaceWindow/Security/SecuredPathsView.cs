@@ -5,7 +5,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 
 using PlasticGui;
@@ -247,7 +247,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
 
             mPathsTree.Tree.Margin = new Thickness(0, 5, 0, 0);
 
-            mPathsTree.Tree.Source.Selection.SingleSelect = true;
+            mPathsTree.Tree.RowSelection.SingleSelect = true;
 
             mEventExceptionsCatcher.SetSelectionChangedEvent(
                 mPathsTree.Tree.RowSelection, PathsTree_SelectionChanged);

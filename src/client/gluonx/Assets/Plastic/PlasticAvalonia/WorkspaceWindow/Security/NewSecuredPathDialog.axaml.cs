@@ -13,7 +13,7 @@ using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
 
 using Codice.CM.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Security;

@@ -11,7 +11,7 @@ using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 
 using Codice.CM.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 
 using PlasticGui;
