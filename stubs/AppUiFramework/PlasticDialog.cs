@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons, and the
-// popups a dialog lays over them).
+// popups a dialog lays over them); the last content fills the height of a dialog that is not sized to its content.
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -70,7 +70,10 @@ namespace AppUiFramework
             EntriesPacker.SetComponentLayoutForDialog(true, controls);
 
             foreach (Control control in controls)
+            {
+                DockPanel.SetDock(control, Dock.Top);
                 mComponents.Children.Add(control);
+            }
         }
 
         public void AddLeftPanelInButtonsArea(Control control)
@@ -125,7 +128,7 @@ namespace AppUiFramework
             mExplanation.Margin = ControlBuilder.Margin.DefaultTop;
             mExplanation.IsVisible = false;
 
-            mComponents = new StackPanel();
+            mComponents = new DockPanel();
             mComponents.Margin = ControlBuilder.Margin.DefaultVertical;
 
             mButtons = new StackPanel();
@@ -137,12 +140,13 @@ namespace AppUiFramework
             mButtonsArea = new DockPanel();
             mButtonsArea.Children.Add(mButtons);
 
-            StackPanel content = new StackPanel();
+            Grid content = new Grid();
             content.Margin = new Thickness(DIALOG_MARGIN);
-            content.Children.Add(mTitle);
-            content.Children.Add(mExplanation);
-            content.Children.Add(mComponents);
-            content.Children.Add(mButtonsArea);
+            content.RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto");
+            content.Children.AddRange(new Control[] { mTitle, mExplanation, mComponents, mButtonsArea });
+
+            for (int i = 0; i < content.Children.Count; i++)
+                Grid.SetRow(content.Children[i], i);
 
             Content = new Panel { Children = { content } };
         }
@@ -151,7 +155,7 @@ namespace AppUiFramework
 
         TextBlock mTitle;
         TextBlock mExplanation;
-        StackPanel mComponents;
+        DockPanel mComponents;
         DockPanel mButtonsArea;
         StackPanel mButtons;
 

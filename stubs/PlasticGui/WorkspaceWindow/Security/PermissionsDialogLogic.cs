@@ -125,7 +125,8 @@ namespace PlasticGui.WorkspaceWindow.Security
 
         public void UpdateOwner()
         {
-            mDialog.SetOwner(AclSeidName.GetPrintableSeidName(mServerName, mCurrentTable.Owner));
+            mDialog.SetOwner(mCurrentTable == null ?
+                string.Empty : AclSeidName.GetPrintableSeidName(mServerName, mCurrentTable.Owner));
         }
 
         public void SaveAndUpdate(

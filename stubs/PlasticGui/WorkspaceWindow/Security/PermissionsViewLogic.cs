@@ -59,7 +59,8 @@ namespace PlasticGui.WorkspaceWindow.Security
 
         public void ChangeOwner(SEID seid)
         {
-            mTable.Owner = seid;
+            if (mTable != null)
+                mTable.Owner = seid;
         }
 
         public void ChangePermission(PermissionData data, EnumPermissionType type, bool value)

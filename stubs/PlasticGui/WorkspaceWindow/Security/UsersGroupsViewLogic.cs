@@ -60,6 +60,9 @@ namespace PlasticGui.WorkspaceWindow.Security
 
         public void OnAddSeid(SEID seid)
         {
+            if (mTable == null)
+                return;
+
             if (mTable.Add(seid))
                 mSeidsToAdd.Add(seid);
 

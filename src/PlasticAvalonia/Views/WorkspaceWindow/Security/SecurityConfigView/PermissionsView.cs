@@ -246,8 +246,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
             DockPanel.SetDock(deniedBorder, Dock.Right);
             DockPanel.SetDock(allowedBorder, Dock.Right);
 
-            allowDeniedCellArea.Children.Add(allowedBorder);
             allowDeniedCellArea.Children.Add(deniedBorder);
+            allowDeniedCellArea.Children.Add(allowedBorder);
             allowDeniedCellArea.Children.Add(permissionTitle);
 
             Border result = Borders.CreateBorder(
