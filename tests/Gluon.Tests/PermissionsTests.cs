@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 
@@ -127,7 +128,7 @@ namespace Gluon.Tests
             return result;
         }
 
-        static void ShowPermissions(RepositoryInfo repInfo, Window owner, System.Action<Window> action)
+        static void ShowPermissions(RepositoryInfo repInfo, Window owner, Action<Window> action)
         {
             PermissionsDialog.ShowPermissions(
                 repInfo.GetRepSpec(), repInfo, repInfo.Server, null, owner, new PlasticGuiMessage(owner));
@@ -135,7 +136,7 @@ namespace Gluon.Tests
             RunDialog(owner, action);
         }
 
-        static void RunDialog(Window owner, System.Action<Window> action)
+        static void RunDialog(Window owner, Action<Window> action)
         {
             bool bDone = false;
 
@@ -162,12 +163,12 @@ namespace Gluon.Tests
             Ui.Click(Ui.ButtonWith(dialog, "Add"));
         }
 
-        static void WhenPanelsFilled(Window dialog, System.Action action)
+        static void WhenPanelsFilled(Window dialog, Action action)
         {
             Ui.When(() => ((PermissionsDialog)dialog).PermissionsView.PermissionPanels.Count > 0, action);
         }
 
-        static void WhenBrowseTreeFilled(Window dialog, System.Action<TreeDataGrid> action)
+        static void WhenBrowseTreeFilled(Window dialog, Action<TreeDataGrid> action)
         {
             TreeDataGrid tree = Ui.Descendants<TreeDataGrid>(dialog).First(t => t.Name == "BrowseRepositoryTree");
             Ui.When(() => tree.Rows.Count > 1, () => action(tree));
