@@ -9,6 +9,7 @@ namespace Avalonia.Controls
         Bottom,
         LastToFirst,
         Last,
+        Vertical,
         AttachedOrder = Default,
         RightsBeforeFill = Default
     }
@@ -27,6 +28,19 @@ namespace Avalonia.Controls
             AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), horizontalOrder);
         }
 
+        // Typed as object so that positional calls keep binding to the typed overloads; this one takes named calls.
+        public static DockPanel AddChildren(
+            this DockPanel panel,
+            object top = null,
+            object left = null,
+            object center = null,
+            object right = null,
+            object bottom = null)
+        {
+            AddChildren(panel, (Control)top, (Control)left, (Control)center, (Control)right, (Control)bottom);
+            return panel;
+        }
+
         public static void AddChildren(
             this DockPanel panel, Control centerContent = null, Control[] left = null, Control[] right = null)
         {
@@ -36,6 +50,11 @@ namespace Avalonia.Controls
         public static void AddChildren<T>(this DockPanel panel, T[] top, T[] left, T fill) where T : Control
         {
             AddChildren<T>(panel, top, left, fill, null);
+        }
+
+        public static void AddChildren<T>(this DockPanel panel, T[] top) where T : Control
+        {
+            AddChildren<T>(panel, top, null, null, null);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)

@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons, and the
-// popups a dialog lays over them); the last content fills the height of a dialog that is not sized to its content.
+// Stand-in for the AppUiFramework UI toolkit: the base dialog window (header of title, explanation or a title panel, content, buttons, and the
+// popups a dialog lays over them); the content fills the height of a dialog that is not sized to its content.
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -24,6 +24,8 @@ namespace AppUiFramework
 
             BuildComponents();
         }
+
+        public Panel ButtonsPanel { get { return mButtons; } }
 
         public void Close(DialogResult dialogResult)
         {
@@ -57,6 +59,13 @@ namespace AppUiFramework
         {
             mTitle.Text = title;
             mTitle.IsVisible = !string.IsNullOrEmpty(title);
+        }
+
+        public Panel HeaderPanel { get { return mHeaderPanel; } }
+
+        public void SetTitle(Control title)
+        {
+            mHeaderPanel.Children.Add(title);
         }
 
         public void SetExplanation(string explanation)
@@ -142,8 +151,13 @@ namespace AppUiFramework
 
             Grid content = new Grid();
             content.Margin = new Thickness(DIALOG_MARGIN);
-            content.RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto");
-            content.Children.AddRange(new Control[] { mTitle, mExplanation, mComponents, mButtonsArea });
+
+            mHeaderPanel = new StackPanel();
+            mHeaderPanel.Children.Add(mTitle);
+            mHeaderPanel.Children.Add(mExplanation);
+
+            content.RowDefinitions = new RowDefinitions("Auto,*,Auto");
+            content.Children.AddRange(new Control[] { mHeaderPanel, mComponents, mButtonsArea });
 
             for (int i = 0; i < content.Children.Count; i++)
                 Grid.SetRow(content.Children[i], i);
@@ -155,6 +169,7 @@ namespace AppUiFramework
 
         TextBlock mTitle;
         TextBlock mExplanation;
+        StackPanel mHeaderPanel;
         DockPanel mComponents;
         DockPanel mButtonsArea;
         StackPanel mButtons;

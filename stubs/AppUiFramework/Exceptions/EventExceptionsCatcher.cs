@@ -15,6 +15,7 @@ using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
 
 using AppUiFramework.Controls;
+using AppUiFramework.Threading;
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -48,6 +49,32 @@ namespace AppUiFramework.Exceptions
             }
 
             control.RemoveHandler(Button.ClickEvent, wrapper);
+        }
+
+        public void SetClickEvent(NativeMenuItem menuItem, EventHandler handler)
+        {
+            menuItem.Click += Wrap<EventArgs>(menuItem, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetClickEvent(NativeMenuItem menuItem, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(menuItem, handler);
+
+            if (wrapper != null)
+                menuItem.Click -= wrapper.Invoke;
+        }
+
+        public void SetUpdateNeededEvent(NativeMenu menu, EventHandler handler)
+        {
+            menu.NeedsUpdate += Wrap<EventArgs>(menu, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetUpdateNeededEvent(NativeMenu menu, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(menu, handler);
+
+            if (wrapper != null)
+                menu.NeedsUpdate -= wrapper.Invoke;
         }
 
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
@@ -270,6 +297,19 @@ namespace AppUiFramework.Exceptions
             AvaloniaObject element, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
         {
             element.PropertyChanged -= Unwrap<AvaloniaPropertyChangedEventArgs>(element, handler);
+        }
+
+        public void SetTickEvent(PlasticDispatcherTimer timer, EventHandler handler)
+        {
+            timer.Tick += Wrap<EventArgs>(timer, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetTickEvent(PlasticDispatcherTimer timer, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(timer, handler);
+
+            if (wrapper != null)
+                timer.Tick -= wrapper.Invoke;
         }
 
         public void SetScrollChangedEvent(ScrollViewer scrollViewer, EventHandler<ScrollChangedEventArgs> handler)

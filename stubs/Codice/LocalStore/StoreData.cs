@@ -56,6 +56,7 @@ namespace Codice.LocalStore
         public long RepositoryId { get; set; }
         public long BranchId { get; set; }
         public long ChangesetId { get; set; }
+        public List<string> LoadedPaths { get; set; }
     }
 
     public class SecuredPathData

@@ -35,5 +35,9 @@ namespace PlasticGui.NewVersion
         public void RestartAndUpgrade()
         {
         }
+
+        public void DownloadNewVersion()
+        {
+        }
     }
 }

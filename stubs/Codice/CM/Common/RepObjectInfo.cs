@@ -49,6 +49,9 @@ namespace Codice.CM.Common
             return Name == MAIN_BRANCH_NAME;
         }
 
+        [JsonIgnore]
+        public string BranchName { get { return Name; } }
+
         public const string MAIN_BRANCH_NAME = "/main";
     }
 
@@ -68,5 +71,10 @@ namespace Codice.CM.Common
         public long Size { get; set; }
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
+
+        public string ChangesetToString()
+        {
+            return Changeset.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Codice workspace model: a workspace's id, name and folder on disk.
+// Stand-in for the Codice workspace model: a workspace's id, name and folder on disk, and whether it is dynamic.
 namespace Codice.CM.Common
 {
     public class WorkspaceInfo
