@@ -67,7 +67,10 @@ namespace PlasticGui
             FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
             PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
             NORMAL_TEXT,
-            NoWrap
+            NoWrap,
+            ColoredStatus,
+            SecurityMembersName,
+            SecurityMember
         }
 
         public enum Alignment
@@ -94,7 +97,9 @@ namespace PlasticGui
             STATUS,
             NUMERIC,
             DATE,
-            STRING = String
+            STRING = String,
+            SecurityMembersName = String,
+            SecurityMember = String
         }
 
         readonly string mName;

@@ -22,6 +22,11 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
         }
 
+        public PlasticTableCell(string text, IImage image, StyleType styleType)
+            : this(text, image, styleType, ColorType.Normal, null, false)
+        {
+        }
+
         public PlasticTableCell(string text, IImage image, double imageHeight, StyleType styleType)
             : this(text, image, IMAGE_SIZE, imageHeight, styleType, ColorType.Normal, Alignment.Left)
         {
@@ -131,7 +136,9 @@ namespace AppUiFramework.DataGrid.CellPanels
             Italic,
             Small,
             Standard = Normal,
-            Lighter = Grey
+            Lighter = Grey,
+            Name = Bold,
+            Text = Normal
         }
 
         public enum ColorType
