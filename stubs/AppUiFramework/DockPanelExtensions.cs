@@ -9,7 +9,9 @@ namespace Avalonia.Controls
         Bottom,
         LastToFirst,
         Last,
-        Vertical
+        Vertical,
+        AttachedOrder = Default,
+        RightsBeforeFill = Default
     }
 
     public static class DockPanelExtensions
@@ -21,9 +23,9 @@ namespace Avalonia.Controls
             Control fill = null,
             Control right = null,
             Control bottom = null,
-            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
+            DockPanelChildrenOrder horizontalOrder = DockPanelChildrenOrder.Default)
         {
-            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), horizontalOrder);
         }
 
         // Typed as object so that positional calls keep binding to the typed overloads; this one takes named calls.

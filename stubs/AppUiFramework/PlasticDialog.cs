@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: the base dialog window (header of title, explanation or a title panel, content, buttons, and the
-// popups a dialog lays over them).
+// popups a dialog lays over them); the content fills the height of a dialog that is not sized to its content.
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -79,7 +79,10 @@ namespace AppUiFramework
             EntriesPacker.SetComponentLayoutForDialog(true, controls);
 
             foreach (Control control in controls)
+            {
+                DockPanel.SetDock(control, Dock.Top);
                 mComponents.Children.Add(control);
+            }
         }
 
         public void AddLeftPanelInButtonsArea(Control control)
@@ -134,7 +137,7 @@ namespace AppUiFramework
             mExplanation.Margin = ControlBuilder.Margin.DefaultTop;
             mExplanation.IsVisible = false;
 
-            mComponents = new StackPanel();
+            mComponents = new DockPanel();
             mComponents.Margin = ControlBuilder.Margin.DefaultVertical;
 
             mButtons = new StackPanel();
@@ -146,15 +149,18 @@ namespace AppUiFramework
             mButtonsArea = new DockPanel();
             mButtonsArea.Children.Add(mButtons);
 
-            StackPanel content = new StackPanel();
+            Grid content = new Grid();
             content.Margin = new Thickness(DIALOG_MARGIN);
+
             mHeaderPanel = new StackPanel();
             mHeaderPanel.Children.Add(mTitle);
             mHeaderPanel.Children.Add(mExplanation);
 
-            content.Children.Add(mHeaderPanel);
-            content.Children.Add(mComponents);
-            content.Children.Add(mButtonsArea);
+            content.RowDefinitions = new RowDefinitions("Auto,*,Auto");
+            content.Children.AddRange(new Control[] { mHeaderPanel, mComponents, mButtonsArea });
+
+            for (int i = 0; i < content.Children.Count; i++)
+                Grid.SetRow(content.Children[i], i);
 
             Content = new Panel { Children = { content } };
         }
@@ -164,7 +170,7 @@ namespace AppUiFramework
         TextBlock mTitle;
         TextBlock mExplanation;
         StackPanel mHeaderPanel;
-        StackPanel mComponents;
+        DockPanel mComponents;
         DockPanel mButtonsArea;
         StackPanel mButtons;
 

@@ -68,7 +68,10 @@ namespace PlasticGui
             FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
             PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
             NORMAL_TEXT,
-            NoWrap
+            NoWrap,
+            ColoredStatus,
+            SecurityMembersName,
+            SecurityMember
         }
 
         public enum Alignment
@@ -95,7 +98,9 @@ namespace PlasticGui
             STATUS,
             NUMERIC,
             DATE,
-            STRING = String
+            STRING = String,
+            SecurityMembersName = String,
+            SecurityMember = String
         }
 
         readonly string mName;

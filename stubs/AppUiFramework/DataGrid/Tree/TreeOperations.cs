@@ -1,5 +1,5 @@
 // Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, finds, expands
-// and selects a node by its model index, and gives the selected nodes.
+// and selects a node by its model index, and gives the selected nodes (nodes equal by default).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,11 +35,19 @@ namespace AppUiFramework.DataGrid.Tree
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
         }
 
+        public static IPlasticTreeNode GetFirstNode(TreeDataGrid tree)
+        {
+            return tree.Rows.Count == 0 ? null : (IPlasticTreeNode)tree.Rows[0].Model;
+        }
+
         public static IndexPath FindModelIndex(
             TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
         {
             return FindModelIndex(
-                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items, node, areEqual, default);
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items,
+                node,
+                areEqual ?? ((x, y) => x.Equals(y)),
+                default);
         }
 
         public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
@@ -71,6 +79,13 @@ namespace AppUiFramework.DataGrid.Tree
             TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
         {
             return GetFirstIndexThatMatches(tree, other => areEqual == null ? other == node : areEqual(other, node));
+        }
+
+        public static void Expand(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            if (node != null)
+                Expand(tree, FindModelIndex(tree, node, areEqual));
         }
 
         public static IndexPath Select(

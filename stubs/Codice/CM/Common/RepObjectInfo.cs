@@ -41,6 +41,9 @@ namespace Codice.CM.Common
     {
         public long Changeset { get; set; }
 
+        [JsonIgnore]
+        public long BranchId { get { return Id; } }
+
         public bool IsMainBranch()
         {
             return Name == MAIN_BRANCH_NAME;
