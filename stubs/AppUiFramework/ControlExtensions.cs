@@ -33,6 +33,12 @@ namespace AppUiFramework
             control.FindAncestorOfType<TreeDataGridTemplateCell>()?.InvalidateMeasure();
         }
 
+        public static void UpdateItems<T>(this ComboBox comboBox, IList<T> items, T selectedItem)
+        {
+            comboBox.ItemsSource = items.ToList();
+            comboBox.SelectedItem = selectedItem;
+        }
+
         public static void UpdateItems(this ComboBox comboBox, IList<string> items, string selectedItem)
         {
             comboBox.ItemsSource = items.ToList();

@@ -10,7 +10,10 @@ namespace Avalonia.Controls
         LastToFirst,
         Last,
         AttachedOrder = Default,
-        RightsBeforeFill = Default
+        RightsBeforeFill = Default,
+        TopPriority = Default,
+        LeftToRight = Default,
+        Left = Default
     }
 
     public static class DockPanelExtensions

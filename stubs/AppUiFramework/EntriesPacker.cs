@@ -31,6 +31,17 @@ namespace AppUiFramework
             return CreateEntriesHPanel(labelWidth, label, entryWithButton);
         }
 
+        public static Panel CreateEntriesHPanel(
+            int labelWidth, Control label, Control entry, Control button, Control secondButton)
+        {
+            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal };
+            secondButton.Margin = ControlBuilder.Margin.DefaultLeft;
+            buttons.Children.Add(button);
+            buttons.Children.Add(secondButton);
+
+            return CreateEntriesHPanel(labelWidth, label, entry, buttons);
+        }
+
         public static Panel CreateEntryHPanel(int labelWidth, Control entry)
         {
             entry.Margin = new Thickness(labelWidth, 0, 0, 0);

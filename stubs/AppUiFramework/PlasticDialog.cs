@@ -78,6 +78,17 @@ namespace AppUiFramework
             mButtonsArea.Children.Add(control);
         }
 
+        public void AddFillPanelInButtonsArea(Control control)
+        {
+            mButtonsArea.Children.Add(control);
+        }
+
+        public void SetTitle(Control title)
+        {
+            mTitle.IsVisible = false;
+            ((Panel)mTitle.Parent).Children.Insert(0, title);
+        }
+
         public void AddButtons(Button okButton, Button cancelButton, Button extraButton = null)
         {
             foreach (Button button in new Button[] { extraButton, okButton, cancelButton })

@@ -15,6 +15,11 @@ namespace PlasticGui
             mPaths.Remove(path);
         }
 
+        public void Clear()
+        {
+            mPaths.Clear();
+        }
+
         public IEnumerable<string> GetExpandedPaths()
         {
             return mPaths;

@@ -8,5 +8,20 @@ namespace PlasticGui
         void OpenWorkspace(WorkspaceInfo wkInfo);
         void ShowWorkspacesView();
         void ShowRepositoriesView();
+
+        void OpenWorkspace(WorkspaceInfo wkInfo, ViewType viewType)
+        {
+            OpenWorkspace(wkInfo);
+        }
+
+        void OpenWorkspaceAndUpdate(WorkspaceInfo wkInfo)
+        {
+            OpenWorkspace(wkInfo);
+        }
+
+        void LaunchWorkspaceWindow(string wkPath, bool bIsNewWorkspace)
+        {
+            OpenWorkspace(Plastic.API.GetWorkspaceFromPath(wkPath));
+        }
     }
 }

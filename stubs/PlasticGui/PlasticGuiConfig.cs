@@ -35,6 +35,11 @@ namespace PlasticGui
         public int CommentsHistorySize { get; set; } = 20;
         public bool BranchesViewAsATree { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
+        public bool ShowDeletedRepositories { get; set; }
+        public string LastUsedCloudServer { get; set; }
+        public string LastUsedRepServer { get; set; }
+        public string LastUsedRepository { get; set; }
+        public string DefaultCloudServer { get; set; }
     }
 
     public class PlasticGuiConfig

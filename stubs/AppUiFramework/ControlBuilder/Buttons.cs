@@ -32,6 +32,45 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreatePrimaryButton(string text, IImage image)
+        {
+            Button result = CreateImageAndTextButton(image, text, SMALL_IMAGE_SIZE);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreateDangerButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("danger");
+            result.Foreground = Brushes.White;
+            result.Background = Brushes.Firebrick;
+            return result;
+        }
+
+        public static Button CreateSmallPrimaryButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreateComboBoxItemButton()
+        {
+            Button result = CreateFlatButton();
+            result.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            return result;
+        }
+
+        public static Button CreateFlyoutButton(Flyout flyout)
+        {
+            Button result = CreateButton();
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static Button CreateButton(IImage image, string tooltip, double imageSize)
         {
             Button result = CreateButton();
@@ -97,6 +136,13 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateFlatButton();
             result.Content = CreateButtonImage(image, SMALL_IMAGE_SIZE);
+            return result;
+        }
+
+        public static Button CreateFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateFlatButton(image);
+            ToolTip.SetTip(result, tooltip);
             return result;
         }
 

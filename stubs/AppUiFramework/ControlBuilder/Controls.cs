@@ -133,6 +133,11 @@ namespace AppUiFramework.ControlBuilder
 
     public static class Borders
     {
+        public static Border CreateBorder(Control child, double thickness)
+        {
+            return CreateBorder(child, new Thickness(thickness));
+        }
+
         public static Border CreateBorder(Control child, Thickness thickness)
         {
             Border result = new Border();

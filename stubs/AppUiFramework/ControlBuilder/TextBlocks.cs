@@ -117,6 +117,20 @@ namespace AppUiFramework.ControlBuilder
             textBlock.FontWeight = FontWeight.SemiBold;
         }
 
+        public static void AddH1Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h1");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Header1);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+
+        public static void AddH2Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h2");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Big);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+
         public static void AddH4Class(TextBlock textBlock)
         {
             textBlock.Classes.Add("h4");

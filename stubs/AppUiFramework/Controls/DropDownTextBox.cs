@@ -34,6 +34,12 @@ namespace AppUiFramework.Controls
             mMenu.ItemsSource = items.Select(BuildMenuItem).ToList();
         }
 
+        public void FillItemsAndSelectAsync(string[] items, string itemToSelect)
+        {
+            FillItems(items);
+            Text = itemToSelect ?? (items.Length > 0 ? items[0] : string.Empty);
+        }
+
         public int IndexOfItem(string item)
         {
             return Array.IndexOf(mItems, item);

@@ -115,6 +115,36 @@ namespace AppUiFramework.Exceptions
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
         }
 
+        public void SetMenuClosedEvent(ContextMenu menu, EventHandler<RoutedEventArgs> handler)
+        {
+            menu.Closed += Wrap(menu, handler);
+        }
+
+        public void UnsetMenuClosedEvent(ContextMenu menu, EventHandler<RoutedEventArgs> handler)
+        {
+            menu.Closed -= Unwrap<RoutedEventArgs>(menu, handler);
+        }
+
+        public void SetSelectedIndexChangedEvent(DropDownTextBox entry, EventHandler handler)
+        {
+            entry.TextChanged += Wrap<TextChangedEventArgs>(entry, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetSelectedIndexChangedEvent(DropDownTextBox entry, EventHandler handler)
+        {
+            entry.TextChanged -= Unwrap<TextChangedEventArgs>(entry, handler);
+        }
+
+        public void SetTextChangingEvent(TextBox entry, EventHandler<TextChangingEventArgs> handler)
+        {
+            entry.TextChanging += Wrap(entry, handler);
+        }
+
+        public void UnsetTextChangingEvent(TextBox entry, EventHandler<TextChangingEventArgs> handler)
+        {
+            entry.TextChanging -= Unwrap<TextChangingEventArgs>(entry, handler);
+        }
+
         public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
         {
             toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);

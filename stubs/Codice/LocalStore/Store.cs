@@ -88,6 +88,9 @@ namespace Codice.LocalStore
 
         public WorkspaceInfo GetWorkspaceFromPath(string path)
         {
+            if (string.IsNullOrEmpty(path))
+                return null;
+
             string fullPath = FullPath(path);
 
             return mData.Workspaces

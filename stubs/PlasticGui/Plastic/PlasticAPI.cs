@@ -26,6 +26,7 @@ namespace PlasticGui
         {
             return Store.Open().GetRepositories()
                 .Where(repInfo => type == RepositoryType.All || repInfo.Type == type)
+                .Where(repInfo => includeDeleted || !repInfo.Deleted)
                 .ToList();
         }
 

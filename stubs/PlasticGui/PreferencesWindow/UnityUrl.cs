@@ -28,6 +28,24 @@ namespace PlasticGui
                 }
             }
 
+            public static class UnityOrganizations
+            {
+                public static string GetManageOrganizationUrl(string organizationId)
+                {
+                    return DASHBOARD_URL + "organizations/" + organizationId;
+                }
+
+                public static string GetProjectsUrl(string organizationId)
+                {
+                    return GetManageOrganizationUrl(organizationId) + "/projects";
+                }
+
+                public static string GetManageProjectUrl(string organizationId, string projectId)
+                {
+                    return GetManageOrganizationUrl(organizationId) + "/projects/" + projectId;
+                }
+            }
+
             const string DASHBOARD_URL = "https://dashboard.unity3d.com/";
         }
     }

@@ -48,6 +48,7 @@ namespace PlasticGui
             Number,
             Custom,
             IconText,
+            Icon_text_description = IconText,
             TextFormatted,
             Visible,
             Text,
@@ -74,6 +75,7 @@ namespace PlasticGui
         {
             String,
             Integer,
+            Object = String,
             DateTime,
             LocalDateTime = DateTime,
             Text = String,

@@ -272,7 +272,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces
                         string userName = CreateAccountDialog.RequestCredentialsForServer(
                             server,
                             new PlasticWebRestApi(),
-                            mWindow);
+                            mWindow)?.UserName;
 
                         if (userName == null)
                             return;

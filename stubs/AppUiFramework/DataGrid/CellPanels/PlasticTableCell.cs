@@ -102,6 +102,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Regular = Normal,
             Bold,
             Grey,
+            Italic,
+            Decorator,
             Primary = Normal,
             Secondary = Grey,
             Current = Bold,
@@ -122,6 +124,7 @@ namespace AppUiFramework.DataGrid.CellPanels
             Regular = Normal,
             Success,
             Error,
+            Secondary,
             Default = Normal
         }
 

@@ -18,7 +18,8 @@ namespace AppUiFramework.DataGrid.Tree
     public enum SelectionType
     {
         Single,
-        Multiple
+        Multiple,
+        Extended = Multiple
     }
 
     public class PlasticTree<T> : IFilterableTable, IPlasticTree<T> where T : class
@@ -103,6 +104,11 @@ namespace AppUiFramework.DataGrid.Tree
                   buildLevelFunction, nodeComparer, columnComparers, selectionType, emptyText, withFooter, name,
                   borderThickness)
         {
+        }
+
+        public void FillItemsAndSelectRows(IPlasticTree tree)
+        {
+            FillItemsAndSelectRows(tree, new List<T>(), null);
         }
 
         public void FillItemsAndSelectRows(IPlasticTree tree, IList<T> rowsToSelect, Filter filter)

@@ -40,6 +40,12 @@ namespace Codice.CM.Common
         public string Server { get; }
         public new Guid GUID { get; }
         public RepositoryType Type { get; }
+        public bool Deleted { get; set; }
+
+        public static bool IsDeleted(RepositoryInfo repInfo)
+        {
+            return repInfo.Deleted;
+        }
 
         public RepositorySpec GetRepSpec()
         {
@@ -50,6 +56,11 @@ namespace Codice.CM.Common
         {
             RepositoryInfo other = obj as RepositoryInfo;
             return other != null && other.GUID == GUID && other.Id.Id == Id.Id;
+        }
+
+        public override string ToString()
+        {
+            return Name;
         }
 
         public override int GetHashCode()

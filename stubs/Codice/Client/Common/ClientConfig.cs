@@ -16,6 +16,21 @@ namespace Codice.Client.Common
         public List<string> CloudOrganizations { get; set; } = new List<string>();
         public ClientConfigData Data { get; set; } = new ClientConfigData();
 
+        public static bool IsConfigured()
+        {
+            return File.Exists(GetConfigFile());
+        }
+
+        public string GetWorkspaceServer()
+        {
+            return WorkspaceServer;
+        }
+
+        public string GetDefaultServer()
+        {
+            return WorkspaceServer;
+        }
+
         public static ClientConfig Get()
         {
             string path = GetConfigFile();

@@ -7,6 +7,11 @@ namespace Codice.Client.Common
 {
     public static class PathHelper
     {
+        public static string GetRelativePath(string parentPath, string path)
+        {
+            return "/" + path.Substring(parentPath.Length).TrimStart('/');
+        }
+
         public static bool IsSameName(string name1, string name2)
         {
             return string.Equals(name1, name2, OperatingSystem.IsWindows() ?
@@ -16,6 +21,11 @@ namespace Codice.Client.Common
 
     public static class WorkspacePath
     {
+        public static string ConcatWorkspacePath(string parentPath, string name, char separator)
+        {
+            return parentPath.TrimEnd(separator) + separator + name;
+        }
+
         public static string ToCMFormat(string relativePath)
         {
             return "/" + relativePath.Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');

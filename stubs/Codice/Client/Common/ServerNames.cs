@@ -39,9 +39,36 @@ namespace Codice.Client.Common
             return mProfileManager;
         }
 
+        public BuildPlasticServer GetBuildPlasticServer()
+        {
+            return mBuildPlasticServer;
+        }
+
+        readonly BuildPlasticServer mBuildPlasticServer = new BuildPlasticServer();
+
         readonly ProfileManager mProfileManager = new ProfileManager();
 
         static readonly CmConnection mInstance = new CmConnection();
+    }
+
+    public class BuildPlasticServer
+    {
+        public PlasticServer FromString(string server)
+        {
+            return new PlasticServer(server);
+        }
+    }
+
+    public class PlasticServer
+    {
+        public PlasticServer(string server)
+        {
+            IsCloud = server != null && server.EndsWith(CLOUD_SUFFIX, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public bool IsCloud { get; }
+
+        const string CLOUD_SUFFIX = "@cloud";
     }
 
     public static class NotSupportedMethod

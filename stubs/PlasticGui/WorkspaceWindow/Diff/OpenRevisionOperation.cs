@@ -45,6 +45,16 @@ namespace PlasticGui
                 diff.Path);
         }
 
+        public static void OpenRevision(RepositorySpec repSpec, Codice.CM.Common.Tree.TreeNode node)
+        {
+            string path = Path.Combine(
+                Path.GetTempPath(), "gluon-revisions", node.RevInfo.GUID.ToString(), node.Name);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, Codice.LocalStore.Store.Open().GetRevisionContent(repSpec, node.RevInfo.Id));
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+        }
+
         static string SaveToTempFile(ClientDiffInfo diff)
         {
             string result = Path.Combine(

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 using Codice.CM.Common;
@@ -18,7 +19,10 @@ namespace PlasticGui.WorkspaceWindow.Home
         public enum Type
         {
             OnPremise,
-            Cloud
+            Cloud,
+            PlasticEnterprise = OnPremise,
+            Enterprise = OnPremise,
+            PlasticCloud = Cloud
         }
 
         public string Server { get; set; }
@@ -27,6 +31,18 @@ namespace PlasticGui.WorkspaceWindow.Home
         public SEIDWorkingMode WorkingMode { get; set; }
         public Type AccountType { get; set; }
         public string Proxy { get; set; }
+        public List<ServerProfile> Profiles { get; set; } = new List<ServerProfile>();
+
+        public override bool Equals(object obj)
+        {
+            UserAccount other = obj as UserAccount;
+            return other != null && other.Server == Server && other.UserName == UserName;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(Server, UserName);
+        }
     }
 
     public static class UserAccounts
@@ -90,6 +106,37 @@ namespace PlasticGui.WorkspaceWindow.Home
                 });
         }
 
+        public static void SaveServerProfile(UserAccount account, string server)
+        {
+            if (account == null || account.Profiles.Exists(profile => profile.Server == server))
+                return;
+
+            List<UserAccount> accounts = Load();
+            UserAccount stored = accounts.Find(a => a.Equals(account));
+
+            if (stored == null)
+                return;
+
+            ServerProfile newProfile = new ServerProfile(server, account.UserName, account.WorkingMode);
+            stored.Profiles.Add(newProfile);
+            account.Profiles.Add(newProfile);
+            Write(accounts);
+        }
+
+        public static void DeleteAccount(UserAccount account, List<UserAccount> memoryAccounts)
+        {
+            memoryAccounts.Remove(account);
+
+            List<UserAccount> accounts = Load();
+            accounts.Remove(account);
+            Write(accounts);
+        }
+
+        public static UserAccount FindNearestAccount(UserAccount account, List<UserAccount> accounts)
+        {
+            return accounts.Find(a => a.AccountType == account.AccountType) ?? accounts.FirstOrDefault();
+        }
+
         static void Run(Action store, string user, Action<string> onAccountCreated, Action<string> onError)
         {
             try
@@ -123,6 +170,11 @@ namespace PlasticGui.WorkspaceWindow.Home
                 Proxy = proxy
             });
 
+            Write(accounts);
+        }
+
+        static void Write(List<UserAccount> accounts)
+        {
             string path = GetAccountsFile();
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, JsonSerializer.Serialize(accounts));

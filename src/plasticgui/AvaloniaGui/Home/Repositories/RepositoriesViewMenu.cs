@@ -7,7 +7,7 @@ using Avalonia.Interactivity;
 using Avalonia.Input;
 
 using AppUiFramework.Exceptions;
-using AppUiFramework.ProcessEvent;
+using static AppUiFramework.ProcessEvent;
 using AppUiFramework.Menu;
 
 using PlasticGui;

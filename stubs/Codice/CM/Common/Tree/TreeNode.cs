@@ -40,9 +40,21 @@ namespace Codice.CM.Common.Tree
             return node is XlinkTreeNode;
         }
 
-        public static XlinkTreeNode GetXlink(TreeNode node)
+        public static Xlink GetXlink(TreeNode node)
         {
-            return (XlinkTreeNode)node;
+            return new Xlink(((XlinkTreeNode)node).RepSpec, node.RevInfo.GUID);
         }
+    }
+
+    public class Xlink
+    {
+        public Xlink(RepositorySpec repSpec, System.Guid changesetGuid)
+        {
+            RepSpec = repSpec;
+            ChangesetGuid = changesetGuid;
+        }
+
+        public RepositorySpec RepSpec { get; }
+        public System.Guid ChangesetGuid { get; }
     }
 }

@@ -27,5 +27,12 @@ namespace Codice.Client.Common
         {
             return UserAccounts.Load().Select(account => account.Server);
         }
+
+        public ServerProfile GetProfileForServer(string server)
+        {
+            return ProfilesConfig.Load().Find(profile => profile.Server == server) ??
+                UserAccounts.Load().SelectMany(account => account.Profiles)
+                    .FirstOrDefault(profile => profile.Server == server);
+        }
     }
 }

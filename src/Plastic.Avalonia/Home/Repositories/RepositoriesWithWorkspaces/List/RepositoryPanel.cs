@@ -165,7 +165,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List
         void BuildComponents()
         {
             Background = global::Avalonia.Media.Brushes.Transparent;
-            Cursor = global::Avalonia.Input.Cursors.Hand;
+            Cursor = AppUiFramework.Cursors.Hand;
 
             Image iconImage = ControlBuilder.Images.CreateImage(
                 PlasticImages.GetImage(PlasticImages.Name.RepositoryNotCurrentOk), 18);

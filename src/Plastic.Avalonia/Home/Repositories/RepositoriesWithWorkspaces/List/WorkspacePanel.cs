@@ -166,7 +166,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List
         void BuildComponents(bool isCurrentWorkspace, bool isDynamicWorkspace)
         {
             Background = global::Avalonia.Media.Brushes.Transparent;
-            Cursor = global::Avalonia.Input.Cursors.Hand;
+            Cursor = AppUiFramework.Cursors.Hand;
 
             mIcon = ControlBuilder.Images.CreateImage(PlasticImages.GetWorkspaceIcon(
                 isCurrentWorkspace, isDynamicWorkspace, ThemeBrushes.Name.NormalTextForeground), 18);

@@ -12,7 +12,7 @@ using Avalonia.Layout;
 using Codice.CM.Common;
 using Codice.Utils;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Specs.Generators;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;

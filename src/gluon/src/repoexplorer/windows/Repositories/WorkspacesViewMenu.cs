@@ -2,7 +2,7 @@ using Avalonia.Interactivity;
 using Avalonia;
 using System;
 using Avalonia.Controls;
-using AppUiFramework.ProcessEvent;
+using static AppUiFramework.ProcessEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 using System.Collections.Generic;

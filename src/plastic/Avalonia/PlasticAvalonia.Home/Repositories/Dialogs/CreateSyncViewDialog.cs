@@ -10,7 +10,7 @@ using AppUiFramework;
 using AppUiFramework.Exceptions;
 
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;

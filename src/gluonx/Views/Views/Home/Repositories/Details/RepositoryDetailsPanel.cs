@@ -25,7 +25,6 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticAvalonia.WorkspaceWindow.Views.Locks;
 using PlasticGui.WorkspaceWindow.Items;
-using AppUiFramework.Input;
 
 namespace PlasticAvalonia.Home.Repositories.Details
 {
@@ -606,7 +605,7 @@ namespace PlasticAvalonia.Home.Repositories.Details
                          mRepInfo.GetRepSpec()),
                      OpenLocks,
                      HideLocks,
-                     UnregisterLocksViewAction(mRepInfo.GetRepSpec(), mRefreshableView));
+                     UnregisterLocksViewAction(mRepInfo.GetRepSpec(), mRefreshableView), null, false);
 
                 RegisterLocksView(mRepInfo.GetRepSpec(), mRefreshableView, mLocksView);
 

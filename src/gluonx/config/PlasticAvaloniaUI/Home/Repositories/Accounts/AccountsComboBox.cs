@@ -8,7 +8,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 
-using AppUiFramework.Collections;
 using AppUiFramework.Controls;
 using AppUiFramework.ControlBuilder;
 

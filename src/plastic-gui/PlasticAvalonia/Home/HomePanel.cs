@@ -1,0 +1,11 @@
+namespace PlasticAvalonia.Home
+{
+    internal partial class HomePanel
+    {
+        internal interface ITopbarContainer
+        {
+            void ShowTopbar();
+            void HideTopbar();
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+
+using Codice.CM.Common;
+using Codice.Client.Common.WebApi;
+using Codice.LocalStore;
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.Home;
+using PlasticGui.WorkspaceWindow.Home.Repositories;
+
+using PlasticAvalonia.Home.Repositories;
+using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs;
+using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List;
+using PlasticAvalonia.Ui;
+
+using Xunit;
+
+namespace Gluon.Tests
+{
+    public class HomeRepositoriesTests : TempConfigDir, IProgressControls, NotifyStatusBar.INotify
+    {
+        [AvaloniaFact]
+        public void ThePanelListsTheServersRepositoriesWithTheirWorkspaces()
+        {
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            Plastic.API.CreateRepository(SERVER, "art");
+            Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
+
+            RepositoriesPanel panel = ShowPanel(3);
+
+            Assert.Equal(new[] { "art", "game", "game_wk" }, ItemNames(panel));
+            Assert.IsType<WorkspaceListBoxItemModel>(Items(panel)[2]);
+        }
+
+        [AvaloniaFact]
+        public void CreatingARepositoryThroughTheDialogAddsItToTheStoreAndTheList()
+        {
+            Plastic.API.CreateRepository(SERVER, "game");
+            RepositoriesPanel panel = ShowPanel(1);
+
+            Ui.WhenDialogShown(mOwner, dialog => FillCreateRepository((CreateRepositoryAndWorkspaceDialog)dialog, "tools"));
+            Ui.Click(panel.RepositoriesWithWorkspacesPanel.AddRepositoryButton);
+            Ui.RunJobsUntil(() => ItemNames(panel).Contains("tools"));
+
+            Assert.Contains("tools", Store.Open().GetRepositories().Select(rep => rep.Name));
+        }
+
+        [AvaloniaFact]
+        public void AnExistingRepositoryNameIsRefused()
+        {
+            Plastic.API.CreateRepository(SERVER, "game");
+            Window owner = Ui.ShowOwner();
+
+            CreateRepositoryAndWorkspaceDialog.CreateRepositoryAndWorkspaceAsync(owner, SERVER, null);
+            CreateRepositoryAndWorkspaceDialog dialog = (CreateRepositoryAndWorkspaceDialog)owner.OwnedWindows[0];
+            FillCreateRepository(dialog, "game");
+            Ui.RunJobsUntil(() => !dialog.CreateButton.IsEnabled || !dialog.IsVisible);
+            Ui.RunJobsUntil(() => dialog.CreateButton.IsEnabled);
+            bool bIsStillOpen = dialog.IsVisible;
+            dialog.Close();
+
+            Assert.True(bIsStillOpen);
+            Assert.Single(Store.Open().GetRepositories());
+        }
+
+        [AvaloniaFact]
+        public void RenamingThroughTheDialogRenamesTheRepository()
+        {
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            RepositoriesPanel panel = ShowPanel(1);
+
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                InputTextDialog input = (InputTextDialog)dialog;
+                input.NameEntry.Text = "game2";
+                Ui.Click(input.OkButton);
+            });
+            panel.RepositoryMenuOperations.SetSelectedRepositories(game);
+            panel.RepositoryMenuOperations.RenameRepository();
+            Ui.RunJobsUntil(() => ItemNames(panel).SequenceEqual(new[] { "game2" }));
+
+            Assert.Equal("game2", Store.Open().GetRepositories().Single().Name);
+        }
+
+        [AvaloniaFact]
+        public void DeletingAsksForTheNameAndThenDeletesTheRepository()
+        {
+            Plastic.API.CreateRepository(SERVER, "art");
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            RepositoriesPanel panel = ShowPanel(2);
+            bool bEnabledBeforeTyping = true;
+
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                DeleteRepositoryDialog delete = (DeleteRepositoryDialog)dialog;
+                bEnabledBeforeTyping = delete.OKButton.IsEnabled;
+                delete.RepNameEntry.Text = "game";
+                Ui.Click(delete.OKButton);
+            });
+            panel.RepositoryMenuOperations.SetSelectedRepositories(game);
+            panel.RepositoryMenuOperations.DeleteRepository();
+            Ui.RunJobsUntil(() => ItemNames(panel).SequenceEqual(new[] { "art" }));
+
+            Assert.False(bEnabledBeforeTyping);
+            Assert.Equal(new[] { "art" },
+                Plastic.API.GetAllRepositories(SERVER, false, RepositoryType.All).Select(rep => rep.Name));
+        }
+
+        [AvaloniaFact]
+        public void CreatingAWorkspaceMakesItsFolderAndListsIt()
+        {
+            Plastic.API.CreateRepository(SERVER, "game");
+            RepositoriesPanel panel = ShowPanel(1);
+            string wkPath = Path.Combine(TempDir, "game_wk");
+
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                CreateWorkspaceDialog create = (CreateWorkspaceDialog)dialog;
+                Ui.When(() => create.RepositoriesComboBox.SelectedItem != null, () =>
+                {
+                    create.WorkspaceNameEntry.Text = "game_wk";
+                    create.WorkspacePathEntry.Text = wkPath;
+                    Ui.Click(create.CreateButton);
+                });
+            });
+            panel.OpenCreateWorkspaceDialog();
+            Ui.RunJobsUntil(() => ItemNames(panel).Contains("game_wk"));
+
+            Assert.True(Directory.Exists(wkPath));
+        }
+
+        RepositoriesPanel ShowPanel(int expectedItems)
+        {
+            UserAccounts.SaveAccount(SERVER, "tester", null, SEIDWorkingMode.NameWorkingMode, null, null, null);
+
+            mOwner = Ui.ShowOwner();
+            RepositoriesPanel result = new RepositoriesPanel(
+                mOwner, null, new PlasticWebRestApi(), null, null, null, null,
+                PlasticFlavor.Gluon, null, this, new NotifyStatusBar(ViewType.HomeView, this));
+            mOwner.Content = result;
+
+            result.AccountsCombo.SetAccounts(UserAccounts.Load(), null, true);
+            Ui.RunJobsUntil(() => Items(result).Count == expectedItems);
+            return result;
+        }
+
+        static void FillCreateRepository(CreateRepositoryAndWorkspaceDialog dialog, string name)
+        {
+            Ui.When(() => !string.IsNullOrEmpty(dialog.RepNameEntry.Text), () =>
+            {
+                dialog.RepNameEntry.Text = name;
+                dialog.CreateWkCheckBox.IsChecked = false;
+                Ui.Click(dialog.CreateButton);
+            });
+        }
+
+        static List<ListBoxItemModel> Items(RepositoriesPanel panel)
+        {
+            return panel.RepositoriesWithWorkspacesPanel.RepositoriesWithWorkspacesListPanel.CurrentItems ??
+                new List<ListBoxItemModel>();
+        }
+
+        static List<string> ItemNames(RepositoriesPanel panel)
+        {
+            return Items(panel).Select(item => item is RepositoryListBoxItemModel rep ?
+                rep.RepInfo.Name : ((WorkspaceListBoxItemModel)item).WkGuiEntry.Info.Name).ToList();
+        }
+
+        void IProgressControls.ShowProgress(string message) { }
+        void IProgressControls.HideProgress() { }
+        void IProgressControls.ShowError(string message) { }
+        void IProgressControls.ShowNotification(string message) { }
+        void IProgressControls.ShowWarning(string message) { }
+        void IProgressControls.ShowSuccess(string message) { }
+        void NotifyStatusBar.INotify.ShowMessage(ViewType viewType, NotifyStatusBar.Message message) { }
+
+        Window mOwner;
+
+        const string SERVER = "localhost:8087";
+    }
+}
