@@ -12,7 +12,7 @@ using PlasticAvalonia.Ui;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
-using PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
+using static PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
 
 namespace PlasticAvalonia.Home.Workspaces
 {

@@ -13,7 +13,8 @@ namespace Avalonia.Controls
         RightsBeforeFill = Default,
         TopPriority = Default,
         LeftToRight = Default,
-        Left = Default
+        Left = Default,
+        Normal = Default
     }
 
     public static class DockPanelExtensions

@@ -13,6 +13,7 @@ using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 
 using PlasticAvalonia.Home.Repositories;
+using PlasticAvalonia.Home.Workspaces;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List;
 using PlasticAvalonia.Ui;
@@ -131,6 +132,24 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => ItemNames(panel).Contains("game_wk"));
 
             Assert.True(Directory.Exists(wkPath));
+        }
+
+        [AvaloniaFact]
+        public void TheWorkspacesPanelListsTheWorkspaces()
+        {
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
+            Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), game.GetRepSpec());
+            mOwner = Ui.ShowOwner();
+
+            WorkspacesPanel panel = new WorkspacesPanel(
+                mOwner, null, new PlasticWebRestApi(), null, PlasticFlavor.Gluon, this,
+                new NotifyStatusBar(ViewType.HomeView, this));
+            mOwner.Content = panel;
+            panel.OnPlasticWindowActivated();
+            Ui.RunJobsUntil(() => Ui.Descendants<ListBox>(panel).Any(list => list.ItemCount == 2));
+
+            Assert.Contains(Ui.Descendants<ListBox>(panel), list => list.ItemCount == 2);
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)

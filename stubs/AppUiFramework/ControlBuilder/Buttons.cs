@@ -55,6 +55,17 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreateSplitFlatButton(IImage image, string text)
+        {
+            StackPanel content = new StackPanel();
+            content.Orientation = Avalonia.Layout.Orientation.Horizontal;
+            content.Spacing = IMAGE_AND_TEXT_SPACING;
+            content.Children.Add(Images.CreateImage(image, SMALL_IMAGE_SIZE));
+            content.Children.Add(new TextBlock { Text = text });
+
+            return new SplitButton { Content = content, Background = Brushes.Transparent };
+        }
+
         public static Button CreateComboBoxItemButton()
         {
             Button result = CreateFlatButton();

@@ -9,6 +9,7 @@ namespace AppUiFramework.Controls
     public enum MessageBoxButtons
     {
         Ok,
+        OK = Ok,
         YesNo,
         YesNoCancel
     }
@@ -18,6 +19,7 @@ namespace AppUiFramework.Controls
         None,
         Information,
         Warning,
+        Warn = Warning,
         Error,
         Question
     }

@@ -47,6 +47,11 @@ namespace AppUiFramework.Menu
             return new MenuFlyout { ItemsSource = items };
         }
 
+        public static MenuFlyout BuildMenuFlyout(Control[] items)
+        {
+            return new MenuFlyout { ItemsSource = items };
+        }
+
         public static ContextMenu BuildMenu(IEnumerable<Control> items)
         {
             return new ContextMenu { ItemsSource = new List<Control>(items) };

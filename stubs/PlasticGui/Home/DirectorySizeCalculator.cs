@@ -2,8 +2,8 @@
 using System;
 using System.IO;
 
+using Codice.Client.Common;
 using Codice.Client.Common.Threading;
-using Codice.Utils;
 
 namespace PlasticGui.WorkspaceWindow.Home.Workspaces
 {
@@ -56,28 +56,5 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
 
             return result;
         }
-    }
-}
-
-namespace Codice.Utils
-{
-    public class CancelToken
-    {
-        public bool IsCancelled { get { return mbIsCancelled; } }
-
-        public void Cancel()
-        {
-            mbIsCancelled = true;
-        }
-
-        volatile bool mbIsCancelled;
-    }
-}
-
-namespace PlasticGui.WorkspaceWindow
-{
-    public interface IViewSwitcher
-    {
-        void ShowSyncView(string syncViewName);
     }
 }

@@ -78,6 +78,11 @@ namespace PlasticGui
             return Plastic.API.CreateWorkspace(Path.GetFileName(path), path, repSpec);
         }
 
+        WorkspaceInfo IPlasticAPI.AddExistingWorkspace(string wkPath)
+        {
+            return Codice.LocalStore.Store.Open().GetWorkspaceFromPath(wkPath);
+        }
+
         BranchInfo IPlasticAPI.GetMainBranch(RepositorySpec repSpec)
         {
             return Codice.LocalStore.Store.Open().GetBranch(repSpec, BranchInfo.MAIN_BRANCH_NAME);
@@ -103,6 +108,7 @@ namespace PlasticGui
     public partial interface IPlasticAPI
     {
         WorkspaceInfo CreateTemporaryWorkspace(RepositorySpec repSpec);
+        WorkspaceInfo AddExistingWorkspace(string wkPath);
         BranchInfo GetMainBranch(RepositorySpec repSpec);
         ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid);
         TreeContent GetTreeContent(RepositorySpec repSpec, string path, long changesetId, bool recursive);

@@ -224,3 +224,36 @@ namespace PlasticGui.WorkspaceWindow.Home.Repositories
         const string DEFAULT_ROOT = "wkspaces";
     }
 }
+
+namespace PlasticGui.WorkspaceWindow.Home.Workspaces
+{
+    public static class CreateWorkspace
+    {
+        public static void ForHomeView(
+            WorkspaceCreationData data, IProgressControls progressControls, Action<WorkspaceInfo> afterCreation)
+        {
+            if (data == null || !data.Result)
+                return;
+
+            WorkspaceInfo wkInfo = null;
+
+            progressControls.ShowProgress(string.Empty);
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                () => wkInfo = WorkspaceOperations.Create(data),
+                () =>
+                {
+                    progressControls.HideProgress();
+
+                    if (waiter.Exception != null)
+                    {
+                        progressControls.ShowError(waiter.Exception.Message);
+                        return;
+                    }
+
+                    afterCreation(wkInfo);
+                });
+        }
+    }
+}

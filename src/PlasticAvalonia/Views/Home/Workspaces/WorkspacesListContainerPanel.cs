@@ -366,7 +366,7 @@ namespace PlasticAvalonia.Home.Workspaces
 
         static WorkspaceInfo GetCurrentWorkspace()
         {
-            return Plastic.API.GetWorkspaceFromPath(Configuration.GetCurrentWorkspace.PathFromConfig());
+            return Plastic.API.GetWorkspaceFromPath(PlasticGui.Configuration.GetCurrentWorkspace.PathFromConfig());
         }
 
         NoWorkspacesPanel mNoWorkspacesPanel;
