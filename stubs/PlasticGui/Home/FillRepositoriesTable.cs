@@ -52,16 +52,11 @@ namespace PlasticGui.WorkspaceWindow.Servers
 
 namespace PlasticGui.WorkspaceWindow.Home.Repositories
 {
-    public interface IRepositoriesProvider
+    public class LocalRepositoriesProvider
     {
-        List<RepositoryInfo> GetRepositories(string server);
-    }
-
-    public class LocalRepositoriesProvider : IRepositoriesProvider
-    {
-        List<RepositoryInfo> IRepositoriesProvider.GetRepositories(string server)
+        internal List<RepositoryInfo> GetRepositories(string server, bool bIncludeDeleted)
         {
-            return Plastic.API.GetAllRepositories(server, false, RepositoryType.Plastic);
+            return Plastic.API.GetAllRepositories(server, bIncludeDeleted, RepositoryType.Plastic);
         }
     }
 
@@ -91,7 +86,7 @@ namespace PlasticGui.WorkspaceWindow.Home.Repositories
             readonly bool mbSave;
         }
 
-        public FillRepositoriesTable(IRepositoriesProvider provider)
+        public FillRepositoriesTable(LocalRepositoriesProvider provider)
         {
             mProvider = provider;
         }
@@ -117,7 +112,7 @@ namespace PlasticGui.WorkspaceWindow.Home.Repositories
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
             waiter.Execute(
-                () => repositories = mProvider.GetRepositories(server),
+                () => repositories = mProvider.GetRepositories(server, bIncludeDeleted),
                 () =>
                 {
                     progressControls.HideProgress();
@@ -140,7 +135,7 @@ namespace PlasticGui.WorkspaceWindow.Home.Repositories
                 });
         }
 
-        readonly IRepositoriesProvider mProvider;
+        readonly LocalRepositoriesProvider mProvider;
     }
 }
 
