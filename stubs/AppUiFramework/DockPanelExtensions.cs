@@ -11,7 +11,11 @@ namespace Avalonia.Controls
         Last,
         Vertical,
         AttachedOrder = Default,
-        RightsBeforeFill = Default
+        RightsBeforeFill = Default,
+        TopPriority = Default,
+        LeftToRight = Default,
+        Left = Default,
+        Normal = Default
     }
 
     public static class DockPanelExtensions

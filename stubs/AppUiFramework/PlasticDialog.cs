@@ -90,6 +90,11 @@ namespace AppUiFramework
             mButtonsArea.Children.Add(control);
         }
 
+        public void AddFillPanelInButtonsArea(Control control)
+        {
+            mButtonsArea.Children.Add(control);
+        }
+
         public void AddButtons(Button okButton, Button cancelButton, Button extraButton = null)
         {
             foreach (Button button in new Button[] { extraButton, okButton, cancelButton })

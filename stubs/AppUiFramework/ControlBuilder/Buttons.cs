@@ -32,6 +32,56 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreatePrimaryButton(string text, IImage image)
+        {
+            Button result = CreateImageAndTextButton(image, text, SMALL_IMAGE_SIZE);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreateDangerButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("danger");
+            result.Foreground = Brushes.White;
+            result.Background = Brushes.Firebrick;
+            return result;
+        }
+
+        public static Button CreateSmallPrimaryButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip, SMALL_IMAGE_SIZE);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static SplitButton CreateSplitFlatButton(IImage image, string text)
+        {
+            StackPanel content = new StackPanel();
+            content.Orientation = Avalonia.Layout.Orientation.Horizontal;
+            content.Spacing = IMAGE_AND_TEXT_SPACING;
+            content.Children.Add(Images.CreateImage(image, SMALL_IMAGE_SIZE));
+            content.Children.Add(new TextBlock { Text = text });
+
+            return new SplitButton { Content = content, Background = Brushes.Transparent };
+        }
+
+        public static Button CreateComboBoxItemButton()
+        {
+            Button result = CreateFlatButton();
+            result.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            return result;
+        }
+
+        public static Button CreateFlyoutButton(Flyout flyout)
+        {
+            Button result = CreateButton();
+            result.HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static Button CreateButton(IImage image, string tooltip, double imageSize)
         {
             Button result = CreateButton();
@@ -97,6 +147,13 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateFlatButton();
             result.Content = CreateButtonImage(image, SMALL_IMAGE_SIZE);
+            return result;
+        }
+
+        public static Button CreateFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateFlatButton(image);
+            ToolTip.SetTip(result, tooltip);
             return result;
         }
 

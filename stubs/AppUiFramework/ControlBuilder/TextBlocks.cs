@@ -117,16 +117,24 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static void AddH2Class(TextBlock textBlock)
-        {
-            textBlock.Classes.Add("h2");
-            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Big);
-        }
-
         public static void AddH5Class(TextBlock textBlock)
         {
             textBlock.Classes.Add("h5");
             textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.MEDIUM);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+
+        public static void AddH1Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h1");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Header1);
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
+
+        public static void AddH2Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h2");
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Big);
             textBlock.FontWeight = FontWeight.SemiBold;
         }
 

@@ -48,6 +48,7 @@ namespace PlasticGui
             Number,
             Custom,
             IconText,
+            Icon_text_description = IconText,
             TextFormatted,
             Visible,
             Text,
@@ -83,6 +84,7 @@ namespace PlasticGui
         {
             String,
             Integer,
+            Object = String,
             DateTime,
             LocalDateTime = DateTime,
             Text = String,

@@ -5,12 +5,6 @@ using System;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
-namespace PlasticGui.WorkspaceWindow
-{
-    public interface IViewSwitcher
-    {
-    }
-}
 
 namespace PlasticGui.WorkspaceWindow.CheckShelvedChanges
 {

@@ -126,6 +126,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Default = Normal,
             Bold,
             Grey,
+            Italic,
+            Decorator,
             Primary = Normal,
             Secondary = Grey,
             Current = Bold,
@@ -134,7 +136,6 @@ namespace AppUiFramework.DataGrid.CellPanels
             Highlight = Bold,
             Column = Normal,
             Row = Normal,
-            Italic,
             Small,
             Standard = Normal,
             Lighter = Grey,
@@ -154,7 +155,8 @@ namespace AppUiFramework.DataGrid.CellPanels
             Color,
             Red,
             Green,
-            Standard = Normal
+            Standard = Normal,
+            Secondary
         }
 
         public enum Alignment

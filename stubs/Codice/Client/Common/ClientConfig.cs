@@ -17,6 +17,21 @@ namespace Codice.Client.Common
         public WebApi.Responses.NewVersionResponse NewVersion { get; set; }
         public ClientConfigData Data { get; set; } = new ClientConfigData();
 
+        public static bool IsConfigured()
+        {
+            return File.Exists(GetConfigFile());
+        }
+
+        public string GetWorkspaceServer()
+        {
+            return WorkspaceServer;
+        }
+
+        public string GetDefaultServer()
+        {
+            return WorkspaceServer;
+        }
+
         public static ClientConfig Get()
         {
             string path = GetConfigFile();
