@@ -1,5 +1,6 @@
 // Stand-in for the AppUiFramework UI toolkit: docks a panel's children on its sides and fills the rest.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Avalonia.Controls
 {
@@ -8,7 +9,8 @@ namespace Avalonia.Controls
         Default,
         Bottom,
         LastToFirst,
-        Last
+        Last,
+        LeftThenDock
     }
 
     public static class DockPanelExtensions
@@ -34,6 +36,19 @@ namespace Avalonia.Controls
         public static void AddChildren<T>(this DockPanel panel, T[] top, T[] left, T fill) where T : Control
         {
             AddChildren<T>(panel, top, left, fill, null);
+        }
+
+        public static void AddChildren(
+            this DockPanel panel,
+            Control[] leftDockChildren,
+            object left,
+            Control content,
+            Control[] rightDockChildren,
+            Control[] nestedPanelChildren,
+            DockPanelChildrenOrder dockSetting)
+        {
+            Control[] lefts = left == null ? leftDockChildren : One((Control)left).Concat(leftDockChildren ?? new Control[0]).ToArray();
+            AddChildren<Control>(panel, null, lefts, content, rightDockChildren, nestedPanelChildren, dockSetting);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)

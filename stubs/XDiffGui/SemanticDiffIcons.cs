@@ -63,14 +63,18 @@ namespace XDiffGui.Semantic
 
     public class DiffIcon
     {
-        public DiffIconType IconType { get; }
+        public DiffIconType IconType { get; set; }
         public DiffIconPosition IconPosition { get; }
         public Declaration BaseDeclaration { get; }
         public Declaration Declaration { get; }
         public bool IsMultiFile { get; set; }
         public DiffIconConflictInfo ConflictInfo { get; set; }
         public Declaration TargetBaseDeclaration { get { return mShown == Declaration ? BaseDeclaration : null; } }
-        public Declaration TargetDeclaration { get { return mShown == Declaration ? null : Declaration; } }
+        public Declaration TargetDeclaration
+        {
+            get { return mTargetDeclaration ?? (mShown == Declaration ? null : Declaration); }
+            set { mTargetDeclaration = value; }
+        }
         public int TargetStartLine { get { return (TargetBaseDeclaration ?? TargetDeclaration).StartLine - 1; } }
 
         public DiffIcon(DiffIconType iconType, Declaration baseDeclaration, Declaration declaration, Declaration shown)
@@ -82,7 +86,21 @@ namespace XDiffGui.Semantic
             mShown = shown;
         }
 
+        public DiffIcon()
+        {
+        }
+
         readonly Declaration mShown;
+        Declaration mTargetDeclaration;
+    }
+
+    public static class DiffIconsGenerator
+    {
+        public static DiffIconType GetDiffIconMovedType(MovedType movedType)
+        {
+            return MovedTypesOperator.ContainsAny(movedType, MovedType.RENAMED) ?
+                DiffIconType.Renamed : DiffIconType.Moved;
+        }
     }
 
     public class DiffIcons

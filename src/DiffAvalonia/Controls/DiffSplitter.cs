@@ -37,8 +37,11 @@ namespace DiffAvalonia
 
         internal IBrush Background { get; set; }
 
+        internal DiffSplitterDrawingInfo DrawingInfo { get; private set; } = new DiffSplitterDrawingInfo();
+
         internal void SetDrawingInfo(DiffSplitterDrawingInfo drawingInfo)
         {
+            DrawingInfo = drawingInfo;
             SetDrawingInfo(
                 new TextBoxDrawingInfo(drawingInfo.Left, new Dictionary<int, List<ColorInsideLineTextRegion>>()),
                 new TextBoxDrawingInfo(drawingInfo.Right, new Dictionary<int, List<ColorInsideLineTextRegion>>()));

@@ -1,9 +1,11 @@
-using System;
+using System.Collections.Generic;
 
 using Avalonia;
 using Avalonia.Controls;
 
 using AvaloniaEdit;
+
+using AppUiFramework.Exceptions;
 
 namespace DiffAvalonia
 {
@@ -11,30 +13,10 @@ namespace DiffAvalonia
     {
         internal DiffTextViewContextMenu(Window parentWindow, TextEditor textEditor)
         {
-            MenuItem undo = TextEditorContextMenu.BuildUndoMenuItem();
-            MenuItem redo = TextEditorContextMenu.BuildRedoMenuItem();
-            MenuItem cut = TextEditorContextMenu.BuildCutMenuItem();
-            MenuItem copy = TextEditorContextMenu.BuildCopyMenuItem();
-            MenuItem paste = TextEditorContextMenu.BuildPasteMenuItem();
-            MenuItem delete = TextEditorContextMenu.BuildDeleteMenuItem();
-            MenuItem selectAll = TextEditorContextMenu.BuildSelectAllMenuItem();
-
-            undo.Click += (sender, e) => textEditor.Undo();
-            redo.Click += (sender, e) => textEditor.Redo();
-            cut.Click += (sender, e) => textEditor.Cut();
-            copy.Click += (sender, e) => textEditor.Copy();
-            paste.Click += (sender, e) => textEditor.Paste();
-            delete.Click += (sender, e) => textEditor.Delete();
-            selectAll.Click += (sender, e) => textEditor.SelectAll();
-
-            ContextMenu result = AppUiFramework.Menu.MenuBuilder.BuildMenu(
-                undo, redo, new Separator(), cut, copy, paste, delete, new Separator(), selectAll);
-
-            result.Opening += (sender, e) => EnableEditItems(textEditor, undo, redo, cut, paste, delete);
-            textEditor.ContextMenu = result;
-
             mTextEditor = textEditor;
-            mMenu = result;
+            mMenu = AppUiFramework.Menu.MenuBuilder.BuildMenu(GetMenuItems());
+            mMenu.Opening += (sender, e) => EnableEditItems();
+            textEditor.ContextMenu = mMenu;
         }
 
         internal void Popup(Control target, Point position)
@@ -43,19 +25,47 @@ namespace DiffAvalonia
             mMenu.Open(target);
         }
 
-        internal void Dispose()
+        internal virtual void Dispose()
         {
             mMenu.Close();
             mTextEditor.ContextMenu = null;
         }
 
-        static void EnableEditItems(TextEditor textEditor, params MenuItem[] editItems)
+        protected virtual List<Control> GetMenuItems()
         {
-            foreach (MenuItem item in editItems)
-                item.IsEnabled = !textEditor.IsReadOnly;
+            MenuItem undo = AddEditItem(TextEditorContextMenu.BuildUndoMenuItem(), () => mTextEditor.Undo());
+            MenuItem redo = AddEditItem(TextEditorContextMenu.BuildRedoMenuItem(), () => mTextEditor.Redo());
+            MenuItem cut = AddEditItem(TextEditorContextMenu.BuildCutMenuItem(), () => mTextEditor.Cut());
+            MenuItem copy = TextEditorContextMenu.BuildCopyMenuItem();
+            MenuItem paste = AddEditItem(TextEditorContextMenu.BuildPasteMenuItem(), () => mTextEditor.Paste());
+            MenuItem delete = AddEditItem(TextEditorContextMenu.BuildDeleteMenuItem(), () => mTextEditor.Delete());
+            MenuItem selectAll = TextEditorContextMenu.BuildSelectAllMenuItem();
+
+            copy.Click += (sender, e) => mTextEditor.Copy();
+            selectAll.Click += (sender, e) => mTextEditor.SelectAll();
+
+            return new List<Control>
+            {
+                undo, redo, new Separator(), cut, copy, paste, delete, new Separator(), selectAll
+            };
         }
 
-        readonly TextEditor mTextEditor;
+        MenuItem AddEditItem(MenuItem item, System.Action action)
+        {
+            item.Click += (sender, e) => action();
+            mEditItems.Add(item);
+            return item;
+        }
+
+        void EnableEditItems()
+        {
+            foreach (MenuItem item in mEditItems)
+                item.IsEnabled = !mTextEditor.IsReadOnly;
+        }
+
+        protected readonly TextEditor mTextEditor;
+        protected readonly EventExceptionsCatcher mEventExceptionsCatcher = new EventExceptionsCatcher();
+        readonly List<MenuItem> mEditItems = new List<MenuItem>();
         readonly ContextMenu mMenu;
     }
 }

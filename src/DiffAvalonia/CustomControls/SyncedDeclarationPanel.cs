@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 
 using AppUiFramework;
-using AppUiFramework.PlatformTheme;
 using AppUiFramework.Theme;
 using XDiffGui.Semantic;
 using SemanticMergeAvalonia.Outline;

@@ -12,6 +12,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 
 using AvaloniaEdit.Document;
+using AvaloniaEdit.Editing;
 using AvaloniaEdit.Rendering;
 
 using AppUiFramework.Controls;
@@ -348,6 +349,16 @@ namespace AppUiFramework.Exceptions
         public void UnsetDocumentChangedEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)
         {
             document.Changed -= Unwrap<DocumentChangeEventArgs>(document, handler);
+        }
+
+        public void SetDocumentChangedEvent(TextArea textArea, EventHandler<DocumentChangedEventArgs> handler)
+        {
+            textArea.DocumentChanged += Wrap(textArea, handler);
+        }
+
+        public void UnsetDocumentChangedEvent(TextArea textArea, EventHandler<DocumentChangedEventArgs> handler)
+        {
+            textArea.DocumentChanged -= Unwrap<DocumentChangedEventArgs>(textArea, handler);
         }
 
         public void SetClearFilterClickEvent(FilterButton button, EventHandler<RoutedEventArgs> handler)

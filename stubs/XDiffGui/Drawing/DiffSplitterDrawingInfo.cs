@@ -11,5 +11,6 @@ namespace XDiffGui.Drawing
         public List<ColorTextRegion> Left { get; set; }
         public List<ColorTextRegion> Right { get; set; }
         public bool IsMergeSplitter { get; set; }
+        public CurrentLines CurrentLines { get; set; }
     }
 }

@@ -28,7 +28,7 @@ using Codice.CM.SemanticMerge.Gui.Model;
 using Codice.CM.SemanticMerge.Gui;
 using DiffAvalonia.SyntaxHighlight;
 using DiffAvalonia;
-using GluonGui.Model.Sync;
+using Codice.CM.SemanticMerge;
 using PlasticAvalonia.Preferences.CodeEditor;
 using SemanticMergeAvalonia.CurrentDeclaration;
 using SemanticMergeAvalonia.Merge.DiffIcons;

@@ -20,7 +20,7 @@ using XDiffGui.Semantic;
 
 namespace Codice.CM.SemanticMerge.Gui.Controller
 {
-    public class MergeController : ITextToolLauncher
+    public class MergeController : ITextToolLauncher, IManualEditionSaver
     {
         public SemanticToolInfo ToolInfo { get; }
         public IHeaderPrinter HeaderPrinter { get; }

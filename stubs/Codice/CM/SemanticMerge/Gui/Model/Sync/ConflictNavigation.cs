@@ -15,6 +15,7 @@ namespace XDiffGui.Semantic
     {
         public int StartLine { get; }
         public int EndLine { get; }
+        public int Length { get { return System.Math.Max(0, EndLine - StartLine + 1); } }
 
         public DeclarationRange(int startLine, int endLine)
         {
@@ -51,6 +52,7 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
         public DeclarationRange Source { get; set; }
         public DeclarationRange Base { get; set; }
         public DeclarationRange Destination { get; set; }
+        public Declaration Declaration { get; set; }
     }
 
     public class CurrentConflictContributorDeclarationRanges
@@ -208,7 +210,9 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
             {
                 Source = GetRange(first, Contributor.Src),
                 Base = GetRange(first, Contributor.Base),
-                Destination = GetRange(first, Contributor.Dst)
+                Destination = GetRange(first, Contributor.Dst),
+                Declaration = ConflictDeclarations.Get(first, Contributor.Dst) ??
+                    ConflictDeclarations.Get(first, Contributor.Src) ?? ConflictDeclarations.Get(first, Contributor.Base)
             };
         }
 

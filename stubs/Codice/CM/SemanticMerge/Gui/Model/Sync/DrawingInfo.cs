@@ -8,6 +8,7 @@ using Codice.CM.SemanticMerge.Gui.Controller;
 using Codice.Tree;
 
 using XDiffGui.Drawing;
+using XDiffGui.Semantic;
 
 namespace Codice.CM.Client.Differences.Graphic
 {
@@ -28,11 +29,61 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
         public TextBoxDrawingInfo Dst { get; } = NewTextBoxDrawingInfo();
         public TextBoxDrawingInfo Result { get; } = NewTextBoxDrawingInfo();
         public ThreeWayVirtualLinesMapping Mapping { get; } = new ThreeWayVirtualLinesMapping();
+        public MergeRegions MergeRegions { get { return new MergeRegions(this); } }
+        public InsideLineRegions InsideLineRegions { get { return new InsideLineRegions(this); } }
+        public SplitterRegions SplitterRegions { get; } = new SplitterRegions();
+        public MergeIcons MergeIcons { get; } = new MergeIcons();
+        public DeclarationThreeWayVirtualLinesMappings DeclarationMappings { get; } =
+            new DeclarationThreeWayVirtualLinesMappings();
 
         static TextBoxDrawingInfo NewTextBoxDrawingInfo()
         {
             return new TextBoxDrawingInfo(
                 new List<ColorTextRegion>(), new Dictionary<int, List<ColorInsideLineTextRegion>>());
+        }
+    }
+
+    public class MergeRegions
+    {
+        public List<ColorTextRegion> Src { get { return mInfo.Src.Regions; } }
+        public List<ColorTextRegion> Base { get { return mInfo.Base.Regions; } }
+        public List<ColorTextRegion> Dst { get { return mInfo.Dst.Regions; } }
+        public List<ColorTextRegion> Result { get { return mInfo.Result.Regions; } }
+
+        internal MergeRegions(DrawingInfo info)
+        {
+            mInfo = info;
+        }
+
+        readonly DrawingInfo mInfo;
+    }
+
+    public class InsideLineRegions
+    {
+        public Dictionary<int, List<ColorInsideLineTextRegion>> Src { get { return mInfo.Src.InsideLineRegions; } }
+        public Dictionary<int, List<ColorInsideLineTextRegion>> Base { get { return mInfo.Base.InsideLineRegions; } }
+        public Dictionary<int, List<ColorInsideLineTextRegion>> Dst { get { return mInfo.Dst.InsideLineRegions; } }
+        public Dictionary<int, List<ColorInsideLineTextRegion>> Result { get { return mInfo.Result.InsideLineRegions; } }
+
+        internal InsideLineRegions(DrawingInfo info)
+        {
+            mInfo = info;
+        }
+
+        readonly DrawingInfo mInfo;
+    }
+
+    public class SplitterRegions
+    {
+        public DiffSplitterDrawingInfo SrcBase { get; } = NewSplitter();
+        public DiffSplitterDrawingInfo BaseDst { get; } = NewSplitter();
+
+        static DiffSplitterDrawingInfo NewSplitter()
+        {
+            return new DiffSplitterDrawingInfo
+            {
+                Left = new List<ColorTextRegion>(), Right = new List<ColorTextRegion>(), IsMergeSplitter = true
+            };
         }
     }
 
@@ -50,6 +101,10 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
 
             AddDifferences(result.Src, result.Base, srcDiffInfo.DiffResult.Differences, colors.DefaultSourceColor);
             AddDifferences(result.Dst, result.Base, dstDiffInfo.DiffResult.Differences, colors.DefatultDestinationColor);
+            AddIcons(result.MergeIcons.SrcBase, result.MergeIcons.Src, srcDiffInfo);
+            AddIcons(result.MergeIcons.BaseDst, result.MergeIcons.Dst, dstDiffInfo);
+            AddSplitterRegions(result.SplitterRegions.SrcBase, srcDiffInfo.DiffResult.Differences, colors.DefaultSourceColor, true);
+            AddSplitterRegions(result.SplitterRegions.BaseDst, dstDiffInfo.DiffResult.Differences, colors.DefatultDestinationColor, false);
 
             Dictionary<long, Declaration> resultDeclarations = resultTree.GetDescendants()
                 .GroupBy(n => n.Declaration.Id).ToDictionary(g => g.Key, g => g.First().Declaration);
@@ -65,6 +120,8 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
 
                 if (resultDeclarations.TryGetValue(node.Any.Declaration.Id, out Declaration resultDeclaration))
                     Add(result.Result, resultDeclaration, color);
+
+                result.DeclarationMappings.Add(node.Any.Declaration.Id, DeclarationLines(node));
             }
 
             AddLines(result.Mapping.Src, srcDiffInfo.DstTree);
@@ -87,6 +144,62 @@ namespace Codice.CM.SemanticMerge.Gui.Model.Sync
                 Add(contributor, diff.Declaration, color);
                 Add(baseInfo, (diff as DiffChanged)?.BaseDeclaration, color);
             }
+        }
+
+        static void AddIcons(List<DiffIcon> baseIcons, List<DiffIcon> contributorIcons, SemanticDiffInfo diffInfo)
+        {
+            DiffIcons icons = DiffIconsCalculator.CalculateDiffIcons(
+                diffInfo.DiffResult, diffInfo.DstTree.Declaration.FileIdentifier);
+
+            baseIcons.AddRange(icons.Left);
+            contributorIcons.AddRange(icons.Right);
+        }
+
+        static void AddSplitterRegions(DiffSplitterDrawingInfo splitter, List<Difference> diffs, ArgbColor color, bool bBaseOnRight)
+        {
+            foreach (DiffChanged diff in diffs.OfType<DiffChanged>())
+            {
+                ColorTextRegion contributor = Region(diff.Declaration, color);
+                ColorTextRegion baseRegion = Region(diff.BaseDeclaration, color);
+
+                if (contributor == null || baseRegion == null)
+                    continue;
+
+                splitter.Left.Add(bBaseOnRight ? contributor : baseRegion);
+                splitter.Right.Add(bBaseOnRight ? baseRegion : contributor);
+            }
+        }
+
+        static ThreeWayVirtualLinesMapping DeclarationLines(MergeNode node)
+        {
+            ThreeWayVirtualLinesMapping result = new ThreeWayVirtualLinesMapping();
+            int count = new[] { node.Src, node.Base, node.Dst }.Max(n => n == null ? 0 : LineCount(n.Declaration));
+
+            for (int i = 0; i < count; i++)
+            {
+                result.Src.Add(DeclarationLine(node.Src, i));
+                result.Base.Add(DeclarationLine(node.Base, i));
+                result.Dst.Add(DeclarationLine(node.Dst, i));
+            }
+
+            return result;
+        }
+
+        static int DeclarationLine(TreeNode node, int index)
+        {
+            return node == null || index >= LineCount(node.Declaration) ?
+                -1 : node.Declaration.LocationSpan.StartLine - 1 + index;
+        }
+
+        static int LineCount(Declaration declaration)
+        {
+            return declaration.LocationSpan.EndLine - declaration.LocationSpan.StartLine + 1;
+        }
+
+        static ColorTextRegion Region(Declaration declaration, ArgbColor color)
+        {
+            return declaration == null ? null : new ColorTextRegion(
+                declaration.LocationSpan.StartLine - 1, declaration.LocationSpan.EndLine, color);
         }
 
         static void Add(TextBoxDrawingInfo drawingInfo, Declaration declaration, ArgbColor color)

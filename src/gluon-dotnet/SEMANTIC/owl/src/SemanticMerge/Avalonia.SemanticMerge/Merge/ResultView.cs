@@ -167,7 +167,7 @@ namespace SemanticMergeAvalonia.Merge
             return mTextBox?.Text;
         }
 
-        internal void SetSyntaxLanguage(Language language)
+        internal void SetSyntaxLanguage(XDiffGui.Options.Language language)
         {
             mTextMateInstallation.SetLanguage(language);
         }
