@@ -5,11 +5,16 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 
+using AvaloniaEdit;
+using AvaloniaEdit.Rendering;
+
 using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.Client.Differences.Merge;
 using Codice.CM.SemanticMerge;
 using Codice.CM.SemanticMerge.Gui.Controller;
 using Codice.CM.SemanticMerge.Gui.Model;
+
+using DiffAvalonia;
 
 using SemanticMergeAvalonia;
 using SemanticMergeAvalonia.Merge;
@@ -114,6 +119,34 @@ namespace Gluon.Tests
             Assert.Equal(
                 Class("int A() { return 2; }", "int B() { return 1; }", "int C() { return 1; }"),
                 controller.GetResultText());
+        }
+
+        [AvaloniaFact]
+        public void OpeningOnAConflictScrollsAllPanesToItsDeclaration()
+        {
+            string[] filler = Enumerable.Range(0, 40).Select(i => "int F" + i + "() { return 0; }").ToArray();
+            MergeToolInfo toolInfo = BuildToolInfo(".cs",
+                Class(filler.Append("int B() { return 1; }").ToArray()),
+                Class(filler.Append("int B() { return 2; }").ToArray()),
+                Class(filler.Append("int B() { return 3; }").ToArray()));
+
+            MergeWindow window = null;
+
+            using (Window.WindowOpenedEvent.AddClassHandler<MergeWindow>((opened, e) => window = opened))
+            {
+                SemanticMergeLauncher.LaunchFromMergeToolInfo(Ui.ShowOwner(), toolInfo);
+                Ui.RunJobsUntil(() => window != null && Ui.Descendants<TextEditor>(window).Length == 4 &&
+                    Ui.Descendants<TextEditor>(window).All(ShowsLine83));
+            }
+
+            Assert.All(Ui.Descendants<TextEditor>(window), editor => Assert.True(ShowsLine83(editor)));
+        }
+
+        static bool ShowsLine83(TextEditor editor)
+        {
+            TextView view = editor.TextArea.TextView;
+            return view.HasValidVisualLines() && view.GetFirstVisibleLine() > 1 &&
+                view.GetFirstVisibleLine() <= 83 && view.GetLastVisibleLine() >= 83;
         }
 
         [AvaloniaFact]

@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Threading;
 
 using AvaloniaEdit;
+using AvaloniaEdit.Rendering;
 
 using AppUiFramework.Theme;
 
@@ -174,7 +177,7 @@ namespace SemanticMergeAvalonia.Merge
         void IDeclarationSynchronizer.GoToLine(
             ContributorDeclarationRanges contributorRanges, ResultDeclarationRange resultRange)
         {
-            mDeclarationSynchronizer.GoToLine(contributorRanges, resultRange?.Range);
+            GoToLine(contributorRanges, resultRange?.Range);
         }
 
         MoveMoveExplanation IMoveExplanationCalculator.GetMoveMoveExplanation(MovedMovedConflict conflict)
@@ -189,7 +192,7 @@ namespace SemanticMergeAvalonia.Merge
             if (declaration == null)
                 return;
 
-            mDeclarationSynchronizer.GoToLine(
+            GoToLine(
                 new ContributorDeclarationRanges
                 {
                     Source = FindRange(mFileTrees.Src, declaration.Id),
@@ -198,6 +201,25 @@ namespace SemanticMergeAvalonia.Merge
                     Declaration = declaration
                 },
                 FindRange(mController.GetResultTree(), declaration.Id));
+        }
+
+        void GoToLine(ContributorDeclarationRanges contributorRanges, DeclarationRange resultRange)
+        {
+            TextView textView = mContributorsView.SrcTextBox.TextArea.TextView;
+
+            if (textView.VisualLinesValid)
+            {
+                mDeclarationSynchronizer.GoToLine(contributorRanges, resultRange);
+                return;
+            }
+
+            EventHandler onLaidOut = null;
+            onLaidOut = (sender, e) =>
+            {
+                textView.VisualLinesChanged -= onLaidOut;
+                Dispatcher.UIThread.Post(() => GoToLine(contributorRanges, resultRange));
+            };
+            textView.VisualLinesChanged += onLaidOut;
         }
 
         TreeNode GetTree(SyncDeclarationFrom from)
