@@ -21,8 +21,8 @@ namespace DiffAvalonia
 
         internal void Popup(Control target, Point position)
         {
-            mMenu.PlacementRect = new Rect(position, new Size(1, 1));
-            mMenu.Open(target);
+            mMenu.PlacementRect = new Rect(target.TranslatePoint(position, mTextEditor) ?? position, new Size(1, 1));
+            mMenu.Open(mTextEditor);
         }
 
         internal virtual void Dispose()

@@ -22,7 +22,6 @@ using DiffAvalonia.Semantic.IconPrinters;
 
 using SemanticMergeAvalonia.Scroll;
 
-using XDiffGui.Drawing;
 using XDiffGui.Semantic;
 
 namespace SemanticMergeAvalonia.Merge
