@@ -10,7 +10,10 @@ namespace Avalonia.Controls
         Bottom,
         LastToFirst,
         Last,
-        LeftThenDock
+        LeftThenDock,
+        Vertical,
+        AttachedOrder = Default,
+        RightsBeforeFill = Default
     }
 
     public static class DockPanelExtensions
@@ -22,9 +25,22 @@ namespace Avalonia.Controls
             Control fill = null,
             Control right = null,
             Control bottom = null,
-            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
+            DockPanelChildrenOrder horizontalOrder = DockPanelChildrenOrder.Default)
         {
-            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), order);
+            AddChildren<Control>(panel, One(top), One(left), fill, One(right), One(bottom), horizontalOrder);
+        }
+
+        // Typed as object so that positional calls keep binding to the typed overloads; this one takes named calls.
+        public static DockPanel AddChildren(
+            this DockPanel panel,
+            object top = null,
+            object left = null,
+            object center = null,
+            object right = null,
+            object bottom = null)
+        {
+            AddChildren(panel, (Control)top, (Control)left, (Control)center, (Control)right, (Control)bottom);
+            return panel;
         }
 
         public static void AddChildren(
@@ -49,6 +65,11 @@ namespace Avalonia.Controls
         {
             Control[] lefts = left == null ? leftDockChildren : One((Control)left).Concat(leftDockChildren ?? new Control[0]).ToArray();
             AddChildren<Control>(panel, null, lefts, content, rightDockChildren, nestedPanelChildren, dockSetting);
+        }
+
+        public static void AddChildren<T>(this DockPanel panel, T[] top) where T : Control
+        {
+            AddChildren<T>(panel, top, null, null, null);
         }
 
         public static void AddChildren(this DockPanel panel, Control[] left, Control[] right)

@@ -1,5 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the base dialog window (title, explanation, content, buttons, and the
-// popups a dialog lays over them).
+// Stand-in for the AppUiFramework UI toolkit: the base dialog window (header of title, explanation or a title panel, content, buttons, and the
+// popups a dialog lays over them); the content fills the height of a dialog that is not sized to its content.
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -24,6 +24,8 @@ namespace AppUiFramework
 
             BuildComponents();
         }
+
+        public Panel ButtonsPanel { get { return mButtons; } }
 
         public void Close(DialogResult dialogResult)
         {
@@ -59,6 +61,13 @@ namespace AppUiFramework
             mTitle.IsVisible = !string.IsNullOrEmpty(title);
         }
 
+        public Panel HeaderPanel { get { return mHeaderPanel; } }
+
+        public void SetTitle(Control title)
+        {
+            mHeaderPanel.Children.Add(title);
+        }
+
         public void SetExplanation(string explanation)
         {
             mExplanation.Text = explanation;
@@ -70,7 +79,10 @@ namespace AppUiFramework
             EntriesPacker.SetComponentLayoutForDialog(true, controls);
 
             foreach (Control control in controls)
+            {
+                DockPanel.SetDock(control, Dock.Top);
                 mComponents.Children.Add(control);
+            }
         }
 
         public void AddLeftPanelInButtonsArea(Control control)
@@ -125,7 +137,7 @@ namespace AppUiFramework
             mExplanation.Margin = ControlBuilder.Margin.DefaultTop;
             mExplanation.IsVisible = false;
 
-            mComponents = new StackPanel();
+            mComponents = new DockPanel();
             mComponents.Margin = ControlBuilder.Margin.DefaultVertical;
 
             mButtons = new StackPanel();
@@ -137,12 +149,18 @@ namespace AppUiFramework
             mButtonsArea = new DockPanel();
             mButtonsArea.Children.Add(mButtons);
 
-            StackPanel content = new StackPanel();
+            Grid content = new Grid();
             content.Margin = new Thickness(DIALOG_MARGIN);
-            content.Children.Add(mTitle);
-            content.Children.Add(mExplanation);
-            content.Children.Add(mComponents);
-            content.Children.Add(mButtonsArea);
+
+            mHeaderPanel = new StackPanel();
+            mHeaderPanel.Children.Add(mTitle);
+            mHeaderPanel.Children.Add(mExplanation);
+
+            content.RowDefinitions = new RowDefinitions("Auto,*,Auto");
+            content.Children.AddRange(new Control[] { mHeaderPanel, mComponents, mButtonsArea });
+
+            for (int i = 0; i < content.Children.Count; i++)
+                Grid.SetRow(content.Children[i], i);
 
             Content = new Panel { Children = { content } };
         }
@@ -151,7 +169,8 @@ namespace AppUiFramework
 
         TextBlock mTitle;
         TextBlock mExplanation;
-        StackPanel mComponents;
+        StackPanel mHeaderPanel;
+        DockPanel mComponents;
         DockPanel mButtonsArea;
         StackPanel mButtons;
 

@@ -10,6 +10,11 @@ namespace AppUiFramework.DataGrid
 {
     public static class DataGridOperations
     {
+        public static T GetFirstSelectedNode<T>(TreeDataGrid table) where T : class
+        {
+            return table.RowSelection?.SelectedItems.OfType<T>().FirstOrDefault();
+        }
+
         public static bool CanSelectPreviousRow(TreeDataGrid table)
         {
             return GetSelectedRowIndex(table) > 0;
@@ -51,6 +56,11 @@ namespace AppUiFramework.DataGrid
             int index = Math.Min(shownNodes.IndexOf(table.RowSelection.SelectedItem), newNodes.Count - 1);
             result.Add(newNodes[Math.Max(index, 0)]);
             return result;
+        }
+
+        public static List<T> GetSelectedNodes<T>(TreeDataGrid table)
+        {
+            return table.RowSelection.SelectedItems.Cast<T>().ToList();
         }
 
         public static int GetFirstSelectedRow(TreeDataGrid table)

@@ -58,8 +58,20 @@ namespace PlasticGui
             Icon,
             HighlightText,
             Badge,
+            CheckBox,
             Right,
-            ItemIcon
+            ItemIcon,
+            ImageAndText,
+            LEFT,
+            CENTER,
+            RIGHT,
+            FITTING_TEXT_WITH_FULLPATH_IN_TOOLTIP,
+            PLASTIC_TABLE_CELL_WITH_IMAGE_AND_OVERLAY,
+            NORMAL_TEXT,
+            NoWrap,
+            ColoredStatus,
+            SecurityMembersName,
+            SecurityMember
         }
 
         public enum Alignment
@@ -78,7 +90,17 @@ namespace PlasticGui
             Number = Integer,
             Size = Integer,
             Date = DateTime,
-            RightAligned = String
+            RightAligned = String,
+            ImageAndText,
+            Status,
+            Double,
+            PATH,
+            STATUS,
+            NUMERIC,
+            DATE,
+            STRING = String,
+            SecurityMembersName = String,
+            SecurityMember = String
         }
 
         readonly string mName;

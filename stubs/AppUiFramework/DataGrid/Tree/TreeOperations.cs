@@ -1,7 +1,8 @@
-// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, and finds,
-// expands and selects a node by its model index.
+// Stand-in for the AppUiFramework UI toolkit: finds the first shown row of a tree whose node matches, finds, expands
+// and selects a node by its model index, and gives the selected nodes (nodes equal by default).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
@@ -34,16 +35,57 @@ namespace AppUiFramework.DataGrid.Tree
             return index == -1 ? null : (IPlasticTreeNode)tree.Rows[index].Model;
         }
 
+        public static IPlasticTreeNode GetFirstNode(TreeDataGrid tree)
+        {
+            return tree.Rows.Count == 0 ? null : (IPlasticTreeNode)tree.Rows[0].Model;
+        }
+
         public static IndexPath FindModelIndex(
             TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
         {
             return FindModelIndex(
-                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items, node, areEqual, default);
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Items,
+                node,
+                areEqual ?? ((x, y) => x.Equals(y)),
+                default);
         }
 
         public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
         {
-            ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex);
+            for (int i = 1; i <= modelIndex.Count; i++)
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
+        }
+
+        public static bool HasSelectedRows(TreeDataGrid tree)
+        {
+            return tree.RowSelection.Count > 0;
+        }
+
+        public static List<T> GetSelectedNodesOfType<T>(TreeDataGrid tree)
+        {
+            return tree.RowSelection.SelectedItems.OfType<T>().ToList();
+        }
+
+        public static void ClearSelectionIfSenderOutside(TreeDataGrid tree, IPlasticTreeNode sender)
+        {
+            if (tree.RowSelection.SelectedItems.Contains(sender))
+                return;
+
+            tree.RowSelection.Clear();
+            Select(tree, sender, (x, y) => x == y);
+        }
+
+        public static int FindRowIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            return GetFirstIndexThatMatches(tree, other => areEqual == null ? other == node : areEqual(other, node));
+        }
+
+        public static void Expand(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            if (node != null)
+                Expand(tree, FindModelIndex(tree, node, areEqual));
         }
 
         public static IndexPath Select(

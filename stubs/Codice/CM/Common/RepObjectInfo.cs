@@ -1,5 +1,6 @@
 // Stand-in for the Codice repository object model: branches, changesets and revisions.
 using System;
+using System.Text.Json.Serialization;
 
 namespace Codice.CM.Common
 {
@@ -40,10 +41,16 @@ namespace Codice.CM.Common
     {
         public long Changeset { get; set; }
 
+        [JsonIgnore]
+        public long BranchId { get { return Id; } }
+
         public bool IsMainBranch()
         {
             return Name == MAIN_BRANCH_NAME;
         }
+
+        [JsonIgnore]
+        public string BranchName { get { return Name; } }
 
         public const string MAIN_BRANCH_NAME = "/main";
     }
@@ -64,5 +71,10 @@ namespace Codice.CM.Common
         public long Size { get; set; }
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
+
+        public string ChangesetToString()
+        {
+            return Changeset.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

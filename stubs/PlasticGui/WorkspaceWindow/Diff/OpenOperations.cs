@@ -1,6 +1,7 @@
 // Stand-in for PlasticGui's open operations: the open menu's operations a selection allows and the user's "open with"
 // programs (the OpenWith section of guiclient.conf).
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 
 using PlasticGui.WorkspaceWindow.Diff;
@@ -47,6 +48,24 @@ namespace PlasticGui.WorkspaceWindow.Open
     public static class GetOpenMenuOperations
     {
         public static OpenMenuOperations ForDiffView(SelectedDiffsGroupInfo info)
+        {
+            if (info.SelectedItemsCount == 0 || info.IsAnyDirectorySelected)
+                return OpenMenuOperations.None;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
+        }
+
+        public static OpenMenuOperations ForPendingChangesView(PendingChanges.SelectedChangesGroupInfo info)
+        {
+            if (info.SelectedCount == 0 || info.SelectedChanges.Any(change => change.IsDirectory ||
+                    change.Type == Codice.Client.BaseCommands.ChangeType.Deleted))
+                return OpenMenuOperations.None;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
+        }
+
+        public static OpenMenuOperations ForSearchResultsDialog(
+            GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search.SelectedSearchResultsInfo info)
         {
             if (info.SelectedItemsCount == 0 || info.IsAnyDirectorySelected)
                 return OpenMenuOperations.None;
