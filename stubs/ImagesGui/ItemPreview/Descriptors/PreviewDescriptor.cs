@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -53,6 +54,26 @@ namespace ImagesGui.ItemPreview.Descriptors
         {
             return new PreviewDescriptor(
                 changeInfo.GetFullPath(), changeInfo.IsDirectory, changeInfo.Type.ToString());
+        }
+    }
+
+    public static class ConfigurationTreeNodeDescriptor
+    {
+        public static PreviewDescriptor FromConfigurationTreeNode(
+            string path, ConfigurationTreeNode node, bool bIsDynamic)
+        {
+            return new PreviewDescriptor(path, node.IsDirectory, GetStatus(node, bIsDynamic));
+        }
+
+        static string GetStatus(ConfigurationTreeNode node, bool bIsDynamic)
+        {
+            if (node is PrivateConfigurationTreeNode)
+                return "Private";
+
+            if (bIsDynamic || node.IsLoaded)
+                return "Loaded";
+
+            return "Not loaded";
         }
     }
 }
