@@ -73,6 +73,18 @@ namespace PlasticGui.WorkspaceWindow.Open
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith | OpenMenuOperations.OpenWithCustom;
         }
 
+        public static OpenMenuOperations ForExplorerView(Items.SelectedPathsGroupInfo info)
+        {
+            if (info.SelectedCount == 0)
+                return OpenMenuOperations.None;
+
+            if (info.IsAnyDirectorySelected)
+                return OpenMenuOperations.OpenInExplorer;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith |
+                OpenMenuOperations.OpenWithCustom | OpenMenuOperations.OpenInExplorer;
+        }
+
         public static OpenMenuOperations ForHistoryView(History.SelectedHistoryGroupInfo info)
         {
             if (info.SelectedCount != 1 || info.SelectedRevisionsCount != 1)

@@ -59,6 +59,15 @@ namespace PlasticGui.WorkspaceWindow.Items
             return result;
         }
 
+        public static FilterMenuActions GetMenuActions(SelectedPathsGroupInfo info)
+        {
+            return GetMenuActions(SelectedChangesGroupInfo.BuildFromChangeInfos(
+                info.WorkspacePath,
+                info.SelectedPaths.Select(path => new ChangeInfo(path.Path, null, path.IsDirectory,
+                    path.IsPrivate ? ChangeType.Private : ChangeType.Changed)).ToList(),
+                new List<Codice.Client.Commands.ChangeListInfo>()));
+        }
+
         static FilterMenuOperations Flag(
             FilterMenuOperations operation, FilterMenuOperations byExtension, bool oneWithExtension)
         {

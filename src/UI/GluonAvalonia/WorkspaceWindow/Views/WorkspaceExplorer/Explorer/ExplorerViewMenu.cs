@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Input;
 
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 using PlasticAvalonia.WorkspaceWindow.Views;

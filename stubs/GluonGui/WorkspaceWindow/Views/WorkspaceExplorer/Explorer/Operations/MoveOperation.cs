@@ -15,6 +15,11 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             return mCutPaths.Contains(path);
         }
 
+        public static bool IsAnyPathCut()
+        {
+            return mCutPaths.Count > 0;
+        }
+
         static HashSet<string> mCutPaths = new HashSet<string>();
     }
 }
