@@ -1,5 +1,5 @@
 // Stand-in for the version-control server's shelves: the pending changes of a workspace kept apart, numbered, with
-// their owner and comment; and the branch a workspace works on.
+// their owner and comment, applied back to a workspace folder; and the branch a workspace works on.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -43,12 +43,38 @@ namespace Codice.LocalStore
             Save();
         }
 
+        public List<string> ApplyShelve(WorkspaceInfo wkInfo, long shelveId)
+        {
+            WorkspaceData wk = GetWorkspace(wkInfo);
+            ShelveData shelve = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId)
+                .Shelves.First(candidate => candidate.Info.ChangesetId == shelveId);
+
+            foreach (KeyValuePair<string, string> change in shelve.Changes)
+                ApplyChange(wkInfo.ClientPath, change.Key, change.Value);
+
+            return shelve.Changes.Keys.ToList();
+        }
+
         public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
 
             return mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId)
                 .Branches.First(branch => branch.Id == wk.BranchId);
+        }
+
+        void ApplyChange(string clientPath, string serverPath, string blob)
+        {
+            string fullPath = Path.Combine(clientPath, serverPath.TrimStart('/'));
+
+            if (blob == null)
+            {
+                File.Delete(fullPath);
+                return;
+            }
+
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+            File.WriteAllBytes(fullPath, File.ReadAllBytes(Path.Combine(mRoot, BLOBS_FOLDER, blob)));
         }
 
         void ShelvePath(string clientPath, string path, Dictionary<string, string> changes)

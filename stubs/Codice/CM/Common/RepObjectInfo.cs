@@ -64,5 +64,6 @@ namespace Codice.CM.Common
         public long Size { get; set; }
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
+        public bool CheckedOut { get; set; }
     }
 }

@@ -1,6 +1,12 @@
 // Stand-in for PlasticGui's annotate view: the texts of an annotated line's changeset, branch and merge, the menu
-// operations on the line, and which of them the line allows.
+// operations on the line (diff its branch or changeset, annotate the parent revision or changeset), and which of them
+// the line allows.
+using System.Linq;
+
 using Codice.Client.Commands;
+using Codice.Client.Common;
+using Codice.CM.Common;
+using Codice.LocalStore;
 using Codice.CM.SemanticMerge;
 using Codice.Tree;
 
@@ -57,6 +63,58 @@ namespace PlasticGui.WorkspaceWindow.Annotate
         public static bool IsShowSemanticHistoryMenuEnabled(AnnotatedLine line, string cmPath)
         {
             return line != null && LanguageInfo.GetLanguageInfo(cmPath).Language == Language.CSharp;
+        }
+
+        public static void DiffBranch(
+            IAnnotateDiffLauncher launcher, RepositorySpec repSpec, AnnotatedLine line, IRefreshView refreshView)
+        {
+            launcher.LaunchBranchDiffs(
+                repSpec, BranchInfoCache.GetBranch(repSpec, line.AnnotateInfo.Rev.BranchId), refreshView);
+        }
+
+        public static void DiffChangeset(
+            IAnnotateDiffLauncher launcher, RepositorySpec repSpec, AnnotatedLine line, IRefreshView refreshView)
+        {
+            launcher.LaunchChangesetDiffs(
+                repSpec, Store.Open().GetChangeset(repSpec, line.AnnotateInfo.Rev.ChangeSet), refreshView);
+        }
+
+        public static void AnnotateParentRevision(
+            AnnotateViewOperations.IAnnotateView view, AnnotateViewParams viewParams, GuiMessage.IGuiMessage guiMessage)
+        {
+            AnnotateRevision(view, viewParams, FindRevision(viewParams, viewParams.RevInfo.ParentId), guiMessage);
+        }
+
+        public static void AnnotateParentChangeset(
+            AnnotateViewOperations.IAnnotateView view,
+            AnnotateViewParams viewParams,
+            AnnotatedLine line,
+            GuiMessage.IGuiMessage guiMessage)
+        {
+            AnnotateRevision(
+                view, viewParams, FindRevision(viewParams, line.AnnotateInfo.Rev.ParentRevisionId), guiMessage);
+        }
+
+        static RevisionInfo FindRevision(AnnotateViewParams viewParams, long revisionId)
+        {
+            return Store.Open().GetObjects(viewParams.RepSpec, new long[] { revisionId })
+                .OfType<RevisionInfo>().FirstOrDefault();
+        }
+
+        static void AnnotateRevision(
+            AnnotateViewOperations.IAnnotateView view,
+            AnnotateViewParams viewParams,
+            RevisionInfo revInfo,
+            GuiMessage.IGuiMessage guiMessage)
+        {
+            if (revInfo == null)
+            {
+                guiMessage.ShowError(PlasticLocalization.GetString(PlasticLocalization.Name.NoParentRevision));
+                return;
+            }
+
+            view.Refresh(new AnnotateViewParams(
+                viewParams.RepSpec, revInfo, viewParams.CmPath, viewParams.LocalPath), true);
         }
     }
 }

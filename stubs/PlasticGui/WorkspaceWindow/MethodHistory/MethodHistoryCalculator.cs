@@ -23,6 +23,18 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
                 .Select(rev => Parse(store.GetRevisionContent(repSpec, rev.Id), fileName))
                 .ToList();
             string methodName = FindMethodAt(trees[trees.Count - 1], lineNumber + 1)?.FullName;
+            return Calculate(store, repSpec, revisions, trees, methodName);
+        }
+
+        public static string GetMethodName(RepositorySpec repSpec, RevisionInfo revInfo, string fileName, int lineNumber)
+        {
+            TreeNode tree = Parse(Store.Open().GetRevisionContent(repSpec, revInfo.Id), fileName);
+            return FindMethodAt(tree, lineNumber + 1)?.Name;
+        }
+
+        static List<MethodHistoryRevision> Calculate(
+            Store store, RepositorySpec repSpec, List<HistoryRevision> revisions, List<TreeNode> trees, string methodName)
+        {
             List<MethodHistoryRevision> result = new List<MethodHistoryRevision>();
             Declaration previous = null;
 

@@ -32,6 +32,17 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
         {
             return HasStatus(status, MethodStatus.Moved) || HasStatus(status, MethodStatus.Renamed);
         }
+
+        public static string GetStatusString(MethodHistoryRevision revision, MethodHistoryRevision parent)
+        {
+            if (revision.Method == null)
+                return TextFromName.Build(parent?.Method == null ? "MethodNotFound" : "MethodRemoved");
+
+            if (parent?.Method == null)
+                return TextFromName.Build("MethodAdded");
+
+            return TextFromName.Build(HasStatus(revision.Status, MethodStatus.HasChanges) ? "MethodChanged" : "NoChanges");
+        }
     }
 
     public class MethodHistoryRevision
@@ -43,5 +54,6 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
         public string Owner { get; set; }
         public string Comment { get; set; }
         public long Changeset { get; set; }
+        public string StatusString { get; set; }
     }
 }

@@ -12,6 +12,7 @@ using Codice.CM.Common;
 using Codice.Utils;
 
 using PlasticGui;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MethodHistory;
 

@@ -65,6 +65,12 @@ namespace Codice.Client.BaseCommands.LayoutFilters
             }).ToList();
         }
 
+        public static List<BranchFilterModel> ToModel(
+            Dictionary<BranchInfo, ChangesetInfo> branchesAndChangesets, BranchInfo workingBranch)
+        {
+            return ToModel(branchesAndChangesets.Keys.ToList(), workingBranch);
+        }
+
         public static BranchFilterModel ToModel(BranchInfo workingBranch)
         {
             return workingBranch == null ? null : new BranchFilterModel(workingBranch) { IsCurrent = true };

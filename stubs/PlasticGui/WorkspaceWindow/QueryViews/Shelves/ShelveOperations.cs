@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's shelves view: deletes shelves from their repositories, then refreshes the view.
+// Stand-in for PlasticGui's shelves view: deletes shelves from their repositories, then refreshes the view; applies a
+// shelve to the workspace through the merge view.
 using System;
 using System.Collections.Generic;
 
@@ -35,6 +36,18 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Shelves
                     view.Refresh();
                     shelvedChangesUpdater?.Update(DateTime.Now);
                 });
+        }
+
+        public static void ApplyShelveInWorkspace(
+            RepositorySpec repSpec,
+            ChangesetInfo shelve,
+            IMergeViewLauncher mergeViewLauncher,
+            IProgressOperationHandler progressOperationHandler)
+        {
+            if (progressOperationHandler.CheckOperationInProgress())
+                return;
+
+            mergeViewLauncher.MergeFrom(repSpec, shelve, EnumMergeType.ShelveMerge, false);
         }
 
         static void Delete(List<RepositorySpec> repositories, List<ChangesetInfo> shelves)

@@ -3,8 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 
 using Codice.Client.BaseCommands;
-using PlasticAvalonia.WorkspaceWindow.Views.Changesets.List.SuplementaryPanels;
-using PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.History.Details;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.History;

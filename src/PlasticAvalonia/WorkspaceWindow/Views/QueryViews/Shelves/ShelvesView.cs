@@ -12,7 +12,7 @@ using AppUiFramework.Controls;
 using AppUiFramework.Theme;
 
 using AppUiFramework;
-using AppUiFramework.ControlAnimation;
+using static AppUiFramework.ControlAnimation;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
 using static AppUiFramework.PlasticImages.Name;
@@ -26,20 +26,20 @@ using Codice.Client.Common.Threading;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
-using PlasticGui.WorkspaceWindow.Diff.CommentsPanelOperations;
+using static PlasticGui.WorkspaceWindow.Diff.CommentsPanelOperations;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Shelves;
 
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
-using PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo;
 using PlasticAvalonia.WorkspaceWindow.Views.Details;
 
 using static PlasticGui.PlasticLocalization;
 using static PlasticGui.PlasticLocalization.Name;
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
 {

@@ -26,6 +26,7 @@ namespace Codice.CM.Client.Differences.Graphic
         public bool DeleteRightFile { get; set; }
         public string Extension { get; set; }
         public bool IsTextModeOnlyDiff { get; set; }
+        public System.Func<string> GetCloudOrganization { get; set; }
 
         public static DiffViewerData From(MergeToolInfo mergeToolInfo)
         {

@@ -14,7 +14,6 @@ using PlasticAvalonia.Diff;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.MethodHistory;
-using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory.Details
 {

@@ -9,7 +9,7 @@ using Codice.Client.Common;
 using Codice.CM.Client.Differences;
 using Codice.CM.Common;
 
-using AnnotateControl;
+using static PlasticAvalonia.WorkspaceWindow.Views.Annotate.AnnotateControl;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
@@ -30,7 +30,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
         IDisposable,
         IUpdateTitle
     {
-        internal AnnotateControl.AnnotateControl AnnotateControl { get => mAnnotateControl; }
+        internal AnnotateControl AnnotateControl { get => mAnnotateControl; }
         internal PlasticAvalonia.WorkspaceWindow.Views.Details.DetailsViewHeader Header { get => mHeader; }
 
         internal AnnotateView(
@@ -121,7 +121,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
             IRefreshView refreshView,
             IRegisterDiffWindows registerDiffWindows,
             out PlasticAvalonia.WorkspaceWindow.Views.Details.DetailsViewHeader detailsViewHeader,
-            out AnnotateControl.AnnotateControl annotateControl)
+            out AnnotateControl annotateControl)
         {
             DockPanel dockPanel = new Avalonia.Controls.DockPanel();
 
@@ -129,7 +129,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
                 PlasticLocalization.GetString(PlasticLocalization.Name.AnnotateTitle, string.Empty),
                 () => CloseSubview());
 
-            annotateControl = new AnnotateControl.AnnotateControl(
+            annotateControl = new AnnotateControl(
                 wkInfo, window, repSpec, revInfo, overlappedView,
                 this, cmPath,
                 WorkspacePath.GetWorkspacePathFromCmPath(
@@ -151,7 +151,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
             MainView = dockPanel;
         }
 
-        readonly AnnotateControl.AnnotateControl mAnnotateControl;
+        readonly AnnotateControl mAnnotateControl;
         readonly PlasticAvalonia.WorkspaceWindow.Views.Details.DetailsViewHeader mHeader;
         readonly ICloseSideViewListener mCloseSideViewListener;
         readonly IWorkspaceWindow mWorkspaceWindow;

@@ -1,0 +1,9 @@
+using Avalonia.Controls;
+
+namespace PlasticAvalonia.WorkspaceWindow.Views
+{
+    internal interface ICloseSideViewListener
+    {
+        void OnSideViewClosed(Panel view);
+    }
+}
