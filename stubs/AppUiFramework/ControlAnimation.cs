@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: shows and hides the side parts of a grid (sizes set at once, no animation).
+// Stand-in for the AppUiFramework UI toolkit: shows and hides the side parts of a grid and side panels (sizes set at
+// once, no animation).
 using System;
 
 using Avalonia.Controls;
@@ -7,6 +8,16 @@ namespace AppUiFramework
 {
     public static class ControlAnimation
     {
+        public static void RestoreHorizontally(this Control control)
+        {
+            control.Width = double.NaN;
+        }
+
+        public static void MinimizeHorizontally(this Control control)
+        {
+            control.Width = 0;
+        }
+
         public static class ForGrid
         {
             public static void ExpandColumn(

@@ -46,6 +46,18 @@ namespace Avalonia.Controls
             AddChildren<Control>(panel, null, left, null, right);
         }
 
+        public static void AddChildren<T>(this DockPanel panel, T[] topContentControls, Control contentControl)
+            where T : Control
+        {
+            AddChildren<Control>(panel, topContentControls, null, contentControl, null);
+        }
+
+        public static void AddChildren<T>(this DockPanel panel, T contentControl, Control botContentControl)
+            where T : Control
+        {
+            AddChildren<Control>(panel, null, null, contentControl, null, One(botContentControl));
+        }
+
         public static void AddChildren<T>(
             this DockPanel panel,
             T[] top,

@@ -42,6 +42,15 @@ namespace AppUiFramework
             return files.Count == 0 ? null : files[0].TryGetLocalPath();
         }
 
+        public static async Task<string> GetExePath(
+            Window parent, string title, string initialDirectory, bool bAllowMultiple)
+        {
+            IReadOnlyList<IStorageFile> files = await parent.StorageProvider.OpenFilePickerAsync(
+                new FilePickerOpenOptions { Title = title, AllowMultiple = bAllowMultiple });
+
+            return files.Count == 0 ? null : files[0].TryGetLocalPath();
+        }
+
         public static async Task<string> GetDirectory(Window parent, string initialDirectory)
         {
             IReadOnlyList<IStorageFolder> folders = await parent.StorageProvider.OpenFolderPickerAsync(

@@ -391,7 +391,9 @@ namespace AppUiFramework
             Warning_16x16,
             WorkspaceExplorerBig,
             WorkspaceLocal,
-            button_cancel
+            button_cancel,
+            diff,
+            undockworkspace_over
         }
 
         static WindowIcon mApplicationWindowIcon;

@@ -20,6 +20,11 @@ namespace DiffAvalonia
             mTextEditor.TextArea.TextView.VisualLinesChanged += TextView_VisualLinesChanged;
         }
 
+        internal void Dispose()
+        {
+            mTextEditor.TextArea.TextView.VisualLinesChanged -= TextView_VisualLinesChanged;
+        }
+
         protected override Size MeasureOverride(Size availableSize)
         {
             mDigits = GetDigits();

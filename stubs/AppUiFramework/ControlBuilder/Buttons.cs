@@ -137,6 +137,26 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static ToggleButton CreateToggleButton(IImage image, string tooltip)
+        {
+            ToggleButton result = new ToggleButton();
+            result.Content = CreateButtonImage(image, SMALL_IMAGE_SIZE);
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        public static IImage GetImageForToggleButton(bool bIsChecked, PlasticImages.Name image)
+        {
+            return PlasticImages.GetImage(
+                image, bIsChecked ? ThemeBrushes.Name.AccentIconControl : ThemeBrushes.Name.ButtonsForeground);
+        }
+
+        public static void UpdateImageBrush(ToggleButton button, PlasticImages.Name image)
+        {
+            button.Content = CreateButtonImage(
+                GetImageForToggleButton(button.IsChecked == true, image), SMALL_IMAGE_SIZE);
+        }
+
         public static Button CreateFlatDropDownButton(IImage image, ContextMenu menu)
         {
             Button result = CreateSmallFlatButton(image, null);

@@ -12,6 +12,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 
 using AvaloniaEdit.Document;
+using AvaloniaEdit.Editing;
 using AvaloniaEdit.Rendering;
 
 using AppUiFramework.Controls;
@@ -354,6 +355,19 @@ namespace AppUiFramework.Exceptions
 
             if (wrapper != null)
                 textView.ScrollOffsetChanged -= wrapper.Invoke;
+        }
+
+        public void SetCaretPositionChangedEvent(TextArea textArea, EventHandler handler)
+        {
+            textArea.Caret.PositionChanged += Wrap<EventArgs>(textArea, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetCaretPositionChangedEvent(TextArea textArea, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(textArea, handler);
+
+            if (wrapper != null)
+                textArea.Caret.PositionChanged -= wrapper.Invoke;
         }
 
         public void SetDocumentChangingEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)

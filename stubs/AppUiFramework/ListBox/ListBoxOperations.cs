@@ -44,5 +44,15 @@ namespace AppUiFramework.ListBox
         {
             void Popup(Control control, Avalonia.Point position);
         }
+
+        public static void ContextRequested(
+            IPlasticContextMenu menu, Avalonia.Controls.ListBox listBox, ContextRequestedEventArgs e)
+        {
+            if (!e.TryGetPosition(listBox, out Avalonia.Point position))
+                position = new Avalonia.Point(0, 0);
+
+            menu.Popup(listBox, position);
+            e.Handled = true;
+        }
     }
 }

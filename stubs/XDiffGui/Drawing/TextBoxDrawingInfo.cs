@@ -31,6 +31,18 @@ namespace XDiffGui.Drawing
             mMapping = mapping;
         }
 
+        public TextBoxDrawingInfo(
+            List<ColorTextRegion> regions,
+            List<ColorTextRegion> srcRegions,
+            Dictionary<int, List<ColorInsideLineTextRegion>> insideLineRegions,
+            List<ColorTextRegion> conflictRegions,
+            List<ColorTextRegion> dstRegions,
+            Dictionary<int, List<ColorInsideLineTextRegion>> dstInsideLineRegions,
+            List<int> mapping)
+            : this(regions, insideLineRegions, mapping)
+        {
+        }
+
         public ArgbColor GetLineColor(int line, ColorTextRegion region)
         {
             return mLineColors.TryGetValue(line, out ArgbColor color) ? color : region.Color;

@@ -30,6 +30,8 @@ namespace Codice.CM.Common
         public long ChangeSet { get; set; }
         public long BranchId { get; set; }
         public long ParentRevisionId { get; set; }
+        public long RepId { get; set; }
+        public string Hash { get; set; }
         public long Size { get; set; }
         public EnumRevisionType Type { get; set; }
         public DataAvailability DataStatus { get; set; }

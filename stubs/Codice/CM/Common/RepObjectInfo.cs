@@ -65,5 +65,6 @@ namespace Codice.CM.Common
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
         public bool CheckedOut { get; set; }
+        public long RepId { get; set; }
     }
 }

@@ -51,6 +51,14 @@ namespace Codice.Client.Common
             return path.TrimEnd(separator) + separator + name.TrimStart(separator);
         }
 
+        public static string GetWorkspacePathFromCmPath(string wkPath, string cmPath, char separator)
+        {
+            if (wkPath == null)
+                return null;
+
+            return Path.Combine(wkPath, cmPath.TrimStart('/').Replace('/', separator));
+        }
+
         public static string GetWorkspaceRelativePath(string wkPath, string fullPath)
         {
             string result = Path.GetRelativePath(wkPath, fullPath);

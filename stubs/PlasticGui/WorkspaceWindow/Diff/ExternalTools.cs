@@ -37,7 +37,8 @@ namespace PlasticGui.WorkspaceWindow.ExternalTools
         public enum ExternalToolTarget
         {
             FileSystemItem,
-            Diff
+            Diff,
+            RepositoryFile
         }
 
         const string OBJECT = "@object";

@@ -1,5 +1,5 @@
 // Stand-in for PlasticGui's open operations: opens the revisions of a diff, their content saved to temp files, with
-// the system's handler, a chosen program or an external tool.
+// the system's handler, a chosen program or an external tool; the same for revisions of an item's history.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -32,6 +32,35 @@ namespace PlasticGui
         {
             foreach (ClientDiffInfo diff in diffs)
                 tool.Launch(SaveToTempFile(diff), wkPath);
+        }
+
+        public static void Open(RepositorySpec repSpec, string name, List<HistoryRevision> revisions)
+        {
+            foreach (HistoryRevision revision in revisions)
+                Process.Start(new ProcessStartInfo(SaveToTempFile(repSpec, name, revision)) { UseShellExecute = true });
+        }
+
+        public static void OpenWith(RepositorySpec repSpec, string exePath, string name, List<HistoryRevision> revisions)
+        {
+            foreach (HistoryRevision revision in revisions)
+                Process.Start(exePath, new string[] { SaveToTempFile(repSpec, name, revision) });
+        }
+
+        public static void LaunchExternalToolOnRevisions(
+            RepositorySpec repSpec, string wkPath, string name, List<HistoryRevision> revisions, ExternalTool tool)
+        {
+            foreach (HistoryRevision revision in revisions)
+                tool.Launch(SaveToTempFile(repSpec, name, revision), wkPath);
+        }
+
+        internal static string SaveToTempFile(RepositorySpec repSpec, string name, HistoryRevision revision)
+        {
+            string result = Path.Combine(
+                Path.GetTempPath(), "gluon-revisions", revision.GUID.ToString(), Path.GetFileName(name));
+
+            Directory.CreateDirectory(Path.GetDirectoryName(result));
+            File.WriteAllBytes(result, Store.Open().GetRevisionContent(repSpec, revision.Id));
+            return result;
         }
 
         internal static byte[] GetRevisionContent(DiffWithMount diffWithMount)

@@ -13,7 +13,7 @@ using Codice.LocalStore;
 
 namespace PlasticGui.WorkspaceWindow.MethodHistory
 {
-    public class MethodHistoryController : IDisposable
+    public class MethodHistoryController
     {
         public class ViewInfo
         {
@@ -127,7 +127,7 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
             return result;
         }
 
-        void IDisposable.Dispose()
+        public void Dispose()
         {
             lock (mLock)
                 mPrepared = null;

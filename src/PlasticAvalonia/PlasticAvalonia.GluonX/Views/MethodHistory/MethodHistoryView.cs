@@ -65,7 +65,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
             mShelvedChangesUpdater = shelvedChangesUpdater;
             mWorkspaceWindow = workspaceWindow;
 
-            EventTracking.TrackFeatureUseEvent.For(repSpec, "method history");
+            Codice.Client.Common.EventTracking.TrackFeatureUseEvent.For(repSpec, "method history");
 
             MethodHistoryController.ViewInfo viewInfo = new MethodHistoryController.ViewInfo(
                 mWkInfo,

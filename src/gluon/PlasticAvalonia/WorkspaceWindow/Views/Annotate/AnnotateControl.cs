@@ -82,7 +82,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
             IRefreshView refreshView,
             IRegisterDiffWindows registerDiffWindows)
         {
-            EventTracking.TrackFeatureUseEvent.For(
+            TrackFeatureUseEvent.For(
                 repSpec,
                 "annotate");
 
