@@ -73,10 +73,10 @@ namespace Gluon.Tests
                 null, null, null, null, null, null, null, null);
             mDiffContainer.Children.Add(view);
 
-            Ui.RunJobsUntil(() => TextsOf(mDiffContainer).Contains("menu.txt"));
+            Ui.RunJobsUntil(() => TextsOf(mDiffContainer).Contains("/menu.txt"));
 
             Assert.Contains("fix the menu", TextsOf(view.ShelvesList));
-            Assert.Contains("menu.txt", TextsOf(mDiffContainer));
+            Assert.Contains("/menu.txt", TextsOf(mDiffContainer));
         }
 
         void ICloseSideViewListener.OnSideViewClosed(Panel view)
