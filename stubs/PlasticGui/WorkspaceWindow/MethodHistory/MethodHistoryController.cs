@@ -3,12 +3,14 @@
 // and builds the diff of the method (or the whole file) between a revision and its parent.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
 using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.Common;
+using Codice.CM.SemanticMerge;
 using Codice.LocalStore;
 
 namespace PlasticGui.WorkspaceWindow.MethodHistory
@@ -120,10 +122,14 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
             string localPath,
             string methodName)
         {
+            string extension = System.IO.Path.GetExtension(localPath);
+
             DiffViewerData result = new DiffViewerData();
-            result.Left = BuildEntry(parent, bFullFileDifferences, methodName);
-            result.Right = BuildEntry(revision, bFullFileDifferences, methodName);
-            result.Extension = System.IO.Path.GetExtension(localPath);
+            result.Left = BuildEntry(parent, bFullFileDifferences, methodName, extension);
+            result.Right = BuildEntry(revision, bFullFileDifferences, methodName, extension);
+            result.Extension = extension;
+            result.DeleteLeftFile = true;
+            result.DeleteRightFile = true;
             return result;
         }
 
@@ -155,20 +161,24 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
                 mbCompleted = true;
         }
 
-        EntryData BuildEntry(MethodHistoryRevision revision, bool bFullFile, string methodName)
+        EntryData BuildEntry(MethodHistoryRevision revision, bool bFullFile, string methodName, string extension)
         {
             EntryData result = new EntryData();
-
-            if (revision == null)
-            {
-                result.Content = string.Empty;
-                return result;
-            }
-
-            result.SymbolicName = string.Format("{0} cs:{1}", methodName, revision.Changeset);
-            result.Content = bFullFile || revision.Method == null ?
-                Encoding.UTF8.GetString(GetContent(revision)) : revision.Method.GetText();
+            result.Content = GetText(revision, bFullFile);
+            result.SymbolicName = revision == null ?
+                methodName : string.Format("{0} cs:{1}", methodName, revision.Changeset);
+            result.File = TmpFSHelper.GetTmpFilePathWithExtension(extension);
+            File.WriteAllText(result.File, result.Content);
             return result;
+        }
+
+        string GetText(MethodHistoryRevision revision, bool bFullFile)
+        {
+            if (revision == null)
+                return string.Empty;
+
+            return bFullFile || revision.Method == null ?
+                Encoding.UTF8.GetString(GetContent(revision)) : revision.Method.GetText();
         }
 
         byte[] GetContent(MethodHistoryRevision revision)
