@@ -13,6 +13,8 @@ namespace AppUiFramework
         Neutral,
         OK = Ok,
         Cancelled = Cancel,
-        Close = Cancel
+        Close = Cancel,
+        Button1 = Positive,
+        Button2 = Neutral
     }
 }

@@ -24,6 +24,11 @@ namespace AppUiFramework
             Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.WindowBackground);
         }
 
+        public void BringToFront()
+        {
+            ControlExtensions.BringToFront(this);
+        }
+
         readonly ZoomResizeBehaviour mZoomResizeBehaviour;
     }
 }

@@ -7,6 +7,7 @@ namespace XDiffGui
     public interface IMultiFileSemanticDiffInfoUpdater
     {
         SemanticDiffInfo GetSemanticDiffInfo();
+        void UpdateSemanticDiffInfo(SemanticDiffInfo semanticDiffInfo);
     }
 
     public interface ISemanticDifferencesNavigator

@@ -33,7 +33,7 @@ using XDiffGui.Options;
 
 namespace DiffAvalonia
 {
-    internal class DiffControl : DockPanel,
+    internal partial class DiffControl : DockPanel,
         IComparisonMethodListener,
         ISyntaxHighlightListener,
         IEncodingListener,
@@ -91,6 +91,9 @@ namespace DiffAvalonia
         internal void ShowData(DiffViewerData data)
         {
             mData = data;
+
+            if (ShowBigFileMessageIfNeeded(data))
+                return;
 
             mMessagePanel.HandleMessage(data.Message);
             ShowEntry(mSrcPanel, mSrcHeader, data.Left, null);
@@ -374,6 +377,7 @@ namespace DiffAvalonia
                 mCurrentDifference = mDifferences.Count > 0 ? 0 : -1;
 
             UpdateDrawing();
+            mRunAfterSetDifferencesInfo?.Run();
         }
 
         void UpdateDrawing()
@@ -436,8 +440,7 @@ namespace DiffAvalonia
             if (codeReviewIconsBarListener != null)
             {
                 mCodeReviewIconsBar = new CodeReviewIconsBar(codeReviewIconsBarListener, mDstPanel.TextEditor);
-                DockPanel.SetDock(mCodeReviewIconsBar, Dock.Right);
-                mDstPanel.TextEditorScroll.Children.Insert(0, mCodeReviewIconsBar);
+                mDstPanel.TextEditorScroll.SetCodeReviewIconsBar(mCodeReviewIconsBar);
             }
 
             mDstPanel.DirtyStateChanged += DstPanel_DirtyStateChanged;
@@ -449,12 +452,12 @@ namespace DiffAvalonia
 
             Control toolbar = BuildToolbar();
             Grid headers = BuildSidesGrid(mSrcHeader = BuildHeader(), mDstHeader = BuildHeader());
-            Grid editors = BuildSidesGrid(mSrcPanel, mDstPanel);
+            mEditorsArea = new Panel { Children = { BuildSidesGrid(mSrcPanel, mDstPanel) } };
 
             this.AddChildren(
                 new Control[] { mMessagePanel, toolbar, headers },
                 null,
-                editors,
+                mEditorsArea,
                 null,
                 null);
         }

@@ -25,7 +25,7 @@ namespace DiffAvalonia
         internal event Action<bool> DirtyStateChanged;
 
         internal TextEditor TextEditor { get { return mTextEditor; } }
-        internal DockPanel TextEditorScroll { get { return mTextEditorScroll; } }
+        internal TextEditorScroll TextEditorScroll { get { return mTextEditorScroll; } }
         internal Language CurrentLanguage { get { return mLanguage; } }
         internal bool IsTextDirty { get { return !mTextEditor.Document.UndoStack.IsOriginalFile; } }
 
@@ -118,14 +118,14 @@ namespace DiffAvalonia
             TextEditorSaveKeyBinding.InitForEditor(mTextEditor, saveChangesListener);
             mTextMateInstallation = mTextEditor.InstallTextMate();
 
-            mTextEditorScroll = new DockPanel();
+            mTextEditorScroll = new TextEditorScroll();
             mTextEditorScroll.Children.Add(mTextEditor);
 
             Children.Add(mTextEditorScroll);
         }
 
         TextEditor mTextEditor;
-        DockPanel mTextEditorScroll;
+        TextEditorScroll mTextEditorScroll;
         TextMate.Installation mTextMateInstallation;
         Language mLanguage;
         string mFile;

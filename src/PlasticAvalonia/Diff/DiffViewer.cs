@@ -12,6 +12,7 @@ using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Mount;
 using Codice.CM.SemanticMerge;
+using Difference = Codice.CM.Common.Merge.Difference;
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Differences;
 using Codice.Client.Common;

@@ -95,6 +95,16 @@ namespace AppUiFramework.Controls
             return (result, checkBox.IsChecked == true);
         }
 
+        public static Task<DialogResult> ShowQuestionAsync(
+            Window parent, string title, string message,
+            string button1Text, string button2Text, string button3Text)
+        {
+            MessageBoxDialog dialog = new MessageBoxDialog(
+                title, message, button1Text, button2Text, button3Text, null,
+                DialogResult.Button1, DialogResult.Button2);
+            return dialog.ShowDialog<DialogResult>(parent);
+        }
+
         class MessageBoxDialog : PlasticDialog
         {
             internal MessageBoxDialog(

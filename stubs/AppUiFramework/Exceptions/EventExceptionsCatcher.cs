@@ -142,6 +142,19 @@ namespace AppUiFramework.Exceptions
             selection.SelectionChanged -= Unwrap<TreeSelectionModelSelectionChangedEventArgs>(selection, handler);
         }
 
+        public void SetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            tree.SelectionChanging += Wrap(tree, handler).Invoke;
+        }
+
+        public void UnsetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            EventHandler<CancelEventArgs> wrapper = Unwrap<CancelEventArgs>(tree, handler);
+
+            if (wrapper != null)
+                tree.SelectionChanging -= wrapper.Invoke;
+        }
+
         public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
         {
             toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);

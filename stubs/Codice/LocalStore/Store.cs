@@ -206,6 +206,13 @@ namespace Codice.LocalStore
             RepositoryData rep = GetRepository(repSpec);
             long revisionId;
 
+            if (TryGetShelve(repSpec, changesetId, out ShelveData shelve))
+            {
+                RevisionInfo shelved;
+                return GetShelveRevisions(repSpec, shelve).TryGetValue(serverPath, out shelved) ?
+                    ReadBlob(shelved) : null;
+            }
+
             if (!rep.Trees[changesetId].TryGetValue(serverPath, out revisionId))
                 return null;
 
@@ -215,6 +222,9 @@ namespace Codice.LocalStore
         public Dictionary<string, RevisionInfo> GetRevisions(RepositorySpec repSpec, long changesetId)
         {
             RepositoryData rep = GetRepository(repSpec);
+
+            if (TryGetShelve(repSpec, changesetId, out ShelveData shelve))
+                return GetShelveRevisions(repSpec, shelve);
 
             return rep.Trees[changesetId].ToDictionary(
                 entry => entry.Key, entry => rep.Revisions.First(rev => rev.Id == entry.Value));

@@ -126,6 +126,12 @@ namespace AppUiFramework.DataGrid.Table
             Refresh(rowsToSelect);
         }
 
+        public void SetSelectedRows(IList<T> rows)
+        {
+            mSource.RowSelection.Clear();
+            Refresh(rows);
+        }
+
         public bool HasSelectedRows()
         {
             return mSource.RowSelection.Count > 0;

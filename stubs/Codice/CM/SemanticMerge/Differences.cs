@@ -76,6 +76,11 @@ namespace Codice.CM.SemanticMerge
         {
             BaseDeclaration = baseDeclaration;
         }
+
+        public bool IsMultiFile()
+        {
+            return BaseDeclaration.FileIdentifier != Declaration.FileIdentifier;
+        }
     }
 
     public class DiffMoved : DiffChanged
@@ -98,11 +103,6 @@ namespace Codice.CM.SemanticMerge
         {
             MovedType = movedType;
             IsChanged = isChanged;
-        }
-
-        public bool IsMultiFile()
-        {
-            return BaseDeclaration.FileIdentifier != Declaration.FileIdentifier;
         }
     }
 

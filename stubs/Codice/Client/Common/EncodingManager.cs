@@ -1,5 +1,5 @@
 // Stand-in for the Codice client encodings: the UTF-8 encoding that writes no byte order mark, the default one, and the
-// encodings offered in the preferences (the predefined ones, then the system's).
+// encodings offered in the preferences (the predefined ones, then the system's) and the one a name stands for.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +18,17 @@ namespace Codice.Client.Common
                 .Select(info => info.Name)
                 .Where(name => !IsPredefinedEncoding(name))
                 .OrderBy(name => name)).ToList();
+        }
+
+        public static Encoding GetEncodingFromType(string encodingName)
+        {
+            if (string.IsNullOrEmpty(encodingName) || encodingName.Equals("NONE", StringComparison.OrdinalIgnoreCase))
+                return DefaultEncoding;
+
+            if (encodingName.Equals("UNICODE", StringComparison.OrdinalIgnoreCase))
+                return Encoding.Unicode;
+
+            return Encoding.GetEncoding(encodingName);
         }
 
         public static bool IsPredefinedEncoding(string encodingName)

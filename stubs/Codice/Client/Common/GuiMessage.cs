@@ -19,7 +19,8 @@ namespace Codice.Client.Common
             Neutral,
             Negative,
             No = Neutral,
-            Cancel = Negative
+            Cancel = Negative,
+            Button1 = Positive
         }
 
         public interface IGuiMessage

@@ -2,6 +2,7 @@
 // calculated and after, and forgets those of local files that may change.
 using System.Collections.Generic;
 
+using Codice.Client.Commands;
 using Codice.CM.Common;
 
 namespace PlasticGui.Diff.Annotate
@@ -33,6 +34,7 @@ namespace PlasticGui.Diff.Annotate
 
     public interface IDiffAnnotateLoader<T> : IAnnotateLoader<T>
     {
+        void FillXlinksTargets(List<ClientDiff> diffs);
     }
 
     public class AnnotateController<T>

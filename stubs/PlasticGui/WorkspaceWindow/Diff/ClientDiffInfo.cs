@@ -77,6 +77,11 @@ namespace PlasticGui.WorkspaceWindow.Diff
             return 0;
         }
 
+        public IPlasticTreeNode GetParent()
+        {
+            return ((IPlasticTreeNode)this).GetParent();
+        }
+
         IPlasticTreeNode IPlasticTreeNode.GetParent()
         {
             return mCategory;

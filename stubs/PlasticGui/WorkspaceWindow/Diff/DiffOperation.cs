@@ -13,7 +13,7 @@ using PlasticGui.Diff;
 
 namespace PlasticGui.WorkspaceWindow.Diff
 {
-    public static class DiffOperation
+    public static partial class DiffOperation
     {
         public static bool IsApplicableDiffWorkspaceContent(ChangeInfo changeInfo)
         {

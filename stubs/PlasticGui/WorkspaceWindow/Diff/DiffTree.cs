@@ -148,7 +148,8 @@ namespace PlasticGui.WorkspaceWindow.Diff
         public enum Type
         {
             Changes,
-            Refactorings
+            Refactorings,
+            RefactorsGroup = Refactorings
         }
 
         readonly Type mCategoryType;

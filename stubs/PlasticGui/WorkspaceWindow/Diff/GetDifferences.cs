@@ -1,5 +1,6 @@
-// Stand-in for PlasticGui's diff logic: the differences between two changesets of the local store, the items added,
-// changed and deleted, and moved (a deleted item whose content was added at another path).
+// Stand-in for PlasticGui's diff logic: the differences between two changesets of the local store (or made by a
+// whole branch), the items added, changed and deleted, and moved (a deleted item whose content was added at another
+// path).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,8 +12,25 @@ using Codice.LocalStore;
 
 namespace PlasticGui.Diff
 {
-    public class GetDifferences
+    public interface IGetDifferences
     {
+        List<ClientDiff> ForBranch(RepositorySpec repSpec, BranchInfo branch);
+        List<ClientDiff> ForChangesets(RepositorySpec repSpec, ChangesetInfo srcChangeset, ChangesetInfo dstChangeset);
+    }
+
+    public class GetDifferences : IGetDifferences
+    {
+        public List<ClientDiff> ForBranch(RepositorySpec repSpec, BranchInfo branch)
+        {
+            List<ChangesetInfo> changesets = Store.Open().GetBranchChangesets(repSpec, branch.Id);
+
+            if (changesets.Count == 0)
+                return new List<ClientDiff>();
+
+            ChangesetInfo parent = new ChangesetInfo { ChangesetId = changesets[0].ParentId };
+            return ForChangesets(repSpec, parent, changesets[changesets.Count - 1]);
+        }
+
         public List<ClientDiff> ForChangesets(
             RepositorySpec repSpec, ChangesetInfo srcChangeset, ChangesetInfo dstChangeset)
         {

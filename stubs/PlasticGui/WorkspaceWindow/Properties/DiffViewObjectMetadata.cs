@@ -1,5 +1,8 @@
-// Stand-in for PlasticGui's diff metadata: the repository object whose diffs a view shows, and the panels it fills.
+// Stand-in for PlasticGui's diff metadata: the repository object whose diffs a view shows, and the panels it fills
+// with a changeset read from the local store.
+using Codice.Client.Common.Threading;
 using Codice.CM.Common;
+using Codice.LocalStore;
 
 using PlasticGui.Diff;
 
@@ -16,10 +19,32 @@ namespace PlasticGui.Diff
     }
 }
 
-namespace PlasticGui.WorkspaceWindow.Diff.Type.CalculateChangesetMetadata
+namespace PlasticGui.WorkspaceWindow.Diff.Type
 {
-    public interface IPanel
+    public static class CalculateChangesetMetadata
     {
-        void Fill(DiffViewObjectMetadata metadata);
+        public interface IPanel
+        {
+            void Fill(DiffViewObjectMetadata metadata);
+        }
+
+        public static void ForDisplay(
+            RepositorySpec repSpec, ChangesetInfo changeset, IPanel panel, IProgressControls progressControls)
+        {
+            ChangesetInfo stored = null;
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate { stored = Store.Open().GetChangeset(repSpec, changeset.ChangesetId); },
+                delegate
+                {
+                    if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.DisplayException(waiter.Exception);
+                        return;
+                    }
+
+                    panel.Fill(new DiffViewObjectMetadata(stored ?? changeset));
+                });
+        }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's links to objects: plastic:// links that open a changeset's or a branch's diffs.
+// Stand-in for PlasticGui's links to objects: plastic:// links that open a changeset's or a branch's diffs, or the
+// diffs between two changesets.
 using System;
 
 using Codice.Client.Common;
@@ -22,6 +23,17 @@ namespace PlasticGui
                 return BuildLink(repSpec, "branch", Uri.EscapeDataString(branch.Name));
 
             return string.Empty;
+        }
+
+        public static string From<T>(RepositorySpec repSpec, T srcRepObject, RepObjectInfo dstRepObject)
+            where T : RepObjectInfo
+        {
+            string link = From(repSpec, (string)null, dstRepObject);
+
+            if (srcRepObject is ChangesetInfo srcChangeset)
+                return link + "?source=" + srcChangeset.ChangesetId;
+
+            return link;
         }
 
         static string BuildLink(RepositorySpec repSpec, string objectType, string objectName)

@@ -14,13 +14,12 @@ using DiffAvalonia.Semantic.Outline;
 
 using XDiffGui;
 using XDiffGui.Options;
+using Language = XDiffGui.Options.Language;
 using XDiffGui.Semantic;
-using SemanticMergeAvalonia.DifferencesNavigation;
-using SemanticMergeAvalonia.DifferencesNavigation.DifferencesIterator;
 using SemanticMergeAvalonia.Merge;
 using SemanticMergeAvalonia.Merge.DiffIcons;
 using SemanticMergeAvalonia.Scroll;
-using SemanticMergeAvalonia.SemanticMergeLauncher;
+using static SemanticMergeAvalonia.SemanticMergeLauncher;
 using ImagesAvalonia.ItemPreview.Factories;
 
 using AppUiFramework.Exceptions;

@@ -6,7 +6,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;
 
 using PlasticGui;
 using PlasticGui.Diff;
-using PlasticGui.WorkspaceWindow.Diff.Type.CalculateChangesetMetadata;
+using static PlasticGui.WorkspaceWindow.Diff.Type.CalculateChangesetMetadata;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Properties
 {

@@ -1,7 +1,9 @@
-// Stand-in for the Codice differences manager: the text of either side of a diff entry, the workspace file or the revision's content in the local store.
+// Stand-in for the Codice differences manager: the text of either side of a diff entry, the workspace file or the
+// revision's content in the local store; the big-file checker and downloader that its diff viewer shares.
 using System;
 using System.IO;
 
+using Codice.CM.Client.Differences;
 using Codice.CM.Client.Gui;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -10,9 +12,17 @@ namespace Codice.Client.BaseCommands.Differences
 {
     public class DiffViewManager
     {
-        public DiffViewManager(WorkspaceInfo wkInfo)
+        public IBigFileDownloader BigFileDownloader { get; } = new BigFileDownloader();
+        public IBigFileChecker BigFileChecker { get; }
+
+        public DiffViewManager(
+            WorkspaceInfo wkInfo,
+            BranchResolver brResolver = null,
+            IBigFileChecker bigFileChecker = null,
+            object previewGenerator = null)
         {
             mWkInfo = wkInfo;
+            BigFileChecker = bigFileChecker ?? new BigFileChecker();
         }
 
         public string GetText(string path, CodeReviewData side)

@@ -7,6 +7,7 @@ using AppUiFramework;
 using AppUiFramework.Theme;
 using Codice.CM.Common;
 using Codice.Utils;
+using Codice.Client.Common;
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;

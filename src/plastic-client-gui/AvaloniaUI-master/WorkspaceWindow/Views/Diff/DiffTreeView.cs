@@ -27,7 +27,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.LogWrapper;
 

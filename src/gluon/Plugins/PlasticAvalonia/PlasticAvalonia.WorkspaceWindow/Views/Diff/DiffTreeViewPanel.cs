@@ -10,16 +10,14 @@ using AppUiFramework.Theme;
 using AppUiFramework.ControlBuilder;
 
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.Ui.Controls;
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.Diff.Semantic;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff.Type;
-using PlasticAvalonia.WorkspaceWindow.Views.Diff.Impl;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;
 
 using Codice.CM.Common;
 
-using DifferencesLogic;
+using static PlasticAvalonia.WorkspaceWindow.Views.Diff.DifferencesLogic;
 
 using PlasticGui;
 using PlasticGui.Diff;

@@ -12,7 +12,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 using Codice.CM.Client.Gui;
 
-using DiffModeSelector;
+using static PlasticAvalonia.WorkspaceWindow.Views.Diff.DiffModeSelector;
 
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.Ui;
@@ -28,7 +28,7 @@ using PlasticGui.Diff.Semantic;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Diff.Type;
-using PlasticGui.WorkspaceWindow.Diff.CommentsPanelOperations;
+using static PlasticGui.WorkspaceWindow.Diff.CommentsPanelOperations;
 using PlasticGui.WorkspaceWindow.FindInFiles;
 using PlasticGui.WorkspaceWindow.FindInFiles.GetFiles;
 

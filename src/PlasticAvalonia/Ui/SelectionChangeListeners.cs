@@ -1,0 +1,12 @@
+namespace PlasticAvalonia.Ui
+{
+    internal interface IDelayedSelectionDidChangeListener
+    {
+        void OnDelayedSelectionDidChange();
+    }
+
+    internal interface IBeforeSelectionChangeListener
+    {
+        void OnBeforeSelectionChange(out bool cancel);
+    }
+}
