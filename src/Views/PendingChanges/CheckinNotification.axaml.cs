@@ -11,7 +11,6 @@ using AppUiFramework.Theme;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.Branches;
 using PlasticGui.WorkspaceWindow.Diff;
 
 using Codice.CM.Common;

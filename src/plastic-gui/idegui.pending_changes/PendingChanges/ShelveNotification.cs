@@ -11,7 +11,6 @@ using Avalonia.Media;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
 
-using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 using Codice.CM.Common;

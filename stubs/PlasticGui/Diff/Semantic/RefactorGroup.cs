@@ -70,7 +70,12 @@ namespace Codice.CM.SemanticMerge.MultiFile
         public static SemanticDiffInfo GetMultiFileDifferences(
             PlasticGui.WorkspaceWindow.Diff.DiffViewEntryDescriptor descriptor, SemanticDiffInfo multiFileDiffs)
         {
-            return multiFileDiffs;
+            DiffResult result = new DiffResult();
+            result.Differences.AddRange(multiFileDiffs.DiffResult.Differences.Where(
+                difference => IsInEntry(descriptor, difference)));
+
+            return new SemanticDiffInfo(
+                multiFileDiffs.SrcTree, multiFileDiffs.DstTree, multiFileDiffs.Language, result);
         }
 
         public static void UpdateWithMultiFileDifferences(
@@ -79,11 +84,25 @@ namespace Codice.CM.SemanticMerge.MultiFile
             SemanticDiffInfo semanticDiffInfo,
             DiffResult multiFileDiffResult)
         {
-            foreach (Difference difference in multiFileDiffResult.Differences)
-            {
-                if (!semanticDiffInfo.DiffResult.Differences.Contains(difference))
-                    semanticDiffInfo.DiffResult.Differences.Add(difference);
-            }
+            semanticDiffInfo.DiffResult.Differences.AddRange(multiFileDiffResult.Differences.Where(
+                difference => IsInEntry(descriptor, difference) &&
+                    !semanticDiffInfo.DiffResult.Differences.Contains(difference)));
+        }
+
+        static bool IsInEntry(PlasticGui.WorkspaceWindow.Diff.DiffViewEntryDescriptor descriptor, Difference difference)
+        {
+            DiffChanged changed = difference as DiffChanged;
+
+            return Matches(descriptor, difference.Declaration) ||
+                (changed != null && Matches(descriptor, changed.BaseDeclaration));
+        }
+
+        static bool Matches(PlasticGui.WorkspaceWindow.Diff.DiffViewEntryDescriptor descriptor, Declaration declaration)
+        {
+            PlasticGui.WorkspaceWindow.Diff.DiffViewEntryDescriptor other =
+                PlasticGui.Diff.Semantic.DeclarationItemDescriptor.GetEntryDescriptor(declaration);
+
+            return other != null && other.ItemId == descriptor.ItemId && other.RevId == descriptor.RevId;
         }
     }
 }

@@ -2,6 +2,7 @@ using Avalonia.Controls.Notifications;
 
 using AppUiFramework.Controls.Notifications;
 using AppUiFramework.ControlBuilder;
+using Notifications = AppUiFramework.Controls.Notifications.Notifications;
 
 using PlasticGui;
 
