@@ -173,6 +173,19 @@ namespace AppUiFramework.Exceptions
             entry.TextChanging -= Unwrap<TextChangingEventArgs>(entry, handler);
         }
 
+        public void SetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            tree.SelectionChanging += Wrap(tree, handler).Invoke;
+        }
+
+        public void UnsetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            EventHandler<CancelEventArgs> wrapper = Unwrap<CancelEventArgs>(tree, handler);
+
+            if (wrapper != null)
+                tree.SelectionChanging -= wrapper.Invoke;
+        }
+
         public void SetIsCheckedChangedEvent(ToggleButton toggleButton, EventHandler<RoutedEventArgs> handler)
         {
             toggleButton.IsCheckedChanged += Wrap(toggleButton, handler);
@@ -399,6 +412,19 @@ namespace AppUiFramework.Exceptions
 
             if (wrapper != null)
                 textView.ScrollOffsetChanged -= wrapper.Invoke;
+        }
+
+        public void SetCaretPositionChangedEvent(TextArea textArea, EventHandler handler)
+        {
+            textArea.Caret.PositionChanged += Wrap<EventArgs>(textArea, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetCaretPositionChangedEvent(TextArea textArea, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(textArea, handler);
+
+            if (wrapper != null)
+                textArea.Caret.PositionChanged -= wrapper.Invoke;
         }
 
         public void SetDocumentChangingEvent(TextDocument document, EventHandler<DocumentChangeEventArgs> handler)

@@ -1,5 +1,5 @@
-// Stand-in for the version-control server: a shelve applied to a workspace (its files written back), and the files it
-// changed that the workspace's changeset changed too since the shelve was made (conflicts).
+// Stand-in for the version-control server: the files a shelve changed that the workspace's changeset changed too since
+// the shelve was made (conflicts when it is applied back).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,27 +20,6 @@ namespace Codice.LocalStore
                 .Where(serverPath => RevisionHash(rep, wk.ChangesetId, serverPath) !=
                     RevisionHash(rep, shelve.Info.ParentId, serverPath))
                 .ToList();
-        }
-
-        public void ApplyShelve(WorkspaceInfo wkInfo, long shelveId)
-        {
-            WorkspaceData wk = GetWorkspace(wkInfo);
-            RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
-            ShelveData shelve = rep.Shelves.First(data => data.Info.ChangesetId == shelveId);
-
-            foreach (KeyValuePair<string, string> change in shelve.Changes)
-            {
-                string fullPath = FullPath(wkInfo.ClientPath, change.Key);
-
-                if (change.Value == null)
-                {
-                    File.Delete(fullPath);
-                    continue;
-                }
-
-                Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-                File.WriteAllBytes(fullPath, File.ReadAllBytes(Path.Combine(mRoot, BLOBS_FOLDER, change.Value)));
-            }
         }
 
         static string RevisionHash(RepositoryData rep, long changesetId, string serverPath)

@@ -71,6 +71,8 @@ namespace Codice.CM.Common
         public long Size { get; set; }
         public string Hash { get; set; }
         public EnumRevisionType Type { get; set; } = EnumRevisionType.enTextFile;
+        public bool CheckedOut { get; set; }
+        public long RepId { get; set; }
 
         public string ChangesetToString()
         {

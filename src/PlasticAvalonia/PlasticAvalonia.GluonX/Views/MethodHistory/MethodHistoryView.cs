@@ -12,6 +12,7 @@ using Codice.CM.Common;
 using Codice.Utils;
 
 using PlasticGui;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MethodHistory;
 
@@ -64,7 +65,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
             mShelvedChangesUpdater = shelvedChangesUpdater;
             mWorkspaceWindow = workspaceWindow;
 
-            EventTracking.TrackFeatureUseEvent.For(repSpec, "method history");
+            Codice.Client.Common.EventTracking.TrackFeatureUseEvent.For(repSpec, "method history");
 
             MethodHistoryController.ViewInfo viewInfo = new MethodHistoryController.ViewInfo(
                 mWkInfo,

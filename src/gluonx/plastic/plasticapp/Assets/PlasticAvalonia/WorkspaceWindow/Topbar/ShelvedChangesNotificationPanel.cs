@@ -21,7 +21,6 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.CheckShelvedChanges;
-using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.Topbar;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar
