@@ -29,6 +29,8 @@ namespace PlasticGui
             { "SelectAll", "Ctrl+A" },
             { "Find", "Ctrl+F" },
             { "Search", "Ctrl+F" },
+            { "FindInFiles", "Ctrl+Shift+F" },
+            { "AppMenuPreferences", "Ctrl+OemComma" },
             { "Replace", "Ctrl+H" },
             { "GoToLine", "Ctrl+G" },
             { "SaveAs", "Ctrl+S" },
