@@ -25,7 +25,7 @@ using PlasticGui.WorkspaceWindow.Diff;
 using DiffAvalonia.CodeReview;
 using DiffAvalonia.Options;
 using PlasticAvalonia.Preferences.CodeEditor;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using SemanticMergeAvalonia.Merge;
 using XDiffGui;
 using XDiffGui.Drawing;

@@ -6,7 +6,7 @@ using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 using PlasticGui;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 
 namespace PlasticAvalonia.Diff
 {

@@ -23,7 +23,7 @@ using PreviewGeneratorFactory = ImagesAvalonia.ItemPreview.Factories.PreviewGene
 using SaveGuiClientConfig = PlasticGui.SaveGuiClientConfig;
 using ShowDiffViewerData = PlasticGui.Diff.ShowDiffViewerData;
 using XDiffGui;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using SemanticMergeAvalonia.Merge;
 
 namespace PlasticAvalonia.Diff

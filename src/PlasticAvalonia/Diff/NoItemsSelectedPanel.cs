@@ -1,5 +1,5 @@
 using System;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 

@@ -21,7 +21,7 @@ using DiffAvalonia;
 using ImagesAvalonia.ItemPreview.Factories;
 using ImagesAvalonia.ImageDiff.Views.Differences;
 using MergetoolGui;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using PlasticGui;
 
 namespace PlasticAvalonia.Diff

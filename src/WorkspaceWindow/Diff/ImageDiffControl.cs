@@ -24,7 +24,7 @@ using PlasticAvalonia.Ui;
 using ImagesAvalonia.ItemPreview.Factories;
 using ImagesAvalonia.ImageDiff;
 using ImagesAvalonia.ImageDiff.Views.Differences;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using PlasticGui;
 
 namespace PlasticAvalonia.Diff

@@ -14,7 +14,7 @@ using ImagesAvalonia.ImageDiff.Toolbar;
 using ImagesGui;
 using ImagesGui.ImageDiff;
 using PlasticGui;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 
 namespace ImagesAvalonia.ImageDiff
 {

@@ -17,7 +17,7 @@ using MergetoolGui;
 
 using PlasticGui;
 
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 
 using SemanticMergeAvalonia.Merge;
 

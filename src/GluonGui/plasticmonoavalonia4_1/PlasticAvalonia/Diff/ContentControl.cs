@@ -43,7 +43,7 @@ using AvaloniaEdit;
 using AvaloniaEdit.TextMate;
 using PlasticAvalonia;
 using SemanticMergeAvalonia;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using Avalonia;
 
 namespace PlasticAvalonia.Diff

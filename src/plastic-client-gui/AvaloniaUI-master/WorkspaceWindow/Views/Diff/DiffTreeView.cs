@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 
 using Avalonia;
 using Avalonia.Collections;
