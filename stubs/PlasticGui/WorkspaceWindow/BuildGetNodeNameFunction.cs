@@ -13,6 +13,12 @@ namespace PlasticGui.WorkspaceWindow
             return message => Path.GetFileName(message.Path);
         }
 
+        public static Func<IPlasticTreeNode, string> ForIncomingChangeInfo()
+        {
+            return node => node is Gluon.WorkspaceWindow.Views.IncomingChanges.IncomingChangeInfo change ?
+                Path.GetFileName(change.GetPath()) : string.Empty;
+        }
+
         public static Func<Codice.Client.Commands.ReportLine, string> ForReportLine()
         {
             return reportLine => Path.GetFileName(reportLine.ItemPath);

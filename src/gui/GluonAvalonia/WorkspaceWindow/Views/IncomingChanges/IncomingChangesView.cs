@@ -23,7 +23,7 @@ using AppUiFramework.Theme;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 

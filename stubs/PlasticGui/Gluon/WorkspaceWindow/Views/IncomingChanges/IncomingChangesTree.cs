@@ -39,6 +39,16 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             mCategories = categories;
         }
 
+        public bool IsEmpty()
+        {
+            return mCategories.All(category => category.GetChildrenCount() == 0);
+        }
+
+        public List<IncomingChangeInfo> GetChanges()
+        {
+            return mCategories.SelectMany(category => category.GetChanges()).ToList();
+        }
+
         int IPlasticTree.GetNodesCount()
         {
             return mCategories.Sum(category => category.GetChildrenCount());
@@ -103,6 +113,11 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
         public int GetChildrenCount()
         {
             return mShownChanges.Count;
+        }
+
+        public List<IncomingChangeInfo> GetChanges()
+        {
+            return mChanges;
         }
 
         public string GetHeaderText()
