@@ -31,6 +31,9 @@ namespace PlasticGui
             if (mBranchesKeyword.IsMatch(query))
                 return FindBranches(wkInfo, query);
 
+            if (mChangesetsKeyword.IsMatch(query))
+                return FindChangesets(wkInfo, query);
+
             Match match = mShelvesQuery.Match(query);
 
             if (!match.Success)

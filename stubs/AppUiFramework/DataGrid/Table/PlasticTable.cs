@@ -24,6 +24,12 @@ namespace AppUiFramework.DataGrid.Table
         ToggleSelection
     }
 
+    public enum TableFilterType
+    {
+        Simple,
+        Advanced
+    }
+
     public class PlasticTable<T> : IFilterableTable, IPlasticTable<T> where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
@@ -76,6 +82,25 @@ namespace AppUiFramework.DataGrid.Table
                   filterFunction, defaultSortColumnIdx, emptyText, withFooter, name)
         {
             mTable.BorderThickness = borderThickness;
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> rowComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            TableFilterType filterType,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Avalonia.Thickness borderThickness,
+            Action<IList<T>> rowsShown)
+            : this(columns, (column, row) => cellsRenderFunction(column, row)[0], searchValueFunction, rowComparer,
+                  columnComparers, filterFunction, 0, emptyText, withFooter, name, borderThickness)
+        {
+            mRowsShown = rowsShown;
         }
 
         public PlasticTable(
@@ -174,6 +199,11 @@ namespace AppUiFramework.DataGrid.Table
             Refresh(rowsToSelect);
         }
 
+        public int GetUnfilteredCount()
+        {
+            return mEntries == null ? 0 : mEntries.Count;
+        }
+
         public bool HasSelectedRows()
         {
             return mSource.RowSelection.Count > 0;
@@ -235,6 +265,7 @@ namespace AppUiFramework.DataGrid.Table
         {
             IList<T> rows = GetFilteredEntries();
             mSource.Items = rows;
+            mRowsShown?.Invoke(rows);
 
             if (rowsToSelect == null)
                 return;
@@ -300,6 +331,7 @@ namespace AppUiFramework.DataGrid.Table
 
         IList<T> mEntries;
         string mFilterText;
+        Action<IList<T>> mRowsShown;
 
         readonly TreeDataGrid mTable;
         FlatTreeDataGridSource<T> mSource;

@@ -22,6 +22,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return dateFilter == null ? query : BuildQueryFromDateFilter(query, dateFilter);
         }
 
+        public static string BuildChangesetsQuery(DateFilter dateFilter, bool bShowHiddenChangesets)
+        {
+            return dateFilter == null ? CHANGESETS_QUERY : BuildQueryFromDateFilter(CHANGESETS_QUERY, dateFilter);
+        }
+
         public static string BuildHiddenBranchesQuery()
         {
             return BRANCHES_QUERY + " where hidden";
@@ -30,6 +35,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
         internal const string DATE_FORMAT = "yyyy-MM-dd";
 
         const string BRANCHES_QUERY = "find branch";
+        const string CHANGESETS_QUERY = "find changeset";
         const string SINCE_CONDITION = "{0} where date >= '{1}'";
         const string UNTIL_CONDITION = "{0} and date <= '{1}'";
     }

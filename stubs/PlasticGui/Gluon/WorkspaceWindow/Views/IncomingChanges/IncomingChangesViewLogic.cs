@@ -15,7 +15,6 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.Update;
 
 namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
 {

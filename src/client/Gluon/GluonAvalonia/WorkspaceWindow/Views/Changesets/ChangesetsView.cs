@@ -16,7 +16,7 @@ using ColorTextBlock.Avalonia;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.LogWrapper;
 using GluonGui;
 using GluonGui.WorkspaceWindow.Views.Changesets;
@@ -468,7 +468,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
             out HelpPanel helpPanel)
         {
             changesetsTable = new PlasticTable<object>(
-                QueryViewTableDefinition.BuildColumns(ViewType.ChangesetView),
+                QueryViewTableDefinition.BuildColumns(ViewType.Changesets),
                 QueryViewTableDefinition.BuildCellRenderFunction(
                     fillChangesetsView,
                     PlasticImages.Name.ChangesetBranch32,
@@ -480,7 +480,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
                     PlasticLocalization.GetString(PlasticLocalization.Name.NoMatchesText)),
                 EqualityComparer<object>.Default,
                 QueryViewTableDefinition.BuildColumnComparers(
-                    ViewType.ChangesetView,
+                    ViewType.Changesets,
                     fillChangesetsView),
                 QueryViewTableDefinition.BuildFilterFunction(fillChangesetsView),
                 TableFilterType.Simple,
