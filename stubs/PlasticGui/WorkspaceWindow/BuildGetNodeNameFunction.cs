@@ -19,6 +19,12 @@ namespace PlasticGui.WorkspaceWindow
                 Path.GetFileName(change.GetPath()) : string.Empty;
         }
 
+        public static Func<IPlasticTreeNode, string> ForPendingChangeInfo()
+        {
+            return node => node is PendingChanges.PendingChangeInfo change && change.ChangeInfo != null ?
+                Path.GetFileName(change.ChangeInfo.Path) : string.Empty;
+        }
+
         public static Func<Codice.Client.Commands.ReportLine, string> ForReportLine()
         {
             return reportLine => Path.GetFileName(reportLine.ItemPath);

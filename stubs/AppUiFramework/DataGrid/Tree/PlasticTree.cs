@@ -19,7 +19,9 @@ namespace AppUiFramework.DataGrid.Tree
     {
         Single,
         Multiple,
-        Extended = Multiple
+        Extended = Multiple,
+        Multi = Multiple,
+        KeepFirstRow = Multiple
     }
 
     public class PlasticTree<T> : IFilterableTable, IPlasticTree<T> where T : class
@@ -106,6 +108,53 @@ namespace AppUiFramework.DataGrid.Tree
         {
         }
 
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, int> buildLevelFunction,
+            IEqualityComparer<IPlasticTreeNode> nodeComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyText,
+            bool withFooter,
+            string name)
+            : this(columns, cellRenderFunction, searchValueFunction, expandFunction, defaultSelectionFunction,
+                  buildLevelFunction, nodeComparer, columnComparers, selectionType, emptyText, withFooter, name,
+                  new Thickness(0))
+        {
+        }
+
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, int> buildLevelFunction,
+            IEqualityComparer<IPlasticTreeNode> nodeComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyText,
+            bool withFooter,
+            string name,
+            Thickness borderThickness,
+            Action<IEnumerable<IPlasticTreeNode>> itemsFilled,
+            Action<IPlasticTreeNode> rightClickAction = null)
+            : this(columns, cellRenderFunction, searchValueFunction, expandFunction, defaultSelectionFunction,
+                  buildLevelFunction, nodeComparer, columnComparers, selectionType, emptyText, withFooter, name,
+                  borderThickness)
+        {
+            mItemsFilled = itemsFilled;
+        }
+
+        public void FillItems(IPlasticTree tree, Filter filter)
+        {
+            FillItemsAndSelectRows(tree, new List<T>(), filter);
+        }
+
         public void FillItemsAndSelectRows(IPlasticTree tree)
         {
             FillItemsAndSelectRows(tree, new List<T>(), null);
@@ -119,6 +168,7 @@ namespace AppUiFramework.DataGrid.Tree
                 tree.Filter(filter, mColumnNames);
 
             Refresh(rowsToSelect);
+            mItemsFilled?.Invoke(tree.GetNodes());
         }
 
         public List<IPlasticTreeNode> GetAllSelection()
@@ -257,6 +307,7 @@ namespace AppUiFramework.DataGrid.Tree
         readonly TreeDataGrid mTree;
         readonly HierarchicalTreeDataGridSource<IPlasticTreeNode> mSource;
         readonly Func<IPlasticTree, IPlasticTreeNode, bool> mExpandFunction;
+        Action<IEnumerable<IPlasticTreeNode>> mItemsFilled;
         readonly Func<IPlasticTreeNode, bool> mDefaultSelectionFunction;
         readonly IEqualityComparer<IPlasticTreeNode> mNodeComparer;
         readonly List<string> mColumnNames;

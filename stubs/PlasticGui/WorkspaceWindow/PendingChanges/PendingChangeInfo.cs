@@ -9,9 +9,10 @@ using Codice.Client.Commands;
 
 namespace PlasticGui.WorkspaceWindow.PendingChanges
 {
-    public class PendingChangeInfo : IPlasticTreeNode
+    public class PendingChangeInfo : IPlasticTreeNode, ICheckablePlasticTreeNode
     {
         public ChangeInfo ChangeInfo { get; }
+        public bool IsChecked { get; set; }
         public ChangeListInfo ChangelistInfo { get; }
 
         public PendingChangeInfo(ChangeInfo changeInfo, ChangeListInfo changelistInfo)

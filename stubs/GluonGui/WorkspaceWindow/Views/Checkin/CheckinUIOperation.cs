@@ -10,6 +10,13 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {
     public class CheckinUIOperation
     {
+        public interface ICheckinView
+        {
+            void ExpandWarningMessagePanel(string text);
+            void CollapseWarningMessagePanel();
+            void ClearComments();
+        }
+
         public interface ICheckinConflictsDialog
         {
             Result Show(

@@ -24,6 +24,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.Help.Actions;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.CheckPendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 using PlasticGui.WorkspaceWindow.PendingChanges.Errors;
@@ -59,7 +60,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             WorkspaceInfo wkInfo,
             PendingChangesViewCheckedStateManager checkedStateManager,
             IChangelistMenuOperations changelistMenuOperations,
-            CheckPendingChanges.IUpdatePendingChanges updatePendingChanges)
+            IUpdatePendingChanges updatePendingChanges)
         {
             mParentWindow = parentWindow;
             mWkInfo = wkInfo;
@@ -555,7 +556,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
 
         readonly object mSyncLock = new object();
         readonly ExpandedNodesCache mExpandedNodesCache = new ExpandedNodesCache();
-        readonly CheckPendingChanges.IUpdatePendingChanges mUpdatePendingChanges;
+        readonly IUpdatePendingChanges mUpdatePendingChanges;
         readonly IChangelistMenuOperations mChangelistMenuOperations;
         readonly PendingChangesViewCheckedStateManager mCheckedStateManager;
         readonly WorkspaceInfo mWkInfo;
