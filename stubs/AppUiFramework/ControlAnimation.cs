@@ -18,6 +18,21 @@ namespace AppUiFramework
             control.Width = 0;
         }
 
+        public static class ForPanel
+        {
+            public static void RestoreVertically(Control control, double height)
+            {
+                control.Height = height;
+                control.IsVisible = true;
+            }
+
+            public static void MinimizeVertically(Control control)
+            {
+                control.Height = 0;
+                control.IsVisible = false;
+            }
+        }
+
         public static class ForGrid
         {
             public static void ExpandColumn(

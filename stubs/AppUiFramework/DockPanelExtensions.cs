@@ -12,6 +12,7 @@ namespace Avalonia.Controls
         Last,
         LeftThenDock,
         Vertical,
+        VerticalFillHorizontalStack = Default,
         AttachedOrder = Default,
         RightsBeforeFill = Default,
         TopPriority = Default,

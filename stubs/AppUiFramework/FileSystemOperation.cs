@@ -10,6 +10,13 @@ namespace AppUiFramework
 {
     public static class FileSystemOperation
     {
+        public static void OpenInExplorer(string path)
+        {
+            string folder = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
+            System.Diagnostics.Process.Start(
+                new System.Diagnostics.ProcessStartInfo(folder) { UseShellExecute = true });
+        }
+
         public static async Task<string> GetSaveDestinationPath(Window parent, string title, string defaultFile)
         {
             IStorageFile file = await parent.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions

@@ -10,6 +10,11 @@ namespace AppUiFramework
             return keyEvent.Key == Key.Enter || keyEvent.Key == Key.Return;
         }
 
+        public static bool IsEscapePressed(KeyEventArgs keyEvent)
+        {
+            return keyEvent.Key == Key.Escape;
+        }
+
         public static bool IsSpacebarPressed(KeyEventArgs keyEvent)
         {
             return keyEvent.Key == Key.Space;

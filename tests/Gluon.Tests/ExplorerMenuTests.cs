@@ -134,6 +134,7 @@ namespace Gluon.Tests
         void IExplorerViewMenuOperations.ShowPrivateItems() { }
         void IExplorerViewMenuOperations.IncludePrivateItemsSize() { }
         void IExplorerViewMenuOperations.ExcludePrivateItemsSize() { }
+        void IExplorerViewMenuOperations.SwitchViewMode() { }
         void IFilesFilterPatternsMenuOperations.AddFilesFilterPatterns(
             FilterTypes type, FilterActions action, FilterOperationType operation) { }
         void IExternalToolsMenuOperations.LaunchExternalTool(ExternalTool tool) { }

@@ -260,6 +260,19 @@ namespace Gluon.Tests
             }
 
             Avalonia.Controls.TreeDataGrid IWorkspaceExplorerTree.Tree { get { return mTree.Tree; } }
+            bool IWorkspaceExplorerTree.IsRefreshing { get { return false; } }
+            Codice.Client.Common.ISearchProvider IWorkspaceExplorerTree.SearchProvider { get { return null; } }
+
+            void IWorkspaceExplorerTree.Refresh(
+                PlasticGui.Help.GuiHelpEvents events, PlasticGui.Help.GuiHelp help, PlasticGui.Help.IHelpPanel panel)
+            {
+                Model.Refresh();
+            }
+
+            void IWorkspaceExplorerTree.ShowHelp(
+                PlasticGui.Help.GuiHelpEvents events, PlasticGui.Help.GuiHelp help, PlasticGui.Help.IHelpPanel panel)
+            {
+            }
 
             bool IWorkspaceExplorerTree.FindAndSelectPath(string fullPath, bool bReloadParentIfNotFound)
             {

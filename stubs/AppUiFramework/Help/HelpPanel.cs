@@ -7,12 +7,33 @@ using Avalonia.Controls;
 using Avalonia.Media;
 
 using PlasticGui;
+using PlasticGui.Help;
 using PlasticGui.Help.Actions;
 
 namespace AppUiFramework.Help
 {
-    public class HelpPanel : Border
+    public class HelpPanel : Border, IHelpPanel
     {
+        public static HelpPanel BuildForGluon(
+            ViewType viewType, Dictionary<HelpAction, Action> actions, string title)
+        {
+            HelpPanel result = new HelpPanel();
+            result.IsVisible = false;
+            result.AddHelpActions(viewType, actions);
+            return result;
+        }
+
+        public void Dispose()
+        {
+            mActions.Clear();
+            Child = null;
+        }
+
+        void IHelpPanel.Show(ViewType viewType, string title, string text)
+        {
+            Show(viewType, title, text);
+        }
+
         public void AddHelpActions(ViewType viewType, Dictionary<HelpAction, Action> actions)
         {
             mActions[viewType] = actions;
@@ -38,6 +59,7 @@ namespace AppUiFramework.Help
             Child = content;
             IsVisible = true;
         }
+
 
         readonly Dictionary<ViewType, Dictionary<HelpAction, Action>> mActions =
             new Dictionary<ViewType, Dictionary<HelpAction, Action>>();

@@ -15,6 +15,11 @@ namespace PlasticGui.Help
         {
             return new GuiHelp();
         }
+
+        public static GuiHelp ForGluon()
+        {
+            return new GuiHelp();
+        }
     }
 
     public class GuiHelpEvents

@@ -1,6 +1,7 @@
 // Stand-in for PlasticGui's contextual help: a view that shows its help, the actions the help offers, and the lock
 // rules page, which lives in the server's web administration that the local store does not have.
 using Codice.Client.Common;
+using Codice.CM.Common;
 
 namespace PlasticGui.Help
 {
@@ -11,6 +12,11 @@ namespace PlasticGui.Help
 
     public static class OpenConfigureLockRulesPage
     {
+        public static void Run(WorkspaceInfo wkInfo, IPlasticAPI api)
+        {
+            Run(api.GetRepositorySpec(wkInfo).Server);
+        }
+
         public static void Run(string server)
         {
             GuiMessage.ShowMessage(
@@ -30,6 +36,11 @@ namespace PlasticGui.Help.Actions
     public enum HelpAction
     {
         OpenConfigureLockRules,
-        CloseView
+        CloseView,
+        MergeButton,
+        ConfigureWorkspaceButton,
+        ConfigureLocksButton,
+        LocksButton,
+        SearchFilesButton
     }
 }

@@ -23,7 +23,7 @@ using GluonAvalonia.WorkspaceWindow.Views.Details;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
-using PlasticAvalonia.MainMenu;
+using static PlasticAvalonia.MainMenu;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Views;
@@ -43,7 +43,7 @@ using AppUiFramework.Theme;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.Help.Actions;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 

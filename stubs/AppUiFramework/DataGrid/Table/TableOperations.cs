@@ -8,6 +8,20 @@ namespace AppUiFramework.DataGrid.Table
 {
     public static class TableOperations
     {
+        public static void ClearSelectionIfSenderOutside(TreeDataGrid table, object sender)
+        {
+            if (table.RowSelection.SelectedItems.Contains(sender))
+                return;
+
+            table.RowSelection.Clear();
+
+            for (int row = 0; row < table.Rows.Count; row++)
+            {
+                if (table.Rows[row].Model == sender)
+                    table.RowSelection.Select(table.Rows.RowIndexToModelIndex(row));
+            }
+        }
+
         public static void SetSelectedRows(
             TreeDataGrid table, List<object> nodes, int rowToShow, IEqualityComparer<object> comparer)
         {

@@ -56,6 +56,23 @@ namespace AppUiFramework.DataGrid.Tree
                 ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Expand(modelIndex.Slice(0, i));
         }
 
+        public static bool IsExpanded(TreeDataGrid tree, IPlasticTreeNode node)
+        {
+            IndexPath modelIndex = FindModelIndex(tree, node, null);
+            int rowIndex = modelIndex == default ? -1 : tree.Rows.ModelIndexToRowIndex(modelIndex);
+
+            return rowIndex >= 0 && tree.Rows[rowIndex] is IExpander expander && expander.IsExpanded;
+        }
+
+        public static void Collapse(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            IndexPath modelIndex = FindModelIndex(tree, node, areEqual);
+
+            if (modelIndex != default)
+                ((HierarchicalTreeDataGridSource<IPlasticTreeNode>)tree.Source).Collapse(modelIndex);
+        }
+
         public static bool HasSelectedRows(TreeDataGrid tree)
         {
             return tree.RowSelection.Count > 0;

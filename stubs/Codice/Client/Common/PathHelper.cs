@@ -33,6 +33,17 @@ namespace Codice.Client.Common
 
     public static class WorkspacePath
     {
+        public static string GetWorkspaceItemDirectory(string path, string wkPath, ref string name)
+        {
+            name = System.IO.Path.GetFileName(path.TrimEnd('/', '\\'));
+            return System.IO.Path.GetDirectoryName(path.TrimEnd('/', '\\'));
+        }
+
+        public static string ClientToCM(string fullPath, string wkPath)
+        {
+            return "/" + System.IO.Path.GetRelativePath(wkPath, fullPath).Replace('\\', '/');
+        }
+
         public static string ToCMFormat(string relativePath)
         {
             return "/" + relativePath.Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');

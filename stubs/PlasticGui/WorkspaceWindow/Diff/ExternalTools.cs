@@ -38,7 +38,8 @@ namespace PlasticGui.WorkspaceWindow.ExternalTools
         {
             FileSystemItem,
             Diff,
-            RepositoryFile
+            RepositoryFile,
+            WorkspaceExplorer
         }
 
         const string OBJECT = "@object";

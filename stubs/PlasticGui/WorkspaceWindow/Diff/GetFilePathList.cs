@@ -14,6 +14,12 @@ namespace PlasticGui.WorkspaceWindow
 {
     public static class GetFilePathList
     {
+        public static string FromSelectedPaths(List<string> paths, bool bRelativePaths, string wkPath)
+        {
+            return string.Join("\n", paths.Select(path => bRelativePaths ?
+                Path.GetRelativePath(wkPath, path) : path));
+        }
+
         public static string FromClientDiffInfos(List<ClientDiffInfo> diffs, bool bRelativePaths, string wkPath)
         {
             return string.Join("\n", diffs.Select(diff => bRelativePaths ?

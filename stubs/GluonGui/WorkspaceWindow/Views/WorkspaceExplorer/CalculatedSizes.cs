@@ -9,7 +9,13 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
     {
         public static CalculatedSizes Calculate(ConfigurationTreeNode root)
         {
+            return Calculate(root, false);
+        }
+
+        public static CalculatedSizes Calculate(ConfigurationTreeNode root, bool bExcludePrivateItems)
+        {
             CalculatedSizes result = new CalculatedSizes();
+            result.mbExcludePrivateItems = bExcludePrivateItems;
             result.Add(root);
             return result;
         }
@@ -25,11 +31,18 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
             long size = node.IsDirectory ? 0 : node.GetSize();
 
             foreach (ConfigurationTreeNode child in node.Children)
-                size += Add(child);
+            {
+                long childSize = Add(child);
+
+                if (!mbExcludePrivateItems || !(child is PrivateConfigurationTreeNode))
+                    size += childSize;
+            }
 
             mSizes[node] = size;
             return size;
         }
+
+        bool mbExcludePrivateItems;
 
         readonly Dictionary<ConfigurationTreeNode, long> mSizes = new Dictionary<ConfigurationTreeNode, long>();
     }

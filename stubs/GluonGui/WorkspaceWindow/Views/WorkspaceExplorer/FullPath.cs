@@ -7,7 +7,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
     {
         public static string Get(string wkPath, string relativePath)
         {
-            return string.IsNullOrEmpty(relativePath) ? wkPath : Path.Combine(wkPath, relativePath);
+            return string.IsNullOrEmpty(relativePath) ? wkPath : Path.Combine(wkPath, relativePath.TrimStart('/'));
         }
     }
 }

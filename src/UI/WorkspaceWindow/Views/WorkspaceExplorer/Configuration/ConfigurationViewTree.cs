@@ -11,7 +11,7 @@ using Codice.CM.Common;
 
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow;
 
 using AppUiFramework;

@@ -12,7 +12,7 @@ using Avalonia.Threading;
 
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui;
@@ -38,6 +38,7 @@ using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using RedrawColumnInRealizedRows = GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration.RedrawColumnInRealizedRows;
 
 namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search
 {

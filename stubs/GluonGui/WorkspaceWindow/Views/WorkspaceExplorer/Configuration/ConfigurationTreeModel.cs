@@ -3,20 +3,31 @@
 using System.Collections.Generic;
 using System.Linq;
 
+using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
 using PlasticGui;
+using PlasticGui.Help;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
 {
-    public class ConfigurationTreeModel
+    public class ConfigurationTreeModel : UpdateExplorerOperation.IModelOperations
     {
         public interface IConfigurationTree
         {
             void SaveSettings();
             void FillRoot(ConfigurationTreeNode root, WkExplorerCalculatedFields wkExplorerCalculatedFields);
             void UpdateTreeSizes(CalculatedSizes calculatedSizes);
+        }
+
+        public bool IsRefreshing { get { return mbIsRefreshing; } }
+
+        public ISearchProvider SearchProvider
+        {
+            get { return new LocalConfigurationTreeNodeSearcher(mWkInfo, () => mRoot); }
         }
 
         public ConfigurationTreeModel(
@@ -27,7 +38,32 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             mTree = tree;
         }
 
+        public void Refresh(GuiHelp guiHelp, IHelpPanel helpPanel)
+        {
+            Refresh();
+            ShowHelp(guiHelp, helpPanel);
+        }
+
+        public void ShowHelp(GuiHelp guiHelp, IHelpPanel helpPanel)
+        {
+            helpPanel?.Show(ViewType.WorkspaceExplorerConfigurationView, HELP_TITLE, HELP_TEXT);
+        }
+
         public void Refresh()
+        {
+            mbIsRefreshing = true;
+
+            try
+            {
+                FillTree();
+            }
+            finally
+            {
+                mbIsRefreshing = false;
+            }
+        }
+
+        void FillTree()
         {
             mRoot = WorkspaceItemsTree.Build(mWkInfo, false);
 
@@ -82,9 +118,14 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
         }
 
         ConfigurationTreeNode mRoot;
+        bool mbIsRefreshing;
 
         readonly WorkspaceInfo mWkInfo;
         readonly IProgressControls mProgressControls;
         readonly IConfigurationTree mTree;
+
+        const string HELP_TITLE = "Configure the workspace";
+        const string HELP_TEXT =
+            "Tick the files and folders to load in your workspace and untick those to unload, then apply.";
     }
 }

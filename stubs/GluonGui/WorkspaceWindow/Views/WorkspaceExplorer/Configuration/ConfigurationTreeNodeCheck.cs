@@ -15,5 +15,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
 
             return node.Children.All(IsFullCheck);
         }
+
+        public static DirectoryUpdateMode GetDirectoryUpdateMode(ConfigurationTreeNode node)
+        {
+            return IsFullCheck(node) ? DirectoryUpdateMode.All : DirectoryUpdateMode.Partial;
+        }
     }
 }

@@ -32,6 +32,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         void ShowPrivateItems();
         void IncludePrivateItemsSize();
         void ExcludePrivateItemsSize();
+        void SwitchViewMode();
     }
 
     [Flags]

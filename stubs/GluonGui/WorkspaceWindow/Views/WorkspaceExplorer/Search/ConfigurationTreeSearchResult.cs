@@ -4,15 +4,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
+using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
 using Codice.ThemeImages;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
 {
-    public class ConfigurationTreeSearchResult
+    public class ConfigurationTreeSearchResult : SearchResult
     {
         public ConfigurationTreeNode Node { get; }
-        public string Name { get { return Node.Name; } }
         public bool IsDirectory { get { return Node.IsDirectory; } }
         public string FullPath { get; }
         public string[] Parameters { get; }
@@ -29,10 +29,11 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
         }
 
         public ConfigurationTreeSearchResult(ConfigurationTreeNode node, string wkPath)
+            : base(node.Name)
         {
             Node = node;
             FullPath = Path.Combine(wkPath, node.ServerPath.TrimStart('/'));
-            Parameters = new[] { Path.GetDirectoryName(FullPath) };
+            Parameters = new[] { Path.GetDirectoryName(FullPath), wkPath };
         }
 
         public static List<ConfigurationTreeSearchResult> Search(

@@ -5,13 +5,13 @@ using Avalonia.Controls;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.Commands;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.Items;

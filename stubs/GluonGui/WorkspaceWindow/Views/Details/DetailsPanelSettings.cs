@@ -1,0 +1,85 @@
+// Stand-in for Gluon's details panel settings: a view's details panel state (open, width, panels' heights) kept in guiclient.conf.
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+using PlasticGui;
+
+namespace GluonGui.WorkspaceWindow.Views.Details
+{
+    public static class DetailsPanelSettings
+    {
+        public class Data
+        {
+            public class PanelsHeightPercent
+            {
+                public double PreviewImageHeightPercent { get; set; }
+                public double PropertiesHeightPercent { get; set; }
+                public double HistoryHeightPercent { get; set; }
+                public double CommentsHeightPercent { get; set; }
+
+                public PanelsHeightPercent()
+                    : this(1, 1, 1, 1)
+                {
+                }
+
+                public PanelsHeightPercent(
+                    double preview, double properties, double history, double comments)
+                {
+                    PreviewImageHeightPercent = preview;
+                    PropertiesHeightPercent = properties;
+                    HistoryHeightPercent = history;
+                    CommentsHeightPercent = comments;
+                }
+            }
+
+            public bool IsOpened { get; set; }
+            public double Width { get; set; }
+            public PanelsHeightPercent PanelsHeight { get; set; }
+
+            public Data()
+                : this(false, -1, new PanelsHeightPercent())
+            {
+            }
+
+            public Data(bool isOpened, double width, PanelsHeightPercent panelsHeight)
+            {
+                IsOpened = isOpened;
+                Width = width;
+                PanelsHeight = panelsHeight ?? new PanelsHeightPercent();
+            }
+        }
+
+        public static Data GetDetailsPanelSettings(string configFile, string viewName)
+        {
+            JsonNode node = ReadFile(configFile)[SectionName(viewName)];
+
+            if (node == null)
+                return new Data();
+
+            return node.Deserialize<Data>() ?? new Data();
+        }
+
+        public static void SaveDetailsPanelSettings(string configFile, string viewName, Data data)
+        {
+            JsonObject file = ReadFile(configFile);
+            file[SectionName(viewName)] = JsonSerializer.SerializeToNode(data);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+            File.WriteAllText(configFile, file.ToJsonString());
+        }
+
+        static JsonObject ReadFile(string configFile)
+        {
+            if (!File.Exists(configFile))
+                return new JsonObject();
+
+            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+        }
+
+        static string SectionName(string viewName)
+        {
+            return "DetailsPanel." + viewName;
+        }
+    }
+}
