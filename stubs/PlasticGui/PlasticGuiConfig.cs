@@ -36,6 +36,10 @@ namespace PlasticGui
         public bool BranchesViewAsATree { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
         public bool CommitUseChangeLists { get; set; }
+        public bool CommitGroupInCategories { get; set; }
+        public bool CommitViewAsATree { get; set; }
+        public bool CommitAutoRefresh { get; set; } = true;
+        public bool ShowShelvesView { get; set; }
         public bool ShowDeletedRepositories { get; set; }
         public string LastUsedCloudServer { get; set; }
         public string LastUsedRepServer { get; set; }

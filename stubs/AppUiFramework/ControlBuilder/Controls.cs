@@ -12,6 +12,13 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Checkboxes
     {
+        public static CheckBox CreateThreeStateCheckBox(object content)
+        {
+            CheckBox result = CreateCheckBox(content);
+            result.IsThreeState = true;
+            return result;
+        }
+
         public static CheckBox CreateCheckBox(object content = null)
         {
             CheckBox result = new CheckBox();

@@ -318,6 +318,51 @@ namespace AppUiFramework.Exceptions
             source.RowExpanding -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
         }
 
+        public void SetRowExpandedEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanded += Wrap<RowEventArgs<HierarchicalRow<T>>>(
+                source, (sender, args) => handler(sender, args), handler);
+        }
+
+        public void UnsetRowExpandedEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
+            where T : class
+        {
+            source.RowExpanded -= Unwrap<RowEventArgs<HierarchicalRow<T>>>(source, handler);
+        }
+
+        public void SetRowDragStartedEvent(
+            TreeDataGrid tree, EventHandler<TreeDataGridRowDragStartedEventArgs> handler)
+        {
+            tree.RowDragStarted += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDragStartedEvent(
+            TreeDataGrid tree, EventHandler<TreeDataGridRowDragStartedEventArgs> handler)
+        {
+            tree.RowDragStarted -= Unwrap<TreeDataGridRowDragStartedEventArgs>(tree, handler);
+        }
+
+        public void SetRowDragOverEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDragOver += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDragOverEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDragOver -= Unwrap<TreeDataGridRowDragEventArgs>(tree, handler);
+        }
+
+        public void SetRowDropEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDrop += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDropEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDrop -= Unwrap<TreeDataGridRowDragEventArgs>(tree, handler);
+        }
+
         public void SetRowCollapsingEvent<T>(HierarchicalTreeDataGridSource<T> source, EventHandler<RowEventArgs> handler)
             where T : class
         {

@@ -20,6 +20,19 @@ namespace PlasticGui.Help
         {
             return new GuiHelp();
         }
+
+        public bool NotifyPossibleFrustration(ViewType viewType, string action, DateTime utcTime)
+        {
+            string key = viewType + ":" + action;
+            bool result = mLastActions.TryGetValue(key, out DateTime last) &&
+                utcTime - last < FRUSTRATION_INTERVAL;
+            mLastActions[key] = utcTime;
+            return result;
+        }
+
+        readonly Dictionary<string, DateTime> mLastActions = new Dictionary<string, DateTime>();
+
+        static readonly TimeSpan FRUSTRATION_INTERVAL = TimeSpan.FromSeconds(2);
     }
 
     public class GuiHelpEvents
@@ -51,6 +64,23 @@ namespace PlasticGui.Help
                 return;
 
             helpPanel.IsVisible = itemsCount == 0 && string.IsNullOrEmpty(filterString);
+        }
+
+        public static void ForCheckinView(
+            GuiHelpEvents guiHelpEvents,
+            GuiHelp guiHelp,
+            WorkspaceInfo wkInfo,
+            Codice.Client.BaseCommands.WorkspaceStatusResult statusResult,
+            Codice.Client.Commands.WorkspaceStatusOptions options,
+            string filterString,
+            int changesCount,
+            HelpPanel helpPanel,
+            bool bIsHelpRequested)
+        {
+            if (helpPanel == null)
+                return;
+
+            helpPanel.IsVisible = bIsHelpRequested || (changesCount == 0 && string.IsNullOrEmpty(filterString));
         }
 
         public static void ForLocks(GuiHelp guiHelp, HelpPanel helpPanel, bool isCloud, bool isLocksViewOpen)

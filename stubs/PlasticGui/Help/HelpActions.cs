@@ -41,6 +41,12 @@ namespace PlasticGui.Help.Actions
         ConfigureWorkspaceButton,
         ConfigureLocksButton,
         LocksButton,
-        SearchFilesButton
+        SearchFilesButton,
+        SearchAbility,
+        Options,
+        ClearFilter,
+        OpenConfigureLockRulesPage,
+        AddIgnoreRulesForUnity,
+        AddIgnoreRulesForVS
     }
 }

@@ -56,6 +56,7 @@ namespace PlasticGui
             ReviewIcons,
             RightAligned,
             TextWithOwnerIcon,
+            Fixed = Text,
             Icon,
             HighlightText,
             Badge,

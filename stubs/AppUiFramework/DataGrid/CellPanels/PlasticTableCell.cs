@@ -27,6 +27,12 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
         }
 
+        public PlasticTableCell(string text, string tooltip, StyleType styleType)
+            : this(text, (IImage)null, styleType)
+        {
+            Avalonia.Controls.ToolTip.SetTip(this, tooltip);
+        }
+
         public PlasticTableCell(string text, IImage image, double imageHeight, StyleType styleType)
             : this(text, image, IMAGE_SIZE, imageHeight, styleType, ColorType.Normal, Alignment.Left)
         {
@@ -124,12 +130,14 @@ namespace AppUiFramework.DataGrid.CellPanels
             Normal,
             Regular = Normal,
             Default = Normal,
+            DefaultStyle = Normal,
             Bold,
             Grey,
             Italic,
             Decorator,
             Primary = Normal,
             Secondary = Grey,
+            LightGray = Grey,
             Current = Bold,
             Highlighted = Bold,
             Underlined = Normal,

@@ -39,7 +39,8 @@ namespace PlasticGui.WorkspaceWindow.ExternalTools
             FileSystemItem,
             Diff,
             RepositoryFile,
-            WorkspaceExplorer
+            WorkspaceExplorer,
+            PendingChangesViewContextMenu
         }
 
         const string OBJECT = "@object";

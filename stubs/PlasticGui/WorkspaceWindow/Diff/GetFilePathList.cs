@@ -20,6 +20,14 @@ namespace PlasticGui.WorkspaceWindow
                 Path.GetRelativePath(wkPath, path) : path));
         }
 
+        public static string FromIncomingChangeInfos(
+            List<Gluon.WorkspaceWindow.Views.IncomingChanges.IncomingChangeInfo> changes, bool bRelativePaths, string wkPath)
+        {
+            return string.Join("\n", changes.Select(change => bRelativePaths ?
+                change.GetPath().TrimStart('/') :
+                Path.Combine(wkPath, change.GetPath().TrimStart('/'))));
+        }
+
         public static string FromClientDiffInfos(List<ClientDiffInfo> diffs, bool bRelativePaths, string wkPath)
         {
             return string.Join("\n", diffs.Select(diff => bRelativePaths ?

@@ -49,6 +49,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         public string WorkspacePath { get; }
         public List<ChangeInfo> SelectedChanges { get; }
         public List<ChangeListInfo> ChangelistsWithSelectedChanges { get; }
+        public bool IsApplicableDiffWorkspaceContent { get; set; }
 
         SelectedChangesGroupInfo(string wkPath, List<ChangeInfo> changes, List<ChangeListInfo> involvedChangelists)
         {

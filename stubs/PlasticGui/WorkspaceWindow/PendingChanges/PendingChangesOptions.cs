@@ -22,6 +22,13 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         {
         }
 
+        public static MovedMatchingOptions GetMovedMatchingOptions()
+        {
+            PendingChangesOptions options = new PendingChangesOptions();
+            options.LoadPendingChangesOptions();
+            return options.MovedMatchingOptions;
+        }
+
         public PendingChangesOptions(
             WorkspaceStatusOptions workspaceStatusOptions,
             MovedMatchingOptions movedMatchingOptions,

@@ -161,7 +161,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             HideErrorsPanel();
             mCheckinViewMenu = new CheckinViewMenu(
                 wkInfo, this, this, this, this, this, this);
-            InitializeCheckinComments(wkInfo.Id, mCommentsPanel);
+            InitializeCheckinComments(Guid.Parse(wkInfo.Id), mCommentsPanel);
 
             mEventExceptionsCatcher.AddHandler(
                 mCheckinArea.Tree, Control.ContextRequestedEvent, ChangesTree_ContextRequested);
@@ -1202,7 +1202,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             result.RowDefinitions.Add(mErrorsRow);
 
             mCommentsPanel = new CommentsPanel(
-                mWkInfo.Id, this, "CheckinView");
+                Guid.Parse(mWkInfo.Id), this, "CheckinView");
             mCommentsPanel.Margin = new Thickness(5.5, 5.5, 5.5, 0.5);
             mEventExceptionsCatcher.SetObservableTextProperty(
                 mCommentsPanel.TextBox, CommentsText_TextDidChange);

@@ -18,6 +18,7 @@ namespace Codice.Client.BaseCommands
         public string OldPath { get; }
         public bool IsDirectory { get; }
         public ChangeType Type { get; }
+        public Codice.CM.Common.RepositorySpec RepositorySpec { get; set; }
 
         public ChangeInfo(string path, string oldPath, bool isDirectory, ChangeType type)
         {

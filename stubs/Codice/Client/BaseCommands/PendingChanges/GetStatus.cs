@@ -24,6 +24,12 @@ namespace Codice.Client.BaseCommands
         public const string WORKSPACE_CONFIG_FOLDER = ".plastic";
         public const string IGNORE_FILE = "ignore.conf";
 
+        public static WorkspaceStatusOptions DefaultOptions()
+        {
+            return WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.PrivateFiles |
+                WorkspaceStatusOptions.Deleted | WorkspaceStatusOptions.Moved;
+        }
+
         public static WorkspaceStatusResult ForWorkspace(
             WorkspaceInfo wkInfo, WorkspaceStatusOptions options, MovedMatchingOptions movedOptions)
         {

@@ -18,6 +18,11 @@ namespace Codice.Client.Common.Threading
             DisplayException(ex);
         }
 
+        public static void DisplayException(GuiMessage.IGuiMessage guiMessage, Exception ex)
+        {
+            guiMessage.ShowError(ex.Message);
+        }
+
         public static void DisplayException(Exception ex)
         {
             GuiMessage.ShowError(ex.Message);

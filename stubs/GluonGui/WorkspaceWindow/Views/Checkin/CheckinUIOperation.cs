@@ -8,7 +8,7 @@ using PlasticGui;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {
-    public class CheckinUIOperation
+    public partial class CheckinUIOperation
     {
         public interface ICheckinView
         {

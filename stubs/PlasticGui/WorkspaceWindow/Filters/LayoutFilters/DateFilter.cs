@@ -26,6 +26,11 @@ namespace Codice.Client.BaseCommands.LayoutFilters
         public DateTime EndDate { get; }
         public string FilterName { get; set; }
 
+        public static DateFilter OneMonthAgo
+        {
+            get { return new DateFilter(SinceTimeType.LastMonth, DateTime.Now, false, DateTime.Now, null); }
+        }
+
         public DateFilter(
             SinceTimeType sinceTimeType,
             DateTime startDate,

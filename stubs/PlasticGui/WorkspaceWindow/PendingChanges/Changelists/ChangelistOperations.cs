@@ -133,6 +133,14 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
             view.Refresh();
         }
 
+        public static void Delete(WorkspaceInfo wkInfo, IRefreshableView view, List<ChangelistNode> nodes)
+        {
+            List<ChangeListInfo> changelists = ChangeLists.Load(wkInfo);
+            changelists.RemoveAll(c => nodes.Any(node => node.ChangelistInfo.Name == c.Name));
+            ChangeLists.Save(wkInfo, changelists);
+            view.Refresh();
+        }
+
         public static void MoveToChangelist(
             WorkspaceInfo wkInfo, IRefreshableView view, List<ChangeInfo> changes, string targetChangelist)
         {

@@ -371,7 +371,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.IncomingChanges
 
         void IncomingChangesTreeView_ContextRequested(object sender, ContextRequestedEventArgs e)
         {
-            ContextRequested(
+            ProcessDataGridEvent.ContextRequested(
                 mIncomingChangesTree.Tree,
                 mIncomingChangesViewMenu,
                 (Control)sender,
@@ -700,7 +700,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.IncomingChanges
                     mRefreshButton,
                     mProcessMergesButton,
                     mCancelMergesButton
-                }, null);
+                }, (Control[])null);
             return buttonsPanel;
         }
 

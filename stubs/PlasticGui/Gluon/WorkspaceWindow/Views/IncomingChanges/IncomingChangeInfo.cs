@@ -2,6 +2,7 @@
 // of its columns; and the operations of its menu that a selection allows.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Codice.Client.Commands;
 using Codice.CM.Client.Differences.Graphic;
@@ -155,6 +156,20 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
         public int SelectedCount { get; set; }
         public int FileConflictsCount { get; set; }
         public int WithBaseAndIncomingCount { get; set; }
+    }
+
+    public static class GetSelectedIncomingChangesGroupInfo
+    {
+        public static SelectedIncomingChangesGroupInfo For(List<IncomingChangeInfo> selectedChanges)
+        {
+            SelectedIncomingChangesGroupInfo result = new SelectedIncomingChangesGroupInfo();
+            result.SelectedCount = selectedChanges.Count;
+            result.FileConflictsCount = selectedChanges.Count(
+                change => change.CategoryType == IncomingChangeCategory.Type.FileConflicts);
+            result.WithBaseAndIncomingCount = selectedChanges.Count(
+                change => change.GetBaseRevision() != null && change.GetRevision() != null);
+            return result;
+        }
     }
 
     public static class UpdateIncomingChangesMenu

@@ -48,7 +48,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff.Type
             {
                 return new PlasticTableCell(
                     GetColumnText(columnName, changeset),
-                    resolveUserName(changeset.Owner),
+                    resolveUserName(new SEID(changeset.Owner, false, null)),
                     PlasticTableCell.StyleType.LightGray);
             };
         }

@@ -1,0 +1,251 @@
+// Stand-in for GluonGui's check-in view operations on the local store: check in or shelve the chosen changes (with
+// the folders they need, refused on conflicts with the branch head), undo changes from the workspace's changeset,
+// check out (make files writable), delete private files, and the comments kept per workspace.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.Client.Common;
+using Codice.CM.Common;
+using Codice.CM.Common.Checkin.Partial;
+using Codice.LocalStore;
+
+using PlasticGui;
+using PlasticGui.WorkspaceWindow;
+
+namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
+{
+    public delegate void SuccessOperationDelegateForCreatedChangeset(RepositorySpec repSpec, long createdChangesetId);
+
+    public partial class CheckinUIOperation
+    {
+        public CheckinUIOperation(
+            WorkspaceInfo wkInfo,
+            IRefreshView refreshView,
+            IProgressControls progressControls,
+            GuiMessage.IGuiMessage guiMessage,
+            ICheckinConflictsDialog conflictsDialog,
+            DependenciesHandler.IDependenciesDialog dependenciesDialog,
+            ICheckinView checkinView,
+            ICheckinProgress checkinProgress,
+            IToolLauncher mergeLauncher,
+            IPendingChangesUpdater pendingChangesUpdater)
+        {
+            mWkInfo = wkInfo;
+            mRefreshView = refreshView;
+            mProgressControls = progressControls;
+            mDependenciesDialog = dependenciesDialog;
+            mCheckinView = checkinView;
+            mPendingChangesUpdater = pendingChangesUpdater;
+        }
+
+        public void Checkin(
+            List<ChangeInfo> changes,
+            List<ChangeInfo> dependenciesCandidates,
+            string comment,
+            bool bKeepItemsLocked,
+            bool bShelve,
+            Action openShelvesOptions,
+            object extendedInfo,
+            object checkinListener,
+            SuccessOperationDelegateForCreatedChangeset successDelegate)
+        {
+            try
+            {
+                if (!DependenciesHandler.AddDependencies(mWkInfo, changes, dependenciesCandidates, mDependenciesDialog))
+                    return;
+
+                if (!bShelve && ShowConflicts(CheckinConflict.Get(mWkInfo, changes)))
+                    return;
+
+                Store store = Store.Open();
+                List<string> paths = CheckinPaths.Get(changes);
+                ChangesetInfo created = bShelve ?
+                    store.CreateShelve(mWkInfo, Environment.UserName, paths, comment) :
+                    store.Checkin(mWkInfo, paths, comment);
+
+                mCheckinView.ClearComments();
+                mCheckinView.CollapseWarningMessagePanel();
+                mPendingChangesUpdater?.Update(DateTime.Now);
+                mRefreshView?.RefreshView(ViewType.CheckinView);
+                successDelegate?.Invoke(store.GetRepositorySpec(mWkInfo), created.ChangesetId);
+            }
+            catch (Exception ex)
+            {
+                mProgressControls.ShowError(ex.Message);
+            }
+        }
+
+        bool ShowConflicts(List<CheckinConflict> conflicts)
+        {
+            if (conflicts.Count == 0)
+                return false;
+
+            mCheckinView.ExpandWarningMessagePanel(conflicts[0].Description);
+            return true;
+        }
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly IRefreshView mRefreshView;
+        readonly IProgressControls mProgressControls;
+        readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
+        readonly ICheckinView mCheckinView;
+        readonly IPendingChangesUpdater mPendingChangesUpdater;
+    }
+
+    public class UndoUIOperation
+    {
+        public UndoUIOperation(
+            WorkspaceInfo wkInfo,
+            IRefreshView refreshView,
+            DependenciesHandler.IDependenciesDialog dependenciesDialog,
+            IProgressControls progressControls,
+            IPendingChangesUpdater pendingChangesUpdater,
+            IIncomingChangesUpdater incomingChangesUpdater)
+        {
+            mWkInfo = wkInfo;
+            mDependenciesDialog = dependenciesDialog;
+            mProgressControls = progressControls;
+            mPendingChangesUpdater = pendingChangesUpdater;
+        }
+
+        public void Undo(
+            List<ChangeInfo> changes,
+            List<ChangeInfo> dependenciesCandidates,
+            object extendedInfo,
+            Action successDelegate)
+        {
+            try
+            {
+                if (!DependenciesHandler.AddDependencies(mWkInfo, changes, dependenciesCandidates, mDependenciesDialog))
+                    return;
+
+                foreach (ChangeInfo change in changes.Where(ChangeInfoType.IsControlled))
+                    UndoChange(change);
+
+                mPendingChangesUpdater?.Update(DateTime.Now);
+                successDelegate?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                mProgressControls.ShowError(ex.Message);
+            }
+        }
+
+        void UndoChange(ChangeInfo change)
+        {
+            if (change.Type == ChangeType.Moved && File.Exists(change.Path))
+                File.Delete(change.Path);
+
+            string path = change.OldPath ?? change.Path;
+            Store store = Store.Open();
+            string serverPath = "/" + Path.GetRelativePath(mWkInfo.ClientPath, path).Replace('\\', '/');
+
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, store.GetContent(
+                store.GetRepositorySpec(mWkInfo), store.GetWorkspaceChangeset(mWkInfo).ChangesetId, serverPath));
+        }
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
+        readonly IProgressControls mProgressControls;
+        readonly IPendingChangesUpdater mPendingChangesUpdater;
+    }
+
+    public class CheckoutUIOperation
+    {
+        public CheckoutUIOperation(
+            WorkspaceInfo wkInfo,
+            IRefreshView refreshView,
+            DependenciesHandler.IDependenciesDialog dependenciesDialog,
+            IProgressControls progressControls,
+            GuiMessage.IGuiMessage guiMessage,
+            IPendingChangesUpdater pendingChangesUpdater)
+        {
+            mWkInfo = wkInfo;
+            mDependenciesDialog = dependenciesDialog;
+            mProgressControls = progressControls;
+            mPendingChangesUpdater = pendingChangesUpdater;
+        }
+
+        public void Checkout(
+            List<ChangeInfo> changes,
+            List<ChangeInfo> dependenciesCandidates,
+            Action<List<ChangeInfo>> successDelegate)
+        {
+            if (!DependenciesHandler.AddDependencies(mWkInfo, changes, dependenciesCandidates, mDependenciesDialog))
+                return;
+
+            foreach (ChangeInfo change in changes.Where(change => File.Exists(change.Path)))
+                File.SetAttributes(change.Path, File.GetAttributes(change.Path) & ~FileAttributes.ReadOnly);
+
+            mProgressControls.HideProgress();
+            mPendingChangesUpdater?.Update(DateTime.Now);
+            successDelegate?.Invoke(changes);
+        }
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
+        readonly IProgressControls mProgressControls;
+        readonly IPendingChangesUpdater mPendingChangesUpdater;
+    }
+
+    public static class CheckinViewDeleteOperation
+    {
+        public static void DeletePrivate(
+            List<ChangeInfo> changes,
+            IProgressControls progressControls,
+            IRefreshView refreshView,
+            object extendedInfo,
+            GuiMessage.IGuiMessage guiMessage,
+            IPendingChangesUpdater pendingChangesUpdater)
+        {
+            foreach (ChangeInfo change in changes.Where(change => !ChangeInfoType.IsControlled(change)))
+            {
+                if (Directory.Exists(change.Path))
+                    Directory.Delete(change.Path, true);
+                else if (File.Exists(change.Path))
+                    File.Delete(change.Path);
+            }
+
+            pendingChangesUpdater?.Update(DateTime.Now);
+            refreshView?.RefreshView(ViewType.CheckinView);
+        }
+    }
+
+    static class CheckinPaths
+    {
+        internal static List<string> Get(List<ChangeInfo> changes)
+        {
+            return changes
+                .SelectMany(change => change.OldPath == null ?
+                    new[] { change.Path } : new[] { change.OldPath, change.Path })
+                .Distinct()
+                .ToList();
+        }
+    }
+
+    public static class PendingChangesCommentsStorage
+    {
+        public static void SaveComment(string wkId, string comment)
+        {
+            File.WriteAllText(GetFile(wkId), comment ?? string.Empty);
+        }
+
+        public static string GetComment(Guid wkGuid)
+        {
+            string file = GetFile(wkGuid.ToString());
+            return File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+
+        static string GetFile(string wkId)
+        {
+            string folder = Path.Combine(ClientConfigFolder.Get(), "checkincomments");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, wkId + ".txt");
+        }
+    }
+}
