@@ -30,6 +30,10 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
 
 using PlasticGui;
+using PlasticGui.Help;
+
+using Codice.Client.Common.WebApi;
+using GluonAvalonia;
 
 using Xunit;
 
@@ -166,6 +170,45 @@ namespace Gluon.Tests
             Assert.True(result.Result);
             Assert.Equal(new[] { locked.Path }, result.UpdateForcedPaths);
             Assert.Equal(new[] { changed }, result.UnaffectedErrors);
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerViewConfiguresTheWorkspaceAndTickingAFolderAndApplyingLoadsIt()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            Store.Open().SetLoadedPaths(wkInfo, Store.Open().GetLoadedPaths(wkInfo)
+                .Where(path => path.Contains("docs")).ToList());
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Ui.Click(view.ConfigureButton);
+            Ui.RunJobsUntil(() => GetRowNames(view).Contains("src"));
+            Assert.Equal(new[] { "/", "docs", "src" }, GetRowNames(view));
+            Assert.False(File.Exists(srcFile));
+
+            CheckablePlasticTableCell<IPlasticTreeNode> cell = Ui.Descendants<CheckablePlasticTableCell<IPlasticTreeNode>>(
+                view.Tree).Single(c => ((ConfigurationTreeViewNode)c.DataContext).Node.Name == "src");
+            Ui.Descendants<CheckBox>(cell)[0].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Ui.Click(view.ApplyButton);
+
+            Assert.Equal("a = 1", File.ReadAllText(srcFile));
+            Assert.True(view.ConfigureButton.IsVisible);
+        }
+
+        static WorkspaceExplorerView OpenExplorerView(WorkspaceInfo wkInfo)
+        {
+            GluonWindow window = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            window.Show();
+            window.OpenWorkspace(wkInfo, ViewType.WorkspaceExplorerView);
+            Ui.RunJobsUntil(() => Ui.Descendants<WorkspaceExplorerView>(window).Length > 0);
+            return Ui.Descendants<WorkspaceExplorerView>(window).Single();
+        }
+
+        static string[] GetRowNames(WorkspaceExplorerView view)
+        {
+            return view.Tree.Rows.Select(row => ((ConfigurationTreeViewNode)row.Model).Node.Name).ToArray();
         }
 
         WorkspaceInfo CreateWorkspaceWithFiles()
