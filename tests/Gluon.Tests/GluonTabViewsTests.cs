@@ -7,11 +7,15 @@ using Avalonia.Headless.XUnit;
 using Codice.CM.Common;
 using Codice.LocalStore;
 using PlasticGui;
+using PlasticGui.Help;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges;
 
 using GluonAvalonia.WorkspaceWindow;
+using GluonAvalonia.WorkspaceWindow.Views.Changesets;
+using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow.Views.IncomingChanges;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticAvalonia.Ui;
 
 using Xunit;
@@ -45,6 +49,47 @@ namespace Gluon.Tests
 
             Assert.Equal("from the other workspace", File.ReadAllText(Path.Combine(mine.ClientPath, "new.txt")));
             Assert.Equal(Store.Open().GetWorkingBranch(mine).Changeset, Store.Open().GetWorkspaceChangeset(mine).ChangesetId);
+        }
+
+        [AvaloniaFact]
+        public void TheCheckinViewListsAChangedFileAndCheckingInMakesAChangeset()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
+
+            CheckinView view = new CheckinView(
+                wkInfo, null, null, new ViewHost(), null, null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.CheckinView, this), new PendingChangesViewCheckedStateManager(),
+                null, null, null, null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Tree.Rows != null && view.Tree.Rows.Count == 1);
+
+            view.CommentsText.Text = "change a";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "change a");
+
+            Assert.Equal("change a", LastComment(wkInfo));
+        }
+
+        [AvaloniaFact]
+        public void TheChangesetsViewListsTheChangesets()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
+            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "second");
+
+            ChangesetsView view = new ChangesetsView(
+                wkInfo, null, new ViewHost(), null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.ChangesetsView, this), null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count >= 2);
+
+            Assert.Contains("second", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+        }
+
+        string LastComment(WorkspaceInfo wkInfo)
+        {
+            return Store.Open().GetWorkspaceChangeset(wkInfo).Comment;
         }
 
         void NotifyStatusBar.INotify.ShowMessage(ViewType viewType, NotifyStatusBar.Message message)

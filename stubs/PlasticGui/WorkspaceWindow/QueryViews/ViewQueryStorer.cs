@@ -99,6 +99,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
         static readonly Dictionary<ViewType, string> mBuiltInQueries = new Dictionary<ViewType, string>
         {
             { ViewType.ShelveQueryView, "find shelves" },
+            { ViewType.ChangesetView, "find changeset" },
             { ViewType.UndeleteView, "find removed where owner = 'me'" }
         };
 
