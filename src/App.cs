@@ -1,11 +1,21 @@
 using System;
 
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 
 using Codice.Client.Common;
+using Codice.Client.Common.Threading;
+using Codice.Client.Common.WebApi;
 
+using PlasticGui;
+using PlasticGui.Help;
+
+using AppUiFramework.Theme;
+
+using PlasticAvalonia;
 using PlasticAvalonia.Ui;
 
 namespace GluonAvalonia
@@ -29,7 +39,29 @@ namespace GluonAvalonia
         {
             GuiMessage.Initialize(new PlasticGuiMessage(null));
 
+            IClassicDesktopStyleApplicationLifetime desktop =
+                ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
+            if (desktop != null)
+                desktop.Startup += (sender, e) => Start(desktop);
+
             base.OnFrameworkInitializationCompleted();
+        }
+
+        internal static Window Start(IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+
+            PingEventLoop pingEventLoop = new PingEventLoop(PlasticTimerBuilder.Get());
+            pingEventLoop.Start();
+
+            LaunchWindow.IWindowHandler windowHandler = new WindowHandler(
+                pingEventLoop, new GuiHelpEvents(), new PlasticWebRestApi(), desktop);
+
+            string lastWkPath = PlasticGui.Plastic.ConfigAPI.GetLastOpenedWorkspace();
+            if (lastWkPath != null && PlasticGui.Plastic.API.GetWorkspaceFromPath(lastWkPath) != null)
+                return windowHandler.OpenWorkspace(lastWkPath, false, new TraceTimer.Span("open workspace"));
+
+            return windowHandler.OpenHome(new TraceTimer.Span("open home"));
         }
     }
 }

@@ -186,7 +186,7 @@ namespace PlasticAvalonia
         RepositoryAndWorkspaceCreationData CreateCreationData()
         {
             string repName = mProjectArea.IsVisible
-                ? Codice.CM.Common.CloudProjectRepository.BuildFullyQualifiedName(
+                ? PlasticGui.CloudProjectRepository.BuildFullyQualifiedName(
                     (string)mProjectsComboBox.SelectedValue, mRepNameEntry.Text)
                 : mRepNameEntry.Text;
 
@@ -365,7 +365,7 @@ namespace PlasticAvalonia
             if (!PlatformIdentifier.IsWindows())
                 return dynamicWkPanel;
 
-            if (!new Codice.Client.Common.FsNodeReaders.Dynamic.PlasticFsProcess().IsRunning())
+            if (!new PlasticAvalonia.PlasticFsProcess().IsRunning())
                 return dynamicWkPanel;
 
             makeWorkspaceDynamicCheckBox = AppUiFramework.ControlBuilder.Checkboxes.CreateCheckBox(

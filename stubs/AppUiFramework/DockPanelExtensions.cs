@@ -18,7 +18,8 @@ namespace Avalonia.Controls
         TopPriority = Default,
         LeftToRight = Default,
         Left = Default,
-        Normal = Default
+        Normal = Default,
+        BySize = Default
     }
 
     public static class DockPanelExtensions
@@ -46,6 +47,12 @@ namespace Avalonia.Controls
         {
             AddChildren(panel, (Control)top, (Control)left, (Control)center, (Control)right, (Control)bottom);
             return panel;
+        }
+
+        public static void AddChildren(
+            this DockPanel panel, object topDocked = null, object contentToFill = null, object bottomDocked = null)
+        {
+            AddChildren(panel, (Control)topDocked, null, (Control)contentToFill, null, (Control)bottomDocked);
         }
 
         public static void AddChildren(

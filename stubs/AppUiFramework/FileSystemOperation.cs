@@ -17,6 +17,11 @@ namespace AppUiFramework
                 new System.Diagnostics.ProcessStartInfo(folder) { UseShellExecute = true });
         }
 
+        public static string GetFullPath(System.Uri uri)
+        {
+            return uri.IsAbsoluteUri && uri.IsFile ? uri.LocalPath : uri.OriginalString;
+        }
+
         public static async Task<string> GetSaveDestinationPath(Window parent, string title, string defaultFile)
         {
             IStorageFile file = await parent.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions

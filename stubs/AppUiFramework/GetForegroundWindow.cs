@@ -15,6 +15,15 @@ namespace AppUiFramework
             return BuildFunction(application)();
         }
 
+        public static Window ForApp(IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            if (desktop == null)
+                return null;
+
+            return desktop.Windows.FirstOrDefault(w => w.IsActive)
+                ?? desktop.Windows.LastOrDefault(w => w.IsVisible);
+        }
+
         public static Func<Window> BuildFunction(Application application)
         {
             return () =>
@@ -22,11 +31,7 @@ namespace AppUiFramework
                 IClassicDesktopStyleApplicationLifetime desktop =
                     application?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
 
-                if (desktop == null)
-                    return null;
-
-                return desktop.Windows.FirstOrDefault(w => w.IsActive)
-                    ?? desktop.Windows.LastOrDefault(w => w.IsVisible);
+                return ForApp(desktop);
             };
         }
     }

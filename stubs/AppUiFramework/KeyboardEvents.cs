@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: which key a key event is.
+// Stand-in for the AppUiFramework UI toolkit: which key a key event is, and whether shift is held during a drop.
 using Avalonia.Input;
 
 namespace AppUiFramework
@@ -18,6 +18,11 @@ namespace AppUiFramework
         public static bool IsSpacebarPressed(KeyEventArgs keyEvent)
         {
             return keyEvent.Key == Key.Space;
+        }
+
+        public static bool IsShiftPressed(DragEventArgs dragEvent)
+        {
+            return dragEvent.KeyModifiers.HasFlag(KeyModifiers.Shift);
         }
     }
 }

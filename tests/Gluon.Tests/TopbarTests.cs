@@ -191,6 +191,7 @@ namespace Gluon.Tests
             void IOpenWorkspace.ShowRepositoriesView() { }
             void IWorkspaceWindow.UpdateTitle() { }
             void IWorkspaceWindow.RefreshView(ViewType viewType) { }
+            void IWorkspaceWindow.FocusWorkspaceExplorerPath(string itemPath, string changeset) { }
             void IRefreshView.RefreshView(ViewType viewType) { RefreshedView = viewType; }
             bool IProgressOperationHandler.CheckOperationInProgress() { return false; }
             void IGluonViewSwitcher.ShowIncomingChangesView() { }

@@ -22,8 +22,8 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
-using PlasticGui.WorkspaceWindow.Home.Repositories.RepositoryOperations;
-using PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
+using static PlasticGui.WorkspaceWindow.Home.Repositories.RepositoryOperations;
+using static PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
 using PlasticGui.Gluon.WorkspaceWindow;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.NewVersion;
@@ -47,7 +47,7 @@ using PlasticAvalonia.WorkspaceWindow.Banner;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 
 using GluonAvalonia.WorkspaceWindow;
-using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.ProcessFilePlasticLink;
+using static GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.ProcessFilePlasticLink;
 
 namespace GluonAvalonia
 {
@@ -343,6 +343,10 @@ namespace GluonAvalonia
                 mDiffWindows.Add(diffWindow);
             }
         }
+
+        void IWorkspaceWindow.UpdateTitle() { if (mCurrentWkInfo != null) SetTitle(mCurrentWkInfo); }
+
+        void IWorkspaceWindow.RefreshView(ViewType viewType) { mWorkspacePanel?.Tabbar?.RefreshCurrentView(); }
 
         void IWorkspaceWindow.FocusWorkspaceExplorerPath(string itemPath, string changeset)
         {

@@ -78,6 +78,32 @@ namespace AppUiFramework.Exceptions
                 menu.NeedsUpdate -= wrapper.Invoke;
         }
 
+        public void SetActivatedEvent(Window window, EventHandler handler)
+        {
+            window.Activated += Wrap<EventArgs>(window, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetActivatedEvent(Window window, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(window, handler);
+
+            if (wrapper != null)
+                window.Activated -= wrapper.Invoke;
+        }
+
+        public void SetDeactivatedEvent(Window window, EventHandler handler)
+        {
+            window.Deactivated += Wrap<EventArgs>(window, (sender, args) => handler(sender, args), handler).Invoke;
+        }
+
+        public void UnsetDeactivatedEvent(Window window, EventHandler handler)
+        {
+            EventHandler<EventArgs> wrapper = Unwrap<EventArgs>(window, handler);
+
+            if (wrapper != null)
+                window.Deactivated -= wrapper.Invoke;
+        }
+
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
         {
             window.Closing += Wrap(window, handler);

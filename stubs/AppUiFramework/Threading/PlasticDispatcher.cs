@@ -28,6 +28,11 @@ namespace AppUiFramework.Threading
             return Dispatcher.UIThread.InvokeAsync(action, priority).GetTask();
         }
 
+        public static DispatcherOperation<T> InvokeAsync<T>(Func<T> function)
+        {
+            return Dispatcher.UIThread.InvokeAsync(function);
+        }
+
         public static Task InvokeAsync(Func<Task> action)
         {
             return Dispatcher.UIThread.InvokeAsync(action);

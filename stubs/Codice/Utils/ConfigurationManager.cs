@@ -45,6 +45,12 @@ namespace Codice.Utils
             return new ConfigurationSection(GetSectionValues(file, section));
         }
 
+        public static void SaveAll()
+        {
+            foreach (string file in new List<string>(mFiles.Keys))
+                Save(file);
+        }
+
         public static void Save(string file)
         {
             string path = GetPath(file);

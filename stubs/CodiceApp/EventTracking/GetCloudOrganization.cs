@@ -10,7 +10,7 @@ namespace CodiceApp.EventTracking
     {
         public static string FromRepSpec(RepositorySpec repSpec)
         {
-            if (!Plastic.API.IsCloud(repSpec.Server))
+            if (!PlasticGui.Plastic.API.IsCloud(repSpec.Server))
                 return null;
 
             return repSpec.Server.Substring(0, repSpec.Server.IndexOf('@'));

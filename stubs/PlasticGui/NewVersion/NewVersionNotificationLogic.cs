@@ -2,8 +2,63 @@
 // rebuilt; so automatic upgrade is supported nowhere and a download is never started.
 namespace PlasticGui.NewVersion
 {
-    public class NewVersionNotificationLogic
+    public class DownloadTask
     {
+        public static DownloadTask Get()
+        {
+            return new DownloadTask();
+        }
+    }
+
+    public class NewVersionNotificationLogic : INewVersionNotify
+    {
+        public interface IApplicationCloser
+        {
+            bool Close();
+        }
+
+        public enum AppToStartAfterUpgrade
+        {
+            Plastic,
+            Gluon
+        }
+
+        public NewVersionNotificationLogic(
+            IPushNotification pushNotification,
+            IDownloadNewVersionBar downloadNewVersionBar,
+            IApplicationCloser applicationCloser,
+            NewVersionUpdater.INewVersionUpdater newVersionUpdater,
+            AppToStartAfterUpgrade appToStartAfterUpgrade,
+            DownloadTask downloadTask)
+        {
+            mPushNotification = pushNotification;
+            mDownloadNewVersionBar = downloadNewVersionBar;
+            mNewVersionUpdater = newVersionUpdater;
+            mDownloadNewVersionBar?.SetNewVersionNotificationLogic(this);
+            mNewVersionUpdater.RegisterNotify(this);
+        }
+
+        public void Dispose()
+        {
+            mNewVersionUpdater.UnregisterNotify(this);
+        }
+
+        void INewVersionNotify.OnNewVersion(
+            Codice.Client.Common.WebApi.Responses.NewVersionResponse newVersion, bool isNewVersionDownloaded)
+        {
+            if (newVersion == null)
+            {
+                mPushNotification.Hide();
+                return;
+            }
+
+            mPushNotification.ShowForUpdate();
+        }
+
+        readonly IPushNotification mPushNotification;
+        readonly IDownloadNewVersionBar mDownloadNewVersionBar;
+        readonly NewVersionUpdater.INewVersionUpdater mNewVersionUpdater;
+
         public interface IDownloadNewVersionBar
         {
             bool IsVisible { get; set; }

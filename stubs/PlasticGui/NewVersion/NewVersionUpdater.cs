@@ -22,11 +22,29 @@ namespace PlasticGui.NewVersion
             void RegisterNotify(INewVersionNotify notify);
             void UnregisterNotify(INewVersionNotify notify);
             void CheckNewVersion(CancellationToken cancellationToken);
+            void Start();
         }
 
         public NewVersionUpdater(IPlasticWebRestApi restApi)
         {
             mRestApi = restApi;
+        }
+
+        public NewVersionUpdater(IPlasticWebRestApi restApi, IPlasticTimerBuilder timerBuilder)
+            : this(restApi)
+        {
+            mTimer = timerBuilder.Get(CHECK_INTERVAL_MS, CheckNewVersion);
+        }
+
+        public void Start()
+        {
+            CheckNewVersion();
+            mTimer?.Start();
+        }
+
+        void CheckNewVersion()
+        {
+            ((INewVersionUpdater)this).CheckNewVersion(CancellationToken.None);
         }
 
         NewVersionResponse INewVersionUpdater.GetCachedNewVersion()
@@ -65,12 +83,16 @@ namespace PlasticGui.NewVersion
 
         void IDisposable.Dispose()
         {
+            mTimer?.Stop();
             mNotifies.Clear();
         }
 
         NewVersionResponse mCachedNewVersion;
+        IPlasticTimer mTimer;
 
         readonly List<INewVersionNotify> mNotifies = new List<INewVersionNotify>();
         readonly IPlasticWebRestApi mRestApi;
+
+        const int CHECK_INTERVAL_MS = 3600000;
     }
 }

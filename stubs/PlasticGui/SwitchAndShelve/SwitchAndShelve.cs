@@ -125,7 +125,7 @@ namespace PlasticGui.SwitchAndShelve
                 store.DeleteShelve(store.GetRepositorySpec(wkInfo), kept.ChangesetId);
         }
 
-        static ChangesetInfo FindKeptShelve(Store store, WorkspaceInfo wkInfo, string branchName)
+        public static ChangesetInfo FindKeptShelve(Store store, WorkspaceInfo wkInfo, string branchName)
         {
             return store.GetShelves(store.GetRepositorySpec(wkInfo))
                 .FirstOrDefault(shelve => shelve.Comment == KeptShelveComment(branchName));

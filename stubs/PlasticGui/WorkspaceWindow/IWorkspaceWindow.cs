@@ -5,5 +5,6 @@ namespace PlasticGui
     {
         void UpdateTitle();
         void RefreshView(ViewType viewType);
+        void FocusWorkspaceExplorerPath(string itemPath, string changeset);
     }
 }

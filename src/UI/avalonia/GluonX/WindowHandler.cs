@@ -27,7 +27,7 @@ using GluonAvalonia.WorkspaceWindow;
 using PlasticAvalonia;
 using PlasticAvalonia.Home;
 using PlasticAvalonia.Preferences;
-using PlasticAvalonia.Preferences.PreferencesToolbarArea;
+using static PlasticAvalonia.Preferences.PreferencesToolbarArea;
 using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;

@@ -47,7 +47,7 @@ using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using PlasticAvalonia;
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.MainMenu;
+using static PlasticAvalonia.MainMenu;
 using PlasticAvalonia.Preferences;
 using AppUiFramework;
 using AppUiFramework.Exceptions;

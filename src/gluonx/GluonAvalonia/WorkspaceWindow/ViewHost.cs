@@ -22,6 +22,26 @@ namespace GluonAvalonia.WorkspaceWindow
                 views.Remove(view);
         }
 
+        internal IRefreshableView GetRefreshableView(ViewType viewType)
+        {
+            List<IRefreshableView> views;
+
+            if (!mViews.TryGetValue(viewType, out views) || views.Count == 0)
+                return null;
+
+            return views[0];
+        }
+
+        internal List<IRefreshableView> GetAllViews()
+        {
+            List<IRefreshableView> result = new List<IRefreshableView>();
+
+            foreach (List<IRefreshableView> views in mViews.Values)
+                result.AddRange(views);
+
+            return result;
+        }
+
         void IRefreshView.RefreshView(ViewType viewType)
         {
             List<IRefreshableView> views;

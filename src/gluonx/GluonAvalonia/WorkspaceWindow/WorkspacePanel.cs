@@ -19,7 +19,7 @@ using PlasticGui.Gluon.WorkspaceWindow;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.Gluon.WorkspaceWindow.Commands;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.Home.Workspaces;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.CheckIncomingChanges;
@@ -31,7 +31,7 @@ using PlasticGui.WorkspaceWindow.WorkingObjectInfo;
 
 using Codice.CM.Common;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.WebApi;
 
 using Codice.Client.BaseCommands;
@@ -39,6 +39,7 @@ using Codice.Client.Commands;
 
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow;
+using ShelvedChangesNotificationPanel = PlasticAvalonia.WorkspaceWindow.Topbar.ShelvedChangesNotificationPanel;
 
 using GluonAvalonia.WorkspaceWindow.Topbar;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
@@ -47,7 +48,7 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Dialogs;
 using GluonGui;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using Codice.Client.Common;
-using PlasticAvalonia.Home.Repositories.Details.RepositoryDetailsPanel;
+using static PlasticAvalonia.Home.Repositories.Details.RepositoryDetailsPanel;
 using AppUiFramework;
 
 namespace GluonAvalonia.WorkspaceWindow

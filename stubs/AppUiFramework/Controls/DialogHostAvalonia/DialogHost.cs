@@ -23,8 +23,12 @@ namespace AppUiFramework.Controls.DialogHostAvalonia
             }
         }
 
+        public bool CloseOnClickAway { get; set; }
+
         internal void Show(Border dialog, bool closeOnClickAway, System.Action close)
         {
+            closeOnClickAway = closeOnClickAway || CloseOnClickAway;
+
             Border card = new Border();
             card.Background = Brushes.White;
             card.CornerRadius = new CornerRadius(4);

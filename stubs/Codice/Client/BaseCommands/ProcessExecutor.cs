@@ -5,7 +5,7 @@ namespace Codice.Client.BaseCommands
 {
     public static class ProcessExecutor
     {
-        public static void Execute(string program, string arguments, bool waitForExit, bool hideWindow)
+        public static void Execute(string program, string arguments, bool waitForExit, bool hideWindow = false)
         {
             ProcessStartInfo startInfo = new ProcessStartInfo(program, arguments);
             startInfo.CreateNoWindow = hideWindow;

@@ -11,7 +11,7 @@ namespace PlasticGui.WorkspaceWindow.Topbar
         void SetWorkspaceInfo(string workspaceName, string workspacePath);
     }
 
-    public interface IWorkingObjectInfoBar
+    public interface IWorkingObjectInfoBar : PlasticGui.WorkspaceWindow.IWorkspaceStatusChangeListener
     {
         void SetWorkingObjectInfo(string objectType, string objectName, string repository, string server);
         void SetWorkingObjectComment(string comment, bool bFailed);
@@ -42,5 +42,12 @@ namespace PlasticGui.WorkspaceWindow.Topbar
                 workingObjectInfoBar.SetWorkingObjectComment(ex.Message, true);
             }
         }
+    }
+}
+
+namespace PlasticGui.WorkspaceWindow
+{
+    public interface IWorkspaceStatusChangeListener
+    {
     }
 }

@@ -19,7 +19,7 @@ using PlasticGui.WorkspaceWindow;
 using GluonAvalonia.WorkspaceWindow.Views.Details.History;
 
 using GluonGui;
-using GluonGui.WorkspaceWindow.Views.Details.DetailsPanelSettings.Data;
+using static GluonGui.WorkspaceWindow.Views.Details.DetailsPanelSettings.Data;
 using GluonGui.WorkspaceWindow.Views.Details.History;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;

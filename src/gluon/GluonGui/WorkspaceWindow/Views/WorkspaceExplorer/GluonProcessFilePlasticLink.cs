@@ -1,11 +1,11 @@
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 
 using AppUiFramework.Theme;
 using PlasticGui;
-using PlasticAvalonia.LaunchWindow;
+using static PlasticAvalonia.LaunchWindow;
 using PlasticAvalonia.Ui;
 
 namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer

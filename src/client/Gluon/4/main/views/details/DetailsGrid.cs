@@ -4,7 +4,7 @@ using Avalonia.Controls;
 using GluonAvalonia.WorkspaceWindow.Views.Details.History;
 using PlasticAvalonia.WorkspaceWindow.Views.Details.Preview;
 
-using GluonGui.WorkspaceWindow.Views.Details.DetailsPanelSettings.Data;
+using static GluonGui.WorkspaceWindow.Views.Details.DetailsPanelSettings.Data;
 using PlasticAvalonia.WorkspaceWindow.Views.Details;
 using PlasticGui.WorkspaceWindow.Views.Details;
 

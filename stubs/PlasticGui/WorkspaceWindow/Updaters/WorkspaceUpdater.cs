@@ -1,0 +1,65 @@
+// Stand-in for PlasticGui's periodic workspace checks: a timer that runs a check of the workspace now and then, and when asked.
+using System;
+
+using Codice.CM.Common;
+using Codice.Client.Common.Threading;
+
+namespace PlasticGui.WorkspaceWindow
+{
+    public abstract class WorkspaceUpdater : IDisposable
+    {
+        protected WorkspaceUpdater(WorkspaceInfo wkInfo, IPlasticTimerBuilder timerBuilder)
+        {
+            mWkInfo = wkInfo;
+            mTimer = timerBuilder.Get(INTERVAL_MS, Check);
+        }
+
+        public void Start()
+        {
+            mTimer.Start();
+        }
+
+        public void Stop()
+        {
+            mTimer.Stop();
+        }
+
+        public void AutoUpdate()
+        {
+            Check();
+        }
+
+        public void Update(DateTime scheduledUpdateTime)
+        {
+            Check();
+        }
+
+        public void SetWorkspace(WorkspaceInfo wkInfo)
+        {
+            mWkInfo = wkInfo;
+            Check();
+        }
+
+        public void Dispose()
+        {
+            mTimer.Stop();
+        }
+
+        protected WorkspaceInfo WkInfo { get { return mWkInfo; } }
+
+        protected abstract void CheckWorkspace(WorkspaceInfo wkInfo);
+
+        void Check()
+        {
+            if (mWkInfo == null)
+                return;
+
+            CheckWorkspace(mWkInfo);
+        }
+
+        WorkspaceInfo mWkInfo;
+        readonly IPlasticTimer mTimer;
+
+        const int INTERVAL_MS = 15000;
+    }
+}
