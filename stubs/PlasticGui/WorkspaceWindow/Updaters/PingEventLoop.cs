@@ -35,12 +35,24 @@ namespace PlasticGui
             if (mWkInfo == null)
                 return;
 
-            bool isReachable = Store.Open().GetRepositorySpec(mWkInfo) != null;
+            bool isReachable = IsReachable(mWkInfo);
             if (isReachable != mIsServerReachable)
                 Codice.LogWrapper.LogManager.GetLogger("PingEventLoop").InfoFormat(
                     "Repository of workspace {0} reachable: {1}", mWkInfo.Name, isReachable);
 
             mIsServerReachable = isReachable;
+        }
+
+        static bool IsReachable(WorkspaceInfo wkInfo)
+        {
+            try
+            {
+                return Store.Open().GetRepositorySpec(wkInfo) != null;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
         }
 
         WorkspaceInfo mWkInfo;

@@ -16,6 +16,9 @@ namespace PlasticGui.WorkspaceWindow
 
         public void Start()
         {
+            if (mIsDisposed)
+                return;
+
             mTimer.Start();
         }
 
@@ -42,6 +45,7 @@ namespace PlasticGui.WorkspaceWindow
 
         public void Dispose()
         {
+            mIsDisposed = true;
             mTimer.Stop();
         }
 
@@ -54,10 +58,19 @@ namespace PlasticGui.WorkspaceWindow
             if (mWkInfo == null)
                 return;
 
-            CheckWorkspace(mWkInfo);
+            try
+            {
+                CheckWorkspace(mWkInfo);
+            }
+            catch (Exception ex)
+            {
+                Codice.LogWrapper.LogManager.GetLogger("WorkspaceUpdater").InfoFormat(
+                    "The check of workspace {0} failed: {1}", mWkInfo.Name, ex.Message);
+            }
         }
 
         WorkspaceInfo mWkInfo;
+        bool mIsDisposed;
         readonly IPlasticTimer mTimer;
 
         const int INTERVAL_MS = 15000;

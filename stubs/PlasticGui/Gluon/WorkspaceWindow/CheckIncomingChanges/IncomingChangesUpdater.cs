@@ -55,8 +55,16 @@ namespace PlasticGui.Gluon.WorkspaceWindow
 
         public void AutoUpdate()
         {
-            mCalculateIncomingChanges?.Calculate(mWkInfo, mUpdateIncomingChanges);
-            mAutoRefreshView?.IfVisible(mWkInfo);
+            try
+            {
+                mCalculateIncomingChanges?.Calculate(mWkInfo, mUpdateIncomingChanges);
+                mAutoRefreshView?.IfVisible(mWkInfo);
+            }
+            catch (System.Exception ex)
+            {
+                Codice.LogWrapper.LogManager.GetLogger("IncomingChangesUpdater").InfoFormat(
+                    "The incoming changes check of workspace {0} failed: {1}", mWkInfo.Name, ex.Message);
+            }
         }
 
         IAutoRefreshIncomingChangesView mAutoRefreshView;
