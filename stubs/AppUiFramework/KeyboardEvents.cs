@@ -1,4 +1,4 @@
-// Stand-in for the AppUiFramework UI toolkit: which key a key event is.
+// Stand-in for the AppUiFramework UI toolkit: which key a key event is, and whether shift is held during a drop.
 using Avalonia.Input;
 
 namespace AppUiFramework
@@ -10,9 +10,19 @@ namespace AppUiFramework
             return keyEvent.Key == Key.Enter || keyEvent.Key == Key.Return;
         }
 
+        public static bool IsEscapePressed(KeyEventArgs keyEvent)
+        {
+            return keyEvent.Key == Key.Escape;
+        }
+
         public static bool IsSpacebarPressed(KeyEventArgs keyEvent)
         {
             return keyEvent.Key == Key.Space;
+        }
+
+        public static bool IsShiftPressed(DragEventArgs dragEvent)
+        {
+            return dragEvent.KeyModifiers.HasFlag(KeyModifiers.Shift);
         }
     }
 }

@@ -38,7 +38,9 @@ namespace PlasticGui.WorkspaceWindow.ExternalTools
         {
             FileSystemItem,
             Diff,
-            RepositoryFile
+            RepositoryFile,
+            WorkspaceExplorer,
+            PendingChangesViewContextMenu
         }
 
         const string OBJECT = "@object";

@@ -9,9 +9,10 @@ using Codice.Client.Commands;
 
 namespace PlasticGui.WorkspaceWindow.PendingChanges
 {
-    public class PendingChangeInfo : IPlasticTreeNode
+    public class PendingChangeInfo : IPlasticTreeNode, ICheckablePlasticTreeNode
     {
         public ChangeInfo ChangeInfo { get; }
+        public bool IsChecked { get; set; }
         public ChangeListInfo ChangelistInfo { get; }
 
         public PendingChangeInfo(ChangeInfo changeInfo, ChangeListInfo changelistInfo)
@@ -48,6 +49,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         public string WorkspacePath { get; }
         public List<ChangeInfo> SelectedChanges { get; }
         public List<ChangeListInfo> ChangelistsWithSelectedChanges { get; }
+        public bool IsApplicableDiffWorkspaceContent { get; set; }
 
         SelectedChangesGroupInfo(string wkPath, List<ChangeInfo> changes, List<ChangeListInfo> involvedChangelists)
         {

@@ -18,7 +18,7 @@ using GluonGui.WorkspaceWindow.Views.Details;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs.Options;
 using GluonGui.WorkspaceWindow.Views.Checkin.Operations;
-using GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations;
+using static GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations;
 using GluonAvalonia.WorkspaceWindow.Views.UpdateErrors;
 using GluonAvalonia.WorkspaceWindow.Views.Details;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -34,7 +34,7 @@ using AppUiFramework.Theme;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui;
@@ -53,7 +53,8 @@ using PlasticAvalonia.Preferences;
 using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
-using PlasticAvalonia.WorkspaceWindow.Views.RecentCommentsMenu;
+using static PlasticAvalonia.WorkspaceWindow.Views.RecentCommentsMenu;
+using CommentsPanel = PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.CommentsPanel;
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
@@ -160,7 +161,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             HideErrorsPanel();
             mCheckinViewMenu = new CheckinViewMenu(
                 wkInfo, this, this, this, this, this, this);
-            InitializeCheckinComments(wkInfo.Id, mCommentsPanel);
+            InitializeCheckinComments(Guid.Parse(wkInfo.Id), mCommentsPanel);
 
             mEventExceptionsCatcher.AddHandler(
                 mCheckinArea.Tree, Control.ContextRequestedEvent, ChangesTree_ContextRequested);
@@ -1201,7 +1202,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             result.RowDefinitions.Add(mErrorsRow);
 
             mCommentsPanel = new CommentsPanel(
-                mWkInfo.Id, this, "CheckinView");
+                Guid.Parse(mWkInfo.Id), this, "CheckinView");
             mCommentsPanel.Margin = new Thickness(5.5, 5.5, 5.5, 0.5);
             mEventExceptionsCatcher.SetObservableTextProperty(
                 mCommentsPanel.TextBox, CommentsText_TextDidChange);

@@ -8,8 +8,15 @@ using PlasticGui;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {
-    public class CheckinUIOperation
+    public partial class CheckinUIOperation
     {
+        public interface ICheckinView
+        {
+            void ExpandWarningMessagePanel(string text);
+            void CollapseWarningMessagePanel();
+            void ClearComments();
+        }
+
         public interface ICheckinConflictsDialog
         {
             Result Show(

@@ -23,7 +23,7 @@ using AppUiFramework.Theme;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 
@@ -371,7 +371,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.IncomingChanges
 
         void IncomingChangesTreeView_ContextRequested(object sender, ContextRequestedEventArgs e)
         {
-            ContextRequested(
+            ProcessDataGridEvent.ContextRequested(
                 mIncomingChangesTree.Tree,
                 mIncomingChangesViewMenu,
                 (Control)sender,
@@ -700,7 +700,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.IncomingChanges
                     mRefreshButton,
                     mProcessMergesButton,
                     mCancelMergesButton
-                }, null);
+                }, (Control[])null);
             return buttonsPanel;
         }
 
