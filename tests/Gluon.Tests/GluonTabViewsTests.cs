@@ -49,6 +49,7 @@ namespace Gluon.Tests
 
             Assert.Equal("from the other workspace", File.ReadAllText(Path.Combine(mine.ClientPath, "new.txt")));
             Assert.Equal(Store.Open().GetWorkingBranch(mine).Changeset, Store.Open().GetWorkspaceChangeset(mine).ChangesetId);
+            LetBackgroundWorkEnd();
         }
 
         [AvaloniaFact]
@@ -69,6 +70,7 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => LastComment(wkInfo) == "change a");
 
             Assert.Equal("change a", LastComment(wkInfo));
+            LetBackgroundWorkEnd();
         }
 
         [AvaloniaFact]
@@ -85,6 +87,13 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => view.Table.Rows.Count >= 2);
 
             Assert.Contains("second", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            LetBackgroundWorkEnd();
+        }
+
+        static void LetBackgroundWorkEnd()
+        {
+            System.DateTime end = System.DateTime.Now.AddSeconds(1);
+            Ui.RunJobsUntil(() => System.DateTime.Now > end);
         }
 
         string LastComment(WorkspaceInfo wkInfo)

@@ -193,6 +193,7 @@ namespace Gluon.Tests
 
             Assert.Equal("a = 1", File.ReadAllText(srcFile));
             Assert.True(view.ConfigureButton.IsVisible);
+            ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
         }
 
         static WorkspaceExplorerView OpenExplorerView(WorkspaceInfo wkInfo)
