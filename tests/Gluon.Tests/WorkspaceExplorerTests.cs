@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 
 using AppUiFramework.Controls;
@@ -28,9 +30,11 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Dialogs;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Items;
 
 using Codice.Client.Common.WebApi;
 using GluonAvalonia;
@@ -193,6 +197,123 @@ namespace Gluon.Tests
 
             Assert.Equal("a = 1", File.ReadAllText(srcFile));
             Assert.True(view.ConfigureButton.IsVisible);
+            ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
+        public void TheMenuDeletesAPrivateFileAndUndoingAFoldersChangesBringsBackOnlyItsLoadedFiles()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/src/a.cs" });
+            string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+            File.WriteAllText(notes, "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Select(view, notes).Delete();
+            Select(view, srcFile).Delete();
+            Select(view, Path.Combine(wkInfo.ClientPath, "src")).UndoChanges();
+
+            Assert.False(File.Exists(notes));
+            Assert.Equal("a = 1", File.ReadAllText(srcFile));
+            Assert.False(File.Exists(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void CheckingOutAFileShowsItCheckedOutAndItsUndoCheckoutReleasesTheLock()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Select(view, srcFile).Checkout();
+            Select(view, srcFile);
+
+            Assert.Equal("Checked out", SelectedStatus(view));
+            Assert.True(IsMenuItemEnabled(view, PlasticLocalization.Name.UndoCheckoutActionMenu));
+            Select(view, srcFile).UndoCheckout();
+            Select(view, srcFile);
+            Assert.Equal("Loaded", SelectedStatus(view));
+            Assert.Empty(Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void AnIgnorePatternAddedFromTheMenuTakesThePrivateItemOffTheExplorerAsIgnoreConfsFolderRulesDo()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
+            File.WriteAllText(notes, "mine");
+            Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, "bin"));
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "bin", "out.dll"), "built");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "ignore.conf"), "/bin");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view),
+                dialog => Ui.Click(((FilterRulesConfirmationDialog)dialog).OkButton));
+
+            ((IFilesFilterPatternsMenuOperations)Select(view, notes)).AddFilesFilterPatterns(
+                FilterTypes.Ignore, FilterActions.Name, FilterOperationType.Add);
+
+            Ui.RunJobsUntil(() => !GetExplorerRowNames(view).Contains("notes.txt"));
+            Assert.Equal(new[] { "/", "docs", "src", "ignore.conf" }, GetExplorerRowNames(view));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void DoubleClickingASearchResultSelectsItInTheExplorer()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                SearchFilesDialog search = (SearchFilesDialog)dialog;
+                search.SearchTextBox.Text = "readme";
+                Ui.When(() => search.ResultsTable.GetSelectedRowsCount() == 1, () => search.Table.RaiseEvent(
+                    new TappedEventArgs(InputElement.DoubleTappedEvent, null)));
+            });
+
+            view.ShowSearchFilesDialog();
+
+            Ui.RunJobsUntil(() => SelectedNodes(view).Count == 1);
+            Assert.Equal("readme.txt", SelectedNodes(view).Single().Node.Name);
+            StopUpdaters(view);
+        }
+
+        static IExplorerViewMenuOperations Select(WorkspaceExplorerView view, string path)
+        {
+            Ui.RunJobsUntil(() => !view.ExplorerViewTree.Model.IsRefreshing && view.FindAndSelectPathForTesting(path));
+            return view.ExplorerViewTree.Operations;
+        }
+
+        static List<ExplorerTreeViewNode> SelectedNodes(WorkspaceExplorerView view)
+        {
+            return ExplorerTreeSelection.GetSelectedNodes(view.ExplorerViewTree);
+        }
+
+        static string SelectedStatus(WorkspaceExplorerView view)
+        {
+            return ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
+                view.ExplorerViewTree.WkExplorerCalculatedFields,
+                PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn));
+        }
+
+        static bool IsMenuItemEnabled(WorkspaceExplorerView view, PlasticLocalization.Name name)
+        {
+            view.ExplorerViewTree.PlasticContextMenu.Popup(view, new Point(0, 0));
+            MenuItem item = view.ExplorerViewTree.Menu.Items.OfType<MenuItem>()
+                .First(menuItem => (menuItem.Header as string) == PlasticLocalization.GetString(name));
+            view.ExplorerViewTree.Menu.Close();
+            return item.IsEnabled;
+        }
+
+        static string[] GetExplorerRowNames(WorkspaceExplorerView view)
+        {
+            return view.Tree.Rows.Select(row => ((ExplorerTreeViewNode)row.Model).Node.Name).ToArray();
+        }
+
+        static void StopUpdaters(WorkspaceExplorerView view)
+        {
             ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
         }
 

@@ -12,14 +12,17 @@ namespace PlasticGui.WorkspaceWindow.Items
         public readonly bool IsPrivate;
         public readonly bool IsChanged;
         public readonly bool IsRoot;
+        public readonly bool IsCheckedOut;
 
-        public SelectedPathInfo(string path, bool bIsDirectory, bool bIsPrivate, bool bIsChanged, bool bIsRoot)
+        public SelectedPathInfo(
+            string path, bool bIsDirectory, bool bIsPrivate, bool bIsChanged, bool bIsRoot, bool bIsCheckedOut = false)
         {
             Path = path;
             IsDirectory = bIsDirectory;
             IsPrivate = bIsPrivate;
             IsChanged = bIsChanged;
             IsRoot = bIsRoot;
+            IsCheckedOut = bIsCheckedOut;
         }
     }
 

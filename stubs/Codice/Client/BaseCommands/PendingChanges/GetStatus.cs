@@ -82,7 +82,7 @@ namespace Codice.Client.BaseCommands
                 .ToList();
         }
 
-        static bool IsIgnored(string clientPath, string path)
+        public static bool IsIgnored(string clientPath, string path)
         {
             string ignoreFile = Path.Combine(clientPath, IGNORE_FILE);
 

@@ -1,4 +1,5 @@
-// Stand-in for GluonGui's workspace explorer: which icon an item gets, not loaded, changed on disk, or loaded.
+// Stand-in for GluonGui's workspace explorer: which icon an item gets, not loaded, changed on disk or checked out, or
+// loaded.
 using Codice.Client.Common.GameUI;
 using Codice.ThemeImages;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -12,7 +13,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
             if (!node.IsLoaded)
                 return ItemIconImageType.Hidden;
 
-            if (statusLoader != null && statusLoader.IsChanged(node))
+            if (statusLoader != null && (statusLoader.IsChanged(node) || statusLoader.IsCheckedOut(node)))
                 return ItemIconImageType.Checkedout;
 
             return ItemIconImageType.Controlled;

@@ -1,9 +1,11 @@
 // Stand-in for GluonGui's workspace explorer: builds the tree of a workspace's items from the local store, marked
-// loaded or not by the workspace's configuration, and adds the private items found on disk.
+// loaded or not by the workspace's configuration, and adds the private items found on disk that ignore.conf doesn't
+// ignore.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using Codice.Client.BaseCommands;
 using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -34,13 +36,18 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 
         public static void AddPrivateItems(ConfigurationTreeNode directory, string path)
         {
+            AddPrivateItems(directory, path, path);
+        }
+
+        static void AddPrivateItems(ConfigurationTreeNode directory, string path, string clientPath)
+        {
             foreach (string entry in Directory.EnumerateFileSystemEntries(path).Order())
             {
                 string name = Path.GetFileName(entry);
                 bool bIsDirectory = Directory.Exists(entry);
                 ConfigurationTreeNode child = directory.Children.FirstOrDefault(node => node.Name == name);
 
-                if (child == null && name != PLASTIC_FOLDER)
+                if (child == null && name != PLASTIC_FOLDER && !GetStatus.IsIgnored(clientPath, entry))
                 {
                     child = new PrivateConfigurationTreeNode(
                         name, directory.ServerPath.TrimEnd('/') + "/" + name, directory, bIsDirectory,
@@ -49,7 +56,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
                 }
 
                 if (child != null && bIsDirectory)
-                    AddPrivateItems(child, entry);
+                    AddPrivateItems(child, entry, clientPath);
             }
         }
 

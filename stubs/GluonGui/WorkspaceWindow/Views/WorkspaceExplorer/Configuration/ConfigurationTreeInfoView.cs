@@ -48,6 +48,9 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
             if (node is PrivateConfigurationTreeNode)
                 return "Private";
 
+            if (statusLoader != null && statusLoader.IsCheckedOut(node))
+                return "Checked out";
+
             if (statusLoader != null && statusLoader.IsChanged(node))
                 return "Changed";
 

@@ -96,6 +96,9 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
                 result |= ExplorerViewMenuOperations.Checkin |
                     ExplorerViewMenuOperations.UndoCheckout | ExplorerViewMenuOperations.UndoChanges;
 
+            if (info.SelectedPaths.Any(path => path.IsCheckedOut))
+                result |= ExplorerViewMenuOperations.UndoCheckout | ExplorerViewMenuOperations.UndoChanges;
+
             return result;
         }
 

@@ -32,6 +32,13 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             return new LocalConfigurationNodeStatus(owner != Environment.UserName, owner == Environment.UserName);
         }
 
+        public bool IsCheckedOut(ConfigurationTreeNode node)
+        {
+            string owner;
+
+            return mLockOwners.TryGetValue(node.ServerPath, out owner) && owner == Environment.UserName;
+        }
+
         public bool IsChanged(ConfigurationTreeNode node)
         {
             if (node.IsDirectory || node is PrivateConfigurationTreeNode)

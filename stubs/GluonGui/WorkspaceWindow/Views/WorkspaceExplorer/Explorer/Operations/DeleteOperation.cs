@@ -25,7 +25,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
         {
             try
             {
-                foreach (string path in paths.Concat(metaPaths ?? new List<string>()))
+                foreach (string path in paths.Concat(metaPaths ?? new List<string>())
+                    .Concat(alternativePaths ?? new List<string>()))
                     DeletePath(path);
             }
             catch (Exception e)

@@ -26,7 +26,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                 node.Node.IsDirectory,
                 node.Node is PrivateConfigurationTreeNode,
                 statusLoader != null && statusLoader.IsChanged(node.Node),
-                node.Node.Parent == null);
+                node.Node.Parent == null,
+                statusLoader != null && statusLoader.IsCheckedOut(node.Node));
         }
     }
 }

@@ -46,9 +46,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
             Dictionary<string, RevisionInfo> revisions = store.GetWorkspaceRevisions(wkInfo);
             List<string> serverPaths = fullPaths.SelectMany(path => GetServerPaths(wkInfo, revisions, path)).ToList();
+            HashSet<string> loadedPaths = new HashSet<string>(store.GetLoadedPaths(wkInfo));
 
             foreach (string serverPath in serverPaths)
-                Restore(store, repSpec, wkInfo, serverPath, revisions[serverPath]);
+                Restore(store, repSpec, wkInfo, serverPath, revisions[serverPath], loadedPaths.Contains(serverPath));
 
             store.ReleaseLocks(repSpec, serverPaths, Environment.UserName);
         }
@@ -63,13 +64,15 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
         }
 
         static void Restore(
-            Store store, RepositorySpec repSpec, WorkspaceInfo wkInfo, string serverPath, RevisionInfo revision)
+            Store store, RepositorySpec repSpec, WorkspaceInfo wkInfo, string serverPath, RevisionInfo revision,
+            bool bIsLoaded)
         {
             string fullPath = Path.Combine(wkInfo.ClientPath, serverPath.TrimStart('/'));
 
-            if (!File.Exists(fullPath))
+            if (!File.Exists(fullPath) && !bIsLoaded)
                 return;
 
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
             File.WriteAllBytes(fullPath, store.GetRevisionContent(repSpec, revision.Id));
         }
     }
