@@ -74,11 +74,11 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void TheChangesetsViewListsTheChangesets()
+        public void TheChangesetsViewListsTheChangesetsWithTheirNumbers()
         {
             WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
-            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "second");
+            ChangesetInfo second = Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "second");
 
             ChangesetsView view = new ChangesetsView(
                 wkInfo, null, new ViewHost(), null, null, new GuiHelpEvents(),
@@ -87,6 +87,7 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => view.Table.Rows.Count >= 2);
 
             Assert.Contains("second", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            Assert.Contains(second.ChangesetId.ToString(), Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
             LetBackgroundWorkEnd();
         }
 

@@ -166,13 +166,15 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer
                 if (result.ResultAction == SearchFilesResult.Action.None)
                     return;
 
-                if (result.ResultAction == SearchFilesResult.Action.Locate)
+                if (result.ResultAction == SearchFilesResult.Action.Locate
+                    || result.ResultAction == SearchFilesResult.Action.Checkin)
                 {
                     mCheckinViewSwitcher.ShowCheckinView(result.SelectedPaths);
                     return;
                 }
 
-                if (result.ResultAction != SearchFilesResult.Action.ExpandSubtree)
+                if (result.ResultAction != SearchFilesResult.Action.ExpandSubtree
+                    && result.ResultAction != SearchFilesResult.Action.Select)
                     return;
 
                 if (result.SelectedPaths.Count == 0

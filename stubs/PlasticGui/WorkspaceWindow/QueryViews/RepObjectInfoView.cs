@@ -64,6 +64,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             new Dictionary<PlasticLocalization.Name, ColumnText>
             {
                 { PlasticLocalization.Name.IdColumn, GetNumber },
+                { PlasticLocalization.Name.ReviewIDColumn, GetNumber },
                 { PlasticLocalization.Name.ShelveColumn, GetNumber },
                 { PlasticLocalization.Name.OwnerColumn, GetOwner },
                 { PlasticLocalization.Name.ShelveOwnerColumn, GetOwner },
