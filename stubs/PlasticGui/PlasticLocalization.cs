@@ -169,6 +169,7 @@ namespace PlasticGui
             ChangelistDescriptionLabel,
             ChangelistNameLabel,
             Changeset,
+            ChangesToApply,
             ChangesetColumn,
             ChangesetNumberColumn,
             ChangesetObjectName,

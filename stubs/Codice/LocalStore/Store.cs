@@ -152,21 +152,22 @@ namespace Codice.LocalStore
 
         public Dictionary<string, RevisionInfo> GetWorkspaceRevisions(WorkspaceInfo wkInfo)
         {
-            WorkspaceData wk = GetWorkspace(wkInfo);
-            return GetRevisions(GetRepositorySpec(wkInfo), wk.ChangesetId);
+            RepositoryData rep = GetWorkspaceRepository(wkInfo);
+            return WorkspaceTree(GetWorkspace(wkInfo)).ToDictionary(
+                entry => entry.Key, entry => rep.Revisions.First(rev => rev.Id == entry.Value));
         }
 
         public List<string> GetLoadedPaths(WorkspaceInfo wkInfo)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
-            return wk.LoadedPaths ?? GetWorkspaceRepository(wk).Trees[wk.ChangesetId].Keys.ToList();
+            return wk.LoadedPaths ?? WorkspaceTree(wk).Keys.ToList();
         }
 
         public void SetLoadedPaths(WorkspaceInfo wkInfo, List<string> loadedPaths)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
             RepositoryData repository = GetWorkspaceRepository(wk);
-            Dictionary<string, long> tree = repository.Trees[wk.ChangesetId];
+            Dictionary<string, long> tree = WorkspaceTree(wk);
 
             foreach (string serverPath in GetLoadedPaths(wkInfo).Except(loadedPaths))
                 DeleteFile(wkInfo.ClientPath, serverPath);

@@ -57,6 +57,8 @@ namespace Codice.LocalStore
         public long BranchId { get; set; }
         public long ChangesetId { get; set; }
         public List<string> LoadedPaths { get; set; }
+        public Dictionary<string, long> UpdatedTree { get; set; }
+        public List<string> LocalChanges { get; set; }
     }
 
     public class SecuredPathData

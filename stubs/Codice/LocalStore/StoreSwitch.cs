@@ -24,6 +24,7 @@ namespace Codice.LocalStore
 
             wk.BranchId = branch.Id;
             wk.ChangesetId = branch.Changeset;
+            wk.UpdatedTree = null;
             Save();
         }
     }

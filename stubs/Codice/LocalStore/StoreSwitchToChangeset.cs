@@ -24,6 +24,7 @@ namespace Codice.LocalStore
 
             wk.BranchId = changeset.BranchId;
             wk.ChangesetId = changesetId;
+            wk.UpdatedTree = null;
             Save();
         }
     }

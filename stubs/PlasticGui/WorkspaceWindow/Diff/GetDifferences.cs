@@ -42,6 +42,12 @@ namespace PlasticGui.Diff
                 new Dictionary<string, RevisionInfo>() : store.GetRevisions(repSpec, baseId);
             Dictionary<string, RevisionInfo> after = store.GetRevisions(repSpec, targetId);
 
+            return ForRevisions(repSpec, before, after);
+        }
+
+        public List<ClientDiff> ForRevisions(
+            RepositorySpec repSpec, Dictionary<string, RevisionInfo> before, Dictionary<string, RevisionInfo> after)
+        {
             MountPointWithPath mount = new MountPointWithPath(new MountPoint(repSpec, "/"));
 
             return Compare(before, after)

@@ -35,8 +35,7 @@ namespace Codice.Client.BaseCommands
         {
             Store store = Store.Open();
             RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
-            long changesetId = store.GetWorkspaceChangeset(wkInfo).ChangesetId;
-            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(repSpec, changesetId);
+            Dictionary<string, RevisionInfo> revisions = store.GetWorkspaceRevisions(wkInfo);
 
             List<ChangeInfo> privates = GetPrivates(wkInfo.ClientPath, revisions);
 
@@ -55,8 +54,8 @@ namespace Codice.Client.BaseCommands
 
             if (Has(options, WorkspaceStatusOptions.Moved))
                 result.Changes.AddRange(MatchMoved(
-                    deleted, privates, path => store.GetContent(repSpec, changesetId,
-                        ServerPath(wkInfo.ClientPath, path)), movedOptions));
+                    deleted, privates, path => store.GetRevisionContent(repSpec,
+                        revisions[ServerPath(wkInfo.ClientPath, path)].Id), movedOptions));
 
             if (Has(options, WorkspaceStatusOptions.Deleted))
                 result.Changes.AddRange(deleted);

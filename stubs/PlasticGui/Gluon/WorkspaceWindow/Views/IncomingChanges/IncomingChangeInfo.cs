@@ -31,6 +31,11 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             return mDiff.DiffWithMount.Difference.Path;
         }
 
+        public string GetSourcePath()
+        {
+            return mDiff.DiffWithMount.Difference.SrcPath;
+        }
+
         public string GetPathString()
         {
             return mDiff.GetPathString();

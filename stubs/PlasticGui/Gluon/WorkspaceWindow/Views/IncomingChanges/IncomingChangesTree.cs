@@ -25,10 +25,11 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             if (head.ChangesetId == wkChangeset.ChangesetId)
                 return new IncomingChangesTree(new List<IncomingChangeCategory>());
 
-            List<ClientDiff> diffs = new GetDifferences().ForChangesets(repSpec, wkChangeset, head);
+            List<ClientDiff> diffs = new GetDifferences().ForRevisions(
+                repSpec, store.GetWorkspaceRevisions(wkInfo), store.GetRevisions(repSpec, head.ChangesetId));
 
             return new IncomingChangesTree(diffs
-                .GroupBy(diff => GetCategoryType(store, wkInfo, repSpec, wkChangeset, diff))
+                .GroupBy(diff => GetCategoryType(store, wkInfo, diff))
                 .OrderBy(group => group.Key)
                 .Select(group => new IncomingChangeCategory(group.Key, group, store, repSpec))
                 .ToList());
@@ -65,8 +66,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 category.Filter(filter, columnNames);
         }
 
-        static IncomingChangeCategory.Type GetCategoryType(
-            Store store, WorkspaceInfo wkInfo, RepositorySpec repSpec, ChangesetInfo wkChangeset, ClientDiff diff)
+        static IncomingChangeCategory.Type GetCategoryType(Store store, WorkspaceInfo wkInfo, ClientDiff diff)
         {
             Difference difference = diff.DiffWithMount.Difference;
 
@@ -78,20 +78,11 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                     return IncomingChangeCategory.Type.Moved;
             }
 
-            if (IsChangedInWorkspace(store, wkInfo, repSpec, wkChangeset, difference.Path))
+            if (store.HasLocalChange(wkInfo, difference.Path))
                 return IncomingChangeCategory.Type.FileConflicts;
 
             return difference.DiffType == DifferenceType.Deleted ?
                 IncomingChangeCategory.Type.Deleted : IncomingChangeCategory.Type.Changed;
-        }
-
-        static bool IsChangedInWorkspace(
-            Store store, WorkspaceInfo wkInfo, RepositorySpec repSpec, ChangesetInfo wkChangeset, string path)
-        {
-            string fullPath = Path.Combine(wkInfo.ClientPath, path.TrimStart('/'));
-
-            return File.Exists(fullPath) &&
-                !File.ReadAllBytes(fullPath).SequenceEqual(store.GetContent(repSpec, wkChangeset.ChangesetId, path));
         }
 
         readonly List<IncomingChangeCategory> mCategories;

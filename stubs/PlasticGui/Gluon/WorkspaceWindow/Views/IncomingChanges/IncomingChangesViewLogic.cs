@@ -1,13 +1,15 @@
 // Stand-in for Gluon's incoming changes view logic: the branch head's changes newer than the workspace from the local
-// store, the checked ones, and the update of the workspace to the branch head.
+// store, the checked ones, their update to the branch head (local changes kept) and the merge of file conflicts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.FsNodeReaders;
+using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -44,7 +46,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
 
         public interface IOutOfDateItemsOperations
         {
-            void Update(WorkspaceInfo wkInfo, string branchName);
+            void Update(WorkspaceInfo wkInfo, string branchName, List<string> serverPaths);
         }
 
         public interface IGetWorkingBranch
@@ -63,15 +65,15 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
         {
             void IApplyWorkspaceLocalChanges.Apply(WorkspaceInfo wkInfo)
             {
-                Store.Open().GetWorkspaceChangeset(wkInfo);
+                Store.Open().ApplyLocalChanges(wkInfo);
             }
         }
 
         public class OutOfDateItemsOperations : IOutOfDateItemsOperations
         {
-            void IOutOfDateItemsOperations.Update(WorkspaceInfo wkInfo, string branchName)
+            void IOutOfDateItemsOperations.Update(WorkspaceInfo wkInfo, string branchName, List<string> serverPaths)
             {
-                Store.Open().SwitchToBranch(wkInfo, branchName);
+                Store.Open().UpdateItems(wkInfo, branchName, serverPaths);
             }
         }
 
@@ -130,12 +132,15 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 mTree = IncomingChangesTree.Calculate(mWkInfo);
                 List<IncomingChangeInfo> changes = mTree.GetChanges();
 
+                if (changes.Count == 0)
+                    mSolvedConflicts.Clear();
+
                 mView.UpdateData(
                     mTree,
                     new List<ErrorMessage>(),
                     PlasticLocalization.GetString(PlasticLocalization.Name.UpdateButton),
                     BuildConflictsLabelData(changes),
-                    string.Format("{0} changes to apply", changes.Count));
+                    PlasticLocalization.GetString(PlasticLocalization.Name.ChangesToApply, changes.Count));
             }
             catch (Exception ex)
             {
@@ -163,7 +168,12 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             object mergeViewOptions,
             Action afterProcessMerges)
         {
-            UpdateToHead(afterProcessMerges);
+            UpdateToHead(() =>
+            {
+                mApplyWorkspaceLocalChanges.Apply(mWkInfo);
+                mOutOfDateItemsOperations.Update(
+                    mWkInfo, mGetWorkingBranch.GetWorkingBranch(mWkInfo).Name, GetPaths(changes));
+            }, afterProcessMerges);
         }
 
         public void ProcessMergesForConflicts(
@@ -174,7 +184,14 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             object mergeViewOptions,
             Action afterProcessMerges)
         {
-            UpdateToHead(afterProcessMerges);
+            string branchName = mGetWorkingBranch.GetWorkingBranch(mWkInfo).Name;
+            List<string> solved = new List<string>();
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+
+            waiter.Execute(
+                () => solved.AddRange(ResolveIncomingConflicts.Run(
+                    mWkInfo, branchName, contributorType, toolLauncher, conflicts)),
+                () => UpdateToHead(() => AddSolvedConflicts(solved, waiter.Exception), afterProcessMerges));
         }
 
         public void Cancel()
@@ -182,12 +199,11 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             mView.HideCancelButton();
         }
 
-        void UpdateToHead(Action afterProcessMerges)
+        void UpdateToHead(Action update, Action afterProcessMerges)
         {
             try
             {
-                mApplyWorkspaceLocalChanges.Apply(mWkInfo);
-                mOutOfDateItemsOperations.Update(mWkInfo, mGetWorkingBranch.GetWorkingBranch(mWkInfo).Name);
+                update();
                 mProgressControls.HideProgress();
 
                 CheckIncomingChanges.CheckIncomingChanges.ForWorkspace(mWkInfo, mUpdateIncomingChanges);
@@ -204,19 +220,41 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             }
         }
 
-        static PendingConflictsLabelData BuildConflictsLabelData(List<IncomingChangeInfo> changes)
+        void AddSolvedConflicts(List<string> solved, Exception exception)
         {
-            int conflicts = changes.Count(change =>
-                change.CategoryType == IncomingChangeCategory.Type.FileConflicts);
+            mSolvedConflicts.UnionWith(solved);
+
+            if (exception != null)
+                ExceptionDispatchInfo.Throw(exception);
+        }
+
+        PendingConflictsLabelData BuildConflictsLabelData(List<IncomingChangeInfo> changes)
+        {
+            List<string> pending = changes
+                .Where(change => change.CategoryType == IncomingChangeCategory.Type.FileConflicts)
+                .Select(change => change.GetPath())
+                .ToList();
 
             PendingConflictsLabelData result = new PendingConflictsLabelData();
-            result.HasPendingConflicts = conflicts > 0;
-            result.PendingConflictsOfTotalText = string.Format("{0}/{0}", conflicts);
-            result.PendingConflictsLabelText = "pending file conflicts";
+            result.HasPendingConflicts = pending.Count > 0;
+            result.PendingConflictsOfTotalText = string.Format(
+                "{0}/{1}", pending.Count, pending.Union(mSolvedConflicts).Count());
+            result.PendingConflictsLabelText = PlasticLocalization.GetString(PlasticLocalization.Name.PendingConflicts);
             return result;
         }
 
+        static List<string> GetPaths(List<IncomingChangeInfo> changes)
+        {
+            return changes
+                .SelectMany(change => new[] { change.GetPath(), change.GetSourcePath() })
+                .Where(path => path != null)
+                .Distinct()
+                .ToList();
+        }
+
         IncomingChangesTree mTree;
+
+        readonly HashSet<string> mSolvedConflicts = new HashSet<string>();
 
         readonly WorkspaceInfo mWkInfo;
         readonly IRefreshView mRefreshView;
