@@ -59,18 +59,16 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
         {
             string tempDir = Path.Combine(Path.GetTempPath(), "gluon-merge-" + Guid.NewGuid().ToString("N"));
             string name = Path.GetFileName(wkPath);
-            string result = Path.Combine(tempDir, "result_" + name);
+            string result = Path.Combine(tempDir, name);
             byte[] workspace = File.ReadAllBytes(wkPath);
-
-            Directory.CreateDirectory(tempDir);
 
             try
             {
                 string arguments = string.Format(
                     "\"-b={0}\" \"-bn={1}\" \"-s={2}\" \"-sn={3}\" \"-d={4}\" \"-dn={5}\" \"-r={6}\"",
-                    Save(tempDir, "base_" + name, baseContent), RevisionName(conflict.GetPath(), conflict.GetBaseRevision()),
-                    Save(tempDir, "incoming_" + name, incoming), RevisionName(conflict.GetPath(), conflict.GetRevision()),
-                    Save(tempDir, "workspace_" + name, workspace), conflict.GetPath(), result);
+                    Save(tempDir, "base", name, baseContent), RevisionName(conflict.GetPath(), conflict.GetBaseRevision()),
+                    Save(tempDir, "incoming", name, incoming), RevisionName(conflict.GetPath(), conflict.GetRevision()),
+                    Save(tempDir, "workspace", name, workspace), conflict.GetPath(), result);
 
                 bool bIsBinary = new[] { baseContent, incoming, workspace }.Any(content => Array.IndexOf(content, (byte)0) >= 0);
 
@@ -104,9 +102,10 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             return true;
         }
 
-        static string Save(string folder, string name, byte[] content)
+        static string Save(string tempDir, string contributor, string name, byte[] content)
         {
-            string result = Path.Combine(folder, name);
+            string result = Path.Combine(tempDir, contributor, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(result));
             File.WriteAllBytes(result, content);
             return result;
         }
