@@ -119,6 +119,7 @@ namespace Gluon.Tests
         static void Update(IncomingChangesView view, List<IncomingChangeInfo> ticked)
         {
             ticked.ForEach(change => change.IsChecked = true);
+            view.AutoRefresh();
             Ui.Click(Ui.ButtonWith(view, PlasticLocalization.GetString(PlasticLocalization.Name.UpdateButton)));
         }
 

@@ -150,7 +150,15 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
 
         public void AutoRefresh(DateTime scheduledTime)
         {
-            Refresh();
+            try
+            {
+                if (mTree == null || Signature(IncomingChangesTree.Calculate(mWkInfo)) != Signature(mTree))
+                    Refresh();
+            }
+            catch (Exception ex)
+            {
+                mDisplayException(ex);
+            }
         }
 
         public List<IncomingChangeInfo> GetCheckedChanges()
@@ -241,6 +249,12 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 "{0}/{1}", pending.Count, pending.Union(mSolvedConflicts).Count());
             result.PendingConflictsLabelText = PlasticLocalization.GetString(PlasticLocalization.Name.PendingConflicts);
             return result;
+        }
+
+        static string Signature(IncomingChangesTree tree)
+        {
+            return string.Join("\n", tree.GetChanges().Select(change => string.Format(
+                "{0} {1} {2}", change.CategoryType, change.GetPath(), change.GetRevision().Id)));
         }
 
         static List<string> GetPaths(List<IncomingChangeInfo> changes)
