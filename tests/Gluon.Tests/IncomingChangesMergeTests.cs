@@ -41,7 +41,8 @@ namespace Gluon.Tests
 
             Assert.Equal("merged .txt", Read(wk2, "a.txt"));
             Assert.Equal(new[] { "xmerge .txt" }, mLaunched);
-            Assert.Equal(Store.Open().GetBranchHead(wk2).ChangesetId, Store.Open().GetWorkspaceChangeset(wk2).ChangesetId);
+            Assert.Equal(
+                Store.Open().GetBranchHead(wk2).ChangesetId, Store.Open().GetWorkspaceChangeset(wk2).ChangesetId);
             Store.Open().Checkin(wk2, new[] { "a.txt" }, "merged");
         }
 
@@ -77,7 +78,8 @@ namespace Gluon.Tests
             MergeSelected(view, "/w.txt", operations.MergeKeepingWorkspaceChanges);
 
             Assert.Equal(new[] { "semanticmerge .cs", "binmerge .bin" }, mLaunched);
-            Assert.Equal(new[] { "merged .cs", "merged .bin", "theirs", "mine" }, files.Select(name => Read(wk2, name)));
+            Assert.Equal(
+                new[] { "merged .cs", "merged .bin", "theirs", "mine" }, files.Select(name => Read(wk2, name)));
             Assert.Empty(IncomingChangesTree.Calculate(wk2).GetChanges());
         }
 
@@ -126,7 +128,8 @@ namespace Gluon.Tests
         static void MergeSelected(IncomingChangesView view, string path, System.Action merge)
         {
             Source(view).RowSelection.Clear();
-            Source(view).RowSelection.Select(new IndexPath(0, Changes(view).FindIndex(change => change.GetPath() == path)));
+            Source(view).RowSelection.Select(
+                new IndexPath(0, Changes(view).FindIndex(change => change.GetPath() == path)));
             merge();
             Ui.RunJobsUntil(() => Changes(view).All(change => change.GetPath() != path));
         }
@@ -139,7 +142,8 @@ namespace Gluon.Tests
 
         static HierarchicalTreeDataGridSource<IPlasticTreeNode> Source(IncomingChangesView view)
         {
-            return Ui.Descendants<TreeDataGrid>(view).FirstOrDefault()?.Source as HierarchicalTreeDataGridSource<IPlasticTreeNode>;
+            return Ui.Descendants<TreeDataGrid>(view).FirstOrDefault()?.Source
+                as HierarchicalTreeDataGridSource<IPlasticTreeNode>;
         }
 
         static void Write(WorkspaceInfo wkInfo, string name, string text)

@@ -1,5 +1,5 @@
 // Stand-in for the version-control server: a workspace updated item by item to its branch head (its tree mixed until
-// it matches the head), its local changes applied first so that the update keeps them, and the loaded items only written.
+// it matches the head), its local changes applied first so that the update keeps them, only its loaded items written.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,8 +31,8 @@ namespace Codice.LocalStore
             if (!tree.TryGetValue(serverPath, out long revisionId))
                 return File.Exists(fullPath);
 
-            return IsLoaded(wk, tree, serverPath) && (!File.Exists(fullPath) ||
-                Hash(File.ReadAllBytes(fullPath)) != GetWorkspaceRepository(wk).Revisions.First(rev => rev.Id == revisionId).Hash);
+            return IsLoaded(wk, tree, serverPath) && (!File.Exists(fullPath) || Hash(File.ReadAllBytes(fullPath)) !=
+                GetWorkspaceRepository(wk).Revisions.First(rev => rev.Id == revisionId).Hash);
         }
 
         public void UpdateItems(WorkspaceInfo wkInfo, string branchName, List<string> serverPaths)
@@ -41,7 +41,9 @@ namespace Codice.LocalStore
             RepositoryData rep = GetWorkspaceRepository(wk);
             Dictionary<string, long> head = rep.Trees[rep.Branches.First(data => data.Name == branchName).Changeset];
             Dictionary<string, long> tree = WorkspaceTree(wk);
-            List<string> paths = serverPaths.Where(path => wk.LocalChanges == null || !wk.LocalChanges.Contains(path)).ToList();
+            List<string> paths = serverPaths
+                .Where(path => wk.LocalChanges == null || !wk.LocalChanges.Contains(path))
+                .ToList();
 
             foreach (string path in paths.Where(path => IsLoaded(wk, tree, path)))
                 WriteItem(wk, rep, head, path);

@@ -1,7 +1,6 @@
-// Stand-in for Gluon's incoming changes logic: the changes of the branch head newer than the workspace's changeset,
+// Stand-in for Gluon's incoming changes logic: the changes of the branch head newer than the workspace's items,
 // grouped as file conflicts (changed both in the workspace and on the branch), new, changed, moved and deleted.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 using Codice.Client.Commands;

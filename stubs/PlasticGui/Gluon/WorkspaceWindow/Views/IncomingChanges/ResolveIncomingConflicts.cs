@@ -34,7 +34,10 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
         }
 
         static bool Resolve(
-            WorkspaceInfo wkInfo, MergeContributorType contributorType, IToolLauncher toolLauncher, IncomingChangeInfo conflict)
+            WorkspaceInfo wkInfo,
+            MergeContributorType contributorType,
+            IToolLauncher toolLauncher,
+            IncomingChangeInfo conflict)
         {
             Store store = Store.Open();
             RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
@@ -66,14 +69,15 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             {
                 string arguments = string.Format(
                     "\"-b={0}\" \"-bn={1}\" \"-s={2}\" \"-sn={3}\" \"-d={4}\" \"-dn={5}\" \"-r={6}\"",
-                    Save(tempDir, "base", name, baseContent), RevisionName(conflict.GetPath(), conflict.GetBaseRevision()),
-                    Save(tempDir, "incoming", name, incoming), RevisionName(conflict.GetPath(), conflict.GetRevision()),
+                    Save(tempDir, "base", name, baseContent), RevisionName(conflict, conflict.GetBaseRevision()),
+                    Save(tempDir, "incoming", name, incoming), RevisionName(conflict, conflict.GetRevision()),
                     Save(tempDir, "workspace", name, workspace), conflict.GetPath(), result);
 
-                bool bIsBinary = new[] { baseContent, incoming, workspace }.Any(content => Array.IndexOf(content, (byte)0) >= 0);
+                bool bIsBinary = new[] { baseContent, incoming, workspace }.Any(
+                    content => Array.IndexOf(content, (byte)0) >= 0);
+                string tool = bIsBinary ? BINARY_MERGE_TOOL : string.Empty;
 
-                if (!toolLauncher.Launch(bIsBinary ? BINARY_MERGE_TOOL : string.Empty, arguments, SemanticExtension(name)) ||
-                    !File.Exists(result))
+                if (!toolLauncher.Launch(tool, arguments, SemanticExtension(name)) || !File.Exists(result))
                     return false;
 
                 return Write(wkPath, File.ReadAllBytes(result));
@@ -110,9 +114,9 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
             return result;
         }
 
-        static string RevisionName(string path, RevisionInfo revision)
+        static string RevisionName(IncomingChangeInfo conflict, RevisionInfo revision)
         {
-            return string.Format("{0}#cs:{1}", path, revision.Changeset);
+            return string.Format("{0}#cs:{1}", conflict.GetPath(), revision.Changeset);
         }
 
         const string BINARY_MERGE_TOOL = "binmerge";
