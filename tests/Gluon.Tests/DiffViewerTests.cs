@@ -10,6 +10,8 @@ using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
+using DiffAvalonia.Semantic.Outline;
+
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
@@ -97,6 +99,25 @@ namespace Gluon.Tests
             Assert.Equal(new[] { "/a.txt", "/new.txt" }, paths);
             Assert.Equal("one\nTWO\n", viewer.DiffControl.DstTextView.Text);
             Assert.Equal("changeset 2 changes", window.Title);
+        }
+
+        [AvaloniaFact]
+        public void TheDiffWindowShowsTheOutlineOfAChangedCSharpFile()
+        {
+            ShowViewer();
+            WriteFile("A.cs", "class A\n{\n    void Run()\n    {\n    }\n}\n");
+            Store.Open().Checkin(mWkInfo, new[] { "A.cs" }, "code");
+            WriteFile("A.cs", "class A\n{\n    void Run()\n    {\n        Run();\n    }\n}\n");
+            ChangesetInfo changeset = Store.Open().Checkin(mWkInfo, new[] { "A.cs" }, "changed");
+
+            DiffWindow window = DiffWindow.Diff(DiffWindowParametersBuilder.Build(
+                mWkInfo, mRepSpec, null, null, null, null, null, changeset), null);
+            DiffViewer viewer = window.DiffView.DiffViewer;
+            Ui.RunJobsUntil(() => viewer.Child == viewer.DiffControl && viewer.DiffControl.Differences.Count > 0);
+
+            SemanticOutlinePanel outline = Ui.Descendants<SemanticOutlinePanel>(viewer.DiffControl).Single();
+            Assert.True(outline.IsVisible);
+            Assert.Contains("method Run()", Ui.Descendants<TextBlock>(outline).Select(t => t.Text));
         }
 
         DiffViewer ShowViewer()

@@ -72,6 +72,8 @@ namespace DiffAvalonia
             mComparisonMethod = comparisonMethod;
             mComparisonMethodSaver = comparisonMethodSaver;
             mDiffViewerContainer = diffViewerContainer;
+            mMultiFileSemanticDiffInfoUpdater = multiFileSemanticDiffInfoUpdater;
+            mbUseSemanticDiff = bUseSemanticDiffByDefault;
 
             BuildComponents(parentWindow, codeReviewIconsBarListener);
 
@@ -98,6 +100,7 @@ namespace DiffAvalonia
             mMessagePanel.HandleMessage(data.Message);
             ShowEntry(mSrcPanel, mSrcHeader, data.Left, null);
             ShowEntry(mDstPanel, mDstHeader, data.Right, data.PathForEdition);
+            ShowSemanticOutline(data);
 
             mOptionsButton.SetInfo(mComparisonMethod, mDstPanel.CurrentLanguage, data);
 
@@ -159,6 +162,7 @@ namespace DiffAvalonia
             mSrcPanel.Dispose();
             mDstPanel.Dispose();
             mCodeReviewIconsBar?.Dispose();
+            mSemanticOutlinePanel.Dispose();
         }
 
         void IComparisonMethodListener.OnComparisonMethodChanged(ComparisonMethodTypes comparisonMethod)
@@ -453,11 +457,13 @@ namespace DiffAvalonia
             Control toolbar = BuildToolbar();
             Grid headers = BuildSidesGrid(mSrcHeader = BuildHeader(), mDstHeader = BuildHeader());
             mEditorsArea = new Panel { Children = { BuildSidesGrid(mSrcPanel, mDstPanel) } };
+            DockPanel sides = new DockPanel();
+            sides.AddChildren(new Control[] { headers }, null, mEditorsArea);
 
             this.AddChildren(
-                new Control[] { mMessagePanel, toolbar, headers },
+                new Control[] { mMessagePanel, toolbar },
                 null,
-                mEditorsArea,
+                BuildOutlineGrid(sides),
                 null,
                 null);
         }

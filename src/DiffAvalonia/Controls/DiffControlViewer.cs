@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
@@ -5,13 +6,15 @@ using Avalonia.Controls;
 using Codice.CM.Client.Differences;
 using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.SemanticMerge;
+using Codice.Tree;
 
+using DiffAvalonia.Semantic.Outline;
 using PlasticAvalonia.Diff;
 using XDiffGui;
 
 namespace DiffAvalonia
 {
-    internal partial class DiffControl : IBigFilePanelListener
+    internal partial class DiffControl : IBigFilePanelListener, ISemanticDifferencesNavigator
     {
         internal BigFileMessagePanel BigFileMessagePanel { get { return mBigFileMessagePanel; } }
 
@@ -46,6 +49,22 @@ namespace DiffAvalonia
             mDstPanel.TextEditor.TextArea.SetLineOnTop(line + 1);
         }
 
+        void ISemanticDifferencesNavigator.GoToDifference(Difference difference, string fileIdentifier)
+        {
+            Declaration src = (difference as DiffChanged)?.BaseDeclaration ??
+                (difference.Type == DifferenceType.DELETED ? difference.Declaration : null);
+
+            mbSyncingScroll = true;
+
+            if (src != null)
+                GoToLineOnLeftTextView(src.LocationSpan.StartLine - 1);
+
+            if (difference.Type != DifferenceType.DELETED)
+                GoToLineOnRightTextView(difference.Declaration.LocationSpan.StartLine - 1);
+
+            mbSyncingScroll = false;
+        }
+
         void IBigFilePanelListener.OnCalculateDifferencesButtonClick()
         {
             mBigFileDownloader?.DownloadFiles(mData, null);
@@ -76,11 +95,47 @@ namespace DiffAvalonia
             return bIsBigFile;
         }
 
+        void ShowSemanticOutline(DiffViewerData data)
+        {
+            SemanticDiffInfo info = mbUseSemanticDiff && File.Exists(data.Left.File) && File.Exists(data.Right.File) ?
+                SemanticDiffCalculator.ForFiles(data.Left.File, data.Right.File, data.Right.Encoding) : null;
+
+            if (info == null)
+            {
+                mSemanticOutlinePanel.HidePanel();
+                return;
+            }
+
+            mMultiFileSemanticDiffInfoUpdater?.UpdateSemanticDiffInfo(info);
+            mSemanticOutlinePanel.ClearDifferencesInfo();
+            mSemanticOutlinePanel.SetDifferencesInfo(info);
+            mSemanticOutlinePanel.ShowPanel();
+        }
+
+        Grid BuildOutlineGrid(Control sides)
+        {
+            Grid result = new Grid { ColumnDefinitions = new ColumnDefinitions("0,0,*") };
+            GridSplitter splitter = ControlBuilder.Splitters.CreateVerticalSplitter();
+            splitter.IsVisible = false;
+
+            mSemanticOutlinePanel = new SemanticOutlinePanel(
+                result.ColumnDefinitions[0], result.ColumnDefinitions[1], splitter, this);
+
+            Grid.SetColumn(splitter, 1);
+            Grid.SetColumn(sides, 2);
+            result.Children.AddRange(new Control[] { mSemanticOutlinePanel, splitter, sides });
+            return result;
+        }
+
         Panel mEditorsArea;
+        SemanticOutlinePanel mSemanticOutlinePanel;
         BigFileMessagePanel mBigFileMessagePanel;
         IBigFileDownloader mBigFileDownloader;
         IBigFileChecker mBigFileChecker;
         IRunAfterSetDifferencesInfo mRunAfterSetDifferencesInfo;
         bool mbBigFileAccepted;
+
+        readonly IMultiFileSemanticDiffInfoUpdater mMultiFileSemanticDiffInfoUpdater;
+        readonly bool mbUseSemanticDiff;
     }
 }
