@@ -10,6 +10,7 @@ using Codice.CM.Common;
 using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges;
+using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Locks;
 
 using AppUiFramework.DataGrid.Tree;
@@ -57,6 +58,32 @@ namespace Gluon.Tests
             Assert.Contains("only its owner", warning);
             Assert.Equal(1, locksAfterRelease);
             Assert.Empty(Store.Open().GetLocks(mRepSpec));
+        }
+
+        [AvaloniaFact]
+        public void TheUserSignedInToTheServerOwnsTheirCheckinsAndReleasesTheirLocks()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("level.txt");
+            UserAccounts.SaveAccount(mRepSpec.Server, "alice", "secret", SEIDWorkingMode.UPWorkingMode, null, null, null);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "level.txt"), "changed");
+            ChangesetInfo changeset = Store.Open().Checkin(wkInfo, new[] { "level.txt" }, "second");
+            Store.Open().Lock(wkInfo, "level.txt", "alice");
+            LocksView view = ShowLocksView();
+
+            view.LocksList.ListBox.SelectedIndex = 0;
+            view.Operations.ReleaseLocks();
+            Ui.RunJobsUntil(() => view.LocksList.ListBox.ItemCount == 0);
+
+            Assert.Equal("alice", changeset.Owner);
+            Assert.Empty(Store.Open().GetLocks(mRepSpec));
+        }
+
+        [Fact]
+        public void WithNoAccountSignedInToTheServerTheCurrentUserIsTheSystemUser()
+        {
+            UserAccounts.SaveAccount("other:8087", "alice", "secret", SEIDWorkingMode.UPWorkingMode, null, null, null);
+
+            Assert.Equal(Environment.UserName, Plastic.API.GetCurrentUser("localhost:8087").Name);
         }
 
         [AvaloniaFact]

@@ -524,7 +524,7 @@ namespace Codice.LocalStore
         {
             obj.Id = ++rep.LastObjectId;
             obj.GUID = Guid.NewGuid();
-            obj.Owner = Environment.UserName;
+            obj.Owner = UserInfo.Get().GetCurrentUserName(rep.Info.Server);
             obj.UtcTimeStamp = DateTime.UtcNow;
             return obj;
         }

@@ -52,7 +52,8 @@ namespace PlasticGui
 
         ResolvedUser IPlasticAPI.GetCurrentUser(string server)
         {
-            return new ResolvedUser(new SEID(Environment.UserName, false, null), Environment.UserName);
+            string name = UserInfo.Get().GetCurrentUserName(server);
+            return new ResolvedUser(new SEID(name, false, null), name);
         }
 
         RepositoryInfo IPlasticAPI.GetRootRepositoryInfo(string path)

@@ -1,5 +1,8 @@
-// Stand-in for the client library's user info: the name the local store records as owner of what this user makes.
+// Stand-in for the client library's user info: the name the local store records as owner of what this user makes
+// (on a server, the user of the account signed in to it).
 using System;
+
+using PlasticGui.WorkspaceWindow.Home;
 
 namespace Codice.Client.Common
 {
@@ -13,6 +16,11 @@ namespace Codice.Client.Common
         public string GetCurrentUserName()
         {
             return Environment.UserName;
+        }
+
+        public string GetCurrentUserName(string server)
+        {
+            return UserAccounts.Load().FindLast(account => account.Server == server)?.UserName ?? GetCurrentUserName();
         }
 
         static readonly UserInfo mInstance = new UserInfo();

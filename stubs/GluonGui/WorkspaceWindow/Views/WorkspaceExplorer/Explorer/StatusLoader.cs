@@ -11,6 +11,8 @@ using Codice.Client.GameUI.Status;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
+using PlasticGui;
+
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {
     public class StatusLoader
@@ -20,6 +22,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             mWkInfo = wkInfo;
             mLockOwners = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))
                 .ToDictionary(data => data.Path, data => data.Owner);
+            mUser = Plastic.API.GetCurrentUser(Store.Open().GetRepositorySpec(wkInfo).Server).Name;
         }
 
         public LocalConfigurationNodeStatus GetStatus(ConfigurationTreeNode node)
@@ -29,7 +32,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             if (!mLockOwners.TryGetValue(node.ServerPath, out owner))
                 return null;
 
-            return new LocalConfigurationNodeStatus(owner != Environment.UserName, owner == Environment.UserName);
+            return new LocalConfigurationNodeStatus(owner != mUser, owner == mUser);
         }
 
         public bool IsChanged(ConfigurationTreeNode node)
@@ -45,5 +48,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
         readonly WorkspaceInfo mWkInfo;
         readonly Dictionary<string, string> mLockOwners;
+        readonly string mUser;
     }
 }

@@ -97,7 +97,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             foreach (string file in files)
             {
                 if (!locked.Contains(ServerPaths.FromFullPath(wkInfo, file)))
-                    store.Lock(wkInfo, file, Environment.UserName);
+                    store.Lock(wkInfo, file, Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name);
             }
         }
 

@@ -50,7 +50,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             foreach (string serverPath in serverPaths)
                 Restore(store, repSpec, wkInfo, serverPath, revisions[serverPath]);
 
-            store.ReleaseLocks(repSpec, serverPaths, Environment.UserName);
+            store.ReleaseLocks(repSpec, serverPaths, Plastic.API.GetCurrentUser(repSpec.Server).Name);
         }
 
         static IEnumerable<string> GetServerPaths(
