@@ -10,6 +10,7 @@ using AppUiFramework.DataGrid;
 
 using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
+using Codice.CM.Common;
 
 using PlasticGui;
 
@@ -98,6 +99,22 @@ namespace Gluon.Tests
 
             List<ToolData> tools = ClientConfig.Get().GetClientConfigData().MergeTools;
             Assert.Equal(new[] { ".ext", "*" }, tools.Select(tool => tool.FileExtensions));
+        }
+
+        [AvaloniaFact]
+        public void TheIssueTrackersPageWorksOnTheLastOpenedWorkspace()
+        {
+            RepositorySpec repSpec = Plastic.API.CreateRepository("localhost:8087", "game").GetRepSpec();
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), repSpec);
+            Plastic.ConfigAPI.SaveLastOpenedWorkspace(wkInfo.ClientPath);
+
+            PreferencesWindow window = Open(Ui.ShowOwner(), PreferencesToolbarArea.TabItem.IssueTrackers);
+
+            Assert.DoesNotContain(
+                PlasticLocalization.GetString(PlasticLocalization.Name.NoWorkspaceLoaded),
+                Ui.Descendants<TextBlock>(window.ActiveView).Select(text => text.Text));
+            Assert.NotEmpty(Ui.Descendants<RadioButton>(window.ActiveView));
+            window.Close();
         }
 
         static string[] ShownExtensions(ToolsView view)

@@ -1,6 +1,4 @@
-// Stand-in for PlasticGui's configuration: the current workspace, the one that holds the working directory.
-using System;
-
+// Stand-in for PlasticGui's configuration: the current workspace, the one the program last opened (guiclient.conf).
 using Codice.CM.Common;
 
 namespace PlasticGui.Configuration
@@ -9,7 +7,7 @@ namespace PlasticGui.Configuration
     {
         public static WorkspaceInfo InfoFromConfig()
         {
-            return Plastic.API.GetWorkspaceFromPath(Environment.CurrentDirectory);
+            return Plastic.API.GetWorkspaceFromPath(Plastic.ConfigAPI.GetLastOpenedWorkspace());
         }
 
         public static string PathFromConfig()
