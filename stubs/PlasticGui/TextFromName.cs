@@ -13,7 +13,7 @@ namespace PlasticGui
             if (args == null || args.Length == 0)
                 return text;
 
-            string[] values = Array.ConvertAll(args, a => Convert.ToString(a));
+            string[] values = Array.ConvertAll(args, a => Convert.ToString(a is double d ? Math.Round(d, 2) : a));
             return text + ": " + string.Join(", ", values);
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -6,12 +7,16 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Media;
 
+using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
 using PlasticGui;
 using PlasticGui.Gluon;
+using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Topbar;
 
 using AppUiFramework.Controls.Notifications;
@@ -20,6 +25,7 @@ using PlasticAvalonia.WorkspaceWindow.Banner;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 using PlasticAvalonia.WorkspaceWindow.Views.Items;
 
+using GluonAvalonia;
 using GluonAvalonia.WorkspaceWindow.Topbar;
 
 using Xunit;
@@ -147,6 +153,50 @@ namespace Gluon.Tests
         {
             return string.Join(" ", Ui.Descendants<TextBlock>(wkTopbar.IncomingChangesNotificationPanel)
                 .Select(textBlock => textBlock.Text));
+        }
+
+        [AvaloniaFact]
+        public void TheOptionsMenuZoomScalesTheWindowContentAndShowsTheRoundedLevel()
+        {
+            GluonWindow window = ShowGluonWindow();
+            List<MenuItem> zoomItems = (List<MenuItem>)OptionsItem(window, PlasticLocalization.Name.Zoom).ItemsSource;
+
+            zoomItems[1].Command.Execute(null);
+            ScaleTransform scale = (ScaleTransform)Ui.Descendants<LayoutTransformControl>(window)[0].LayoutTransform;
+            string label = Ui.Descendants<TextBlock>(window).Select(text => text.Text).Last(text => text?.StartsWith("Zoom level") == true);
+            zoomItems[0].Command.Execute(null);
+
+            Assert.Equal(1.1, scale.ScaleX, 3);
+            Assert.EndsWith(": 110", label);
+        }
+
+        [AvaloniaFact]
+        public void TheOptionsMenuDarkThemeDarkensTheThemeBrushes()
+        {
+            GluonWindow window = ShowGluonWindow();
+            MenuItem darkTheme = OptionsItem(window, PlasticLocalization.Name.DarkTheme);
+
+            darkTheme.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            Color dark = ((ISolidColorBrush)window.Background).Color;
+            darkTheme.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Assert.True(dark.R < 0x40, dark.ToString());
+            Assert.True(((ISolidColorBrush)window.Background).Color.R > 0xC0);
+        }
+
+        static GluonWindow ShowGluonWindow()
+        {
+            GluonWindow result = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            result.Show();
+            return result;
+        }
+
+        static MenuItem OptionsItem(GluonWindow window, PlasticLocalization.Name name)
+        {
+            return ((List<Control>)window.Topbar.OptionsContextMenuButton.Menu.ItemsSource).OfType<MenuItem>()
+                .Single(item => (item.Header as string) == PlasticLocalization.GetString(name));
         }
 
         static WorkspaceInfo[] MenuWorkspaces(Control button)

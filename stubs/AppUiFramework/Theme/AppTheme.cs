@@ -32,6 +32,7 @@ namespace AppUiFramework.Theme
         public static void SwitchTheme(Name theme)
         {
             Application.Current.RequestedThemeVariant = theme == Name.Dark ? ThemeVariant.Dark : ThemeVariant.Light;
+            ThemeBrushes.UpdateColors();
         }
 
         public static void AddChangeListener(IChangeListener listener)

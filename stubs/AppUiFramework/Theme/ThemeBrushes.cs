@@ -1,4 +1,5 @@
-// Stand-in for the AppUiFramework UI toolkit: the theme's brushes, one per name, coloured by what the name says it is.
+// Stand-in for the AppUiFramework UI toolkit: the theme's brushes, one per name, coloured by what the name says it is;
+// the dark theme inverts their lightness, and a theme switch recolours the brushes already given out.
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +21,23 @@ namespace AppUiFramework.Theme
         }
 
         public static Color GetBrushColor(Name name)
+        {
+            Color color = GetLightColor(name);
+
+            if (AppTheme.CurrentTheme == AppTheme.Name.Light)
+                return color;
+
+            HslColor hsl = color.ToHsl();
+            return HslColor.ToRgb(hsl.H, hsl.S, DARK_MIN_LIGHTNESS + DARK_LIGHTNESS_RANGE * (1 - hsl.L), hsl.A);
+        }
+
+        public static void UpdateColors()
+        {
+            foreach (KeyValuePair<Name, IBrush> brush in mBrushes)
+                ((SolidColorBrush)brush.Value).Color = GetBrushColor(brush.Key);
+        }
+
+        static Color GetLightColor(Name name)
         {
             string text = name.ToString();
 
@@ -266,5 +284,7 @@ namespace AppUiFramework.Theme
         static readonly Dictionary<Name, IBrush> mBrushes = new Dictionary<Name, IBrush>();
 
         const string DEFAULT_COLOR = "#555555";
+        const double DARK_MIN_LIGHTNESS = 0.1;
+        const double DARK_LIGHTNESS_RANGE = 0.85;
     }
 }
