@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -6,10 +7,13 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using AvaloniaEdit;
 
+using Codice.Client.BaseCommands;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 
 using PlasticAvalonia.WorkspaceWindow.Views;
@@ -24,7 +28,9 @@ namespace Gluon.Tests
 {
     public class WorkspaceViewsTests : TempConfigDir,
         ICloseSideViewListener,
-        ShelvesView.IDiffViewContainer
+        ShelvesView.IDiffViewContainer,
+        GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations.ICheckinView,
+        IProgressOperationHandler, IUpdateProgress, IRefreshableView, IRefreshView
     {
         [AvaloniaFact]
         public void TheHistoryViewListsTheRevisionsAndShowsTheSelectedOneInTheDiffViewer()
@@ -79,6 +85,46 @@ namespace Gluon.Tests
             Assert.Contains("/menu.txt", TextsOf(mDiffContainer));
         }
 
+        [AvaloniaFact]
+        public void ApplyingAShelveBackKeepsAFileChangedOnBothSidesAndReportsItAsAConflict()
+        {
+            CheckinEach("a.txt", "one\n");
+            string file = Path.Combine(mWkInfo.ClientPath, "a.txt");
+            string menu = Path.Combine(mWkInfo.ClientPath, "menu.txt");
+            File.WriteAllText(file, "shelved\n");
+            File.WriteAllText(menu, "menu");
+            ChangesetInfo shelve = Store.Open().CreateShelve(
+                mWkInfo, Environment.UserName, new[] { "a.txt", "menu.txt" }, "work");
+            File.WriteAllText(file, "mine\n");
+            File.Delete(menu);
+
+            ShelvesView view = ShelvesView.BuildForGluon(
+                mWkInfo, mWindow, shelve, null, this, this, null, this, this, this, this,
+                null, null, null, null, null, null, null, null);
+            mDiffContainer.Children.Add(view);
+            Ui.RunJobsUntil(() => view.ShelvesList.GetSelectedShelve() != null);
+            view.ApplyShelveInWorkspace();
+            Ui.RunJobsUntil(() => mAppliedErrors != null);
+
+            Assert.Equal("/a.txt", Assert.Single(mAppliedErrors).Path);
+            Assert.Equal("mine\n", File.ReadAllText(file));
+            Assert.Equal("menu", File.ReadAllText(menu));
+        }
+
+        void GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations.ICheckinView.OnShelvesetApplied(
+            List<ErrorMessage> errorMessages)
+        {
+            mAppliedErrors = errorMessages;
+        }
+
+        bool IProgressOperationHandler.CheckOperationInProgress() { return false; }
+        void IUpdateProgress.ShowNoCancelableProgress() { }
+        void IUpdateProgress.ShowCancelableProgress() { }
+        void IUpdateProgress.RefreshProgress(UpdateProgress progress, UpdateProgressData data) { }
+        void IUpdateProgress.EndProgress() { }
+        void IRefreshableView.Refresh() { }
+        void IRefreshView.RefreshView(ViewType viewType) { }
+
         void ICloseSideViewListener.OnSideViewClosed(Panel view)
         {
         }
@@ -130,5 +176,6 @@ namespace Gluon.Tests
         WorkspaceInfo mWkInfo;
         Window mWindow;
         StackPanel mDiffContainer;
+        List<ErrorMessage> mAppliedErrors;
     }
 }

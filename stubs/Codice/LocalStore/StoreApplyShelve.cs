@@ -1,5 +1,5 @@
-// Stand-in for the version-control server: the files a shelve changed that the workspace's changeset changed too since
-// the shelve was made (conflicts when it is applied back).
+// Stand-in for the version-control server: the files a shelve changed that the workspace changed too since the shelve
+// was made, checked in or on disk, to another content (conflicts when it is applied back).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,10 +16,17 @@ namespace Codice.LocalStore
             RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
             ShelveData shelve = rep.Shelves.First(data => data.Info.ChangesetId == shelveId);
 
-            return shelve.Changes.Keys
-                .Where(serverPath => RevisionHash(rep, wk.ChangesetId, serverPath) !=
-                    RevisionHash(rep, shelve.Info.ParentId, serverPath))
+            return shelve.Changes
+                .Where(change => DiskHash(wkInfo.ClientPath, change.Key) != change.Value &&
+                    DiskHash(wkInfo.ClientPath, change.Key) != RevisionHash(rep, shelve.Info.ParentId, change.Key))
+                .Select(change => change.Key)
                 .ToList();
+        }
+
+        static string DiskHash(string clientPath, string serverPath)
+        {
+            string fullPath = FullPath(clientPath, serverPath);
+            return File.Exists(fullPath) ? Hash(File.ReadAllBytes(fullPath)) : null;
         }
 
         static string RevisionHash(RepositoryData rep, long changesetId, string serverPath)

@@ -43,16 +43,17 @@ namespace Codice.LocalStore
             Save();
         }
 
-        public List<string> ApplyShelve(WorkspaceInfo wkInfo, long shelveId)
+        public List<string> ApplyShelve(WorkspaceInfo wkInfo, long shelveId, List<string> keptPaths = null)
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
             ShelveData shelve = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId)
                 .Shelves.First(candidate => candidate.Info.ChangesetId == shelveId);
+            List<string> result = shelve.Changes.Keys.Except(keptPaths ?? new List<string>()).ToList();
 
-            foreach (KeyValuePair<string, string> change in shelve.Changes)
-                ApplyChange(wkInfo.ClientPath, change.Key, change.Value);
+            foreach (string path in result)
+                ApplyChange(wkInfo.ClientPath, path, shelve.Changes[path]);
 
-            return shelve.Changes.Keys.ToList();
+            return result;
         }
 
         public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)

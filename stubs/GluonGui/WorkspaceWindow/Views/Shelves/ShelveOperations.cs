@@ -1,5 +1,6 @@
 // Stand-in for GluonGui's shelve operations: applies a shelve's files to the partial workspace off the UI thread,
-// showing the update progress, then tells the check-in view and refreshes the views.
+// showing the update progress, then tells the check-in view (the files changed on both sides, left as they are, are
+// its errors) and refreshes the views.
 using System;
 using System.Collections.Generic;
 
@@ -39,11 +40,16 @@ namespace GluonGui.WorkspaceWindow.Views.Shelves
                 return;
 
             List<string> paths = null;
+            List<string> conflicts = null;
             updateProgress.ShowNoCancelableProgress();
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
             waiter.Execute(
-                delegate { paths = Store.Open().ApplyShelve(wkInfo, shelve.ChangesetId); },
+                delegate
+                {
+                    conflicts = Store.Open().GetShelveConflicts(wkInfo, shelve.ChangesetId);
+                    paths = Store.Open().ApplyShelve(wkInfo, shelve.ChangesetId, conflicts);
+                },
                 delegate
                 {
                     updateProgress.EndProgress();
@@ -57,12 +63,16 @@ namespace GluonGui.WorkspaceWindow.Views.Shelves
 
                     progressControls.ShowSuccess(PlasticLocalization.GetString(
                         PlasticLocalization.Name.ShelveAppliedSuccessfully, paths.Count));
-                    checkinView.OnShelvesetApplied(new List<ErrorMessage>());
+                    checkinView.OnShelvesetApplied(
+                        conflicts.ConvertAll(path => new ErrorMessage(path, CHANGED_ON_BOTH_SIDES)));
                     refreshableView.Refresh();
                     refreshView.RefreshView(ViewType.PendingChangesView);
                     shelvedChangesUpdater?.Update(DateTime.Now);
                     successOperationDelegate?.Invoke();
                 });
         }
+
+        const string CHANGED_ON_BOTH_SIDES =
+            "Changed in the workspace too since the shelve was made: kept as it is; merge the shelve's change by hand.";
     }
 }
