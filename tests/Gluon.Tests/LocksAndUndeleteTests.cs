@@ -64,7 +64,8 @@ namespace Gluon.Tests
         public void TheUserSignedInToTheServerOwnsTheirCheckinsAndReleasesTheirLocks()
         {
             WorkspaceInfo wkInfo = CreateWorkspace("level.txt");
-            UserAccounts.SaveAccount(mRepSpec.Server, "alice", "secret", SEIDWorkingMode.UPWorkingMode, null, null, null);
+            UserAccounts.SaveAccount(
+                mRepSpec.Server, "alice", "secret", SEIDWorkingMode.UPWorkingMode, null, null, null);
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "level.txt"), "changed");
             ChangesetInfo changeset = Store.Open().Checkin(wkInfo, new[] { "level.txt" }, "second");
             Store.Open().Lock(wkInfo, "level.txt", "alice");

@@ -163,7 +163,8 @@ namespace Gluon.Tests
 
             zoomItems[1].Command.Execute(null);
             ScaleTransform scale = (ScaleTransform)Ui.Descendants<LayoutTransformControl>(window)[0].LayoutTransform;
-            string label = Ui.Descendants<TextBlock>(window).Select(text => text.Text).Last(text => text?.StartsWith("Zoom level") == true);
+            string label = Ui.Descendants<TextBlock>(window).Select(text => text.Text)
+                .Last(text => text?.StartsWith("Zoom level") == true);
             zoomItems[0].Command.Execute(null);
 
             Assert.Equal(1.1, scale.ScaleX, 3);

@@ -65,7 +65,8 @@ namespace PlasticGui.SwitchAndShelve
                 DeleteKeptShelve(store, wkInfo, srcBranch);
 
             ChangesetInfo shelve = store.CreateShelve(
-                wkInfo, Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name, paths, KeptShelveComment(srcBranch));
+                wkInfo, Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name,
+                paths, KeptShelveComment(srcBranch));
 
             UndoChanges(store, wkInfo, paths);
 

@@ -64,7 +64,8 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 Store store = Store.Open();
                 List<string> paths = CheckinPaths.Get(changes);
                 ChangesetInfo created = bShelve ?
-                    store.CreateShelve(mWkInfo, Plastic.API.GetCurrentUser(store.GetRepositorySpec(mWkInfo).Server).Name, paths, comment) :
+                    store.CreateShelve(mWkInfo,
+                        Plastic.API.GetCurrentUser(store.GetRepositorySpec(mWkInfo).Server).Name, paths, comment) :
                     store.Checkin(mWkInfo, paths, comment);
 
                 mCheckinView.ClearComments();
