@@ -39,7 +39,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         {
             string owner;
 
-            return mLockOwners.TryGetValue(node.ServerPath, out owner) && owner == Environment.UserName;
+            return mLockOwners.TryGetValue(node.ServerPath, out owner) && owner == mUser;
         }
 
         public bool IsChanged(ConfigurationTreeNode node)
