@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -17,6 +18,8 @@ using AppUiFramework.Theme;
 
 using PlasticAvalonia;
 using PlasticAvalonia.Ui;
+
+using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 
 namespace GluonAvalonia
 {
@@ -56,6 +59,11 @@ namespace GluonAvalonia
 
             LaunchWindow.IWindowHandler windowHandler = new WindowHandler(
                 pingEventLoop, new GuiHelpEvents(), new PlasticWebRestApi(), desktop);
+            AppMenu.Initialize((AppMenu.IWindowHandler)windowHandler, PlasticFlavor.Gluon);
+
+            string plasticLink = desktop.Args?.FirstOrDefault(arg => arg.StartsWith(PLASTIC_LINK_PREFIX));
+            if (plasticLink != null)
+                return OpenPlasticLink(plasticLink, windowHandler);
 
             string lastWkPath = PlasticGui.Plastic.ConfigAPI.GetLastOpenedWorkspace();
             if (lastWkPath != null && PlasticGui.Plastic.API.GetWorkspaceFromPath(lastWkPath) != null)
@@ -63,5 +71,19 @@ namespace GluonAvalonia
 
             return windowHandler.OpenHome(new TraceTimer.Span("open home"));
         }
+
+        static Window OpenPlasticLink(string plasticLink, LaunchWindow.IWindowHandler windowHandler)
+        {
+            if (plasticLink.Contains(FILE_LINK_PART))
+                GluonProcessFilePlasticLink.ProcessLink(plasticLink, windowHandler);
+            else
+                OpenOrCreateWorkspace.FromPlasticLink(
+                    plasticLink, windowHandler, PlasticGui.Plastic.API.GetAllWorkspaces());
+
+            return windowHandler.GetExistingWindows(TraceTimer.Span.Empty).FirstOrDefault();
+        }
+
+        const string PLASTIC_LINK_PREFIX = "plastic://";
+        const string FILE_LINK_PART = "/file/";
     }
 }

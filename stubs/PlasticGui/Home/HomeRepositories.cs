@@ -6,6 +6,8 @@ using System.Linq;
 using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
+using Codice.LocalStore;
+using Codice.Utils;
 
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
@@ -92,6 +94,8 @@ namespace PlasticGui.WorkspaceWindow.Home
     {
         public static List<ProjectInfo> ForServer(string server, bool askForCredentials, bool filterDeleted)
         {
+            CheckUser(server);
+
             List<WorkspaceGuiEntry> workspaces = Plastic.API.GetAllWorkspaces();
 
             List<RepositoryWithWorkspaces> repositories = Plastic.API
@@ -107,6 +111,34 @@ namespace PlasticGui.WorkspaceWindow.Home
 
             return new List<ProjectInfo> { new ProjectInfo(defaultProject, repositories, true) };
         }
+
+        static void CheckUser(string server)
+        {
+            if (ServerUsers.GetWorkingMode(server) != SEIDWorkingMode.UPWorkingMode)
+                return;
+
+            if (UserAccounts.Load().Any(account => account.Server == server && PassesCredentials(account)))
+                return;
+
+            throw new UnauthorizedAccessException(string.Format(SIGN_IN_NEEDED, server));
+        }
+
+        static bool PassesCredentials(UserAccount account)
+        {
+            try
+            {
+                ServerUsers.CheckCredentials(
+                    account.Server, account.UserName,
+                    CryptoServices.GetDecryptedPassword(account.EncryptedPassword));
+                return true;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        const string SIGN_IN_NEEDED = "Sign in to {0} with a user and password of the server.";
     }
 
     public static class GetOrganizations

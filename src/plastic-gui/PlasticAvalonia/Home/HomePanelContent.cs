@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Avalonia.Controls;
 
@@ -6,6 +7,7 @@ using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
 
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
@@ -13,6 +15,7 @@ using AppUiFramework;
 using AppUiFramework.Controls;
 
 using PlasticAvalonia.Home.Repositories;
+using PlasticAvalonia.Home.Repositories.Accounts;
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 using PlasticAvalonia.Home.Repositories.Details;
 using PlasticAvalonia.Home.Workspaces;
@@ -68,6 +71,7 @@ namespace PlasticAvalonia.Home
             Children.Add(overlay);
 
             ShowView(ViewType.Repositories);
+            LoadAccounts(currentWkInfo);
         }
 
         internal void ShowView(ViewType viewType)
@@ -111,10 +115,12 @@ namespace PlasticAvalonia.Home
 
         void CreateAccountPanel.IContainer.Close(DialogResult dialogResult)
         {
+            ((AccountsPopupPanel.IAccountCreateListener)mRepositoriesPanel).OnAccountCreated(
+                mCreateAccountPanel.UserName, mCreateAccountPanel.AccountType);
             mCreateAccountPanel?.Dispose();
             mCreateAccountPanel = null;
             ShowView(ViewType.Repositories);
-            mSidebar.RefreshCurrentView();
+            ShowPanel(mRepositoriesPanel);
         }
 
         void NotifyStatusBar.INotify.ShowMessage(ViewType viewType, NotifyStatusBar.Message message)
@@ -123,6 +129,16 @@ namespace PlasticAvalonia.Home
                 return;
 
             mStatusBar.SetStatusBarMessage(message);
+        }
+
+        void LoadAccounts(WorkspaceInfo currentWkInfo)
+        {
+            List<UserAccount> accounts = UserAccounts.Load();
+            mRepositoriesPanel.AccountsCombo.SetAccounts(
+                accounts, RepositoriesPanel.SelectionData.CreateFromWorkspace(currentWkInfo), true);
+
+            if (accounts.Count == 0)
+                ((RepositoriesPanel.IHomePanel)this).ShowCreateAccountPanel();
         }
 
         CreateAccountContainerPanel mCreateAccountPanel;
