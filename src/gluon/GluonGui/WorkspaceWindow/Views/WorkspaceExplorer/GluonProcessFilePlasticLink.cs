@@ -36,7 +36,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer
                 GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.ProcessFilePlasticLink.ILaunchWorkspaceWindow.ForWkInfo(
                     WorkspaceInfo wkInfo)
             {
-                mOpenWorkspace.OpenWorkspace(wkInfo);
+                mOpenWorkspace.OpenWorkspace(wkInfo, ViewType.WorkspaceExplorerView);
 
                 return new GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.ProcessFilePlasticLink.WorkspaceWindow
                 {
