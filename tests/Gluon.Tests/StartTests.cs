@@ -13,6 +13,7 @@ using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home;
 
+using PlasticAvalonia;
 using PlasticAvalonia.Home.Repositories;
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces;
@@ -142,7 +143,11 @@ namespace Gluon.Tests
                 test.mArgs = args;
 
                 using (Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (sender, e) => test.mWindows.Add((Window)sender)))
-                    return (GluonWindow)App.Start(lifetime);
+                {
+                    GluonWindow result = (GluonWindow)App.Start(lifetime);
+                    AppMenu.Dispose();
+                    return result;
+                }
             }
 
             protected override object Invoke(MethodInfo method, object[] args)
