@@ -1,4 +1,4 @@
-// Stand-in for PlasticGui's Home logic: the server's repositories with their workspaces from the local store, and the cloud organizations of the client configuration.
+// Stand-in for PlasticGui's Home logic: the server's repositories with their workspaces from the local store (a user/password server lists them only for a saved account whose credentials pass), and the cloud organizations of the client configuration.
 using System;
 using System.Collections.Generic;
 using System.Linq;
