@@ -1,5 +1,6 @@
 // Stand-in for PlasticGui's configuration: the GUI settings, kept in the Configuration section of guiclient.conf in
-// the client config folder (the windows keep their sections in the same file).
+// the client config folder (the windows keep their sections in the same file, each change read and written whole under
+// one lock, so that threads saving at once lose none).
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -72,32 +73,39 @@ namespace PlasticGui
 
         public void Save()
         {
-            JsonObject file = ReadFile(mConfigFile);
-            file[SECTION] = JsonSerializer.SerializeToNode(mConfiguration);
-
-            Directory.CreateDirectory(Path.GetDirectoryName(mConfigFile));
-            File.WriteAllText(mConfigFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            WriteSection(mConfigFile, SECTION, JsonSerializer.SerializeToNode(mConfiguration));
         }
 
         public static JsonNode ReadSection(string section)
         {
-            return ReadFile(GetConfigFile())[section]?.DeepClone();
+            lock (mFileLock)
+                return ReadFile(GetConfigFile())[section]?.DeepClone();
         }
 
         public static void WriteSection(string section, JsonNode value)
         {
-            string configFile = GetConfigFile();
-            JsonObject file = ReadFile(configFile);
-            file[section] = value;
+            WriteSection(GetConfigFile(), section, value);
+        }
 
-            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
-            File.WriteAllText(configFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        static void WriteSection(string configFile, string section, JsonNode value)
+        {
+            lock (mFileLock)
+            {
+                JsonObject file = ReadFile(configFile);
+                file[section] = value;
+
+                string tempFile = configFile + ".tmp";
+                Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+                File.WriteAllText(tempFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+                File.Move(tempFile, configFile, true);
+            }
         }
 
         PlasticGuiConfig(string configFile)
         {
             mConfigFile = configFile;
-            mConfiguration = ReadFile(configFile)[SECTION]?.Deserialize<GuiConfiguration>() ?? new GuiConfiguration();
+            lock (mFileLock)
+                mConfiguration = ReadFile(configFile)[SECTION]?.Deserialize<GuiConfiguration>() ?? new GuiConfiguration();
         }
 
         static JsonObject ReadFile(string configFile)
@@ -113,6 +121,7 @@ namespace PlasticGui
         readonly GuiConfiguration mConfiguration;
 
         static PlasticGuiConfig mInstance;
+        static readonly object mFileLock = new object();
 
         const string CONFIG_FILE = "guiclient.conf";
         const string SECTION = "Configuration";

@@ -346,7 +346,7 @@ namespace GluonAvalonia
 
         void IWorkspaceWindow.UpdateTitle() { if (mCurrentWkInfo != null) SetTitle(mCurrentWkInfo); }
 
-        void IWorkspaceWindow.RefreshView(ViewType viewType) { mWorkspacePanel?.Tabbar?.RefreshCurrentView(); }
+        void IWorkspaceWindow.RefreshView(ViewType viewType) { mWorkspacePanel?.ViewHost.RefreshView(viewType); }
 
         void IWorkspaceWindow.FocusWorkspaceExplorerPath(string itemPath, string changeset)
         {

@@ -44,13 +44,39 @@ namespace PlasticGui.SwitchAndShelve
             IApplyShelveWithConflictsQuestionerBuilder applyQuestioner,
             IEnableSwitchAndShelveFeatureDialog enableFeatureDialog)
         {
+            return Switch(
+                wkInfo, branchName, store => store.SwitchToBranch(wkInfo, branchName),
+                shelveQuestioner, applyQuestioner, enableFeatureDialog);
+        }
+
+        public static bool SwitchToChangeset(
+            WorkspaceInfo wkInfo,
+            string branchName,
+            long changesetId,
+            IShelvePendingChangesQuestionerBuilder shelveQuestioner,
+            IApplyShelveWithConflictsQuestionerBuilder applyQuestioner,
+            IEnableSwitchAndShelveFeatureDialog enableFeatureDialog)
+        {
+            return Switch(
+                wkInfo, branchName, store => store.SwitchToChangeset(wkInfo, changesetId),
+                shelveQuestioner, applyQuestioner, enableFeatureDialog);
+        }
+
+        static bool Switch(
+            WorkspaceInfo wkInfo,
+            string branchName,
+            Action<Store> doSwitch,
+            IShelvePendingChangesQuestionerBuilder shelveQuestioner,
+            IApplyShelveWithConflictsQuestionerBuilder applyQuestioner,
+            IEnableSwitchAndShelveFeatureDialog enableFeatureDialog)
+        {
             Store store = Store.Open();
             string srcBranch = store.GetWorkingBranch(wkInfo).Name;
             List<string> paths = GetPendingPaths(wkInfo);
 
             if (paths.Count == 0)
             {
-                store.SwitchToBranch(wkInfo, branchName);
+                doSwitch(store);
                 ApplyKeptShelve(store, wkInfo, branchName, applyQuestioner);
                 return true;
             }
@@ -69,7 +95,7 @@ namespace PlasticGui.SwitchAndShelve
 
             UndoChanges(store, wkInfo, paths);
 
-            store.SwitchToBranch(wkInfo, branchName);
+            doSwitch(store);
 
             if (action == ShelvePendingChangesAction.DoNotShelve)
                 return ApplyShelve(store, wkInfo, shelve.ChangesetId, branchName, applyQuestioner);

@@ -1,10 +1,10 @@
-// Stand-in for PlasticGui's switch operation: the workspace switched to a changeset of the local store, then the views told.
+// Stand-in for PlasticGui's switch operation: the workspace switched to a changeset of the local store through switch
+// and shelve, then the views told.
 using System;
 
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
-using Codice.LocalStore;
 
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 
@@ -37,8 +37,12 @@ namespace PlasticGui.WorkspaceWindow
             try
             {
                 beforeSwitch?.Invoke();
-                Store.Open().SwitchToChangeset(wkInfo, changesetId);
+                bool bSwitched = SwitchAndShelveOperation.SwitchToChangeset(
+                    wkInfo, branchName, changesetId, shelveQuestioner, new SwitchQuestions(), enableFeatureDialog);
                 progressControls?.HideProgress();
+
+                if (!bSwitched)
+                    return;
 
                 pendingChangesUpdater?.Update(DateTime.Now);
                 incomingChangesUpdater?.Update(DateTime.Now);

@@ -20,6 +20,7 @@ namespace PlasticAvalonia.WorkspaceWindow.BranchesList
         internal interface IOperations
         {
             void SwitchToBranch(BranchInfo branch);
+            void CreateBranch(string proposedName);
         }
 
         internal TextBox FilterTextBox { get { return mFilterTextBox; } }
@@ -139,7 +140,7 @@ namespace PlasticAvalonia.WorkspaceWindow.BranchesList
             mEventExceptionsCatcher.SetSelectionChangedEvent(mListBox, ListBox_SelectionChanged);
 
             mErrorPanel = new ErrorPanel(this);
-            mEmptyStatePanel = new EmptyStatePanel(() => mFilterTextBox.Text);
+            mEmptyStatePanel = new EmptyStatePanel(() => mFilterTextBox.Text, mOperations.CreateBranch);
 
             Panel content = new Panel();
             content.Children.Add(mListBox);

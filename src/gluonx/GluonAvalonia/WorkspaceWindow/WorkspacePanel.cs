@@ -97,6 +97,11 @@ namespace GluonAvalonia.WorkspaceWindow
             get { return mTabbar; }
         }
 
+        internal IRefreshView ViewHost
+        {
+            get { return mViewHost; }
+        }
+
         internal WorkspaceInfo WorkspaceInfo
         {
             get { return mCurrentWkInfo; }

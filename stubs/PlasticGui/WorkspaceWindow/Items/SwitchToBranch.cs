@@ -1,6 +1,8 @@
-// Stand-in for PlasticGui's switch operation: the workspace's items replaced by the head of another branch.
+// Stand-in for PlasticGui's switch operation: the workspace switched to the head of another branch through switch and
+// shelve, its questions asked in message boxes.
 using Codice.CM.Common;
-using Codice.LocalStore;
+
+using PlasticGui.SwitchAndShelve;
 
 namespace PlasticGui.WorkspaceWindow.Items
 {
@@ -8,7 +10,8 @@ namespace PlasticGui.WorkspaceWindow.Items
     {
         public static void Run(WorkspaceInfo wkInfo, BranchInfo branch)
         {
-            Store.Open().SwitchToBranch(wkInfo, branch.Name);
+            SwitchQuestions questions = new SwitchQuestions();
+            SwitchAndShelveOperation.SwitchToBranch(wkInfo, branch.Name, questions, questions, questions);
         }
     }
 }

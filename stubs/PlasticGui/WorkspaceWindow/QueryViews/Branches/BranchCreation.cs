@@ -1,8 +1,7 @@
 // Stand-in for PlasticGui's branch creation: the data of the create branch dialog, where it starts (a branch's head
 // or a changeset), the check of its name, and its creation in the local store as a child of the starting branch,
-// marking the chosen task as open and switching the workspaces on the starting branch to it.
+// marking the chosen task as open (the dialog's caller switches its own workspace to it when asked).
 using System;
-using System.Linq;
 
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
@@ -90,19 +89,12 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
         static void CreateBranch(BranchCreationData data)
         {
             Store store = Store.Open();
-            BranchInfo branch = store.CreateBranch(
+            store.CreateBranch(
                 data.RepSpec, data.ParentBranch.Name, data.BranchName.Trim(), data.Comment, data.ChangesetId);
 
             if (data.TaskToMarkAsOpen != null)
                 data.TaskToMarkAsOpen.Extension.MarkTaskAsOpen(
                     data.TaskToMarkAsOpen.TaskId, data.TaskToMarkAsOpen.User);
-
-            if (!data.SwitchToBranch)
-                return;
-
-            foreach (WorkspaceInfo wkInfo in store.GetWorkspaces().Where(
-                wk => data.ParentBranch.Equals(store.GetWorkingBranch(wk))))
-                store.SwitchToBranch(wkInfo, branch.Name);
         }
 
         static readonly char[] INVALID_CHARS = "/\\@:#\"*?<>|\t\r\n".ToCharArray();

@@ -1,17 +1,21 @@
 using Avalonia.Controls;
 using Avalonia.Layout;
 
+using Codice.Client.BaseCommands.Config;
 using Codice.CM.Common;
 
 using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow.QueryViews;
+using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.Topbar;
 
 using PlasticAvalonia.WorkspaceWindow.BranchesList;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 using PlasticAvalonia.WorkspaceWindow.Topbar.WorkingObjectInfo;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 
 namespace GluonAvalonia.WorkspaceWindow.Topbar
 {
@@ -96,6 +100,21 @@ namespace GluonAvalonia.WorkspaceWindow.Topbar
 
             mRefreshView.RefreshView(ViewType.WorkspaceExplorerView);
             mWorkspaceWindow.UpdateTitle();
+        }
+
+        async void BranchesListPopupPanel.IOperations.CreateBranch(string proposedName)
+        {
+            mWorkingObjectInfoButton.HideFlyout();
+
+            RepositorySpec repSpec = PlasticGui.Plastic.API.GetRepositorySpec(mWkInfo);
+            BranchCreationData data = await CreateBranchDialog.CreateBranchFromMainOrCurrentBranchAsync(
+                GlobalConfig.Instance, repSpec, PlasticGui.Plastic.API.GetMainBranch(repSpec),
+                QueryViewsOperations.CalculateWorkingObject(mWkInfo).BranchInfo,
+                (Window)TopLevel.GetTopLevel(this), true, proposedName);
+
+            if (data != null && data.Result && data.SwitchToBranch)
+                ((BranchesListPopupPanel.IOperations)this).SwitchToBranch(
+                    new BranchInfo { Name = data.ParentBranch.Name + "/" + data.BranchName.Trim() });
         }
 
         void BuildComponents(IOpenWorkspace openWorkspace, IGluonViewSwitcher switcher)
