@@ -80,22 +80,6 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void SwitchWorkspaceMovesItToTheNewBranchKeepingItsChanges()
-        {
-            RepositorySpec repSpec = CreateRepository();
-            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), repSpec);
-            string file = Path.Combine(wkInfo.ClientPath, "a.txt");
-            File.WriteAllText(file, "first");
-            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "first");
-            File.WriteAllText(file, "changed");
-
-            CreateBranch(repSpec, true, dialog => TryName(dialog, "task1"));
-
-            Assert.Equal("/main/task1", Store.Open().GetWorkingBranch(wkInfo).Name);
-            Assert.Equal("changed", File.ReadAllText(file));
-        }
-
-        [AvaloniaFact]
         public void ABranchCreatedFromAChangesetStartsAtIt()
         {
             RepositorySpec repSpec = CreateRepository();

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -7,18 +9,23 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
 using PlasticGui;
 using PlasticGui.Gluon;
+using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.Topbar;
 
 using AppUiFramework.Controls.Notifications;
 
+using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Banner;
+using PlasticAvalonia.WorkspaceWindow.BranchesList;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 using PlasticAvalonia.WorkspaceWindow.Views.Items;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 
 using GluonAvalonia.WorkspaceWindow.Topbar;
 
@@ -49,6 +56,86 @@ namespace Gluon.Tests
             Assert.Equal("/main/task", Store.Open().GetWorkingBranch(wkInfo).Name);
             Assert.StartsWith("/main/task@game@", wkTopbar.WorkingObjectInfoButton.ObjectTextBlock.Text);
             Assert.Equal(ViewType.WorkspaceExplorerView, fakes.RefreshedView);
+        }
+
+        [AvaloniaFact]
+        public void ABranchCreatedFromTheEmptyListNeedsANameAndSwitchesOnlyThisWorkspace()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("game", "game_wk");
+            WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
+                "game_wk2", Path.Combine(TempDir, "game_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
+            WorkspaceTopbar wkTopbar = OpenInTopbar(wkInfo, new Fakes());
+            string proposedName = null;
+            string emptyNameError = null;
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(wkTopbar), shown =>
+            {
+                CreateBranchDialog dialog = (CreateBranchDialog)shown;
+                TextBox name = ((CreateBranchManualModePanel)dialog.SelectedTabItemContent).BranchNameEntry;
+                proposedName = name.Text;
+                name.Text = string.Empty;
+                Ui.Click(dialog.OkButton);
+                emptyNameError = dialog.NotificationLabel.Text;
+                name.Text = proposedName;
+                Ui.Click(dialog.OkButton);
+            });
+
+            Click(wkTopbar.WorkingObjectInfoButton);
+            BranchesListPopupPanel popup = wkTopbar.WorkingObjectInfoButton.BranchesListPopupPanel;
+            popup.FilterTextBox.Text = "task1";
+            Ui.Click(Ui.ButtonWith(popup, PlasticLocalization.GetString(PlasticLocalization.Name.CreateBranchButton)));
+            Ui.RunJobsUntil(() => Store.Open().GetWorkingBranch(wkInfo).Name == "/main/task1");
+
+            Assert.Equal("task1", proposedName);
+            Assert.Equal("The branch name cannot be empty.", emptyNameError);
+            Assert.Equal("/main/task1", Store.Open().GetWorkingBranch(wkInfo).Name);
+            Assert.Equal("/main", Store.Open().GetWorkingBranch(otherWkInfo).Name);
+        }
+
+        [AvaloniaFact]
+        public void SwitchingWithPendingChangesShelvesThemAndSwitchingBackBringsThemBack()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("game", "game_wk");
+            string file = Path.Combine(wkInfo.ClientPath, "a.txt");
+            File.WriteAllText(file, "first");
+            Store.Open().Checkin(wkInfo, new string[] { "a.txt" }, "first");
+            Store.Open().CreateBranch(Plastic.API.GetRepositorySpec(wkInfo), "/main", "task", "task work");
+            File.WriteAllText(file, "mine");
+            SwitchAndShelveSetting.Save(true);
+            WorkspaceTopbar wkTopbar = OpenInTopbar(wkInfo, new Fakes());
+            Window window = (Window)TopLevel.GetTopLevel(wkTopbar);
+            GuiMessage.Initialize(new PlasticGuiMessage(window));
+            Ui.WhenDialogShown(window, dialog => Ui.Click(Ui.ButtonWith(
+                dialog, PlasticLocalization.GetString(PlasticLocalization.Name.ShelveAndSwitchRadioOption))));
+
+            SelectBranch(wkTopbar, "/main/task");
+
+            Assert.Equal("first", File.ReadAllText(file));
+            Assert.Single(Store.Open().GetShelves(Plastic.API.GetRepositorySpec(wkInfo)));
+
+            SelectBranch(wkTopbar, "/main");
+
+            Assert.Equal("mine", File.ReadAllText(file));
+            Assert.Empty(Store.Open().GetShelves(Plastic.API.GetRepositorySpec(wkInfo)));
+        }
+
+        [AvaloniaFact]
+        public void RecentWorkspacesSavedWhileAnotherThreadSavesTheLastOpenedOneAreKept()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("docs", "docs_wk");
+            RecentWorkspacesList recent = new RecentWorkspacesList(5, new List<WorkspaceInfo> { wkInfo });
+            recent.Add(wkInfo);
+
+            Task lastOpened = Task.Run(() =>
+            {
+                for (int i = 0; i < 200; i++)
+                    Plastic.ConfigAPI.SaveLastOpenedWorkspace(wkInfo.ClientPath);
+            });
+            for (int i = 0; i < 200; i++)
+                recent.Save();
+            lastOpened.Wait();
+
+            Assert.Equal(new[] { wkInfo }, new RecentWorkspacesList(5, new List<WorkspaceInfo> { wkInfo }).AsList());
+            Assert.Equal(wkInfo.ClientPath, Plastic.ConfigAPI.GetLastOpenedWorkspace());
         }
 
         [AvaloniaFact]
@@ -141,6 +228,13 @@ namespace Gluon.Tests
             topbar.ShowForWorkspaceView();
             UpdateWorkspaceInfoBar.UpdateWorkspaceInfo(wkInfo, result, result);
             return result;
+        }
+
+        static void SelectBranch(WorkspaceTopbar wkTopbar, string branchName)
+        {
+            Click(wkTopbar.WorkingObjectInfoButton);
+            ListBox branches = wkTopbar.WorkingObjectInfoButton.BranchesListPopupPanel.BranchesListBox;
+            branches.SelectedItem = branches.ItemsSource.OfType<BranchInfo>().First(branch => branch.Name == branchName);
         }
 
         static string IncomingChangesText(WorkspaceTopbar wkTopbar)

@@ -16,6 +16,7 @@ using GluonGui.WorkspaceWindow.Views.Checkin;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using PlasticGui;
 using PlasticGui.SwitchAndShelve;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.CheckShelvedChanges;
@@ -115,6 +116,29 @@ namespace Gluon.Tests
 
             Assert.Equal("mine", File.ReadAllText(FilePath(wkInfo)));
             Assert.Empty(Store.Open().GetShelves(Plastic.API.GetRepositorySpec(wkInfo)));
+        }
+
+        [AvaloniaFact]
+        public void SwitchingToAChangesetAsksWhatToDoWithThePendingChangesFirst()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("one");
+            Store.Open().SwitchToBranch(wkInfo, "/main/task");
+            File.WriteAllText(FilePath(wkInfo), "task");
+            ChangesetInfo taskChange = Store.Open().Checkin(wkInfo, new[] { FilePath(wkInfo) }, "task change");
+            Store.Open().SwitchToBranch(wkInfo, "/main");
+            File.WriteAllText(FilePath(wkInfo), "mine");
+            SwitchAndShelveSetting.Save(true);
+            Window owner = Ui.ShowOwner();
+            Ui.WhenDialogShown(owner, dialog => Ui.Click(Ui.ButtonWith(
+                dialog, PlasticLocalization.GetString(PlasticLocalization.Name.Cancel))));
+
+            new SwitchToUIOperation().SwitchToChangeset(
+                wkInfo, Plastic.API.GetRepositorySpec(wkInfo), "/main/task", taskChange.ChangesetId,
+                null, null, null, null, null, null, null, null,
+                new ShelvePendingChangesQuestionerBuilder(owner), null, null, null, null);
+
+            Assert.Equal("/main", Store.Open().GetWorkingBranch(wkInfo).Name);
+            Assert.Equal("mine", File.ReadAllText(FilePath(wkInfo)));
         }
 
         [AvaloniaFact]

@@ -22,6 +22,7 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 
+using GluonAvalonia.WorkspaceWindow.Views.Changesets;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -31,6 +32,7 @@ using PlasticAvalonia.Ui;
 
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow;
 
 using Codice.Client.Common.WebApi;
 using GluonAvalonia;
@@ -194,6 +196,59 @@ namespace Gluon.Tests
             Assert.Equal("a = 1", File.ReadAllText(srcFile));
             Assert.True(view.ConfigureButton.IsVisible);
             ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
+        public void UpdatingSelectedItemsWritesOnlyTheirUnchangedLoadedFilesAndMovesToTheHeadWhenNoneIsLeft()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            WorkspaceInfo other = Plastic.API.CreateWorkspace(
+                "game_wk2", Path.Combine(TempDir, "game_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
+            foreach (string path in new[] { "src/a.cs", "src/b.cs", "docs/readme.txt" })
+                File.WriteAllText(Path.Combine(other.ClientPath, path), "new " + path);
+            ChangesetInfo head = Store.Open().Checkin(
+                other, new[] { "src/a.cs", "src/b.cs", "docs/readme.txt" }, "second");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs"), "mine");
+            Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/src/a.cs", "/src/b.cs" });
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            UpdateSelected(view, Path.Combine(wkInfo.ClientPath, "src", "a.cs"));
+
+            Assert.Equal("new src/a.cs", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs")));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+            Assert.False(File.Exists(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt")));
+
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs"), "b = 1");
+            UpdateSelected(view, Path.Combine(wkInfo.ClientPath, "src"));
+
+            Assert.Equal("new src/b.cs", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+            Assert.Equal(head.ChangesetId, Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId);
+            ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
+        public void RefreshingAViewByItsTypeRefreshesThatViewNotTheShownOne()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(OpenExplorerView(wkInfo));
+            window.WorkspacePanel.ShowView(ViewType.ChangesetsView);
+            ChangesetsView changesets = Ui.Descendants<ChangesetsView>(window).Single();
+            Ui.RunJobsUntil(() => changesets.Table.Rows.Count == 2);
+            window.WorkspacePanel.ShowView(ViewType.WorkspaceExplorerView);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "a = 2");
+            Store.Open().Checkin(wkInfo, new[] { "src/a.cs" }, "second");
+
+            ((IWorkspaceWindow)window).RefreshView(ViewType.ChangesetsView);
+            Ui.RunJobsUntil(() => changesets.Table.Rows.Count == 3);
+
+            Assert.Equal(3, changesets.Table.Rows.Count);
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        static void UpdateSelected(WorkspaceExplorerView view, string path)
+        {
+            ((IWorkspaceExplorerTree)view.ExplorerViewTree).FindAndSelectPath(path, false);
+            view.ExplorerViewTree.Operations.Update();
         }
 
         static WorkspaceExplorerView OpenExplorerView(WorkspaceInfo wkInfo)

@@ -1,4 +1,4 @@
-// Stand-in for GluonGui's workspace explorer operations: updates the selected items, the workspace brought to its
+// Stand-in for GluonGui's workspace explorer operations: updates the selected items (the files under them) to the
 // branch head in the local store.
 using System;
 using System.Collections.Generic;
@@ -6,13 +6,14 @@ using System.Collections.Generic;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.WorkspaceWindow;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 {
-    public class UpdateOperation : UpdateExplorerOperation.IModelOperations
+    public class UpdateOperation
     {
         public UpdateOperation(
             WorkspaceInfo wkInfo,
@@ -35,14 +36,23 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 
         public void Update(List<string> paths, bool bIsGluonMode)
         {
-            UpdateExplorerOperation.UpdateExplorerTree(
-                mWkInfo, mViewHost, this, mProgressControls, mGuiMessage, mUpdateProgress, mUpdateReport,
-                null, null, null, null, mIncomingChangesUpdater, null);
-        }
+            mProgressControls.ShowProgress("Updating the selected items...");
 
-        void UpdateExplorerOperation.IModelOperations.Refresh()
-        {
+            try
+            {
+                Store.Open().UpdatePaths(mWkInfo, paths);
+            }
+            catch (Exception e)
+            {
+                mProgressControls.HideProgress();
+                mGuiMessage.ShowError(e.Message);
+                return;
+            }
+
+            mProgressControls.HideProgress();
             mViewHost?.RefreshView(ViewType.WorkspaceExplorerView);
+            mViewHost?.RefreshView(ViewType.PendingChangesView);
+            mIncomingChangesUpdater?.Update(DateTime.Now);
         }
 
         readonly WorkspaceInfo mWkInfo;
