@@ -74,7 +74,7 @@ namespace PlasticGui
         static readonly string[] mRoleSuffixes = new string[]
         {
             "WindowTitle", "DialogTitle", "LinkLabel", "ButtonLabel", "Label", "Button", "Text", "Message",
-            "ContextMenuOption", "MenuOption", "ActionMenu", "Menu", "Caption"
+            "ContextMenuOption", "MenuOption", "RadioOption", "ActionMenu", "Menu", "Caption"
         };
 
         const string BUTTON_PREFIX = "Button";
