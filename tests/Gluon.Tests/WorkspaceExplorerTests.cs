@@ -224,6 +224,8 @@ namespace Gluon.Tests
             Assert.Equal("new src/b.cs", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
             Assert.Equal(head.ChangesetId, Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId);
             ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
+            DateTime end = DateTime.Now.AddSeconds(1);
+            Ui.RunJobsUntil(() => DateTime.Now > end);
         }
 
         [AvaloniaFact]
