@@ -1,7 +1,10 @@
+using System;
+
 using Avalonia.Controls;
 using Avalonia.Layout;
 
 using Codice.Client.BaseCommands.Config;
+using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 
 using PlasticGui;
@@ -112,9 +115,18 @@ namespace GluonAvalonia.WorkspaceWindow.Topbar
                 QueryViewsOperations.CalculateWorkingObject(mWkInfo).BranchInfo,
                 (Window)TopLevel.GetTopLevel(this), true, proposedName);
 
-            if (data != null && data.Result && data.SwitchToBranch)
+            if (data == null || !data.Result || !data.SwitchToBranch)
+                return;
+
+            try
+            {
                 ((BranchesListPopupPanel.IOperations)this).SwitchToBranch(
                     new BranchInfo { Name = data.ParentBranch.Name + "/" + data.BranchName.Trim() });
+            }
+            catch (Exception ex)
+            {
+                ExceptionsHandler.HandleException(ex);
+            }
         }
 
         void BuildComponents(IOpenWorkspace openWorkspace, IGluonViewSwitcher switcher)
