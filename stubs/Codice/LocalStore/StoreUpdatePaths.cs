@@ -15,54 +15,17 @@ namespace Codice.LocalStore
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
             RepositoryData rep = GetWorkspaceRepository(wk);
-            long headId = rep.Branches.First(branch => branch.Id == wk.BranchId).Changeset;
-            Dictionary<string, long> current = rep.Trees[wk.ChangesetId];
-            Dictionary<string, long> head = rep.Trees[headId];
+            BranchInfo branch = rep.Branches.First(data => data.Id == wk.BranchId);
+            Dictionary<string, long> tree = WorkspaceTree(wk);
+            Dictionary<string, long> head = rep.Trees[branch.Changeset];
             List<string> selected = paths.Select(FullPath).ToList();
 
-            List<string> leftBehind = current.Keys.Union(head.Keys)
-                .Where(serverPath => RevisionAt(current, serverPath) != RevisionAt(head, serverPath))
-                .Where(serverPath => wk.LoadedPaths == null || wk.LoadedPaths.Contains(serverPath))
-                .Where(serverPath => !IsUnderAny(FullPath(wkInfo.ClientPath, serverPath), selected) ||
-                    !UpdatePath(rep, current, head, wkInfo.ClientPath, serverPath))
-                .ToList();
-
-            if (leftBehind.Count == 0)
-                wk.ChangesetId = headId;
-
-            Save();
-        }
-
-        bool UpdatePath(
-            RepositoryData rep, Dictionary<string, long> current, Dictionary<string, long> head,
-            string clientPath, string serverPath)
-        {
-            string fullPath = FullPath(clientPath, serverPath);
-
-            if (IsAt(rep, head, fullPath, serverPath))
-                return true;
-
-            if (!IsAt(rep, current, fullPath, serverPath))
-                return false;
-
-            if (!head.ContainsKey(serverPath))
-            {
-                DeleteFile(clientPath, serverPath);
-                return true;
-            }
-
-            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-            File.WriteAllBytes(fullPath, ReadBlob(rep.Revisions.First(rev => rev.Id == head[serverPath])));
-            return true;
-        }
-
-        bool IsAt(RepositoryData rep, Dictionary<string, long> tree, string fullPath, string serverPath)
-        {
-            if (!tree.ContainsKey(serverPath))
-                return !File.Exists(fullPath);
-
-            return File.Exists(fullPath) && File.ReadAllBytes(fullPath).SequenceEqual(
-                ReadBlob(rep.Revisions.First(rev => rev.Id == tree[serverPath])));
+            ApplyLocalChanges(wkInfo);
+            UpdateItems(wkInfo, branch.Name, tree.Keys.Union(head.Keys)
+                .Where(serverPath => RevisionAt(tree, serverPath) != RevisionAt(head, serverPath))
+                .Where(serverPath => !IsLoaded(wk, tree, serverPath) ||
+                    IsUnderAny(FullPath(wkInfo.ClientPath, serverPath), selected))
+                .ToList());
         }
 
         static bool IsUnderAny(string fullPath, List<string> selected)
