@@ -1,5 +1,6 @@
 // Stand-in for the version-control server's locks: an exclusive lock on an item, taken by a user in a workspace,
-// released by its owner or removed; and the changeset a workspace is at.
+// released by its owner or removed, refusing a check-in of its item by another user and released by its owner's
+// check-in unless kept; and the changeset a workspace is at.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,25 @@ namespace Codice.LocalStore
 
             rep.Locks.Add(result);
             Save();
+            return result;
+        }
+
+        public ChangesetInfo Checkin(
+            WorkspaceInfo wkInfo, IEnumerable<string> paths, string comment, string user, bool bKeepItemsLocked)
+        {
+            RepositoryData rep = GetWorkspaceRepository(wkInfo);
+            List<string> serverPaths = paths.Select(path => ServerPath(wkInfo.ClientPath, path)).ToList();
+            LockData other = rep.Locks.FirstOrDefault(data => serverPaths.Contains(data.Path) && data.Owner != user);
+
+            if (other != null)
+                throw new InvalidOperationException(string.Format(
+                    "The item '{0}' is locked by {1}: it can't be checked in.", other.Path, other.Owner));
+
+            ChangesetInfo result = Checkin(wkInfo, paths, comment);
+
+            if (!bKeepItemsLocked)
+                RemoveLocks(rep.Info.GetRepSpec(), serverPaths);
+
             return result;
         }
 

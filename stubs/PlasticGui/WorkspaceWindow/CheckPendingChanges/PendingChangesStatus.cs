@@ -7,10 +7,6 @@ namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
     {
         public WorkspaceStatusResult WorkspaceStatusResult { get; }
 
-        public PendingChangesStatus()
-        {
-        }
-
         public PendingChangesStatus(WorkspaceStatusResult workspaceStatusResult, object shelvedChanges)
         {
             WorkspaceStatusResult = workspaceStatusResult;

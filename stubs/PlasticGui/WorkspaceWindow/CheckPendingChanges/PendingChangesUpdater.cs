@@ -1,7 +1,11 @@
-// Stand-in for PlasticGui's pending changes updater: now and then, and when asked, tells the check-in view to refresh the workspace's pending changes unless it has unsaved edits.
+// Stand-in for PlasticGui's pending changes updater: now and then, and when asked, computes the workspace's status,
+// shows or hides the pending changes notice and tells the check-in view to refresh unless it has unsaved edits.
 using Codice.CM.Common;
+using Codice.Client.BaseCommands;
 using Codice.Client.Common.FsNodeReaders;
 using Codice.Client.Common.Threading;
+
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
 {
@@ -15,7 +19,8 @@ namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
     {
         public PendingChangesStatus Calculate(WorkspaceInfo wkInfo)
         {
-            return new PendingChangesStatus();
+            return new PendingChangesStatus(GetStatus.ForWorkspace(
+                wkInfo, GetStatus.DefaultOptions(), PendingChangesOptions.GetMovedMatchingOptions()), null);
         }
     }
 
@@ -38,7 +43,7 @@ namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
         protected override void CheckWorkspace(WorkspaceInfo wkInfo)
         {
             PendingChangesStatus status = mCalculatePendingChanges.Calculate(wkInfo);
-            mUpdatePendingChanges?.Show(wkInfo, status);
+            CheckPendingChanges.UpdateNotification(wkInfo, mUpdatePendingChanges, status);
 
             if (mPendingChangesView == null || mPendingChangesView.HasUnsavedChanges(wkInfo))
                 return;

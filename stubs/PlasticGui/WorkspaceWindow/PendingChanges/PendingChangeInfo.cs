@@ -14,6 +14,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         public ChangeInfo ChangeInfo { get; }
         public bool IsChecked { get; set; }
         public ChangeListInfo ChangelistInfo { get; }
+        public IPlasticTreeNode Parent { get; set; }
 
         public PendingChangeInfo(ChangeInfo changeInfo, ChangeListInfo changelistInfo)
         {
@@ -33,7 +34,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         IPlasticTreeNode IPlasticTreeNode.GetParent()
         {
-            return null;
+            return Parent;
         }
 
         IEnumerable<IPlasticTreeNode> IPlasticTreeNode.GetChildren()

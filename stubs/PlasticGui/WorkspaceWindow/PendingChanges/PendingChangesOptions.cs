@@ -1,5 +1,5 @@
-// Stand-in for PlasticGui's pending changes options: what to find and show, the grouping and the move detection,
-// kept in the PendingChangesOptions section of guiclient.conf.
+// Stand-in for PlasticGui's pending changes options: what to find and show and the move detection, kept in the
+// PendingChangesOptions section of guiclient.conf; the grouping and auto refresh in its Commit* settings.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -51,6 +51,12 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         public void LoadPendingChangesOptions()
         {
+            PlasticGuiConfig.GuiConfiguration config = PlasticGuiConfig.Get().Configuration;
+            UseChangeLists = config.CommitUseChangeLists;
+            GroupInCategories = config.CommitGroupInCategories;
+            ViewAsATree = config.CommitViewAsATree;
+            AutoRefresh = config.CommitAutoRefresh;
+
             JsonNode section = PlasticGuiConfig.ReadSection(SECTION);
 
             if (section == null)
@@ -59,16 +65,19 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             PendingChangesOptions saved = section.Deserialize<PendingChangesOptions>(mJsonOptions);
             WorkspaceStatusOptions = saved.WorkspaceStatusOptions;
             MovedMatchingOptions = saved.MovedMatchingOptions;
-            UseChangeLists = saved.UseChangeLists;
-            GroupInCategories = saved.GroupInCategories;
-            ViewAsATree = saved.ViewAsATree;
-            AutoRefresh = saved.AutoRefresh;
             AlwaysSelectPrivateFiles = saved.AlwaysSelectPrivateFiles;
             CheckFileContentForChanged = saved.CheckFileContentForChanged;
         }
 
         public void SavePreferences()
         {
+            PlasticGuiConfig.GuiConfiguration config = PlasticGuiConfig.Get().Configuration;
+            config.CommitUseChangeLists = UseChangeLists;
+            config.CommitGroupInCategories = GroupInCategories;
+            config.CommitViewAsATree = ViewAsATree;
+            config.CommitAutoRefresh = AutoRefresh;
+            PlasticGuiConfig.Get().Save();
+
             PlasticGuiConfig.WriteSection(SECTION, JsonSerializer.SerializeToNode(this, mJsonOptions));
         }
 

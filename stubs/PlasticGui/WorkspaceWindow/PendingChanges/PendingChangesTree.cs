@@ -1,10 +1,12 @@
 // Stand-in for PlasticGui's pending changes tree: the workspace status's changes as checkable nodes (their check state
-// kept by path), the checked ones with the added folders they depend on, and the change a move comes from.
+// kept by path), grouped under the workspace's changelists when asked (the default one first), the checked ones with
+// the added folders they depend on, and the change a move comes from.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
 using Codice.CM.Common;
 
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
@@ -13,10 +15,11 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 {
     public class PendingChangesTree : IPlasticTree
     {
-        internal PendingChangesTree(List<PendingChangeInfo> changes)
+        internal PendingChangesTree(List<PendingChangeInfo> changes, List<ChangeListInfo> changelists)
         {
             mChanges = changes;
-            mShownChanges = changes;
+            mChangelists = changelists;
+            mShownNodes = BuildNodes(changes);
         }
 
         public bool HasPendingChanges()
@@ -67,18 +70,30 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         int IPlasticTree.GetNodesCount()
         {
-            return mShownChanges.Count;
+            return mShownNodes.Count;
         }
 
         IEnumerable<IPlasticTreeNode> IPlasticTree.GetNodes()
         {
-            return mShownChanges;
+            return mShownNodes;
         }
 
         void IPlasticTree.Filter(Filter filter, List<string> columnNames)
         {
-            mShownChanges = mChanges.Where(change => filter.IsEmpty ||
-                filter.MatchFull(change.ChangeInfo.Path)).ToList();
+            mShownNodes = BuildNodes(mChanges.Where(change => filter.IsEmpty ||
+                filter.MatchFull(change.ChangeInfo.Path)).ToList());
+        }
+
+        List<IPlasticTreeNode> BuildNodes(List<PendingChangeInfo> changes)
+        {
+            if (mChangelists == null)
+                return changes.Cast<IPlasticTreeNode>().ToList();
+
+            return mChangelists
+                .Select(changelist => new ChangelistNode(
+                    changelist, changes.Where(change => change.ChangelistInfo == changelist).ToList()))
+                .Cast<IPlasticTreeNode>()
+                .ToList();
         }
 
         static bool IsUnder(string path, string folder)
@@ -88,7 +103,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         }
 
         readonly List<PendingChangeInfo> mChanges;
-        List<PendingChangeInfo> mShownChanges;
+        readonly List<ChangeListInfo> mChangelists;
+        List<IPlasticTreeNode> mShownNodes;
     }
 
     public static class BuildPendingChangesTree
@@ -101,18 +117,34 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             bool bGroupInCategories,
             bool bViewAsATree)
         {
+            List<ChangeListInfo> changelists = bUseChangelists ? LoadChangelists(wkInfo) : null;
+
             return new PendingChangesTree(changes
                 .OrderBy(change => change.Path)
-                .Select(change => BuildNode(change, checkedStateManager))
-                .ToList());
+                .Select(change => BuildNode(change, changelists, checkedStateManager))
+                .ToList(), changelists);
         }
 
-        static PendingChangeInfo BuildNode(ChangeInfo change, PendingChangesViewCheckedStateManager checkedStateManager)
+        static List<ChangeListInfo> LoadChangelists(WorkspaceInfo wkInfo)
         {
-            PendingChangeInfo result = new PendingChangeInfo(change, null);
+            List<ChangeListInfo> result = ChangeLists.Load(wkInfo);
+            result.Insert(0, new ChangeListInfo { Name = DEFAULT_CHANGELIST, Type = ChangeListType.Default });
+            return result;
+        }
+
+        static PendingChangeInfo BuildNode(
+            ChangeInfo change,
+            List<ChangeListInfo> changelists,
+            PendingChangesViewCheckedStateManager checkedStateManager)
+        {
+            ChangeListInfo changelist = changelists?.Skip(1).FirstOrDefault(
+                c => c.Paths.Contains(change.Path)) ?? changelists?[0];
+            PendingChangeInfo result = new PendingChangeInfo(change, changelist);
             result.IsChecked = checkedStateManager == null ||
                 checkedStateManager.IsChecked(change.Path, ChangeInfoType.IsControlled(change));
             return result;
         }
+
+        const string DEFAULT_CHANGELIST = "Default";
     }
 }

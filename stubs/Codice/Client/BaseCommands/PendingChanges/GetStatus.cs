@@ -1,6 +1,7 @@
 // Stand-in for the client library's workspace status: the files and directories on disk compared with the
-// workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask; private
-// items matching a rule of the workspace's ignore.conf (a path, a name or *.ext) are ignored.
+// workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask (by default
+// the saved check-in options); private items matching a rule of the workspace's ignore.conf (a path, a name or *.ext)
+// are ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,8 @@ using System.Text;
 using Codice.Client.Commands;
 using Codice.CM.Common;
 using Codice.LocalStore;
+
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace Codice.Client.BaseCommands
 {
@@ -26,8 +29,9 @@ namespace Codice.Client.BaseCommands
 
         public static WorkspaceStatusOptions DefaultOptions()
         {
-            return WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.PrivateFiles |
-                WorkspaceStatusOptions.Deleted | WorkspaceStatusOptions.Moved;
+            PendingChangesOptions options = new PendingChangesOptions();
+            options.LoadPendingChangesOptions();
+            return options.WorkspaceStatusOptions;
         }
 
         public static WorkspaceStatusResult ForWorkspace(

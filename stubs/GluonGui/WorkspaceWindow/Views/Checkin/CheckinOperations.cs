@@ -1,6 +1,7 @@
-// Stand-in for GluonGui's check-in view operations on the local store: check in or shelve the chosen changes (with
-// the folders they need, refused on conflicts with the branch head), undo changes from the workspace's changeset,
-// check out (make files writable), delete private files, and the comments kept per workspace.
+// Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
+// kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
+// another user), undo changes from the workspace's changeset, check out (make files writable and lock them as the
+// explorer does), delete private files, and the comments kept per workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,8 @@ using Codice.LocalStore;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
+
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {
@@ -65,7 +68,8 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 List<string> paths = CheckinPaths.Get(changes);
                 ChangesetInfo created = bShelve ?
                     store.CreateShelve(mWkInfo, Environment.UserName, paths, comment) :
-                    store.Checkin(mWkInfo, paths, comment);
+                    store.Checkin(mWkInfo, paths, comment,
+                        Plastic.API.GetCurrentUser(store.GetRepositorySpec(mWkInfo).Server).Name, bKeepItemsLocked);
 
                 mCheckinView.ClearComments();
                 mCheckinView.CollapseWarningMessagePanel();
@@ -166,8 +170,10 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             IPendingChangesUpdater pendingChangesUpdater)
         {
             mWkInfo = wkInfo;
+            mRefreshView = refreshView;
             mDependenciesDialog = dependenciesDialog;
             mProgressControls = progressControls;
+            mGuiMessage = guiMessage;
             mPendingChangesUpdater = pendingChangesUpdater;
         }
 
@@ -183,13 +189,16 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 File.SetAttributes(change.Path, File.GetAttributes(change.Path) & ~FileAttributes.ReadOnly);
 
             mProgressControls.HideProgress();
-            mPendingChangesUpdater?.Update(DateTime.Now);
-            successDelegate?.Invoke(changes);
+            CheckoutOperation.Checkout(
+                mRefreshView, mProgressControls, mGuiMessage, changes.Select(change => change.Path).ToArray(), true,
+                mPendingChangesUpdater, null, () => successDelegate?.Invoke(changes), mWkInfo);
         }
 
         readonly WorkspaceInfo mWkInfo;
+        readonly IRefreshView mRefreshView;
         readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
         readonly IProgressControls mProgressControls;
+        readonly GuiMessage.IGuiMessage mGuiMessage;
         readonly IPendingChangesUpdater mPendingChangesUpdater;
     }
 

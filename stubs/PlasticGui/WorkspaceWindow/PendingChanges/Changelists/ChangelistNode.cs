@@ -14,6 +14,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
         {
             ChangelistInfo = changelistInfo;
             mChanges = changes;
+
+            foreach (PendingChangeInfo change in changes)
+                change.Parent = this;
         }
 
         int IPlasticTreeNode.GetChildrenCount()

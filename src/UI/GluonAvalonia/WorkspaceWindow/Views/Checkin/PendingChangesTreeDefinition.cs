@@ -96,7 +96,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             PendingChangeInfo change = node as PendingChangeInfo;
 
             if (change == null)
-                return columnName == PathColumn() ? GetNodeKey(node) : string.Empty;
+                return columnName == PathColumn() ? (node as ChangelistNode)?.ChangelistInfo.Name : string.Empty;
 
             if (columnName == StatusColumn())
                 return change.ChangeInfo.Type.ToString();
