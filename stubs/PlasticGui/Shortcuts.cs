@@ -15,7 +15,8 @@ namespace PlasticGui
             if (!mGestures.TryGetValue(action, out string gesture))
                 return null;
 
-            return resourceName.EndsWith(MAC_SUFFIX) ? gesture.Replace("Ctrl", "Cmd") : gesture;
+            return resourceName.EndsWith(MAC_SUFFIX) && !resourceName.EndsWith(NON_MAC_SUFFIX) ?
+                gesture.Replace("Ctrl", "Cmd") : gesture;
         }
 
         static readonly Dictionary<string, string> mGestures = new Dictionary<string, string>
@@ -30,6 +31,7 @@ namespace PlasticGui
             { "Find", "Ctrl+F" },
             { "Search", "Ctrl+F" },
             { "FindInFiles", "Ctrl+Shift+F" },
+            { "AppMenu", "Ctrl+OemComma" },
             { "AppMenuPreferences", "Ctrl+OemComma" },
             { "Replace", "Ctrl+H" },
             { "GoToLine", "Ctrl+G" },
@@ -45,5 +47,6 @@ namespace PlasticGui
 
         const string SHORTCUT = "Shortcut";
         const string MAC_SUFFIX = "MacOS";
+        const string NON_MAC_SUFFIX = "NonMacOS";
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the client library's changelists: a named group of a workspace's pending changes, kept in the
-// workspace's config folder (.plastic/changelists.conf).
+// workspace's config folder (.plastic/changelists.conf), replaced whole so that a refresh never reads it half written.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -48,8 +48,10 @@ namespace Codice.Client.Commands
         public static void Save(WorkspaceInfo wkInfo, List<ChangeListInfo> changelists)
         {
             string file = GetFile(wkInfo);
+            string tempFile = file + ".tmp";
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, JsonSerializer.Serialize(changelists));
+            File.WriteAllText(tempFile, JsonSerializer.Serialize(changelists));
+            File.Move(tempFile, file, true);
         }
 
         static string GetFile(WorkspaceInfo wkInfo)

@@ -58,9 +58,12 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
         {
             ChangelistMenuOperations result = ChangelistMenuOperations.CreateNew;
 
-            if (selectedChanges.SelectedCount > 0)
+            if (selectedChanges.SelectedCount > 0 || selectedChangelists.Count > 0)
                 result |= ChangelistMenuOperations.Checkin | ChangelistMenuOperations.Shelve |
-                    ChangelistMenuOperations.Undo | ChangelistMenuOperations.MoveToChangelist;
+                    ChangelistMenuOperations.Undo;
+
+            if (selectedChanges.SelectedCount > 0)
+                result |= ChangelistMenuOperations.MoveToChangelist;
 
             if (selectedChangelists.Count == 1 && selectedChangelists[0].Type == ChangeListType.Normal)
                 result |= ChangelistMenuOperations.Edit | ChangelistMenuOperations.Delete;
