@@ -1,0 +1,232 @@
+using System;
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+
+using Codice.Client.Commands;
+using Codice.Client.Common.WebApi;
+using Codice.CM.Common;
+using Codice.LocalStore;
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.CheckPendingChanges;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
+
+using AppUiFramework.DataGrid.Tree;
+using GluonAvalonia;
+using GluonAvalonia.WorkspaceWindow;
+using GluonAvalonia.WorkspaceWindow.Views.Checkin;
+using GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs.Options;
+using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
+
+using Xunit;
+
+namespace Gluon.Tests
+{
+    public class CheckinViewTests : TempConfigDir, IUpdatePendingChanges, NotifyStatusBar.INotify
+    {
+        [AvaloniaFact]
+        public void TheUpdaterRefreshesTheCheckinViewWithTheWorkspaceStatusAndHidesTheNoticeWhenNoneIsLeft()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "new.txt"), "new");
+            window.WorkspacePanel.PendingChangesUpdater.Update(DateTime.Now);
+            Ui.RunJobsUntil(() => RowTexts(view).Contains(Path.Combine(wkInfo.ClientPath, "new.txt")));
+            Assert.Equal(2, RowTexts(view).Length);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "content of a.txt");
+            File.Delete(Path.Combine(wkInfo.ClientPath, "new.txt"));
+            window.WorkspacePanel.PendingChangesUpdater.Update(DateTime.Now);
+            Ui.RunJobsUntil(() => view.EmptyStatePanel != null && view.EmptyStatePanel.IsVisible);
+            Assert.True(view.EmptyStatePanel.IsVisible);
+            CloseWindow(window);
+
+            new PendingChangesUpdater(wkInfo, null, PlasticTimerBuilder.Get(), null, new CalculatePendingChanges(), this)
+                .Update(DateTime.Now);
+            Assert.False(mbNoticeShown);
+        }
+
+        [AvaloniaFact]
+        public void OptionsSavedInTheDialogApplyToTheListAndChangelistsGroupIt()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "private.txt"), "private");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            Ui.WhenDialogShown(window, dialog =>
+            {
+                ((CheckBox)((CheckinOptionsDialog)dialog).PrivateButton).IsChecked = false;
+                Ui.Descendants<TabControl>(dialog).Single().SelectedIndex = 2;
+                ((CheckBox)Ui.ButtonWith(dialog, PlasticLocalization.GetString(
+                    PlasticLocalization.Name.FindChangeListsTab))).IsChecked = true;
+                Ui.Click(((CheckinOptionsDialog)dialog).SaveButton);
+            });
+            Ui.Click(view.OptionsButton);
+            Ui.RunJobsUntil(() => RowTexts(view).Contains("Default"));
+
+            Assert.Equal(new[] { "Default", Path.Combine(wkInfo.ClientPath, "a.txt") }, RowTexts(view));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void TheMenuMovesAChangeToANewChangelistWhoseMenuChecksItIn()
+        {
+            PlasticGuiConfig.Get().Configuration.CommitUseChangeLists = true;
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+
+            view.Tree.RowSelection.Select(new IndexPath(0, 0));
+            view.Tree.RaiseEvent(new ContextRequestedEventArgs());
+            MenuItem moveTo = view.Menu.Items.OfType<MenuItem>().Single(item => item.Header as string ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.MenuMoveToChangeList));
+            Ui.WhenDialogShown(window, dialog =>
+            {
+                ((CreateChangelistDialog)dialog).ChangelistNameEntry.Text = "art";
+                Ui.Click(((CreateChangelistDialog)dialog).OkButton);
+            });
+            Assert.True(moveTo.IsVisible && moveTo.IsEnabled);
+            ((MenuItem)moveTo.ItemsSource.Cast<Control>().First()).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            Ui.RunJobsUntil(() => ChangeLists.Load(wkInfo).Any(c => c.Paths.Count == 1) && !view.CheckinArea.IsUpdating);
+            view.Refresh();
+            Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { "Default", "art", a }));
+            Assert.Equal(new[] { "Default", "art", a }, RowTexts(view));
+
+            view.CommentsText.Focus();
+            window.KeyPress(Key.A, RawInputModifiers.None, PhysicalKey.A, "a");
+            window.KeyTextInput("art done");
+            view.Tree.RowSelection.Clear();
+            view.Tree.RowSelection.Select(new IndexPath(1));
+            IChangelistMenuOperations operations = view;
+            Assert.True(ChangelistMenuUpdater.GetAvailableMenuOperations(view.GetSelectedChangesGroupInfo(),
+                operations.GetSelectedChangelistInfos()).HasFlag(ChangelistMenuOperations.Checkin));
+            operations.Checkin();
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "art done");
+            Assert.Equal("art done", LastComment(wkInfo));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void LocksTakenByTheCheckoutAreReleasedByACheckinUnlessKeptAndAnotherUsersLockRefusesIt()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            CheckinView view = new CheckinView(
+                wkInfo, null, null, new ViewHost(), null, null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.CheckinView, this), new PendingChangesViewCheckedStateManager(),
+                null, null, null, null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Tree.Rows != null && view.Tree.Rows.Count == 1);
+
+            view.Tree.RowSelection.Select(new IndexPath(0));
+            view.Operations.Checkout();
+            Assert.Equal(Plastic.API.GetCurrentUser(repSpec.Server).Name, Store.Open().GetLocks(repSpec).Single().Owner);
+
+            Ui.Descendants<CheckBox>(view).Single(box => box.Content as string ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.KeepLocked)).IsChecked = true;
+            CheckIn(view, wkInfo, "kept");
+            Assert.Single(Store.Open().GetLocks(repSpec));
+
+            Ui.Descendants<CheckBox>(view).Single(box => box.Content as string ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.KeepLocked)).IsChecked = false;
+            CheckIn(view, wkInfo, "released");
+            Assert.Empty(Store.Open().GetLocks(repSpec));
+
+            Store.Open().Lock(wkInfo, Path.Combine(wkInfo.ClientPath, "a.txt"), "bob");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "refused");
+            view.Refresh();
+            Ui.RunJobsUntil(() => view.Tree.Rows.Count == 1 && !view.CheckinArea.IsUpdating);
+            view.CommentsText.Text = "refused";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => mStatusMessage.Contains("bob"));
+            Assert.Contains("locked by bob", mStatusMessage);
+            Assert.Equal("released", LastComment(wkInfo));
+            LetBackgroundWorkEnd();
+        }
+
+        void CheckIn(CheckinView view, WorkspaceInfo wkInfo, string comment)
+        {
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), comment);
+            view.Refresh();
+            Ui.RunJobsUntil(() => view.Tree.Rows.Count == 1 && !view.CheckinArea.IsUpdating);
+            view.CommentsText.Text = comment;
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == comment);
+            Assert.Equal(comment, LastComment(wkInfo));
+        }
+
+        static GluonWindow OpenCheckinView(WorkspaceInfo wkInfo, out CheckinView view)
+        {
+            GluonWindow result = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            result.Show();
+            result.OpenWorkspace(wkInfo, ViewType.CheckinView);
+            Ui.RunJobsUntil(() => Ui.Descendants<CheckinView>(result).Length > 0);
+            view = Ui.Descendants<CheckinView>(result).Single();
+            CheckinView shown = view;
+            Ui.RunJobsUntil(() => shown.Tree.Rows != null && shown.Tree.Rows.Count > 0 && !shown.CheckinArea.IsUpdating);
+            return result;
+        }
+
+        static void CloseWindow(GluonWindow window)
+        {
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+            LetBackgroundWorkEnd();
+        }
+
+        static void LetBackgroundWorkEnd()
+        {
+            DateTime end = DateTime.Now.AddSeconds(1);
+            Ui.RunJobsUntil(() => DateTime.Now > end);
+        }
+
+        static string[] RowTexts(CheckinView view)
+        {
+            return view.Tree.Rows.Select(row => PendingChangesTreeDefinition.BuildSearchValueFunction()(
+                (IPlasticTreeNode)row.Model)).ToArray();
+        }
+
+        static string LastComment(WorkspaceInfo wkInfo)
+        {
+            return Store.Open().GetWorkspaceChangeset(wkInfo).Comment;
+        }
+
+        WorkspaceInfo CreateWorkspace()
+        {
+            RepositoryInfo repInfo = Plastic.API.CreateRepository("localhost:8087", "game");
+            WorkspaceInfo result = Plastic.API.CreateWorkspace(
+                "game_wk", Path.Combine(TempDir, "game_wk"), repInfo.GetRepSpec());
+            File.WriteAllText(Path.Combine(result.ClientPath, "a.txt"), "content of a.txt");
+            Store.Open().Checkin(result, new[] { "a.txt" }, "first");
+            File.WriteAllText(Path.Combine(result.ClientPath, "a.txt"), "changed");
+            return result;
+        }
+
+        void IUpdatePendingChanges.Show(WorkspaceInfo wkInfo, PendingChangesStatus pendingChangesStatus)
+        {
+            mbNoticeShown = true;
+        }
+
+        void IUpdatePendingChanges.Hide(WorkspaceInfo wkInfo)
+        {
+            mbNoticeShown = false;
+        }
+
+        void NotifyStatusBar.INotify.ShowMessage(ViewType viewType, NotifyStatusBar.Message message)
+        {
+            mStatusMessage = message?.MessageText ?? string.Empty;
+        }
+
+        bool mbNoticeShown = true;
+        string mStatusMessage = string.Empty;
+    }
+}
