@@ -80,6 +80,7 @@ namespace Gluon.Tests
         public void TheMenuMovesAChangeToANewChangelistWhoseMenuChecksItIn()
         {
             PlasticGuiConfig.Get().Configuration.CommitUseChangeLists = true;
+            PlasticGuiConfig.Get().Save();
             WorkspaceInfo wkInfo = CreateWorkspace();
             GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
             string a = Path.Combine(wkInfo.ClientPath, "a.txt");
