@@ -16,6 +16,8 @@ namespace PlasticAvalonia.Home
     {
         internal ViewType CurrentViewType { get { return mCurrentViewType; } }
 
+        protected override System.Type StyleKeyOverride => typeof(ListBox);
+
         internal HomeSidebar(
             HomePanel homePanel,
             IOpenWorkspace openWorkspace,
