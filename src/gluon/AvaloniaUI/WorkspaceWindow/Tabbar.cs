@@ -142,6 +142,7 @@ namespace GluonAvalonia.WorkspaceWindow
         {
             switch (viewType)
             {
+                case ViewType.WorkspaceView:
                 case ViewType.WorkspaceExplorerView:
                     ShowWorkspaceExplorerView();
                     break;
