@@ -27,9 +27,10 @@ namespace PlasticGui
 
         static JsonObject ReadFile(string configFile)
         {
-            return File.Exists(configFile) ?
-                JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject() :
-                new JsonObject();
+            string text = File.Exists(configFile) ? File.ReadAllText(configFile) : string.Empty;
+            return string.IsNullOrWhiteSpace(text) ?
+                new JsonObject() :
+                JsonNode.Parse(text) as JsonObject ?? new JsonObject();
         }
     }
 }

@@ -49,10 +49,11 @@ namespace PlasticGui.WorkspaceWindow
 
         static JsonObject ReadFile(string configFile)
         {
-            if (!File.Exists(configFile))
+            string text = File.Exists(configFile) ? File.ReadAllText(configFile) : string.Empty;
+            if (string.IsNullOrWhiteSpace(text))
                 return new JsonObject();
 
-            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+            return JsonNode.Parse(text) as JsonObject ?? new JsonObject();
         }
 
         static string Key(string viewName, Guid wkId)

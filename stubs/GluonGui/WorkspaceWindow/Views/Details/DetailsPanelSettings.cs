@@ -71,10 +71,11 @@ namespace GluonGui.WorkspaceWindow.Views.Details
 
         static JsonObject ReadFile(string configFile)
         {
-            if (!File.Exists(configFile))
+            string text = File.Exists(configFile) ? File.ReadAllText(configFile) : string.Empty;
+            if (string.IsNullOrWhiteSpace(text))
                 return new JsonObject();
 
-            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+            return JsonNode.Parse(text) as JsonObject ?? new JsonObject();
         }
 
         static string SectionName(string viewName)

@@ -100,10 +100,11 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 
         static JsonObject ReadFile(string configFile)
         {
-            if (!File.Exists(configFile))
+            string text = File.Exists(configFile) ? File.ReadAllText(configFile) : string.Empty;
+            if (string.IsNullOrWhiteSpace(text))
                 return new JsonObject();
 
-            return JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject ?? new JsonObject();
+            return JsonNode.Parse(text) as JsonObject ?? new JsonObject();
         }
 
         const string SECTION = "WorkspaceExplorer";
