@@ -32,10 +32,10 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static TextBox CreateTextBoxMultiline(string text)
+        public static TextBox CreateTextBoxMultiline(string watermark)
         {
             TextBox result = CreateTextBox();
-            result.Text = text;
+            result.Watermark = watermark;
             result.AcceptsReturn = true;
             result.TextWrapping = TextWrapping.Wrap;
             result.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Top;
