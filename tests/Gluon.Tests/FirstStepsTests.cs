@@ -12,6 +12,7 @@ using Codice.Client.Common.WebApi;
 using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 
 using GluonAvalonia;
@@ -32,6 +33,7 @@ namespace Gluon.Tests
         [AvaloniaFact]
         public void KeysTypedInHomeTypeInItsSearchBoxOrActAndNeverEndTheProgram()
         {
+            UserAccounts.SaveAccount("localhost:8087", "tester", null, SEIDWorkingMode.NameWorkingMode, null, null, null);
             GluonWindow window = ShowWindow();
             HomePanel home = window.OpenHome();
             TextBox search = Ui.Descendants<TextBox>(home).First(box => box.Watermark ==
