@@ -8,6 +8,7 @@ using Avalonia.Headless.XUnit;
 using AvaloniaEdit;
 
 using Codice.Client.BaseCommands;
+using Codice.CM.Client.Differences.Merge;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -20,6 +21,7 @@ using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.Annotate;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.History;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves;
 
 using Xunit;
@@ -30,7 +32,7 @@ namespace Gluon.Tests
         ICloseSideViewListener,
         ShelvesView.IDiffViewContainer,
         GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations.ICheckinView,
-        IProgressOperationHandler, IUpdateProgress, IRefreshableView, IRefreshView
+        IProgressOperationHandler, IUpdateProgress, IRefreshableView, IRefreshView, XMergeLauncher.ILaunchTool
     {
         [AvaloniaFact]
         public void TheHistoryViewListsTheRevisionsAndShowsTheSelectedOneInTheDiffViewer()
@@ -86,7 +88,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void ApplyingAShelveBackKeepsAFileChangedOnBothSidesAndReportsItAsAConflict()
+        public void ApplyingAShelveBackMergesAFileChangedOnBothSidesOrKeepsItAsAConflictWhenTheMergeIsNotSaved()
         {
             CheckinEach("a.txt", "one\n");
             string file = Path.Combine(mWkInfo.ClientPath, "a.txt");
@@ -99,7 +101,7 @@ namespace Gluon.Tests
             File.Delete(menu);
 
             ShelvesView view = ShelvesView.BuildForGluon(
-                mWkInfo, mWindow, shelve, null, this, this, null, this, this, this, this,
+                mWkInfo, mWindow, shelve, new XMergeLauncher(this), this, this, null, this, this, this, this,
                 null, null, null, null, null, null, null, null);
             mDiffContainer.Children.Add(view);
             Ui.RunJobsUntil(() => view.ShelvesList.GetSelectedShelve() != null);
@@ -109,7 +111,27 @@ namespace Gluon.Tests
             Assert.Equal("/a.txt", Assert.Single(mAppliedErrors).Path);
             Assert.Equal("mine\n", File.ReadAllText(file));
             Assert.Equal("menu", File.ReadAllText(menu));
+
+            mbSaveMerge = true;
+            mAppliedErrors = null;
+            view.ApplyShelveInWorkspace();
+            Ui.RunJobsUntil(() => mAppliedErrors != null);
+
+            Assert.Empty(mAppliedErrors);
+            Assert.Equal("one\n|shelved\n|mine\n", File.ReadAllText(file));
         }
+
+        bool XMergeLauncher.ILaunchTool.LaunchMergeTool(MergeToolInfo toolInfo)
+        {
+            if (mbSaveMerge)
+                File.WriteAllText(toolInfo.ResultFile, string.Join("|",
+                    new[] { toolInfo.Base, toolInfo.Left, toolInfo.Right }.Select(side => File.ReadAllText(side.FileName))));
+
+            return mbSaveMerge;
+        }
+
+        bool XMergeLauncher.ILaunchTool.LaunchSemanticMergeTool(MergeToolInfo toolInfo) { return false; }
+        bool XMergeLauncher.ILaunchTool.LaunchBinMergeTool(MergeToolInfo toolInfo) { return false; }
 
         void GluonGui.WorkspaceWindow.Views.Shelves.ShelveOperations.ICheckinView.OnShelvesetApplied(
             List<ErrorMessage> errorMessages)
@@ -177,5 +199,6 @@ namespace Gluon.Tests
         Window mWindow;
         StackPanel mDiffContainer;
         List<ErrorMessage> mAppliedErrors;
+        bool mbSaveMerge;
     }
 }
