@@ -58,18 +58,20 @@ namespace Gluon.Tests
 
             CreateRepositoryAndWorkspaceDialog.CreateRepositoryAndWorkspaceAsync(owner, SERVER, null);
             CreateRepositoryAndWorkspaceDialog dialog = (CreateRepositoryAndWorkspaceDialog)owner.OwnedWindows[0];
+            bool bCreatesWorkspace = dialog.CreateWkCheckBox.IsChecked == true;
             FillCreateRepository(dialog, "game");
             Ui.RunJobsUntil(() => !dialog.CreateButton.IsEnabled || !dialog.IsVisible);
             Ui.RunJobsUntil(() => dialog.CreateButton.IsEnabled);
             bool bIsStillOpen = dialog.IsVisible;
             dialog.Close();
 
+            Assert.True(bCreatesWorkspace);
             Assert.True(bIsStillOpen);
             Assert.Single(Store.Open().GetRepositories());
         }
 
         [AvaloniaFact]
-        public void RenamingThroughTheDialogRenamesTheRepository()
+        public void RenamingThroughTheDialogRenamesTheRepositoryThatTheDeleteThenNames()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
             RepositoriesPanel panel = ShowPanel(1);
@@ -83,8 +85,17 @@ namespace Gluon.Tests
             panel.RepositoryMenuOperations.SetSelectedRepositories(game);
             panel.RepositoryMenuOperations.RenameRepository();
             Ui.RunJobsUntil(() => ItemNames(panel).SequenceEqual(new[] { "game2" }));
+            string confirmText = null;
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                confirmText = ((DeleteRepositoryDialog)dialog).RepNameEntry.Watermark;
+                ((Window)dialog).Close();
+            });
+            panel.RepositoryMenuOperations.DeleteRepository();
+            Ui.RunJobsUntil(() => confirmText != null);
 
             Assert.Equal("game2", Store.Open().GetRepositories().Single().Name);
+            Assert.Equal("game2", confirmText);
         }
 
         [AvaloniaFact]

@@ -26,6 +26,13 @@ namespace AppUiFramework.ControlBuilder
             result.IsChecked = false;
             return result;
         }
+
+        public static CheckBox CreateCheckBox(bool isChecked)
+        {
+            CheckBox result = CreateCheckBox();
+            result.IsChecked = isChecked;
+            return result;
+        }
     }
 
     public static class ComboBoxes

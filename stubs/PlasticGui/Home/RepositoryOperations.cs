@@ -233,7 +233,11 @@ namespace PlasticGui.WorkspaceWindow.Home.Repositories
                 return;
 
             Run(() => Store.Open().RenameRepository(data.RepInfo, data.NewName),
-                () => mRepositoriesRefreshableView.RefreshAndSelect(data.RepInfo));
+                () =>
+                {
+                    data.RepInfo.Name = data.NewName;
+                    mRepositoriesRefreshableView.RefreshAndSelect(data.RepInfo);
+                });
         }
 
         public async void DeleteRepository(List<RepositoryInfo> repInfos, IConfirmDeleteRepository confirm)
