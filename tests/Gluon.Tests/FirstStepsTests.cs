@@ -6,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 
 using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
@@ -22,6 +23,7 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using PlasticAvalonia.Home;
 using PlasticAvalonia.Home.Workspaces;
 using PlasticAvalonia.Preferences;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.Ui;
 
 using Xunit;
@@ -102,6 +104,8 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId == 2);
 
             Assert.Equal(string.Empty, Store.Open().GetWorkspaceChangeset(wkInfo).Comment);
+            CommentsPanel comments = Ui.Descendants<CommentsPanel>(view).Single();
+            Assert.True(((ISolidColorBrush)comments.Background).Color.ToHsl().L > 0.5);
             LetBackgroundWorkEnd();
         }
 

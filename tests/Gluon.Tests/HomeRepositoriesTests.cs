@@ -4,6 +4,7 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 
 using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
@@ -160,7 +161,8 @@ namespace Gluon.Tests
             panel.OnPlasticWindowActivated();
             Ui.RunJobsUntil(() => Ui.Descendants<ListBox>(panel).Any(list => list.ItemCount == 2));
 
-            Assert.Contains(Ui.Descendants<ListBox>(panel), list => list.ItemCount == 2);
+            ListBox list = Ui.Descendants<ListBox>(panel).Single(list => list.ItemCount == 2);
+            Assert.True(((ISolidColorBrush)list.Background).Color.ToHsl().L > 0.5);
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)

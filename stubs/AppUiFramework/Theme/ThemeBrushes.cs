@@ -279,6 +279,8 @@ namespace AppUiFramework.Theme
             new KeyValuePair<string, string>("Secondary", "#707070"),
             new KeyValuePair<string, string>("Text", "#222222"),
             new KeyValuePair<string, string>("Foreground", "#222222"),
+            new KeyValuePair<string, string>("Panel", "#FAFAFA"),
+            new KeyValuePair<string, string>("List", "#FAFAFA"),
         };
 
         static readonly Dictionary<Name, IBrush> mBrushes = new Dictionary<Name, IBrush>();
