@@ -83,6 +83,8 @@ namespace Gluon.Tests
 
             Assert.Contains("fix the menu", TextsOf(view.ShelvesList));
             Assert.Contains("/menu.txt", TextsOf(mDiffContainer));
+            DateTime end = DateTime.Now.AddSeconds(1);
+            Ui.RunJobsUntil(() => DateTime.Now > end);
         }
 
         [AvaloniaFact]
