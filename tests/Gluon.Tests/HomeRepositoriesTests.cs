@@ -4,6 +4,7 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 
 using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
@@ -58,18 +59,20 @@ namespace Gluon.Tests
 
             CreateRepositoryAndWorkspaceDialog.CreateRepositoryAndWorkspaceAsync(owner, SERVER, null);
             CreateRepositoryAndWorkspaceDialog dialog = (CreateRepositoryAndWorkspaceDialog)owner.OwnedWindows[0];
+            bool bCreatesWorkspace = dialog.CreateWkCheckBox.IsChecked == true;
             FillCreateRepository(dialog, "game");
             Ui.RunJobsUntil(() => !dialog.CreateButton.IsEnabled || !dialog.IsVisible);
             Ui.RunJobsUntil(() => dialog.CreateButton.IsEnabled);
             bool bIsStillOpen = dialog.IsVisible;
             dialog.Close();
 
+            Assert.True(bCreatesWorkspace);
             Assert.True(bIsStillOpen);
             Assert.Single(Store.Open().GetRepositories());
         }
 
         [AvaloniaFact]
-        public void RenamingThroughTheDialogRenamesTheRepository()
+        public void RenamingThroughTheDialogRenamesTheRepositoryThatTheDeleteThenNames()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
             RepositoriesPanel panel = ShowPanel(1);
@@ -83,8 +86,17 @@ namespace Gluon.Tests
             panel.RepositoryMenuOperations.SetSelectedRepositories(game);
             panel.RepositoryMenuOperations.RenameRepository();
             Ui.RunJobsUntil(() => ItemNames(panel).SequenceEqual(new[] { "game2" }));
+            string confirmText = null;
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                confirmText = ((DeleteRepositoryDialog)dialog).RepNameEntry.Watermark;
+                ((Window)dialog).Close();
+            });
+            panel.RepositoryMenuOperations.DeleteRepository();
+            Ui.RunJobsUntil(() => confirmText != null);
 
             Assert.Equal("game2", Store.Open().GetRepositories().Single().Name);
+            Assert.Equal("game2", confirmText);
         }
 
         [AvaloniaFact]
@@ -149,7 +161,8 @@ namespace Gluon.Tests
             panel.OnPlasticWindowActivated();
             Ui.RunJobsUntil(() => Ui.Descendants<ListBox>(panel).Any(list => list.ItemCount == 2));
 
-            Assert.Contains(Ui.Descendants<ListBox>(panel), list => list.ItemCount == 2);
+            ListBox list = Ui.Descendants<ListBox>(panel).Single(list => list.ItemCount == 2);
+            Assert.True(((ISolidColorBrush)list.Background).Color.ToHsl().L > 0.5);
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)
