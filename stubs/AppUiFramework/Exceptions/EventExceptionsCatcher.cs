@@ -33,7 +33,7 @@ namespace AppUiFramework.Exceptions
                 return;
             }
 
-            control.AddHandler(Button.ClickEvent, wrapper);
+            control.AddHandler(control is SplitButton ? SplitButton.ClickEvent : Button.ClickEvent, wrapper);
         }
 
         public void UnsetClickEvent(Control control, EventHandler<RoutedEventArgs> handler)
@@ -49,7 +49,7 @@ namespace AppUiFramework.Exceptions
                 return;
             }
 
-            control.RemoveHandler(Button.ClickEvent, wrapper);
+            control.RemoveHandler(control is SplitButton ? SplitButton.ClickEvent : Button.ClickEvent, wrapper);
         }
 
         public void SetClickEvent(NativeMenuItem menuItem, EventHandler handler)
