@@ -132,14 +132,14 @@ namespace Gluon.Tests
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFile("a.txt", "a1");
             WriteFile(wkInfo, "b.txt", "b1\nb2\nb3\nb4");
-            WriteFile(wkInfo, "c.txt", "c1");
+            WriteFile(wkInfo, "c.txt", "c1\n");
             Store.Open().Checkin(wkInfo, new string[] { "b.txt", "c.txt" }, "second");
 
             WriteFile(wkInfo, "a.txt", "a2");
             File.Move(Path.Combine(wkInfo.ClientPath, "b.txt"), Path.Combine(wkInfo.ClientPath, "d.txt"));
             File.AppendAllText(Path.Combine(wkInfo.ClientPath, "d.txt"), "\nb5");
             File.Delete(Path.Combine(wkInfo.ClientPath, "c.txt"));
-            WriteFile(wkInfo, "e.txt", "e1");
+            WriteFile(wkInfo, "e.txt", "e1\n");
             WriteFile(wkInfo, "ignore.conf", "*.log");
             WriteFile(wkInfo, Path.Combine("logs", "x.log"), "x1");
 

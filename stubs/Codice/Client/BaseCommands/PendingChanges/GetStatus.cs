@@ -160,8 +160,8 @@ namespace Codice.Client.BaseCommands
 
         static double Similarity(byte[] oldContent, byte[] newContent)
         {
-            List<string> oldLines = Encoding.UTF8.GetString(oldContent).Split('\n').ToList();
-            string[] newLines = Encoding.UTF8.GetString(newContent).Split('\n');
+            List<string> oldLines = Encoding.UTF8.GetString(oldContent).TrimEnd('\n').Split('\n').ToList();
+            string[] newLines = Encoding.UTF8.GetString(newContent).TrimEnd('\n').Split('\n');
             int common = newLines.Count(line => oldLines.Remove(line));
 
             return (double)common / Math.Max(oldLines.Count + common, newLines.Length);
