@@ -4,6 +4,7 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 
 using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
@@ -135,7 +136,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void TheWorkspacesPanelListsTheWorkspaces()
+        public void TheWorkspacesPanelListsTheWorkspacesAndItsCreateButtonOpensTheDialog()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
             Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
@@ -150,6 +151,12 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => Ui.Descendants<ListBox>(panel).Any(list => list.ItemCount == 2));
 
             Assert.Contains(Ui.Descendants<ListBox>(panel), list => list.ItemCount == 2);
+            Window shown = null;
+            Ui.WhenDialogShown(mOwner, dialog => Ui.Click(((CreateWorkspaceDialog)(shown = dialog)).CancelButton));
+            Ui.Descendants<WorkspacesListContainerPanel>(panel).Single().CreateWorkspaceButton
+                .RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+            Ui.RunJobsUntil(() => shown != null);
+            Assert.IsType<CreateWorkspaceDialog>(shown);
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)
