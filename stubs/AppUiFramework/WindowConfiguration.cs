@@ -34,18 +34,14 @@ namespace AppUiFramework
         public static void SaveWindowConfig(Window window, string configFile, string section)
         {
             configFile = GetPath(configFile);
-            JsonObject file = ReadFile(configFile);
-            file[section] = new JsonObject
+            PlasticGui.PlasticGuiConfig.WriteSection(configFile, section, new JsonObject
             {
                 ["Width"] = window.Width,
                 ["Height"] = window.Height,
                 ["X"] = window.Position.X,
                 ["Y"] = window.Position.Y,
                 ["Maximized"] = window.WindowState == WindowState.Maximized
-            };
-
-            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
-            File.WriteAllText(configFile, file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            });
         }
 
         static string GetPath(string configFile)

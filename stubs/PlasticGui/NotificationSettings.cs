@@ -15,11 +15,7 @@ namespace PlasticGui
 
             public static void SaveIsNotificationDismissed(string configFile, bool bIsDismissed)
             {
-                JsonObject file = ReadFile(configFile);
-                file[SMART_LOCKS_DISMISSED] = bIsDismissed;
-
-                Directory.CreateDirectory(Path.GetDirectoryName(configFile));
-                File.WriteAllText(configFile, file.ToJsonString());
+                PlasticGuiConfig.WriteSection(configFile, SMART_LOCKS_DISMISSED, bIsDismissed);
             }
 
             const string SMART_LOCKS_DISMISSED = "SmartLocksNotificationDismissed";

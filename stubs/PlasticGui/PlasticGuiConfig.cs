@@ -87,7 +87,7 @@ namespace PlasticGui
             WriteSection(GetConfigFile(), section, value);
         }
 
-        static void WriteSection(string configFile, string section, JsonNode value)
+        public static void WriteSection(string configFile, string section, JsonNode value)
         {
             lock (mFileLock)
             {

@@ -23,6 +23,7 @@ using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.Topbar;
 
 using AppUiFramework.Controls.Notifications;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Banner;
@@ -124,7 +125,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void RecentWorkspacesSavedWhileAnotherThreadSavesTheLastOpenedOneAreKept()
+        public void RecentWorkspacesSavedWhileOtherThreadsSaveTheLastOpenedOneAndTheExplorerSelectionAreKept()
         {
             WorkspaceInfo wkInfo = CreateWorkspace("docs", "docs_wk");
             RecentWorkspacesList recent = new RecentWorkspacesList(5, new List<WorkspaceInfo> { wkInfo });
@@ -135,12 +136,21 @@ namespace Gluon.Tests
                 for (int i = 0; i < 200; i++)
                     Plastic.ConfigAPI.SaveLastOpenedWorkspace(wkInfo.ClientPath);
             });
+            Task selected = Task.Run(() =>
+            {
+                for (int i = 0; i < 200; i++)
+                    WorkspaceExplorerSettings.SaveSelectedPaths(
+                        PlasticGuiConfig.GetConfigFile(), wkInfo.Id, new[] { "a" });
+            });
             for (int i = 0; i < 200; i++)
                 recent.Save();
             lastOpened.Wait();
+            selected.Wait();
 
             Assert.Equal(new[] { wkInfo }, new RecentWorkspacesList(5, new List<WorkspaceInfo> { wkInfo }).AsList());
             Assert.Equal(wkInfo.ClientPath, Plastic.ConfigAPI.GetLastOpenedWorkspace());
+            Assert.Equal(new[] { "a" },
+                WorkspaceExplorerSettings.GetSelectedPaths(PlasticGuiConfig.GetConfigFile(), wkInfo.Id));
         }
 
         [AvaloniaFact]

@@ -62,11 +62,7 @@ namespace GluonGui.WorkspaceWindow.Views.Details
 
         public static void SaveDetailsPanelSettings(string configFile, string viewName, Data data)
         {
-            JsonObject file = ReadFile(configFile);
-            file[SectionName(viewName)] = JsonSerializer.SerializeToNode(data);
-
-            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
-            File.WriteAllText(configFile, file.ToJsonString());
+            PlasticGuiConfig.WriteSection(configFile, SectionName(viewName), JsonSerializer.SerializeToNode(data));
         }
 
         static JsonObject ReadFile(string configFile)

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 
+using PlasticGui;
+
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 {
     public static class WorkspaceExplorerSettings
@@ -92,10 +94,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 
             workspace[key] = value;
             section[wkId ?? string.Empty] = workspace.DeepClone();
-            file[SECTION] = section.DeepClone();
-
-            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
-            File.WriteAllText(configFile, file.ToJsonString());
+            PlasticGuiConfig.WriteSection(configFile, SECTION, section.DeepClone());
         }
 
         static JsonObject ReadFile(string configFile)
