@@ -4,6 +4,7 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.Media;
 
 using Codice.CM.Common;
@@ -147,7 +148,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void TheWorkspacesPanelListsTheWorkspaces()
+        public void TheWorkspacesPanelListsTheWorkspacesAndItsCreateButtonOpensTheDialog()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
             Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
@@ -163,6 +164,12 @@ namespace Gluon.Tests
 
             ListBox list = Ui.Descendants<ListBox>(panel).Single(list => list.ItemCount == 2);
             Assert.True(((ISolidColorBrush)list.Background).Color.ToHsl().L > 0.5);
+            Window shown = null;
+            Ui.WhenDialogShown(mOwner, dialog => Ui.Click(((CreateWorkspaceDialog)(shown = dialog)).CancelButton));
+            Ui.Descendants<WorkspacesListContainerPanel>(panel).Single().CreateWorkspaceButton
+                .RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+            Ui.RunJobsUntil(() => shown != null);
+            Assert.IsType<CreateWorkspaceDialog>(shown);
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)
