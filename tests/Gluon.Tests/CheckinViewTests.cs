@@ -1,12 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.VisualTree;
 
 using Codice.Client.Commands;
 using Codice.Client.Common.WebApi;
@@ -73,6 +76,71 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => RowTexts(view).Contains("Default"));
 
             Assert.Equal(new[] { "Default", Path.Combine(wkInfo.ClientPath, "a.txt") }, RowTexts(view));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void TicksOutliveARefreshAndTheCheckinTakesOnlyTheTickedChanges()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "b.txt"), "new");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            ClickRowCheckBox(view, a);
+            ClickRowCheckBox(view, Path.Combine(wkInfo.ClientPath, "b.txt"));
+            view.Refresh();
+            Ui.RunJobsUntil(() => !view.CheckinArea.IsUpdating);
+            view.CommentsText.Text = "only b";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { a }));
+
+            Assert.Equal(new[] { a }, RowTexts(view));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void GroupedAsATreeTheChangesSitUnderTheirKindAndFolderAndACategoryTickChecksThemIn()
+        {
+            PlasticGuiConfig.Get().Configuration.CommitGroupInCategories = true;
+            PlasticGuiConfig.Get().Configuration.CommitViewAsATree = true;
+            PlasticGuiConfig.Get().Save();
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, "art"));
+            string b = Path.Combine(wkInfo.ClientPath, "art", "b.txt");
+            File.WriteAllText(b, "new");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+            Ui.RunJobsUntil(() => RowTexts(view).Length == 6);
+
+            Assert.Equal(new[] { "Private", "art", b, Path.GetDirectoryName(b), "Changed",
+                Path.Combine(wkInfo.ClientPath, "a.txt") }, RowTexts(view));
+            ClickRowCheckBox(view, "Changed");
+            ClickRowCheckBox(view, "Private");
+            view.CommentsText.Text = "art only";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "art only");
+            Assert.Equal("new", Encoding.UTF8.GetString(Store.Open().GetContent(
+                Store.Open().GetRepositorySpec(wkInfo), Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId,
+                "/art/b.txt")));
+            Assert.Equal("content of a.txt", Encoding.UTF8.GetString(Store.Open().GetContent(
+                Store.Open().GetRepositorySpec(wkInfo), Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId,
+                "/a.txt")));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void AShelveUndoesTheShelvedChangesWhenThePreferenceSaysSo()
+        {
+            PlasticGuiConfig.Get().Configuration.ShelvingUndoBehavior = UndoShelveBehavior.UndoShelveProcessedItemsOnly;
+            PlasticGuiConfig.Get().Save();
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            view.CommentsText.Text = "for later";
+            Ui.Click(Ui.ButtonWith(view, PlasticLocalization.GetString(PlasticLocalization.Name.Shelve)));
+            Ui.RunJobsUntil(() => Store.Open().GetShelves(Store.Open().GetRepositorySpec(wkInfo)).Count == 1);
+
+            Assert.Equal("content of a.txt", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "a.txt")));
             CloseWindow(window);
         }
 
@@ -188,6 +256,12 @@ namespace Gluon.Tests
         {
             DateTime end = DateTime.Now.AddSeconds(1);
             Ui.RunJobsUntil(() => DateTime.Now > end);
+        }
+
+        static void ClickRowCheckBox(CheckinView view, string text)
+        {
+            Ui.Click(Ui.Descendants<TreeDataGridRow>(view.Tree).Single(row => PendingChangesTreeDefinition
+                .BuildSearchValueFunction()((IPlasticTreeNode)row.DataContext) == text).FindDescendantOfType<CheckBox>());
         }
 
         static string[] RowTexts(CheckinView view)

@@ -106,6 +106,7 @@ namespace Gluon.Tests
             Store.Open().Checkin(wkInfo, new string[] { "a.txt" }, "first");
             Store.Open().CreateBranch(Plastic.API.GetRepositorySpec(wkInfo), "/main", "task", "task work");
             File.WriteAllText(file, "mine");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "private.txt"), "private");
             SwitchAndShelveSetting.Save(true);
             WorkspaceTopbar wkTopbar = OpenInTopbar(wkInfo, new Fakes());
             Window window = (Window)TopLevel.GetTopLevel(wkTopbar);
@@ -116,6 +117,7 @@ namespace Gluon.Tests
             SelectBranch(wkTopbar, "/main/task");
 
             Assert.Equal("first", File.ReadAllText(file));
+            Assert.True(File.Exists(Path.Combine(wkInfo.ClientPath, "private.txt")));
             Assert.Single(Store.Open().GetShelves(Plastic.API.GetRepositorySpec(wkInfo)));
 
             SelectBranch(wkTopbar, "/main");

@@ -1,7 +1,7 @@
 // Stand-in for the GUI logic library's switch and shelve: before a switch, the workspace's pending changes are shelved
-// (kept for the branch they were made on and applied back when the workspace returns to it) or brought along; a
-// shelve whose files changed on both sides asks before it is applied. Whether the feature is on is kept in
-// guiclient.conf, asked once.
+// (kept for the branch they were made on and applied back when the workspace returns to it) or brought along; its
+// private files stay. A shelve whose files changed on both sides asks before it is applied. Whether the feature is on
+// is kept in guiclient.conf, asked once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -179,7 +179,7 @@ namespace PlasticGui.SwitchAndShelve
         {
             return GetStatus.ForWorkspace(
                     wkInfo,
-                    WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.PrivateFiles,
+                    WorkspaceStatusOptions.Changed,
                     new MovedMatchingOptions())
                 .Changes.Where(change => !change.IsDirectory).Select(change => change.Path).ToList();
         }

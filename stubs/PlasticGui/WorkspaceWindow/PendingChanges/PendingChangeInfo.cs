@@ -12,14 +12,28 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
     public class PendingChangeInfo : IPlasticTreeNode, ICheckablePlasticTreeNode
     {
         public ChangeInfo ChangeInfo { get; }
-        public bool IsChecked { get; set; }
+        public bool IsChecked
+        {
+            get { return mbIsChecked; }
+            set
+            {
+                mbIsChecked = value;
+                mCheckedStateManager?.SetChecked(ChangeInfo.Path, value);
+            }
+        }
         public ChangeListInfo ChangelistInfo { get; }
         public IPlasticTreeNode Parent { get; set; }
 
-        public PendingChangeInfo(ChangeInfo changeInfo, ChangeListInfo changelistInfo)
+        public PendingChangeInfo(
+            ChangeInfo changeInfo,
+            ChangeListInfo changelistInfo,
+            PendingChangesViewCheckedStateManager checkedStateManager = null)
         {
             ChangeInfo = changeInfo;
             ChangelistInfo = changelistInfo;
+            mCheckedStateManager = checkedStateManager;
+            mbIsChecked = checkedStateManager == null ||
+                checkedStateManager.IsChecked(changeInfo.Path, ChangeInfoType.IsControlled(changeInfo));
         }
 
         public bool IsChangedNode()
@@ -41,6 +55,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         {
             return Enumerable.Empty<IPlasticTreeNode>();
         }
+
+        bool mbIsChecked;
+        readonly PendingChangesViewCheckedStateManager mCheckedStateManager;
     }
 
     public class SelectedChangesGroupInfo

@@ -1,6 +1,7 @@
 // Stand-in for PlasticGui's pending changes tree: the workspace status's changes as checkable nodes (their check state
-// kept by path), grouped under the workspace's changelists when asked (the default one first), the checked ones with
-// the added folders they depend on, and the change a move comes from.
+// kept by path), grouped under the workspace's changelists when asked (the default one first), then by kind of change
+// and under their folders when asked, the checked ones with the added folders they depend on, and the change a move
+// comes from.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -15,10 +16,18 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 {
     public class PendingChangesTree : IPlasticTree
     {
-        internal PendingChangesTree(List<PendingChangeInfo> changes, List<ChangeListInfo> changelists)
+        internal PendingChangesTree(
+            List<PendingChangeInfo> changes,
+            List<ChangeListInfo> changelists,
+            string wkPath,
+            bool bGroupInCategories,
+            bool bViewAsATree)
         {
             mChanges = changes;
             mChangelists = changelists;
+            mWkPath = Path.TrimEndingDirectorySeparator(wkPath);
+            mbGroupInCategories = bGroupInCategories;
+            mbViewAsATree = bViewAsATree;
             mShownNodes = BuildNodes(changes);
         }
 
@@ -87,12 +96,46 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         List<IPlasticTreeNode> BuildNodes(List<PendingChangeInfo> changes)
         {
             if (mChangelists == null)
-                return changes.Cast<IPlasticTreeNode>().ToList();
+                return BuildCategories(changes);
 
             return mChangelists
                 .Select(changelist => new ChangelistNode(
-                    changelist, changes.Where(change => change.ChangelistInfo == changelist).ToList()))
+                    changelist, BuildCategories(changes.Where(change => change.ChangelistInfo == changelist).ToList())))
                 .Cast<IPlasticTreeNode>()
+                .ToList();
+        }
+
+        List<IPlasticTreeNode> BuildCategories(List<PendingChangeInfo> changes)
+        {
+            if (!mbGroupInCategories)
+                return BuildFolders(mWkPath, changes);
+
+            return changes
+                .GroupBy(change => change.ChangeInfo.Type)
+                .OrderBy(category => category.Key)
+                .Select(category => new PendingChangesGroupNode(
+                    category.Key.ToString(), BuildFolders(mWkPath, category.ToList())))
+                .Cast<IPlasticTreeNode>()
+                .ToList();
+        }
+
+        List<IPlasticTreeNode> BuildFolders(string folder, List<PendingChangeInfo> changes)
+        {
+            if (!mbViewAsATree)
+                return changes.Cast<IPlasticTreeNode>().ToList();
+
+            List<PendingChangeInfo> inFolder = changes
+                .Where(change => Path.GetDirectoryName(change.ChangeInfo.Path) == folder)
+                .ToList();
+
+            return changes
+                .Except(inFolder)
+                .GroupBy(change => Path.Combine(folder, Path.GetRelativePath(folder, change.ChangeInfo.Path)
+                    .Split(Path.DirectorySeparatorChar)[0]))
+                .Select(subfolder => new PendingChangesGroupNode(
+                    Path.GetRelativePath(mWkPath, subfolder.Key), BuildFolders(subfolder.Key, subfolder.ToList())))
+                .Cast<IPlasticTreeNode>()
+                .Concat(inFolder)
                 .ToList();
         }
 
@@ -104,6 +147,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         readonly List<PendingChangeInfo> mChanges;
         readonly List<ChangeListInfo> mChangelists;
+        readonly string mWkPath;
+        readonly bool mbGroupInCategories;
+        readonly bool mbViewAsATree;
         List<IPlasticTreeNode> mShownNodes;
     }
 
@@ -122,7 +168,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             return new PendingChangesTree(changes
                 .OrderBy(change => change.Path)
                 .Select(change => BuildNode(change, changelists, checkedStateManager))
-                .ToList(), changelists);
+                .ToList(), changelists, wkInfo.ClientPath, bGroupInCategories, bViewAsATree);
         }
 
         static List<ChangeListInfo> LoadChangelists(WorkspaceInfo wkInfo)
@@ -139,10 +185,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         {
             ChangeListInfo changelist = changelists?.Skip(1).FirstOrDefault(
                 c => c.Paths.Contains(change.Path)) ?? changelists?[0];
-            PendingChangeInfo result = new PendingChangeInfo(change, changelist);
-            result.IsChecked = checkedStateManager == null ||
-                checkedStateManager.IsChecked(change.Path, ChangeInfoType.IsControlled(change));
-            return result;
+            return new PendingChangeInfo(change, changelist, checkedStateManager);
         }
 
         const string DEFAULT_CHANGELIST = "Default";

@@ -1,7 +1,8 @@
 // Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
 // kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
-// another user), undo changes from the workspace's changeset, check out (make files writable and lock them as the
-// explorer does), delete private files, and the comments kept per workspace.
+// another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes from the
+// workspace's changeset, check out (make files writable and lock them as the explorer does), delete private files,
+// and the comments kept per workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,7 @@ using Codice.LocalStore;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
 
@@ -71,6 +73,9 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                     store.CreateShelve(mWkInfo, user, paths, comment) :
                     store.Checkin(mWkInfo, paths, comment, user, bKeepItemsLocked);
 
+                if (bShelve)
+                    UndoAfterShelve(changes);
+
                 mCheckinView.ClearComments();
                 mCheckinView.CollapseWarningMessagePanel();
                 mPendingChangesUpdater?.Update(DateTime.Now);
@@ -81,6 +86,21 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             {
                 mProgressControls.ShowError(ex.Message);
             }
+        }
+
+        void UndoAfterShelve(List<ChangeInfo> shelved)
+        {
+            UndoShelveBehavior behavior = PlasticGuiConfig.Get().Configuration.ShelvingUndoBehavior;
+
+            if (behavior == UndoShelveBehavior.None)
+                return;
+
+            List<ChangeInfo> changes = behavior == UndoShelveBehavior.UndoShelveProcessedItemsOnly ? shelved :
+                GetStatus.ForWorkspace(mWkInfo, GetStatus.DefaultOptions(), PendingChangesOptions.GetMovedMatchingOptions())
+                    .Changes.Where(change => !shelved.Any(item => item.Path == change.Path)).ToList();
+
+            new UndoUIOperation(mWkInfo, null, null, mProgressControls, null, null)
+                .Undo(changes, new List<ChangeInfo>(), null, null);
         }
 
         bool ShowConflicts(List<CheckinConflict> conflicts)

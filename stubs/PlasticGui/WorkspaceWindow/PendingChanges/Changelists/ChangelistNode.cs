@@ -1,6 +1,6 @@
-// Stand-in for PlasticGui's pending changes tree: the node of a changelist, with its pending changes under it.
+// Stand-in for PlasticGui's pending changes tree: the node of a changelist, with its pending changes (or their groups)
+// under it.
 using System.Collections.Generic;
-using System.Linq;
 
 using Codice.Client.Commands;
 
@@ -10,13 +10,11 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
     {
         public ChangeListInfo ChangelistInfo { get; }
 
-        public ChangelistNode(ChangeListInfo changelistInfo, List<PendingChangeInfo> changes)
+        public ChangelistNode(ChangeListInfo changelistInfo, List<IPlasticTreeNode> children)
         {
             ChangelistInfo = changelistInfo;
-            mChanges = changes;
-
-            foreach (PendingChangeInfo change in changes)
-                change.Parent = this;
+            mChanges = children;
+            PendingChangesGroupNode.SetParent(children, this);
         }
 
         int IPlasticTreeNode.GetChildrenCount()
@@ -31,9 +29,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
 
         IEnumerable<IPlasticTreeNode> IPlasticTreeNode.GetChildren()
         {
-            return mChanges.Cast<IPlasticTreeNode>();
+            return mChanges;
         }
 
-        readonly List<PendingChangeInfo> mChanges;
+        readonly List<IPlasticTreeNode> mChanges;
     }
 }

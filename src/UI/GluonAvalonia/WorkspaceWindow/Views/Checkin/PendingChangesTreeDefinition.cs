@@ -96,7 +96,8 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
             PendingChangeInfo change = node as PendingChangeInfo;
 
             if (change == null)
-                return columnName == PathColumn() ? (node as ChangelistNode)?.ChangelistInfo.Name : string.Empty;
+                return columnName == PathColumn() ?
+                    (node as ChangelistNode)?.ChangelistInfo.Name ?? node.ToString() : string.Empty;
 
             if (columnName == StatusColumn())
                 return change.ChangeInfo.Type.ToString();
