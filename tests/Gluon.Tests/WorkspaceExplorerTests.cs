@@ -22,9 +22,12 @@ using Codice.LocalStore;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 
 using GluonAvalonia.WorkspaceWindow.Views.Changesets;
+using GluonAvalonia.WorkspaceWindow.Views.Checkin;
+using GluonAvalonia.WorkspaceWindow.Views.Details.History;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -279,6 +282,72 @@ namespace Gluon.Tests
 
             Ui.RunJobsUntil(() => SelectedNodes(view).Count == 1);
             Assert.Equal("readme.txt", SelectedNodes(view).Single().Node.Name);
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void CheckingInASearchResultClosesTheSearchAndShowsTheCheckinView()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(OpenExplorerView(wkInfo));
+            Ui.WhenDialogShown(window, dialog =>
+            {
+                SearchFilesDialog search = (SearchFilesDialog)dialog;
+                search.SearchTextBox.Text = "readme";
+                Ui.When(() => search.ResultsTable.GetSelectedRowsCount() == 1, search.Operations.Checkin);
+            });
+
+            Ui.Descendants<WorkspaceExplorerView>(window).Single().ShowSearchFilesDialog();
+
+            Ui.RunJobsUntil(() => Ui.Descendants<CheckinView>(window).Length > 0);
+            Assert.Empty(window.OwnedWindows);
+            Assert.Single(Ui.Descendants<CheckinView>(window));
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
+        public void PasteIsOfferedOnALoadedFolderAndNotOnAPrivateOne()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, "mine"));
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "mine", "notes.txt"), "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Select(view, Path.Combine(wkInfo.ClientPath, "docs", "readme.txt")).Cut();
+
+            Select(view, Path.Combine(wkInfo.ClientPath, "mine"));
+            bool bPrivateFolder = IsMenuItemEnabled(view, PlasticLocalization.Name.PasteActionMenu);
+            Select(view, Path.Combine(wkInfo.ClientPath, "src"));
+            bool bLoadedFolder = IsMenuItemEnabled(view, PlasticLocalization.Name.PasteActionMenu);
+
+            Assert.False(bPrivateFolder);
+            Assert.True(bLoadedFolder);
+            MoveOperation.ClearCut();
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void TheDetailsPanelsHistoryMenuRevertsTheFileToTheSelectedRevision()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string readme = Path.Combine(wkInfo.ClientPath, "docs", "readme.txt");
+            File.WriteAllText(readme, "readme = 2");
+            Store.Open().Checkin(wkInfo, new[] { "docs/readme.txt" }, "second");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            HistoryPanel history = view.DetailsPanel.HistoryPanel;
+            Select(view, readme);
+            view.DetailsButton.IsChecked = true;
+            Ui.Click(view.DetailsButton);
+            Ui.RunJobsUntil(() => history.List.ItemCount == 2);
+
+            history.List.SelectedIndex = 1;
+            history.List.RaiseEvent(new ContextRequestedEventArgs());
+            MenuItem revert = history.Menu.Items.OfType<MenuItem>().Single(item => (item.Header as string) ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.RevertToThisRevision_MenuItem));
+            revert.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Ui.RunJobsUntil(() => File.ReadAllText(readme) == "readme = 1");
+            Assert.Equal("readme = 1", File.ReadAllText(readme));
+            history.Menu.Close();
             StopUpdaters(view);
         }
 

@@ -390,6 +390,8 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search
         void ResolveCheckinItems()
         {
             AcceptSelection(SearchFilesResult.Action.Checkin);
+
+            Close(DialogResult.Cancel);
         }
 
         List<string> GetSelectedPaths()

@@ -5,6 +5,7 @@ using Avalonia.Interactivity;
 
 using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
+using AppUiFramework.ListBox;
 using AppUiFramework.Menu;
 
 using PlasticAvalonia.WorkspaceWindow.Views;
@@ -19,7 +20,7 @@ using Codice.Client.BaseCommands.Config;
 
 namespace GluonAvalonia.WorkspaceWindow.Views.Details.History
 {
-    internal class HistoryPanelMenu : IPlasticContextMenu
+    internal class HistoryPanelMenu : IPlasticContextMenu, ProcessListBoxEvent.IPlasticContextMenu
     {
         internal Avalonia.Controls.ContextMenu Menu { get { return mMenu; } }
 
@@ -42,6 +43,11 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Details.History
 
             mMenu.PlacementRect = new Rect(position, new Size(1, 1));
             mMenu.Open(control);
+        }
+
+        void ProcessListBoxEvent.IPlasticContextMenu.Popup(Control control, Point position)
+        {
+            ((IPlasticContextMenu)this).Popup(control, position);
         }
 
         internal bool ProcessKeyEvent(KeyEventArgs keyEvent)

@@ -120,7 +120,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
             if (path.IsDirectory)
                 return ExplorerViewMenuOperations.NewFile | ExplorerViewMenuOperations.NewDirectory |
-                    (MoveOperation.IsAnyPathCut() ? ExplorerViewMenuOperations.Paste : ExplorerViewMenuOperations.None) |
+                    (MoveOperation.IsAnyPathCut() && !path.IsPrivate ?
+                        ExplorerViewMenuOperations.Paste : ExplorerViewMenuOperations.None) |
                     (path.IsRoot ? ExplorerViewMenuOperations.None : ExplorerViewMenuOperations.Rename);
 
             return ExplorerViewMenuOperations.Rename | (path.IsPrivate ? ExplorerViewMenuOperations.None :
