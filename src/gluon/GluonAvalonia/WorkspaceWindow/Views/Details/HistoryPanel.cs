@@ -211,7 +211,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Details.History
                 mPendingChangesUpdater,
                 mIncomingChangesUpdater,
                 mWindow.WorkspacePanel.ShelvedChangesUpdater,
-                null);
+                () => ((IRefreshView)mViewHost).RefreshView(ViewType.WorkspaceExplorerView));
         }
 
         void IOpenMenuOperations.Open()
