@@ -105,6 +105,21 @@ namespace Gluon.Tests
             window.Close();
         }
 
+        [AvaloniaFact]
+        public void TheLastOpenedWorkspaceWhoseFolderWasRemovedStartsOnHome()
+        {
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
+                "game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
+            Plastic.ConfigAPI.SaveLastOpenedWorkspace(wkInfo.ClientPath);
+            Directory.Delete(wkInfo.ClientPath, true);
+
+            GluonWindow window = Start();
+
+            Assert.True(window.IsHomePanelVisible());
+            window.Close();
+        }
+
         static GluonWindow Start(params string[] args)
         {
             WindowHandler.IsUnitTesting = true;

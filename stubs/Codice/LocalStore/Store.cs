@@ -95,7 +95,8 @@ namespace Codice.LocalStore
 
             return mData.Workspaces
                 .Select(wk => wk.Info)
-                .FirstOrDefault(wkInfo => IsInside(fullPath, wkInfo.ClientPath));
+                .FirstOrDefault(wkInfo => IsInside(fullPath, wkInfo.ClientPath) &&
+                    Directory.Exists(wkInfo.ClientPath));
         }
 
         public RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo)
