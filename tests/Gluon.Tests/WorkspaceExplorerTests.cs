@@ -282,6 +282,27 @@ namespace Gluon.Tests
             StopUpdaters(view);
         }
 
+        [AvaloniaFact]
+        public void DiffWithPreviousOfAChangedFileShowsItsLoadedRevisionAgainstTheWorkspaceFile()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string readme = Path.Combine(wkInfo.ClientPath, "docs", "readme.txt");
+            File.WriteAllText(readme, "readme = 2");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            XMergeAvalonia.XDiffWindow diffWindow = null;
+
+            using (Window.WindowOpenedEvent.AddClassHandler<XMergeAvalonia.XDiffWindow>((w, e) => diffWindow = w))
+            {
+                Select(view, readme).DiffWithPrevious();
+                Ui.RunJobsUntil(() => diffWindow != null);
+            }
+
+            Assert.Equal("readme = 1", diffWindow.DiffControl.SrcTextView.Text);
+            Assert.Equal("readme = 2", diffWindow.DiffControl.DstTextView.Text);
+            diffWindow.Close();
+            StopUpdaters(view);
+        }
+
         static IExplorerViewMenuOperations Select(WorkspaceExplorerView view, string path)
         {
             Ui.RunJobsUntil(() => !view.ExplorerViewTree.Model.IsRefreshing && view.FindAndSelectPathForTesting(path));

@@ -1,4 +1,5 @@
-// Stand-in for GluonGui's workspace explorer operations: what a diff with the previous revision of a loaded file needs.
+// Stand-in for GluonGui's workspace explorer operations: what a diff with the previous revision of a loaded file needs,
+// and whether the file is changed on disk.
 using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -12,7 +13,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             WorkspaceInfo wkInfo, ConfigurationTreeNode node, string fullPath)
         {
             return new DiffWithPreviousInfo(
-                wkInfo, node.RepSpec ?? Store.Open().GetRepositorySpec(wkInfo), fullPath, node.RevInfo);
+                wkInfo, node.RepSpec ?? Store.Open().GetRepositorySpec(wkInfo), fullPath, node.RevInfo,
+                new StatusLoader(wkInfo).IsChanged(node));
         }
     }
 }
