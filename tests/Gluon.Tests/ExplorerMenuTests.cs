@@ -70,12 +70,14 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void ThePreviewBuilderGivesALoadedFilesDescriptor()
+        public void ThePreviewBuilderGivesALoadedFilesDescriptorWithTheTreesStatus()
         {
             RepositorySpec repSpec = Plastic.API.CreateRepository("localhost:8087", "game").GetRepSpec();
             WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace("game_wk", Path.Combine(TempDir, "wk"), repSpec);
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "hello");
             ChangesetInfo changeset = Store.Open().Checkin(wkInfo, new string[] { "a.txt" }, "file");
+            Store.Open().Lock(wkInfo, Path.Combine(wkInfo.ClientPath, "a.txt"),
+                Plastic.API.GetCurrentUser("localhost:8087").Name);
             ConfigurationTreeNode tree = WorkspaceItemsTree.Build(wkInfo, false);
             ExplorerTreeViewNode root = ExplorerTreeViewNode.CreateRootNode(wkInfo.ClientPath, null, tree, "");
             IPreviewDescriptorBuilder builder = new WorkspaceExplorerPreviewDescriptorBuilder(wkInfo);
@@ -84,7 +86,7 @@ namespace Gluon.Tests
 
             Assert.Equal(Path.Combine(wkInfo.ClientPath, "a.txt"), descriptor.Path);
             Assert.False(descriptor.IsDirectory);
-            Assert.Contains("Loaded", descriptor.GetStoreProperties());
+            Assert.Contains("Checked out", descriptor.GetStoreProperties());
             Assert.Contains("Changeset: " + changeset.ChangesetId, descriptor.GetStoreProperties());
         }
 

@@ -283,6 +283,23 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AFileDeletedOnDiskShowsDeletedAndAMovedOneMovedAndCountedOnceInItsFoldersSize()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            File.Delete(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt"));
+            File.Move(Path.Combine(wkInfo.ClientPath, "src", "b.cs"), Path.Combine(wkInfo.ClientPath, "src", "c.cs"));
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Assert.Equal(new[] { "Deleted", "Moved", "Moved" }, new[] { "docs/readme.txt", "src/b.cs", "src/c.cs" }
+                .Select(path => SelectedStatus(view, Path.Combine(wkInfo.ClientPath, path))));
+            Select(view, Path.Combine(wkInfo.ClientPath, "src"));
+            Assert.Equal(SizeText.Get(10), ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
+                view.ExplorerViewTree.WkExplorerCalculatedFields,
+                PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn)));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
         public void DiffWithPreviousOfAChangedFileShowsItsLoadedRevisionAgainstTheWorkspaceFile()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
@@ -312,6 +329,12 @@ namespace Gluon.Tests
         static List<ExplorerTreeViewNode> SelectedNodes(WorkspaceExplorerView view)
         {
             return ExplorerTreeSelection.GetSelectedNodes(view.ExplorerViewTree);
+        }
+
+        static string SelectedStatus(WorkspaceExplorerView view, string path)
+        {
+            Select(view, path);
+            return SelectedStatus(view);
         }
 
         static string SelectedStatus(WorkspaceExplorerView view)

@@ -1,5 +1,5 @@
-// Stand-in for the ImagesGui preview descriptors: the file or directory to preview, and its status and the revision
-// the workspace has loaded, read from the local store.
+// Stand-in for the ImagesGui preview descriptors: the file or directory to preview, and its status (as the workspace
+// explorer's tree shows it) and the revision the workspace has loaded, read from the local store.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +10,10 @@ using Codice.CM.Common;
 using Codice.LocalStore;
 
 using PlasticGui;
+
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
+using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 
 namespace ImagesGui.ItemPreview.Descriptors
 {
@@ -62,18 +66,12 @@ namespace ImagesGui.ItemPreview.Descriptors
         public static PreviewDescriptor FromConfigurationTreeNode(
             string path, ConfigurationTreeNode node, bool bIsDynamic)
         {
-            return new PreviewDescriptor(path, node.IsDirectory, GetStatus(node, bIsDynamic));
-        }
+            WorkspaceInfo wkInfo = Store.Open().GetWorkspaceFromPath(path);
+            StatusLoader statusLoader = node.IsLoaded && wkInfo != null ? new StatusLoader(wkInfo) : null;
 
-        static string GetStatus(ConfigurationTreeNode node, bool bIsDynamic)
-        {
-            if (node is PrivateConfigurationTreeNode)
-                return "Private";
-
-            if (bIsDynamic || node.IsLoaded)
-                return "Loaded";
-
-            return "Not loaded";
+            return new PreviewDescriptor(path, node.IsDirectory, ConfigurationTreeInfoView.GetColumnText(
+                node, WkExplorerCalculatedFields.BuildForExplorerMode(statusLoader, null),
+                PlasticLocalization.GetString(PlasticLocalization.Name.StatusColumn)));
         }
     }
 }

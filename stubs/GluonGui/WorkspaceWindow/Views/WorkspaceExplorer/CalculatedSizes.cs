@@ -1,4 +1,5 @@
-// Stand-in for GluonGui's workspace explorer: the sizes of the folders of a configuration tree, the sum of their files.
+// Stand-in for GluonGui's workspace explorer: the sizes of the folders of a configuration tree, the sum of their files
+// (a moved file counted at its new path).
 using System.Collections.Generic;
 
 using Codice.Client.Common.GameUI;
@@ -9,13 +10,15 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
     {
         public static CalculatedSizes Calculate(ConfigurationTreeNode root)
         {
-            return Calculate(root, false);
+            return Calculate(root, false, null);
         }
 
-        public static CalculatedSizes Calculate(ConfigurationTreeNode root, bool bExcludePrivateItems)
+        public static CalculatedSizes Calculate(
+            ConfigurationTreeNode root, bool bExcludePrivateItems, Explorer.StatusLoader statusLoader)
         {
             CalculatedSizes result = new CalculatedSizes();
             result.mbExcludePrivateItems = bExcludePrivateItems;
+            result.mStatusLoader = statusLoader;
             result.Add(root);
             return result;
         }
@@ -33,8 +36,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
             foreach (ConfigurationTreeNode child in node.Children)
             {
                 long childSize = Add(child);
+                bool bIsPrivate = child is PrivateConfigurationTreeNode;
 
-                if (!mbExcludePrivateItems || !(child is PrivateConfigurationTreeNode))
+                if (mStatusLoader != null && mStatusLoader.IsMoved(child) ? bIsPrivate :
+                    !mbExcludePrivateItems || !bIsPrivate)
                     size += childSize;
             }
 
@@ -43,6 +48,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
         }
 
         bool mbExcludePrivateItems;
+        Explorer.StatusLoader mStatusLoader;
 
         readonly Dictionary<ConfigurationTreeNode, long> mSizes = new Dictionary<ConfigurationTreeNode, long>();
     }

@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's workspace configuration: the text of a configuration tree's columns for an item (its name,
-// load status or status on disk, size, date, changeset and last editor).
+// load status or status on disk (changed, deleted, moved), size, date, changeset and last editor).
 using System.Linq;
 
 using Codice.Client.Common.GameUI;
@@ -45,11 +45,17 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
 
         static string GetStatus(ConfigurationTreeNode node, Explorer.StatusLoader statusLoader)
         {
+            if (statusLoader != null && statusLoader.IsMoved(node))
+                return "Moved";
+
             if (node is PrivateConfigurationTreeNode)
                 return "Private";
 
             if (statusLoader != null && statusLoader.IsCheckedOut(node))
                 return "Checked out";
+
+            if (statusLoader != null && statusLoader.IsDeleted(node))
+                return "Deleted";
 
             if (statusLoader != null && statusLoader.IsChanged(node))
                 return "Changed";

@@ -96,7 +96,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
             StatusLoader statusLoader = new StatusLoader(mWkInfo);
             mStatusLoader = statusLoader;
-            CalculatedSizes sizes = CalculatedSizes.Calculate(root, mbExcludePrivateItemsSize);
+            CalculatedSizes sizes = CalculatedSizes.Calculate(root, mbExcludePrivateItemsSize, statusLoader);
 
             mTree.FillRoot(root, WkExplorerCalculatedFields.BuildForExplorerMode(statusLoader, sizes));
             mTree.UpdateTreeStatusAndSizes(statusLoader, sizes);

@@ -1,17 +1,21 @@
 // Stand-in for GluonGui's workspace explorer: the status of the loaded items, changed on disk when a file's content
-// differs from its revision's, locked when the store holds a lock on it.
+// differs from its revision's or the file is missing, deleted when missing, moved when the check-in view's move
+// matching pairs it with a private file, locked when the store holds a lock on it.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
 using Codice.Client.Common.GameUI;
 using Codice.Client.GameUI.Status;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {
@@ -23,6 +27,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             mLockOwners = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))
                 .ToDictionary(data => data.Path, data => data.Owner);
             mUser = Plastic.API.GetCurrentUser(Store.Open().GetRepositorySpec(wkInfo).Server).Name;
+            mMoves = Codice.Client.BaseCommands.GetStatus.ForWorkspace(
+                wkInfo, WorkspaceStatusOptions.Moved, PendingChangesOptions.GetMovedMatchingOptions()).Changes;
         }
 
         public LocalConfigurationNodeStatus GetStatus(ConfigurationTreeNode node)
@@ -47,14 +53,31 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             if (node.IsDirectory || node is PrivateConfigurationTreeNode)
                 return false;
 
-            string path = Path.Combine(mWkInfo.ClientPath, node.ServerPath.TrimStart('/'));
+            string path = GetFullPath(node);
 
             return !File.Exists(path) ||
                 Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(path))) != node.RevInfo.Hash;
         }
 
+        public bool IsDeleted(ConfigurationTreeNode node)
+        {
+            return IsChanged(node) && !File.Exists(GetFullPath(node)) && !IsMoved(node);
+        }
+
+        public bool IsMoved(ConfigurationTreeNode node)
+        {
+            string path = GetFullPath(node);
+            return mMoves.Any(change => change.Path == path || change.OldPath == path);
+        }
+
+        string GetFullPath(ConfigurationTreeNode node)
+        {
+            return Path.Combine(mWkInfo.ClientPath, node.ServerPath.TrimStart('/'));
+        }
+
         readonly WorkspaceInfo mWkInfo;
         readonly Dictionary<string, string> mLockOwners;
         readonly string mUser;
+        readonly List<ChangeInfo> mMoves;
     }
 }

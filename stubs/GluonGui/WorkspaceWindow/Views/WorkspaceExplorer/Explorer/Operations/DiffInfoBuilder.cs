@@ -1,5 +1,7 @@
 // Stand-in for GluonGui's workspace explorer operations: what a diff with the previous revision of a loaded file needs,
 // and whether the file is changed on disk.
+using System.IO;
+
 using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -14,7 +16,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
         {
             return new DiffWithPreviousInfo(
                 wkInfo, node.RepSpec ?? Store.Open().GetRepositorySpec(wkInfo), fullPath, node.RevInfo,
-                new StatusLoader(wkInfo).IsChanged(node));
+                new StatusLoader(wkInfo).IsChanged(node) && File.Exists(fullPath));
         }
     }
 }
