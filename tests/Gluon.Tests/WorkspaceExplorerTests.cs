@@ -25,6 +25,7 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 
 using GluonAvalonia.WorkspaceWindow.Views.Changesets;
+using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Configuration;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
@@ -36,6 +37,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow;
 
 using Codice.Client.Common.WebApi;
@@ -297,6 +299,32 @@ namespace Gluon.Tests
                 view.ExplorerViewTree.WkExplorerCalculatedFields,
                 PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn)));
             StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void AddingAPrivateFileMakesItAnAddedChangeTickedInTheCheckinViewWhoseUndoMakesItPrivateAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
+            File.WriteAllText(notes, "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Select(view, notes).Add();
+            Assert.Equal("Added", SelectedStatus(view, notes));
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(view);
+            window.WorkspacePanel.ShowView(ViewType.CheckinView);
+            CheckinView checkin = Ui.Descendants<CheckinView>(window).Single();
+            Ui.RunJobsUntil(() => checkin.Tree.Rows?.Count == 1 && !checkin.CheckinArea.IsUpdating);
+            PendingChangeInfo added = (PendingChangeInfo)checkin.Tree.Rows[0].Model;
+            Assert.Equal(ChangeType.Added, added.ChangeInfo.Type);
+            Assert.True(added.IsChecked);
+
+            checkin.Tree.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
+            checkin.Operations.UndoChanges();
+            Ui.RunJobsUntil(() => !checkin.CheckinArea.IsUpdating &&
+                ((PendingChangeInfo)checkin.Tree.Rows[0].Model).ChangeInfo.Type == ChangeType.Private);
+            Assert.Equal(ChangeType.Private, ((PendingChangeInfo)checkin.Tree.Rows[0].Model).ChangeInfo.Type);
+            window.WorkspacePanel.OnGluonWindowDeactivated();
         }
 
         [AvaloniaFact]

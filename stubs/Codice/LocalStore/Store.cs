@@ -1,4 +1,5 @@
-// Stand-in for the version-control server and client library: repositories, changesets, contents, item histories with their moves, and workspaces kept as files with the paths they load.
+// Stand-in for the version-control server and client library: repositories, changesets, contents, item histories with their moves, and workspaces kept as files with the paths they load
+// and the private paths added to version control until their check-in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -135,6 +136,7 @@ namespace Codice.LocalStore
             ChangesetInfo result = AddChangeset(rep, branch, wk.ChangesetId, comment, tree);
             wk.ChangesetId = result.ChangesetId;
             wk.LoadedPaths?.AddRange(serverPaths.Where(path => tree.ContainsKey(path) && !wk.LoadedPaths.Contains(path)));
+            wk.AddedPaths.RemoveAll(serverPaths.Contains);
             Save();
             return result;
         }
@@ -162,6 +164,17 @@ namespace Codice.LocalStore
         {
             WorkspaceData wk = GetWorkspace(wkInfo);
             return wk.LoadedPaths ?? WorkspaceTree(wk).Keys.ToList();
+        }
+
+        public List<string> GetAddedPaths(WorkspaceInfo wkInfo)
+        {
+            return GetWorkspace(wkInfo).AddedPaths;
+        }
+
+        public void SetAddedPaths(WorkspaceInfo wkInfo, List<string> addedPaths)
+        {
+            GetWorkspace(wkInfo).AddedPaths = addedPaths;
+            Save();
         }
 
         public void SetLoadedPaths(WorkspaceInfo wkInfo, List<string> loadedPaths)

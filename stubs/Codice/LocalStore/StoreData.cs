@@ -59,6 +59,7 @@ namespace Codice.LocalStore
         public List<string> LoadedPaths { get; set; }
         public Dictionary<string, long> UpdatedTree { get; set; }
         public List<string> LocalChanges { get; set; }
+        public List<string> AddedPaths { get; set; } = new List<string>();
     }
 
     public class SecuredPathData

@@ -1,5 +1,5 @@
 // Stand-in for the client library's pending change: a file or directory of a workspace that is private, changed,
-// deleted or moved against the workspace's changeset, and the changes another change depends on.
+// deleted, moved or added against the workspace's changeset, and the changes another change depends on.
 using System.Collections.Generic;
 
 namespace Codice.Client.BaseCommands
@@ -9,7 +9,8 @@ namespace Codice.Client.BaseCommands
         Private,
         Changed,
         Deleted,
-        Moved
+        Moved,
+        Added
     }
 
     public class ChangeInfo

@@ -1,7 +1,7 @@
 // Stand-in for the client library's workspace status: the files and directories on disk compared with the
 // workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask (by default
-// the saved check-in options); private items matching a rule of the workspace's ignore.conf (a path, a name or *.ext)
-// are ignored.
+// the saved check-in options), and the private items added to version control; private items matching a rule of the
+// workspace's ignore.conf (a path, a name or *.ext) are ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +45,12 @@ namespace Codice.Client.BaseCommands
 
             if (!Has(options, WorkspaceStatusOptions.IgnoredFiles))
                 privates.RemoveAll(change => IsIgnored(wkInfo.ClientPath, change.Path));
+            HashSet<string> addedPaths = new HashSet<string>(store.GetAddedPaths(wkInfo));
+            List<ChangeInfo> added = privates
+                .Where(change => addedPaths.Contains(ServerPath(wkInfo.ClientPath, change.Path)))
+                .Select(change => new ChangeInfo(change.Path, null, change.IsDirectory, ChangeType.Added))
+                .ToList();
+            privates.RemoveAll(change => addedPaths.Contains(ServerPath(wkInfo.ClientPath, change.Path)));
             List<ChangeInfo> deleted = revisions.Keys
                 .Where(serverPath => !File.Exists(FullPath(wkInfo.ClientPath, serverPath)))
                 .Select(serverPath => new ChangeInfo(
@@ -52,6 +58,7 @@ namespace Codice.Client.BaseCommands
                 .ToList();
 
             WorkspaceStatusResult result = new WorkspaceStatusResult();
+            result.Changes.AddRange(added);
 
             if (Has(options, WorkspaceStatusOptions.Changed))
                 result.Changes.AddRange(GetChanged(wkInfo.ClientPath, revisions));

@@ -148,6 +148,12 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             Store store = Store.Open();
             string serverPath = "/" + Path.GetRelativePath(mWkInfo.ClientPath, path).Replace('\\', '/');
 
+            if (change.Type == ChangeType.Added)
+            {
+                store.SetAddedPaths(mWkInfo, store.GetAddedPaths(mWkInfo).Where(added => added != serverPath).ToList());
+                return;
+            }
+
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, store.GetContent(
                 store.GetRepositorySpec(mWkInfo), store.GetWorkspaceChangeset(mWkInfo).ChangesetId, serverPath));

@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's workspace configuration: the text of a configuration tree's columns for an item (its name,
-// load status or status on disk (changed, deleted, moved), size, date, changeset and last editor).
+// load status or status on disk (changed, deleted, moved, added), size, date, changeset and last editor).
 using System.Linq;
 
 using Codice.Client.Common.GameUI;
@@ -47,6 +47,9 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
         {
             if (statusLoader != null && statusLoader.IsMoved(node))
                 return "Moved";
+
+            if (statusLoader != null && statusLoader.IsAdded(node))
+                return "Added";
 
             if (node is PrivateConfigurationTreeNode)
                 return "Private";

@@ -1,6 +1,6 @@
 // Stand-in for GluonGui's workspace explorer: the status of the loaded items, changed on disk when a file's content
 // differs from its revision's or the file is missing, deleted when missing, moved when the check-in view's move
-// matching pairs it with a private file, locked when the store holds a lock on it.
+// matching pairs it with a private file, added when added to version control, locked when the store holds a lock on it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             mLockOwners = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))
                 .ToDictionary(data => data.Path, data => data.Owner);
             mUser = Plastic.API.GetCurrentUser(Store.Open().GetRepositorySpec(wkInfo).Server).Name;
-            mMoves = Codice.Client.BaseCommands.GetStatus.ForWorkspace(
+            mChanges = Codice.Client.BaseCommands.GetStatus.ForWorkspace(
                 wkInfo, WorkspaceStatusOptions.Moved, PendingChangesOptions.GetMovedMatchingOptions()).Changes;
         }
 
@@ -66,8 +66,18 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
         public bool IsMoved(ConfigurationTreeNode node)
         {
+            return HasChange(node, ChangeType.Moved);
+        }
+
+        public bool IsAdded(ConfigurationTreeNode node)
+        {
+            return HasChange(node, ChangeType.Added);
+        }
+
+        bool HasChange(ConfigurationTreeNode node, ChangeType type)
+        {
             string path = GetFullPath(node);
-            return mMoves.Any(change => change.Path == path || change.OldPath == path);
+            return mChanges.Any(change => change.Type == type && (change.Path == path || change.OldPath == path));
         }
 
         string GetFullPath(ConfigurationTreeNode node)
@@ -78,6 +88,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         readonly WorkspaceInfo mWkInfo;
         readonly Dictionary<string, string> mLockOwners;
         readonly string mUser;
-        readonly List<ChangeInfo> mMoves;
+        readonly List<ChangeInfo> mChanges;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for GluonGui's workspace explorer operations: adds private items to version control; the local store
-// adds them at check-in, so they are dropped from ignore.conf and the views refreshed to show them as pending.
+// Stand-in for GluonGui's workspace explorer operations: adds private items (with their content when recursive) to
+// version control, an added change until their check-in; they are dropped from ignore.conf and the views refreshed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +7,7 @@ using System.Linq;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 
@@ -33,6 +34,17 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                     paths.Select(path => ServerPaths.FromFullPath(wkInfo, path)));
                 File.WriteAllLines(ignoreFile, File.ReadAllLines(ignoreFile).Where(line => !added.Contains(line)));
             }
+
+            Store store = Store.Open();
+            List<string> addedPaths = store.GetAddedPaths(wkInfo);
+            addedPaths.AddRange(paths
+                .SelectMany(path => bRecursive && Directory.Exists(path) ?
+                    Directory.EnumerateFileSystemEntries(path, "*", SearchOption.AllDirectories).Prepend(path) :
+                    new[] { path })
+                .Select(path => ServerPaths.FromFullPath(wkInfo, path))
+                .Except(addedPaths)
+                .ToList());
+            store.SetAddedPaths(wkInfo, addedPaths);
 
             ExplorerOperationsRefresh.Run(
                 viewHost, pendingChangesUpdater, incomingChangesUpdater, endOperationDelegate);
