@@ -321,9 +321,7 @@ namespace Gluon.Tests
 
             checkin.Tree.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
             checkin.Operations.UndoChanges();
-            Ui.RunJobsUntil(() => !checkin.CheckinArea.IsUpdating &&
-                ((PendingChangeInfo)checkin.Tree.Rows[0].Model).ChangeInfo.Type == ChangeType.Private);
-            Assert.Equal(ChangeType.Private, ((PendingChangeInfo)checkin.Tree.Rows[0].Model).ChangeInfo.Type);
+            Assert.Equal("Private", SelectedStatus(view, notes));
             window.WorkspacePanel.OnGluonWindowDeactivated();
         }
 

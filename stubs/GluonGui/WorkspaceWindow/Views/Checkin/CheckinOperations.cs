@@ -111,6 +111,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             IIncomingChangesUpdater incomingChangesUpdater)
         {
             mWkInfo = wkInfo;
+            mRefreshView = refreshView;
             mDependenciesDialog = dependenciesDialog;
             mProgressControls = progressControls;
             mPendingChangesUpdater = pendingChangesUpdater;
@@ -131,6 +132,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                     UndoChange(change);
 
                 mPendingChangesUpdater?.Update(DateTime.Now);
+                mRefreshView?.RefreshView(ViewType.WorkspaceExplorerView);
                 successDelegate?.Invoke();
             }
             catch (Exception ex)
@@ -160,6 +162,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
         }
 
         readonly WorkspaceInfo mWkInfo;
+        readonly IRefreshView mRefreshView;
         readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
         readonly IProgressControls mProgressControls;
         readonly IPendingChangesUpdater mPendingChangesUpdater;
