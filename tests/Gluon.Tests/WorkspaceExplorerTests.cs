@@ -39,6 +39,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow;
 
 using Codice.Client.Common.WebApi;
@@ -306,6 +307,47 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AFileDeletedOnDiskShowsDeletedAndAMovedOneMovedAndCountedOnceInItsFoldersSize()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            File.Delete(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt"));
+            File.Move(Path.Combine(wkInfo.ClientPath, "src", "b.cs"), Path.Combine(wkInfo.ClientPath, "src", "c.cs"));
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Assert.Equal(new[] { "Deleted", "Moved", "Moved" }, new[] { "docs/readme.txt", "src/b.cs", "src/c.cs" }
+                .Select(path => SelectedStatus(view, Path.Combine(wkInfo.ClientPath, path))));
+            Select(view, Path.Combine(wkInfo.ClientPath, "src"));
+            Assert.Equal(SizeText.Get(10), ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
+                view.ExplorerViewTree.WkExplorerCalculatedFields,
+                PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn)));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void AddingAPrivateFileMakesItAnAddedChangeTickedInTheCheckinViewWhoseUndoMakesItPrivateAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
+            File.WriteAllText(notes, "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Select(view, notes).Add();
+            Assert.Equal("Added", SelectedStatus(view, notes));
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(view);
+            window.WorkspacePanel.ShowView(ViewType.CheckinView);
+            CheckinView checkin = Ui.Descendants<CheckinView>(window).Single();
+            Ui.RunJobsUntil(() => checkin.Tree.Rows?.Count == 1 && !checkin.CheckinArea.IsUpdating);
+            PendingChangeInfo added = (PendingChangeInfo)checkin.Tree.Rows[0].Model;
+            Assert.Equal(ChangeType.Added, added.ChangeInfo.Type);
+            Assert.True(added.IsChecked);
+
+            checkin.Tree.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
+            checkin.Operations.UndoChanges();
+            Assert.Equal("Private", SelectedStatus(view, notes));
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
         public void PasteIsOfferedOnALoadedFolderAndNotOnAPrivateOne()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
@@ -351,6 +393,27 @@ namespace Gluon.Tests
             StopUpdaters(view);
         }
 
+        [AvaloniaFact]
+        public void DiffWithPreviousOfAChangedFileShowsItsLoadedRevisionAgainstTheWorkspaceFile()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string readme = Path.Combine(wkInfo.ClientPath, "docs", "readme.txt");
+            File.WriteAllText(readme, "readme = 2");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            XMergeAvalonia.XDiffWindow diffWindow = null;
+
+            using (Window.WindowOpenedEvent.AddClassHandler<XMergeAvalonia.XDiffWindow>((w, e) => diffWindow = w))
+            {
+                Select(view, readme).DiffWithPrevious();
+                Ui.RunJobsUntil(() => diffWindow != null);
+            }
+
+            Assert.Equal("readme = 1", diffWindow.DiffControl.SrcTextView.Text);
+            Assert.Equal("readme = 2", diffWindow.DiffControl.DstTextView.Text);
+            diffWindow.Close();
+            StopUpdaters(view);
+        }
+
         static IExplorerViewMenuOperations Select(WorkspaceExplorerView view, string path)
         {
             Ui.RunJobsUntil(() => !view.ExplorerViewTree.Model.IsRefreshing && view.FindAndSelectPathForTesting(path));
@@ -360,6 +423,12 @@ namespace Gluon.Tests
         static List<ExplorerTreeViewNode> SelectedNodes(WorkspaceExplorerView view)
         {
             return ExplorerTreeSelection.GetSelectedNodes(view.ExplorerViewTree);
+        }
+
+        static string SelectedStatus(WorkspaceExplorerView view, string path)
+        {
+            Select(view, path);
+            return SelectedStatus(view);
         }
 
         static string SelectedStatus(WorkspaceExplorerView view)

@@ -131,6 +131,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             IIncomingChangesUpdater incomingChangesUpdater)
         {
             mWkInfo = wkInfo;
+            mRefreshView = refreshView;
             mDependenciesDialog = dependenciesDialog;
             mProgressControls = progressControls;
             mPendingChangesUpdater = pendingChangesUpdater;
@@ -151,6 +152,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                     UndoChange(change);
 
                 mPendingChangesUpdater?.Update(DateTime.Now);
+                mRefreshView?.RefreshView(ViewType.WorkspaceExplorerView);
                 successDelegate?.Invoke();
             }
             catch (Exception ex)
@@ -168,12 +170,19 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             Store store = Store.Open();
             string serverPath = "/" + Path.GetRelativePath(mWkInfo.ClientPath, path).Replace('\\', '/');
 
+            if (change.Type == ChangeType.Added)
+            {
+                store.SetAddedPaths(mWkInfo, store.GetAddedPaths(mWkInfo).Where(added => added != serverPath).ToList());
+                return;
+            }
+
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, store.GetContent(
                 store.GetRepositorySpec(mWkInfo), store.GetWorkspaceChangeset(mWkInfo).ChangesetId, serverPath));
         }
 
         readonly WorkspaceInfo mWkInfo;
+        readonly IRefreshView mRefreshView;
         readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
         readonly IProgressControls mProgressControls;
         readonly IPendingChangesUpdater mPendingChangesUpdater;
