@@ -1,22 +1,34 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
+
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.LayoutFilters;
+using Codice.Client.Common.WebApi;
 using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Filters;
+using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
 using PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges;
 
+using GluonAvalonia;
 using GluonAvalonia.WorkspaceWindow;
 using GluonAvalonia.WorkspaceWindow.Views.Changesets;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow.Views.IncomingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Diff;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters.List;
 
 using Xunit;
 
@@ -88,6 +100,59 @@ namespace Gluon.Tests
 
             Assert.Contains("second", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
             Assert.Contains(second.ChangesetId.ToString(), Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
+        public void PickingAUserInTheChangesetsViewShowsOnlyThatUsersChangesets()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            UserAccounts.SaveAccount("localhost:8087", "bob", null, SEIDWorkingMode.NameWorkingMode, null, null, null);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
+            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "by bob");
+
+            ChangesetsView view = new ChangesetsView(
+                wkInfo, null, new ViewHost(), null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.ChangesetsView, this), null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 3);
+            ListFilterButtonPanel<UserFilterModel, UserFilter> userFilter = view.FiltersPanel.UserFilterButtonPanel;
+            userFilter.FilterFlyout.ShowAt(userFilter.FilterButton);
+            Ui.Click(Ui.Descendants<FilterListItem<UserFilterModel>>(userFilter.FilterPopup)
+                .Single(item => ((UserFilterModel)item.DataContext).DisplayName == "bob").OnlyAllButton);
+
+            Assert.Equal(1, view.Table.Rows.Count);
+            Assert.Contains("by bob", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
+        public void CtrlDOnTheChangesetsListDiffsTheSelectedChangeset()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            GluonWindow window = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            window.Show();
+            window.OpenWorkspace(wkInfo, ViewType.ChangesetsView);
+            Ui.RunJobsUntil(() => Ui.Descendants<ChangesetsView>(window).Length > 0);
+            ChangesetsView view = Ui.Descendants<ChangesetsView>(window).Single();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 2);
+            List<DiffWindow> opened = new List<DiffWindow>();
+            Window.WindowOpenedEvent.AddClassHandler<DiffWindow>((diffWindow, args) => opened.Add(diffWindow));
+
+            Control row = view.Table.TryGetRow(1);
+            Point center = row.TranslatePoint(new Point(20, row.Bounds.Height / 2), window).Value;
+            window.MouseDown(center, MouseButton.Right);
+            window.MouseUp(center, MouseButton.Right);
+            Ui.RunJobsUntil(() => view.Menu.IsOpen);
+            window.KeyPress(Key.D, RawInputModifiers.Control, PhysicalKey.D, "d");
+            Ui.RunJobsUntil(() => opened.Count > 0);
+
+            Assert.Equal("changeset 1 changes", opened.Single().Title);
+            Assert.False(view.Menu.IsOpen);
+            opened.Single().Close();
+            window.WorkspacePanel.OnGluonWindowDeactivated();
             LetBackgroundWorkEnd();
         }
 

@@ -49,6 +49,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
             mEventExceptionsCatcher.UnsetClickEvent(
                 mSwitchToChangesetMenuItem,
                 SwitchToChangeset_Click);
+            mEventExceptionsCatcher.UnsetKeyDownEvent(mMenu, Menu_KeyDown);
         }
 
         void UpdateMenuItems()
@@ -62,6 +63,14 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
 
             mSwitchToChangesetMenuItem.IsEnabled =
                 operations.HasFlag(ChangesetMenuOperations.Switch);
+        }
+
+        void Menu_KeyDown(object sender, KeyEventArgs keyEvent)
+        {
+            keyEvent.Handled = ProcessKeyEvent(keyEvent);
+
+            if (keyEvent.Handled)
+                mMenu.Close();
         }
 
         void DiffChangeset_Click(object sender, System.EventArgs e)
@@ -98,6 +107,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
                     mDiffChangesetMenuItem,
                     mSwitchToChangesetMenuItem,
                 });
+            mEventExceptionsCatcher.SetKeyDownEvent(mMenu, Menu_KeyDown);
         }
 
         ContextMenu mMenu;

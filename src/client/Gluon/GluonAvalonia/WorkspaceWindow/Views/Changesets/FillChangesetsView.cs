@@ -8,6 +8,8 @@ using Codice.CM.Common;
 
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Configuration;
+using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.QueryViews;
 
 using AppUiFramework.DataGrid.Table;
@@ -86,17 +88,23 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
                 PlasticLocalization.GetString(PlasticLocalization.Name.ListViewLoadingItems));
 
             string query = mGetQueryText.Get();
+            List<ResolvedUser> users = new List<ResolvedUser>();
+            ResolvedUser currentUser = null;
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
             waiter.Execute(
-                () => RunQuery(query),
-                () => AfterQuery(waiter, changesetsTable, progressControls, objectsToSelect));
+                () => currentUser = RunQuery(query, users),
+                () => AfterQuery(
+                    waiter, changesetsTable, progressControls, filtersPanel, objectsToSelect, users, currentUser));
 
             return true;
         }
 
         internal void UpdateView(PlasticTable<object> changesetsTable, List<object> objectsToSelect)
         {
-            changesetsTable.FillEntriesAndSelectRows(mChangesets, objectsToSelect, mGetFilterText.Get());
+            changesetsTable.FillEntriesAndSelectRows(
+                QueryViewsOperations.FilterObjects(mChangesets, mBranches, mConfig?.DisplayOptions),
+                objectsToSelect,
+                mGetFilterText.Get());
         }
 
         internal void ShowContentOrEmptyState(IEnumerable<object> items)
@@ -123,19 +131,28 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
             return mRepSpec;
         }
 
-        void RunQuery(string query)
+        ResolvedUser RunQuery(string query, List<ResolvedUser> users)
         {
             QueryResult queryResult = Plastic.API.FindQuery(mWkInfo, query);
 
             mChangesets = ViewQueryResult.BuildRepObjectInfos(queryResult);
             mRepSpec = queryResult.RepInfos[0].GetRepSpec();
+            mBranches = QueryViewsOperations.LoadBranchesFromQueryResult(queryResult);
+            mWorkingBranch = QueryViewsOperations.CalculateWorkingObject(mWkInfo).BranchInfo;
+            mConfig = mConfig ?? WorkspaceUIConfiguration.Get(mWkInfo);
+            users.AddRange(QueryViewsOperations.ResolveUsers(queryResult));
+
+            return Plastic.API.GetCurrentUser(mRepSpec.Server);
         }
 
         void AfterQuery(
             IThreadWaiter waiter,
             PlasticTable<object> changesetsTable,
             IProgressControls progressControls,
-            List<object> objectsToSelect)
+            FiltersPanel filtersPanel,
+            List<object> objectsToSelect,
+            List<ResolvedUser> users,
+            ResolvedUser currentUser)
         {
             mbIsUpdating = false;
             progressControls.HideProgress();
@@ -146,12 +163,23 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
                 return;
             }
 
+            filtersPanel.SetWorkspaceUIConfiguration(mConfig);
+            filtersPanel.SetData(
+                UserFilterModel.ToModel(users),
+                UserFilterModel.ToModel(currentUser),
+                BranchFilterModel.ToModel(mBranches, mWorkingBranch),
+                BranchFilterModel.ToModel(mWorkingBranch));
+            filtersPanel.LoadConfiguration();
+
             UpdateView(changesetsTable, objectsToSelect);
         }
 
         bool mbIsUpdating;
         List<object> mChangesets = new List<object>();
+        List<BranchInfo> mBranches = new List<BranchInfo>();
+        BranchInfo mWorkingBranch;
         RepositorySpec mRepSpec;
+        WorkspaceUIConfiguration mConfig;
 
         readonly WorkspaceInfo mWkInfo;
         readonly IGetQueryText mGetQueryText;
