@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 
 using AppUiFramework.Controls;
 using Codice.CM.Common;
@@ -15,6 +19,7 @@ using PlasticGui.WorkspaceWindow.Configuration;
 using PlasticGui.WorkspaceWindow.Filters;
 
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters.Date;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters.List;
 
 using Xunit;
@@ -74,6 +79,25 @@ namespace Gluon.Tests
             Assert.Equal(DateTime.Today.AddDays(-7), mAppliedDateFilter.StartDate);
             Assert.Equal(DateTime.Today.AddDays(-7),
                 WorkspaceUIConfiguration.Get(mWkInfo).ShelvesViewFilters.DateFilter.StartDate);
+        }
+
+        [AvaloniaFact]
+        public void ADateRangeIsAppliedByTheApplyButtonBelowTheCalendars()
+        {
+            FiltersPanel panel = ShowShelvesFiltersPanel();
+            DateFilterPopup popup = panel.DateFilterButtonPanel.FilterPopup;
+            RadioButton dateRange = Ui.Descendants<RadioButton>(popup).Single(radio => (string)radio.Content ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.DateFilterDateRange));
+            dateRange.IsChecked = true;
+            Ui.Click(dateRange);
+            Dispatcher.UIThread.RunJobs();
+
+            Point applyCenter = popup.ApplyButton.TranslatePoint(
+                new Point(popup.ApplyButton.Bounds.Width / 2, popup.ApplyButton.Bounds.Height / 2), popup).Value;
+            Assert.Same(popup.ApplyButton, ((Visual)popup.InputHitTest(applyCenter)).FindAncestorOfType<Button>(true));
+            Ui.Click(popup.ApplyButton);
+
+            Assert.True(mAppliedDateFilter.EndDateEnabled);
         }
 
         void FiltersPanel.IFilterableView.ApplyFilter(bool bRefreshView)

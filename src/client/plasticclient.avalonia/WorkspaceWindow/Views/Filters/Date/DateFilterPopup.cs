@@ -384,8 +384,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
 
         void BuildComponents()
         {
-            MaxHeight = 403;
-
             Panel filtersPanel = BuildFiltersPanel();
             Panel verticalSeparator = Separators.CreateVerticalSeparator();
             Panel contentPanel = BuildContentPanel();
