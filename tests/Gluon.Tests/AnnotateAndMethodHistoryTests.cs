@@ -76,6 +76,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void ARenamedMethodsHistoryReachesBackPastItsRename()
+        {
+            RevisionInfo rev = CheckinEach("A.cs",
+                "class A\n{\n    int Sub() { return 1; }\n}\n",
+                "class A\n{\n    int Sub() { return 2; }\n}\n",
+                "class A\n{\n    int Subtract() { return 2; }\n}\n");
+
+            List<MethodHistoryRevision> revisions = MethodHistoryCalculator.Calculate(mRepSpec, rev, "A.cs", 2);
+            MethodHistoryRevisionList list = new MethodHistoryRevisionList(
+                mWkInfo.ClientPath, mRepSpec, revisions, () => true, () => true);
+
+            Assert.Equal(new long[] { 3, 2, 1 }, list.GetRevisions().Select(r => r.Changeset));
+            Assert.Equal("int Sub() { return 2; }", list.GetRevisions()[1].Method.GetText());
+        }
+
+        [AvaloniaFact]
         public void TheMethodHistoryHeaderShowsTheRevisionChangesetBranchAndComment()
         {
             RevisionInfo rev = CheckinEach("A.cs", "class A\n{\n    void Foo() { }\n}\n");

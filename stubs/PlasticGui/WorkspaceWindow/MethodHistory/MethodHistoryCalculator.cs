@@ -1,5 +1,6 @@
 // Stand-in for PlasticGui's method history: the revisions of a file up to a loaded one, each with the C# method found
-// at a line of the loaded revision (by its full name) and whether its declaration text changed from the revision before.
+// at a line of the loaded revision (by its full name, or followed back through the semantic diff's renames) and whether
+// its declaration text changed from the revision before.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -22,8 +23,8 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
             List<TreeNode> trees = revisions
                 .Select(rev => Parse(store.GetRevisionContent(repSpec, rev.Id), fileName))
                 .ToList();
-            string methodName = FindMethodAt(trees[trees.Count - 1], lineNumber + 1)?.FullName;
-            return Calculate(store, repSpec, revisions, trees, methodName);
+            Declaration loadedMethod = FindMethodAt(trees[trees.Count - 1], lineNumber + 1);
+            return Calculate(store, repSpec, revisions, trees, FollowMethod(trees, loadedMethod));
         }
 
         public static string GetMethodName(RepositorySpec repSpec, RevisionInfo revInfo, string fileName, int lineNumber)
@@ -33,14 +34,14 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
         }
 
         static List<MethodHistoryRevision> Calculate(
-            Store store, RepositorySpec repSpec, List<HistoryRevision> revisions, List<TreeNode> trees, string methodName)
+            Store store, RepositorySpec repSpec, List<HistoryRevision> revisions, List<TreeNode> trees, Declaration[] methods)
         {
             List<MethodHistoryRevision> result = new List<MethodHistoryRevision>();
             Declaration previous = null;
 
             for (int i = 0; i < revisions.Count; i++)
             {
-                Declaration method = FindMethod(trees[i], methodName);
+                Declaration method = methods[i];
                 result.Add(BuildRevision(store, repSpec, revisions[i], method, GetStatus(previous, method)));
                 previous = method;
             }
@@ -81,6 +82,31 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
                 .Where(decl => decl is MethodDeclaration && decl.StartLine <= line && line <= decl.EndLine)
                 .OrderBy(decl => decl.Length)
                 .FirstOrDefault();
+        }
+
+        static Declaration[] FollowMethod(List<TreeNode> trees, Declaration loadedMethod)
+        {
+            Declaration[] result = new Declaration[trees.Count];
+            result[trees.Count - 1] = loadedMethod;
+            string fullName = loadedMethod?.FullName;
+
+            for (int i = trees.Count - 2; i >= 0; i--)
+            {
+                result[i] = FindMethod(trees[i], fullName) ?? FindRenamed(trees[i], trees[i + 1], result[i + 1]);
+                fullName = result[i]?.FullName ?? fullName;
+            }
+
+            return result;
+        }
+
+        static Declaration FindRenamed(TreeNode tree, TreeNode nextTree, Declaration nextMethod)
+        {
+            if (tree == null || nextMethod == null)
+                return null;
+
+            return SemanticDiffCalculator.Calculate(tree, nextTree, Language.CSharp).DiffResult.Differences
+                .OfType<DiffMoved>()
+                .FirstOrDefault(moved => moved.Declaration == nextMethod)?.BaseDeclaration;
         }
 
         static Declaration FindMethod(TreeNode tree, string fullName)

@@ -177,8 +177,8 @@ namespace PlasticGui.WorkspaceWindow.MethodHistory
             if (revision == null)
                 return string.Empty;
 
-            return bFullFile || revision.Method == null ?
-                Encoding.UTF8.GetString(GetContent(revision)) : revision.Method.GetText();
+            return bFullFile ?
+                Encoding.UTF8.GetString(GetContent(revision)) : revision.Method?.GetText() ?? string.Empty;
         }
 
         byte[] GetContent(MethodHistoryRevision revision)
