@@ -8,6 +8,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media;
 
+using AppUiFramework;
 using Codice.CM.Common;
 using Codice.Client.Common.WebApi;
 using Codice.LocalStore;
@@ -53,6 +54,19 @@ namespace Gluon.Tests
             window.OwnedWindows.Single().Close();
             Assert.Equal(KeyModifiers.Control, GetPlasticShortcut.ForZoomReset.KeyModifiers);
             LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
+        public void TheOptionsMenusZoomKeysZoomTheWindow()
+        {
+            GluonWindow window = ShowWindow();
+
+            Press(window, Key.OemPlus, RawInputModifiers.Control, null);
+            double zoomedIn = ZoomHandler.Instance.ZoomLevel;
+            Press(window, Key.D0, RawInputModifiers.Control, null);
+
+            Assert.Equal(1.1, zoomedIn, 3);
+            Assert.Equal(1.0, ZoomHandler.Instance.ZoomLevel, 3);
         }
 
         [AvaloniaFact]

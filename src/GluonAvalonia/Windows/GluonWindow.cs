@@ -536,6 +536,10 @@ namespace GluonAvalonia
             mEventExceptionsCatcher.SetActivatedEvent(this, Window_Activated);
             mEventExceptionsCatcher.SetDeactivatedEvent(this, Window_Deactivated);
             mEventExceptionsCatcher.SetKeyDownEvent(this, Window_KeyDown);
+
+            KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomReset, Command = ZoomHandler.ZoomResetCommand });
+            KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomIn, Command = ZoomHandler.ZoomInCommand });
+            KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomOut, Command = ZoomHandler.ZoomOutCommand });
         }
 
         private void BuildComponents(
