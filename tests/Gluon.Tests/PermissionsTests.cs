@@ -10,6 +10,7 @@ using Codice.CM.Common;
 using Codice.LocalStore;
 
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia.Ui;
@@ -53,6 +54,21 @@ namespace Gluon.Tests
             Assert.Equal(new string[] { "checkin" }, entry.Allowed);
             Assert.Equal(new string[] { "rmbranch" }, entry.Denied);
             Assert.Equal(new bool?[] { true, false, true }, shown);
+        }
+
+        [AvaloniaFact]
+        public void TheRepositorysOwnerIsTheSignedInUserWhoCreatedIt()
+        {
+            UserAccounts.SaveAccount("localhost:8087", "alice", null, SEIDWorkingMode.NameWorkingMode, null, null, null);
+            RepositoryInfo repInfo = CreateRepository();
+            Window owner = Ui.ShowOwner();
+            bool bAliceShown = false;
+
+            ShowPermissions(repInfo, owner, dialog => Ui.When(
+                () => bAliceShown = Ui.Descendants<TextBlock>(dialog).Any(text => text.Text == "alice"),
+                () => Ui.Click(Ui.ButtonWith(dialog, "Cancel"))));
+
+            Assert.True(bAliceShown);
         }
 
         [AvaloniaFact]

@@ -1,5 +1,6 @@
-// Stand-in for the version-control server's security: the access lists of the server, of each repository and of each
-// secured path (a repository path with a branch group), and the secured paths of a repository.
+// Stand-in for the version-control server's security: the access lists of the server (owned by the system user), of
+// each repository and of each secured path (a repository path with a branch group; owned by the user who created the
+// repository), and the secured paths of a repository.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +17,10 @@ namespace Codice.LocalStore
                 securedPath == null ? GetRepository(repSpec).Acl :
                 GetSecuredPath(GetRepository(repSpec), securedPath)?.Acl;
 
-            return result ?? new AclData() { Owner = Environment.UserName };
+            return result ?? new AclData()
+            {
+                Owner = repSpec == null ? Environment.UserName : GetRepository(repSpec).Changesets[0].Owner
+            };
         }
 
         public void SaveAcl(RepositorySpec repSpec, SecuredPathInfo securedPath, AclData acl)
