@@ -121,7 +121,7 @@ namespace Gluon.Tests
             Ui.Click(Ui.Descendants<FilterListItem<UserFilterModel>>(userFilter.FilterPopup)
                 .Single(item => ((UserFilterModel)item.DataContext).DisplayName == "bob").OnlyAllButton);
 
-            Assert.Equal(1, view.Table.Rows.Count);
+            Assert.Single(view.Table.Rows);
             Assert.Contains("by bob", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
             LetBackgroundWorkEnd();
         }
