@@ -348,6 +348,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TheExplorerMenusUndoChangesOfAnAddedFileMakesItPrivateAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
+            File.WriteAllText(notes, "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Select(view, notes).Add();
+
+            Assert.Equal("Added", SelectedStatus(view, notes));
+            Assert.True(IsMenuItemEnabled(view, PlasticLocalization.Name.UndoChangesActionMenu));
+            Select(view, notes).UndoChanges();
+            Assert.Equal("Private", SelectedStatus(view, notes));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
         public void PasteIsOfferedOnALoadedFolderAndNotOnAPrivateOne()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();

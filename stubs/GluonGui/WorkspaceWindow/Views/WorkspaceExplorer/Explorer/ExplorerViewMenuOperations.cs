@@ -79,7 +79,9 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
                 return ExplorerViewMenuOperations.None;
 
             return ExplorerViewMenuOperations.Add | ExplorerViewMenuOperations.Checkin |
-                (info.IsAnyDirectorySelected ? ExplorerViewMenuOperations.AddRecursive : ExplorerViewMenuOperations.None);
+                (info.IsAnyDirectorySelected ? ExplorerViewMenuOperations.AddRecursive : ExplorerViewMenuOperations.None) |
+                (info.SelectedPaths.Any(path => path.IsChanged) ?
+                    ExplorerViewMenuOperations.UndoChanges : ExplorerViewMenuOperations.None);
         }
 
         static ExplorerViewMenuOperations ForControlled(SelectedPathsGroupInfo info)

@@ -1,10 +1,11 @@
 // Stand-in for GluonGui's workspace explorer operations: undoes the changes of the selected items, their files back
-// to the loaded revision and the user's locks released.
+// to the loaded revision, the user's locks released and the added items private again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 
@@ -31,6 +32,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
         {
             try
             {
+                List<string> paths = nodes.Select(node => ServerPaths.FromFullPath(mWkInfo, node.FullPath)).ToList();
+                Store store = Store.Open();
+                store.SetAddedPaths(mWkInfo, store.GetAddedPaths(mWkInfo)
+                    .Where(added => !paths.Any(path => added == path || added.StartsWith(path + "/"))).ToList());
                 RevertFiles.Run(mWkInfo, nodes.Select(node => node.FullPath).ToList());
             }
             catch (Exception e)
