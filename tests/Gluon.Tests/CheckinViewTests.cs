@@ -100,6 +100,27 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TheHeadersCheckAllTicksThePrivateRowsForTheCheckin()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "b.txt"), "new");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            CheckBox checkAll = Ui.Descendants<TreeDataGridColumnHeader>(view.Tree).First()
+                .FindDescendantOfType<CheckBox>();
+            checkAll.IsChecked = true;
+            Ui.Click(checkAll);
+            view.CommentsText.Text = "all";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "all");
+
+            Assert.Equal("new", Encoding.UTF8.GetString(Store.Open().GetContent(
+                Store.Open().GetRepositorySpec(wkInfo), Store.Open().GetWorkspaceChangeset(wkInfo).ChangesetId,
+                "/b.txt")));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
         public void GroupedAsATreeTheChangesSitUnderTheirKindAndFolderAndACategoryTickChecksThemIn()
         {
             PlasticGuiConfig.Get().Configuration.CommitGroupInCategories = true;

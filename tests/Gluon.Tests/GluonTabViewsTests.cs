@@ -8,6 +8,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
@@ -29,6 +30,7 @@ using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters.List;
+using PlasticAvalonia.WorkspaceWindow.Views.Update;
 
 using Xunit;
 
@@ -152,6 +154,39 @@ namespace Gluon.Tests
             Assert.Equal("changeset 1 changes", opened.Single().Title);
             Assert.False(view.Menu.IsOpen);
             opened.Single().Close();
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+            LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
+        public void TheChangesetsMenuIsClosedWhenItsSwitchAsksToEnableSwitchAndShelve()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
+            GluonWindow window = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            window.Show();
+            window.OpenWorkspace(wkInfo, ViewType.ChangesetsView);
+            Ui.RunJobsUntil(() => Ui.Descendants<ChangesetsView>(window).Length > 0);
+            ChangesetsView view = Ui.Descendants<ChangesetsView>(window).Single();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 2);
+            Control row = view.Table.TryGetRow(1);
+            Point center = row.TranslatePoint(new Point(20, row.Bounds.Height / 2), window).Value;
+            window.MouseDown(center, MouseButton.Right);
+            window.MouseUp(center, MouseButton.Right);
+            Ui.RunJobsUntil(() => view.Menu.IsOpen);
+            bool bMenuOpenAtQuestion = true;
+
+            Ui.When(() => Ui.Descendants<EnableSwitchAndShelveFeatureDialog>(window).Length > 0, () =>
+            {
+                bMenuOpenAtQuestion = view.Menu.IsOpen;
+                Ui.Click(Ui.ButtonWith(window, PlasticLocalization.GetString(PlasticLocalization.Name.NoLeave)));
+            });
+            view.Menu.Items.OfType<MenuItem>().Single(item => (item.Header as string) == PlasticLocalization
+                .GetString(PlasticLocalization.Name.MenuSwitchToChangeset)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Assert.False(bMenuOpenAtQuestion);
             window.WorkspacePanel.OnGluonWindowDeactivated();
             LetBackgroundWorkEnd();
         }

@@ -10,6 +10,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Editing;
@@ -29,7 +30,11 @@ namespace AppUiFramework.Exceptions
 
             if (control is MenuItem menuItem)
             {
-                menuItem.Click += wrapper;
+                menuItem.Click += Wrap<RoutedEventArgs>(menuItem, (sender, args) =>
+                {
+                    menuItem.FindLogicalAncestorOfType<ContextMenu>()?.Close();
+                    handler(sender, args);
+                }, handler);
                 return;
             }
 

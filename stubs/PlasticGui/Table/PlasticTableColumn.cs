@@ -8,6 +8,7 @@ namespace PlasticGui
         public string Name { get { return mName; } }
         public int Width { get { return mWidth; } }
         public Render RenderMode { get { return mRenderMode; } }
+        public Avalonia.Controls.Control HeaderContent { get { return mHeaderContent; } }
 
         public PlasticTableColumn(string name, int width, Render renderMode)
         {
@@ -30,6 +31,7 @@ namespace PlasticGui
         public PlasticTableColumn(string name, int width, Avalonia.Controls.Control headerContent, Render renderMode)
             : this(name, width, renderMode)
         {
+            mHeaderContent = headerContent;
         }
 
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)
@@ -109,5 +111,6 @@ namespace PlasticGui
         readonly string mName;
         readonly int mWidth;
         readonly Render mRenderMode;
+        readonly Avalonia.Controls.Control mHeaderContent;
     }
 }

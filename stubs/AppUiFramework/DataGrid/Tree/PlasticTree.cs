@@ -276,7 +276,7 @@ namespace AppUiFramework.DataGrid.Tree
             }
 
             return new TemplateColumn<IPlasticTreeNode>(
-                column.Name,
+                (object)column.HeaderContent ?? column.Name,
                 new FuncDataTemplate<IPlasticTreeNode>(
                     (node, scope) => node == null ? null : cellRenderFunction(column.Name, node)),
                 null,
