@@ -539,6 +539,12 @@ namespace GluonAvalonia
 
             KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomReset, Command = ZoomHandler.ZoomResetCommand });
             KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomIn, Command = ZoomHandler.ZoomInCommand });
+            KeyBindings.Add(new KeyBinding
+            {
+                Gesture = new KeyGesture(
+                    GetPlasticShortcut.ForZoomIn.Key, GetPlasticShortcut.ForZoomIn.KeyModifiers | KeyModifiers.Shift),
+                Command = ZoomHandler.ZoomInCommand
+            });
             KeyBindings.Add(new KeyBinding { Gesture = GetPlasticShortcut.ForZoomOut, Command = ZoomHandler.ZoomOutCommand });
         }
 
