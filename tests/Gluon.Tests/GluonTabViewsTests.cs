@@ -191,6 +191,37 @@ namespace Gluon.Tests
             LetBackgroundWorkEnd();
         }
 
+        [AvaloniaFact]
+        public void SwitchingToAnOlderChangesetRemovesTheEmptiedFoldersAndShowsItsBranch()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            Store.Open().CreateBranch(mRepSpec, "/main", "task", "");
+            Store.Open().SwitchToBranch(wkInfo, "/main/task");
+            Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, "docs", "x"));
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "docs", "x", "readme.md"), "docs");
+            Store.Open().Checkin(wkInfo, new[] { Path.Combine("docs", "x", "readme.md") }, "docs");
+            GluonWindow window = new GluonWindow(
+                new PlasticWebRestApi(), null, null, null, null, null,
+                Plastic.API.GetCheckIncomingChangesCalculateIncomingChanges(), null, new GuiHelpEvents());
+            window.Show();
+            window.OpenWorkspace(wkInfo, ViewType.ChangesetsView);
+            Ui.RunJobsUntil(() => Ui.Descendants<ChangesetsView>(window).Length > 0);
+            ChangesetsView view = Ui.Descendants<ChangesetsView>(window).Single();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 3);
+            Control row = view.Table.TryGetRow(1);
+            Point center = row.TranslatePoint(new Point(20, row.Bounds.Height / 2), window).Value;
+            window.MouseDown(center, MouseButton.Right);
+            window.MouseUp(center, MouseButton.Right);
+            Ui.RunJobsUntil(() => view.Menu.IsOpen);
+            view.Menu.Items.OfType<MenuItem>().Single(item => (item.Header as string) == PlasticLocalization
+                .GetString(PlasticLocalization.Name.MenuSwitchToChangeset)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+            Assert.False(Directory.Exists(Path.Combine(wkInfo.ClientPath, "docs")));
+            Assert.StartsWith("/main@game@", window.WorkspacePanel.WorkspaceTopbar.WorkingObjectInfoButton.ObjectTextBlock.Text);
+            window.WorkspacePanel.OnGluonWindowDeactivated();
+            LetBackgroundWorkEnd();
+        }
+
         static void LetBackgroundWorkEnd()
         {
             System.DateTime end = System.DateTime.Now.AddSeconds(1);

@@ -17,7 +17,7 @@ namespace Codice.LocalStore
             if (branch.Changeset != wk.ChangesetId)
             {
                 foreach (string serverPath in rep.Trees[wk.ChangesetId].Keys)
-                    File.Delete(FullPath(wkInfo.ClientPath, serverPath));
+                    DeleteFile(wkInfo.ClientPath, serverPath);
 
                 Download(rep, rep.Trees[branch.Changeset], wkInfo.ClientPath);
             }

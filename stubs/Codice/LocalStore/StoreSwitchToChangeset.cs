@@ -17,7 +17,7 @@ namespace Codice.LocalStore
             if (changesetId != wk.ChangesetId)
             {
                 foreach (string serverPath in rep.Trees[wk.ChangesetId].Keys)
-                    File.Delete(FullPath(wkInfo.ClientPath, serverPath));
+                    DeleteFile(wkInfo.ClientPath, serverPath);
 
                 Download(rep, rep.Trees[changesetId], wkInfo.ClientPath);
             }

@@ -48,6 +48,7 @@ namespace PlasticGui.WorkspaceWindow
                 incomingChangesUpdater?.Update(DateTime.Now);
                 shelvedChangesUpdater?.Update(DateTime.Now);
                 refreshView?.RefreshView(ViewType.WorkspaceExplorerView);
+                workspaceStatusChangeListener?.OnWorkspaceStatusChanged();
                 afterSwitch?.Invoke();
             }
             catch (Exception ex)

@@ -49,5 +49,6 @@ namespace PlasticGui.WorkspaceWindow
 {
     public interface IWorkspaceStatusChangeListener
     {
+        void OnWorkspaceStatusChanged();
     }
 }

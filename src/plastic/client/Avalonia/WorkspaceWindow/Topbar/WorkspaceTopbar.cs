@@ -10,6 +10,7 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.Gluon.WorkspaceWindow.CheckIncomingChanges;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
@@ -87,6 +88,11 @@ namespace GluonAvalonia.WorkspaceWindow.Topbar
         void IWorkingObjectInfoBar.SetWorkingObjectComment(string comment, bool bFailed)
         {
             mWorkingObjectInfoButton.SetComment(comment, bFailed);
+        }
+
+        void IWorkspaceStatusChangeListener.OnWorkspaceStatusChanged()
+        {
+            UpdateWorkspaceInfoBar.UpdateWorkspaceInfo(mWkInfo, this, this);
         }
 
         void BranchesListPopupPanel.IOperations.SwitchToBranch(BranchInfo branch)
