@@ -242,6 +242,34 @@ namespace Gluon.Tests
             LetBackgroundWorkEnd();
         }
 
+        [AvaloniaFact]
+        public void AnUnchangedCheckedOutFileIsListedTickedAndItsUndoOrCheckinReleasesTheCheckout()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            long revisionId = Store.Open().GetWorkspaceRevisions(wkInfo)["/a.txt"].Id;
+            File.WriteAllText(a, "content of a.txt");
+            Store.Open().Lock(wkInfo, a, Plastic.API.GetCurrentUser(repSpec.Server).Name);
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            Assert.Contains(Ui.Descendants<TextBlock>(view.Tree), text => text.Text == "CheckedOut");
+            view.Tree.RowSelection.Select(new IndexPath(0));
+            view.Operations.UndoChanges();
+            Ui.RunJobsUntil(() => view.EmptyStatePanel != null && view.EmptyStatePanel.IsVisible);
+            Assert.Empty(Store.Open().GetLocks(repSpec));
+
+            Store.Open().Lock(wkInfo, a, Plastic.API.GetCurrentUser(repSpec.Server).Name);
+            view.Refresh();
+            Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { a }) && !view.CheckinArea.IsUpdating);
+            view.CommentsText.Text = "released";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "released");
+            Assert.Empty(Store.Open().GetLocks(repSpec));
+            Assert.Equal(revisionId, Store.Open().GetWorkspaceRevisions(wkInfo)["/a.txt"].Id);
+            CloseWindow(window);
+        }
+
         void CheckIn(CheckinView view, WorkspaceInfo wkInfo, string comment)
         {
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), comment);

@@ -1,5 +1,5 @@
 // Stand-in for the client library's pending change: a file or directory of a workspace that is private, changed,
-// deleted, moved or added against the workspace's changeset, and the changes another change depends on.
+// deleted, moved, added or checked out against the workspace's changeset, and the changes another change depends on.
 using System.Collections.Generic;
 
 namespace Codice.Client.BaseCommands
@@ -10,7 +10,8 @@ namespace Codice.Client.BaseCommands
         Changed,
         Deleted,
         Moved,
-        Added
+        Added,
+        CheckedOut
     }
 
     public class ChangeInfo

@@ -1,7 +1,8 @@
 // Stand-in for the client library's workspace status: the files and directories on disk compared with the
 // workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask (by default
-// the saved check-in options), and the private items added to version control; private items matching a rule of the
-// workspace's ignore.conf (a path, a name or *.ext) are ignored.
+// the saved check-in options), the private items added to version control and the files the user checked out (locked)
+// with no other change; private items matching a rule of the workspace's ignore.conf (a path, a name or *.ext) are
+// ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using Codice.Client.Commands;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.LocalStore;
 
@@ -74,6 +76,11 @@ namespace Codice.Client.BaseCommands
             if (Has(options, WorkspaceStatusOptions.PrivateFiles))
                 result.Changes.AddRange(privates);
 
+            if (Has(options, WorkspaceStatusOptions.Checkouts))
+                result.Changes.AddRange(GetCheckouts(wkInfo.ClientPath, store.GetLocks(repSpec)
+                    .Where(data => data.Owner == UserInfo.Get().GetCurrentUserName(repSpec.Server))
+                    .Select(data => data.Path).Where(revisions.ContainsKey), result.Changes));
+
             return result;
         }
 
@@ -118,6 +125,19 @@ namespace Codice.Client.BaseCommands
                 if (File.Exists(path) && Hash(File.ReadAllBytes(path)) != entry.Value.Hash)
                     yield return new ChangeInfo(path, null, false, ChangeType.Changed);
             }
+        }
+
+        static List<ChangeInfo> GetCheckouts(
+            string clientPath, IEnumerable<string> checkedOutPaths, List<ChangeInfo> changes)
+        {
+            HashSet<string> changedPaths = new HashSet<string>(
+                changes.SelectMany(change => new[] { change.Path, change.OldPath }).Where(path => path != null));
+
+            return checkedOutPaths
+                .Select(serverPath => FullPath(clientPath, serverPath))
+                .Where(path => File.Exists(path) && !changedPaths.Contains(path))
+                .Select(path => new ChangeInfo(path, null, false, ChangeType.CheckedOut))
+                .ToList();
         }
 
         static List<ChangeInfo> MatchMoved(

@@ -1,8 +1,8 @@
 // Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
 // kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
 // another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes from the
-// workspace's changeset, check out (make files writable and lock them as the explorer does), delete private files,
-// and the comments kept per workspace.
+// workspace's changeset (a checkout released), check out (make files writable and lock them as the explorer does),
+// delete private files, and the comments kept per workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -173,6 +173,12 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             if (change.Type == ChangeType.Added)
             {
                 store.SetAddedPaths(mWkInfo, store.GetAddedPaths(mWkInfo).Where(added => added != serverPath).ToList());
+                return;
+            }
+
+            if (change.Type == ChangeType.CheckedOut)
+            {
+                RevertFiles.Run(mWkInfo, new List<string> { path });
                 return;
             }
 
