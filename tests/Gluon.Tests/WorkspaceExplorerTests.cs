@@ -324,7 +324,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void AddingAPrivateFileMakesItAnAddedChangeTickedInTheCheckinViewWhoseUndoMakesItPrivateAgain()
+        public void AddingAPrivateFileMakesItAnAddedChangeTickedInTheCheckinViewWhoseUndoMakesItPrivateAgainAndWhoseCheckinLoadsIt()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             string notes = Path.Combine(wkInfo.ClientPath, "notes.txt");
@@ -344,6 +344,14 @@ namespace Gluon.Tests
             checkin.Tree.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
             checkin.Operations.UndoChanges();
             Assert.Equal("Private", SelectedStatus(view, notes));
+
+            Select(view, notes).Add();
+            checkin.Refresh();
+            Ui.RunJobsUntil(() => checkin.Tree.Rows?.Count == 1 && !checkin.CheckinArea.IsUpdating);
+            checkin.CommentsText.Text = "notes";
+            Ui.Click(checkin.CheckinButton);
+            Ui.RunJobsUntil(() => Store.Open().GetWorkspaceRevisions(wkInfo).ContainsKey("/notes.txt"));
+            Assert.Equal("Loaded", SelectedStatus(view, notes));
             window.WorkspacePanel.OnGluonWindowDeactivated();
         }
 

@@ -80,6 +80,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 mCheckinView.CollapseWarningMessagePanel();
                 mPendingChangesUpdater?.Update(DateTime.Now);
                 mRefreshView?.RefreshView(ViewType.CheckinView);
+                mRefreshView?.RefreshView(ViewType.WorkspaceExplorerView);
                 successDelegate?.Invoke(store.GetRepositorySpec(mWkInfo), created.ChangesetId);
             }
             catch (Exception ex)
