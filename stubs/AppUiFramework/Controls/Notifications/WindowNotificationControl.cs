@@ -3,6 +3,8 @@ using System;
 
 using Avalonia.Controls;
 using Avalonia.Controls.Notifications;
+using Avalonia.Layout;
+using Avalonia.Styling;
 
 namespace AppUiFramework.Controls.Notifications
 {
@@ -12,6 +14,10 @@ namespace AppUiFramework.Controls.Notifications
 
         public WindowNotificationControl(TopLevel host) : base(host)
         {
+            Styles.Add(new Style(selector => selector.OfType<NotificationCard>())
+            {
+                Setters = { new Setter(WidthProperty, double.NaN), new Setter(MaxWidthProperty, double.PositiveInfinity) }
+            });
         }
     }
 }
