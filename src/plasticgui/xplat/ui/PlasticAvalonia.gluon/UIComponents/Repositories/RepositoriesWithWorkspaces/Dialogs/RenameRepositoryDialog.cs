@@ -26,7 +26,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
                            PlasticLocalization.GetString(PlasticLocalization.Name.RenameRepositoryDialogTitle),
                            null,
                            PlasticLocalization.GetString(PlasticLocalization.Name.RenameButton),
-                           PlasticLocalization.GetString(PlasticLocalization.Name.CancelButtonLabel),
+                           null,
                            repInfo.Name,
                            (text, closer, progressControls) =>
                                {

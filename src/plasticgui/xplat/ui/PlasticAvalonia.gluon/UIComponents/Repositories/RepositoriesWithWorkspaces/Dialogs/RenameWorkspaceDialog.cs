@@ -26,7 +26,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
                            PlasticLocalization.GetString(PlasticLocalization.Name.RenameWorkspaceDialogTitle),
                            PlasticLocalization.GetString(PlasticLocalization.Name.RenameWorkspaceLabel),
                            PlasticLocalization.GetString(PlasticLocalization.Name.RenameButton),
-                           PlasticLocalization.GetString(PlasticLocalization.Name.CancelButtonLabel),
+                           null,
                            wkInfo.Name,
                            (text, closer, progressControls) =>
                                {
