@@ -15,6 +15,7 @@ using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 
 using PlasticAvalonia.Home.Repositories;
+using PlasticAvalonia.Home.Repositories.Details;
 using PlasticAvalonia.Home.Workspaces;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List;
@@ -170,6 +171,33 @@ namespace Gluon.Tests
                 .RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
             Ui.RunJobsUntil(() => shown != null);
             Assert.IsType<CreateWorkspaceDialog>(shown);
+        }
+
+        [AvaloniaFact]
+        public void SelectingAWorkspaceAgainShowsTheSizeOfItsFilesOnDiskLessItsPlasticFolder()
+        {
+            RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
+                "game_wk", Path.Combine(TempDir, "game_wk"), game.GetRepSpec());
+            RepositoriesPanel panel = ShowPanel(2);
+            ListBox list = Ui.Descendants<ListBox>(panel).Single();
+
+            list.SelectedItem = Items(panel)[1];
+            Ui.RunJobsUntil(() => SizeText(panel) == "0 bytes");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), new string('a', 100));
+            File.WriteAllText(Path.Combine(
+                Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, ".plastic")).FullName, "meta"), "metadata");
+            list.SelectedItem = Items(panel)[0];
+            list.SelectedItem = Items(panel)[1];
+
+            Ui.RunJobsUntil(() => SizeText(panel) == "100 bytes");
+            Assert.Equal("100 bytes", SizeText(panel));
+        }
+
+        static string SizeText(RepositoriesPanel panel)
+        {
+            return Ui.Descendants<WorkspaceDetailsPanel>(panel).SelectMany(details => Ui.Descendants<TextBlock>(details))
+                .Select(block => block.Text).FirstOrDefault(text => text != null && text.EndsWith(" bytes"));
         }
 
         RepositoriesPanel ShowPanel(int expectedItems)

@@ -307,7 +307,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void AFileDeletedOnDiskShowsDeletedAndAMovedOneMovedAndCountedOnceInItsFoldersSize()
+        public void AFileDeletedOnDiskShowsDeletedAndNotCountedAndAMovedOneMovedAndCountedOnceInItsFoldersSize()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             File.Delete(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt"));
@@ -316,10 +316,13 @@ namespace Gluon.Tests
 
             Assert.Equal(new[] { "Deleted", "Moved", "Moved" }, new[] { "docs/readme.txt", "src/b.cs", "src/c.cs" }
                 .Select(path => SelectedStatus(view, Path.Combine(wkInfo.ClientPath, path))));
-            Select(view, Path.Combine(wkInfo.ClientPath, "src"));
-            Assert.Equal(SizeText.Get(10), ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
-                view.ExplorerViewTree.WkExplorerCalculatedFields,
-                PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn)));
+            Assert.Equal(new[] { SizeText.Get(10), SizeText.Get(0) }, new[] { "src", "docs" }.Select(folder =>
+            {
+                Select(view, Path.Combine(wkInfo.ClientPath, folder));
+                return ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
+                    view.ExplorerViewTree.WkExplorerCalculatedFields,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn));
+            }));
             StopUpdaters(view);
         }
 

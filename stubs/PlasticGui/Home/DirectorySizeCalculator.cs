@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's workspace details: the size of a workspace folder on disk, counted in the background until cancelled.
+// Stand-in for PlasticGui's workspace details: the size of a workspace folder's files on disk (not its .plastic metadata
+// folder), counted in the background until cancelled.
 using System;
 using System.IO;
 
@@ -46,15 +47,20 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
             if (!directory.Exists)
                 return result;
 
+            string metadataFolder = Path.Combine(directory.FullName, METADATA_FOLDER) + Path.DirectorySeparatorChar;
+
             foreach (FileInfo file in directory.EnumerateFiles("*", SearchOption.AllDirectories))
             {
                 if (cancelToken.IsCancelled)
                     break;
 
-                result += file.Length;
+                if (!file.FullName.StartsWith(metadataFolder, StringComparison.Ordinal))
+                    result += file.Length;
             }
 
             return result;
         }
+
+        const string METADATA_FOLDER = ".plastic";
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's workspace explorer: the sizes of the folders of a configuration tree, the sum of their files
-// (a moved file counted at its new path).
+// (a moved file counted at its new path, a deleted one not counted).
 using System.Collections.Generic;
 
 using Codice.Client.Common.GameUI;
@@ -38,8 +38,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
                 long childSize = Add(child);
                 bool bIsPrivate = child is PrivateConfigurationTreeNode;
 
-                if (mStatusLoader != null && mStatusLoader.IsMoved(child) ? bIsPrivate :
-                    !mbExcludePrivateItems || !bIsPrivate)
+                if (mStatusLoader != null && (mStatusLoader.IsMoved(child) || mStatusLoader.IsDeleted(child)) ?
+                    bIsPrivate : !mbExcludePrivateItems || !bIsPrivate)
                     size += childSize;
             }
 

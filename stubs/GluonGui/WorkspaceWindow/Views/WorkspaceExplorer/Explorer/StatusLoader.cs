@@ -61,7 +61,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
         public bool IsDeleted(ConfigurationTreeNode node)
         {
-            return IsChanged(node) && !File.Exists(GetFullPath(node)) && !IsMoved(node);
+            return !File.Exists(GetFullPath(node)) && IsChanged(node) && !IsMoved(node);
         }
 
         public bool IsMoved(ConfigurationTreeNode node)
