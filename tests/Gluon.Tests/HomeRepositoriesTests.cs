@@ -13,6 +13,7 @@ using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
+using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
 using PlasticAvalonia.Home.Repositories;
 using PlasticAvalonia.Home.Repositories.Details;
@@ -174,7 +175,7 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void SelectingAWorkspaceAgainShowsTheSizeOfItsFilesOnDiskLessItsPlasticFolder()
+        public void RefreshingTheWorkspacesShowsTheSizeOfItsFilesOnDiskLessItsPlasticFolder()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
             WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
@@ -187,8 +188,7 @@ namespace Gluon.Tests
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), new string('a', 100));
             File.WriteAllText(Path.Combine(
                 Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, ".plastic")).FullName, "meta"), "metadata");
-            list.SelectedItem = Items(panel)[0];
-            list.SelectedItem = Items(panel)[1];
+            ((IWorkspacesRefreshableView)panel).RefreshAndSelect(wkInfo);
 
             Ui.RunJobsUntil(() => SizeText(panel) == "100 bytes");
             Assert.Equal("100 bytes", SizeText(panel));

@@ -20,17 +20,6 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
             return Contains(Info.Name, filter) || Contains(Info.ClientPath, filter);
         }
 
-        public override bool Equals(object obj)
-        {
-            WorkspaceGuiEntry other = obj as WorkspaceGuiEntry;
-            return other != null && other.Info.Equals(Info);
-        }
-
-        public override int GetHashCode()
-        {
-            return Info.GetHashCode();
-        }
-
         static bool Contains(string text, string filter)
         {
             return text != null && text.Contains(filter, System.StringComparison.OrdinalIgnoreCase);

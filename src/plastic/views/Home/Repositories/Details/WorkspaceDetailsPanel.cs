@@ -61,6 +61,9 @@ namespace PlasticAvalonia.Home.Repositories.Details
 
         internal void LoadViewForWorkspace(WorkspaceGuiEntry wkGuiEntry)
         {
+            if (IsSameWkGuiEntry(mWkGuiEntry, wkGuiEntry))
+                return;
+
             SetWorkspace(wkGuiEntry);
         }
 
@@ -320,6 +323,19 @@ namespace PlasticAvalonia.Home.Repositories.Details
         static bool IsCurrentWorkspace(WorkspaceInfo wkInfo)
         {
             return wkInfo.Equals(Plastic.API.GetWorkspaceFromPath(GetCurrentWorkspace.PathFromConfig()));
+        }
+
+        static bool IsSameWkGuiEntry(
+            WorkspaceGuiEntry currentEntry,
+            WorkspaceGuiEntry newEntry)
+        {
+            if (currentEntry == null && newEntry == null)
+                return true;
+
+            if ((currentEntry == null) || (newEntry == null))
+                return false;
+
+            return currentEntry.Equals(newEntry);
         }
 
         TextBlock mHeaderTextBlock;
