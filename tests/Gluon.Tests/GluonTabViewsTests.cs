@@ -129,6 +129,30 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void PickingABranchInTheChangesetsViewShowsOnlyThatBranchsChangesets()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            Store.Open().CreateBranch(mRepSpec, "/main", "task", "");
+            Store.Open().SwitchToBranch(wkInfo, "/main/task");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed");
+            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "on task");
+
+            ChangesetsView view = new ChangesetsView(
+                wkInfo, null, new ViewHost(), null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.ChangesetsView, this), null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 3);
+            ListFilterButtonPanel<BranchFilterModel, BranchFilter> branchFilter = view.FiltersPanel.BranchFilterButtonPanel;
+            branchFilter.FilterFlyout.ShowAt(branchFilter.FilterButton);
+            Ui.Click(Ui.Descendants<FilterListItem<BranchFilterModel>>(branchFilter.FilterPopup)
+                .Single(item => ((BranchFilterModel)item.DataContext).FullName == "/main/task").OnlyAllButton);
+
+            Assert.Single(view.Table.Rows);
+            Assert.Contains("on task", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
         public void CtrlDOnTheChangesetsListDiffsTheSelectedChangeset()
         {
             WorkspaceInfo wkInfo = CreateWorkspace("a.txt");

@@ -24,7 +24,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Branch
 
         BranchFilter IFilterConfig<BranchFilter>.GetCurrentFilter()
         {
-            if (mViewType == FilterableViewType.DisplayOptions)
+            if (mViewType == FilterableViewType.DisplayOptions || mViewType == FilterableViewType.Changesets)
                 return mConfig?.DisplayOptions.BranchFilter;
 
             if (mViewType == FilterableViewType.BranchesView)
@@ -47,7 +47,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Branch
             if (mConfig == null || mWkInfo == null)
                 return;
 
-            if (mViewType == FilterableViewType.DisplayOptions)
+            if (mViewType == FilterableViewType.DisplayOptions || mViewType == FilterableViewType.Changesets)
                 mConfig.DisplayOptions.BranchFilter = newFilter;
 
             if (mViewType == FilterableViewType.BranchesView)
@@ -70,7 +70,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Branch
             if (mConfig == null || mWkInfo == null)
                 return;
 
-            if (mViewType == FilterableViewType.DisplayOptions)
+            if (mViewType == FilterableViewType.DisplayOptions || mViewType == FilterableViewType.Changesets)
                 mConfig.DisplayOptions.BranchFilter.FilterName = newName;
 
             if (mViewType == FilterableViewType.BranchesView)
