@@ -5,6 +5,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -91,6 +92,22 @@ namespace Gluon.Tests
             Assert.Equal(new bool?[] { false, false }, new bool?[] { allow.IsChecked, allow.IsEnabled });
             Assert.Empty(entry.Allowed);
             Assert.Equal(new string[] { "view" }, entry.Denied);
+        }
+
+        [AvaloniaFact]
+        public void TheEmptyPartOfThePermissionsGridIsLightOnTheLightTheme()
+        {
+            RepositoryInfo repInfo = CreateRepository();
+            Window owner = Ui.ShowOwner();
+            IBrush background = null;
+
+            ShowPermissions(repInfo, owner, dialog =>
+            {
+                background = Ui.Descendants<ScrollViewer>(((PermissionsDialog)dialog).PermissionsView).Single().Background;
+                Ui.Click(Ui.ButtonWith(dialog, "Cancel"));
+            });
+
+            Assert.True(((ISolidColorBrush)background).Color.ToHsl().L > 0.5);
         }
 
         [AvaloniaFact]
