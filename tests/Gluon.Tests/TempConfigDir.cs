@@ -27,7 +27,13 @@ namespace Gluon.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(CONFIG_DIR_VARIABLE, mOldConfigDir);
-            Directory.Delete(mTempDir, true);
+            try
+            {
+                Directory.Delete(mTempDir, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         readonly string mOldConfigDir;
