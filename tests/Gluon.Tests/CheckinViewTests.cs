@@ -270,6 +270,24 @@ namespace Gluon.Tests
             CloseWindow(window);
         }
 
+        [AvaloniaFact]
+        public void UndoingAChangedCheckedOutFileRestoresItAndReleasesTheCheckout()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            Store.Open().Lock(wkInfo, a, Plastic.API.GetCurrentUser(repSpec.Server).Name);
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            Assert.Contains(Ui.Descendants<TextBlock>(view.Tree), text => text.Text == "Changed");
+            view.Tree.RowSelection.Select(new IndexPath(0));
+            view.Operations.UndoChanges();
+            Ui.RunJobsUntil(() => view.EmptyStatePanel != null && view.EmptyStatePanel.IsVisible);
+            Assert.Empty(Store.Open().GetLocks(repSpec));
+            Assert.Equal("content of a.txt", File.ReadAllText(a));
+            CloseWindow(window);
+        }
+
         void CheckIn(CheckinView view, WorkspaceInfo wkInfo, string comment)
         {
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), comment);

@@ -307,6 +307,33 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void ASearchResultCheckedOutWithNoChangeOffersUndoCheckoutWhichReleasesTheLock()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Select(view, Path.Combine(wkInfo.ClientPath, "src", "a.cs")).Checkout();
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                SearchFilesDialog search = (SearchFilesDialog)dialog;
+                search.SearchTextBox.Text = "a.cs";
+                Ui.When(() => search.ResultsTable.GetSelectedRowsCount() == 1, () =>
+                {
+                    search.Table.RaiseEvent(new ContextRequestedEventArgs());
+                    search.Menu.Items.OfType<MenuItem>().Single(item => item.IsEnabled && (item.Header as string) ==
+                        PlasticLocalization.GetString(PlasticLocalization.Name.MenuUndoCheckoutItem))
+                        .RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                    search.Close();
+                });
+            });
+
+            view.ShowSearchFilesDialog();
+
+            Ui.RunJobsUntil(() => Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)).Count == 0);
+            Assert.Empty(Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
         public void AFileDeletedOnDiskShowsDeletedAndAMovedOneMovedAndCountedOnceInItsFoldersSize()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();

@@ -30,7 +30,7 @@ namespace PlasticGui.WorkspaceWindow.Menus
                 result |= SearchResultsMenuOperations.Checkout |
                     SearchResultsMenuOperations.LockAndCheckout | SearchResultsMenuOperations.Update;
 
-            if (info.IsAnyChangedSelected)
+            if (info.IsAnyChangedSelected || info.IsAnyCheckedOutSelected)
                 result |= SearchResultsMenuOperations.UndoCheckout | SearchResultsMenuOperations.UndoChanges;
 
             return result;

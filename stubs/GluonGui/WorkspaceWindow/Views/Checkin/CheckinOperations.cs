@@ -1,7 +1,7 @@
 // Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
 // kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
-// another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes from the
-// workspace's changeset (a checkout released), check out (make files writable and lock them as the explorer does),
+// another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes back to the
+// loaded revisions (the user's locks released), check out (make files writable and lock them as the explorer does),
 // delete private files, and the comments kept per workspace.
 using System;
 using System.Collections.Generic;
@@ -177,15 +177,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 return;
             }
 
-            if (change.Type == ChangeType.CheckedOut)
-            {
-                RevertFiles.Run(mWkInfo, new List<string> { path });
-                return;
-            }
-
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, store.GetContent(
-                store.GetRepositorySpec(mWkInfo), store.GetWorkspaceChangeset(mWkInfo).ChangesetId, serverPath));
+            RevertFiles.Run(mWkInfo, new List<string> { path });
         }
 
         readonly WorkspaceInfo mWkInfo;

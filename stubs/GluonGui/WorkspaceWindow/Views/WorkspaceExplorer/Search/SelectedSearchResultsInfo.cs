@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's search of files: what the selected search results are (directories, private items,
-// loaded files changed on disk or not), from which the menu tells the operations it offers.
+// loaded files changed on disk or not, checked out by the user), from which the menu tells the operations it offers.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -16,6 +16,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
         public bool IsAnyPrivateSelected { get; private set; }
         public bool IsAnyControlledSelected { get; private set; }
         public bool IsAnyChangedSelected { get; private set; }
+        public bool IsAnyCheckedOutSelected { get; private set; }
 
         public static SelectedSearchResultsInfo Build(
             WorkspaceInfo wkInfo, List<ConfigurationTreeSearchResult> selectedResults)
@@ -29,6 +30,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Search
             result.IsAnyControlledSelected = selectedResults.Any(
                 r => r.Node.IsLoaded && !(r.Node is PrivateConfigurationTreeNode));
             result.IsAnyChangedSelected = selectedResults.Any(r => r.Node.IsLoaded && statusLoader.IsChanged(r.Node));
+            result.IsAnyCheckedOutSelected = selectedResults.Any(r => statusLoader.IsCheckedOut(r.Node));
             return result;
         }
     }
