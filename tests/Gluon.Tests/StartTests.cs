@@ -7,6 +7,8 @@ using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
 
 using Codice.CM.Common;
 using Codice.LocalStore;
@@ -15,6 +17,7 @@ using PlasticGui.WorkspaceWindow.Home;
 
 using PlasticAvalonia;
 using PlasticAvalonia.Home.Repositories;
+using PlasticAvalonia.Home.Repositories.Accounts;
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces;
 using PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.List;
@@ -61,6 +64,26 @@ namespace Gluon.Tests
 
             Assert.Empty(Ui.Descendants<CreateAccountContainerPanel>(window));
             Assert.Equal("alice", window.HomePanel.RepositoriesPanel.AccountsCombo.SelectedAccount.UserName);
+            window.Close();
+        }
+
+        [AvaloniaFact]
+        public void TheAccountPickedOnHomeIsTheUserOfItsServerAlsoAfterARestart()
+        {
+            foreach (string user in new[] { "alice", "bob", "carol" })
+                UserAccounts.SaveAccount(SERVER, user, null, SEIDWorkingMode.NameWorkingMode, null, null, null);
+
+            GluonWindow window = Start();
+            AccountComboBoxItem bob = window.HomePanel.RepositoriesPanel.AccountsCombo.PopupPanel
+                .GetLogicalDescendants().OfType<AccountComboBoxItem>().Single(item => item.UserAccount.UserName == "bob");
+            bob.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
+            string pickedUser = Plastic.API.GetCurrentUser(SERVER).Name;
+            window.Close();
+            window = Start();
+
+            Assert.Equal("bob", pickedUser);
+            Assert.Equal("bob", window.HomePanel.RepositoriesPanel.AccountsCombo.SelectedAccount.UserName);
+            Assert.Equal("bob", Plastic.API.GetCurrentUser(SERVER).Name);
             window.Close();
         }
 

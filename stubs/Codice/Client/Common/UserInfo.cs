@@ -20,7 +20,8 @@ namespace Codice.Client.Common
 
         public string GetCurrentUserName(string server)
         {
-            return UserAccounts.Load().FindLast(account => account.Server == server)?.UserName ?? GetCurrentUserName();
+            return ProfilesConfig.Load().Find(profile => profile.Server == server)?.UserName ??
+                UserAccounts.Load().FindLast(account => account.Server == server)?.UserName ?? GetCurrentUserName();
         }
 
         static readonly UserInfo mInstance = new UserInfo();

@@ -108,7 +108,12 @@ namespace PlasticGui.WorkspaceWindow.Home
 
         public static void SaveServerProfile(UserAccount account, string server)
         {
-            if (account == null || account.Profiles.Exists(profile => profile.Server == server))
+            if (account == null)
+                return;
+
+            ProfilesConfig.SaveProfile(new ServerProfile(server, account.UserName, account.WorkingMode));
+
+            if (account.Profiles.Exists(profile => profile.Server == server))
                 return;
 
             List<UserAccount> accounts = Load();

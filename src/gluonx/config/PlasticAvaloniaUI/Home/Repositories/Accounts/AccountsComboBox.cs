@@ -11,6 +11,7 @@ using Avalonia.Media;
 using AppUiFramework.Controls;
 using AppUiFramework.ControlBuilder;
 
+using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using PlasticGui.WorkspaceWindow.Home;
 
@@ -185,7 +186,9 @@ namespace PlasticAvalonia.Home.Repositories.Accounts
                     return account;
             }
 
-            return userAccounts.FirstOrDefault();
+            return FindUserAccount.ForServerProfile(
+                CmConnection.Get().GetProfileManager().GetProfileForServer(userAccounts.FirstOrDefault()?.Server),
+                userAccounts) ?? userAccounts.FirstOrDefault();
         }
 
         void BuildComponents(
