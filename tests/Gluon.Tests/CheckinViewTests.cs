@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -201,6 +202,33 @@ namespace Gluon.Tests
             operations.Checkin();
             Ui.RunJobsUntil(() => LastComment(wkInfo) == "art done");
             Assert.Equal("art done", LastComment(wkInfo));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void ACheckinRemovesItsChangesNonPersistentChangelistAndEmptiesThePersistentOne()
+        {
+            PlasticGuiConfig.Get().Configuration.CommitUseChangeLists = true;
+            PlasticGuiConfig.Get().Save();
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            string b = Path.Combine(wkInfo.ClientPath, "b.txt");
+            File.WriteAllText(b, "new");
+            ChangeLists.Save(wkInfo, new List<ChangeListInfo>
+            {
+                new ChangeListInfo { Name = "art", Type = ChangeListType.Normal, Paths = { a } },
+                new ChangeListInfo { Name = "docs", Type = ChangeListType.Normal, IsPersistent = true, Paths = { b } }
+            });
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            ClickRowCheckBox(view, b);
+            view.CommentsText.Text = "both";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => LastComment(wkInfo) == "both");
+
+            ChangeListInfo left = ChangeLists.Load(wkInfo).Single();
+            Assert.Equal("docs", left.Name);
+            Assert.Empty(left.Paths);
             CloseWindow(window);
         }
 

@@ -1,7 +1,9 @@
 // Stand-in for the client library's changelists: a named group of a workspace's pending changes, kept in the
-// workspace's config folder (.plastic/changelists.conf), replaced whole so that a refresh never reads it half written.
+// workspace's config folder (.plastic/changelists.conf), replaced whole so that a refresh never reads it half written;
+// changes checked in or undone leave their changelists, and those left empty go unless persistent.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 using Codice.CM.Common;
@@ -52,6 +54,24 @@ namespace Codice.Client.Commands
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(tempFile, JsonSerializer.Serialize(changelists));
             File.Move(tempFile, file, true);
+        }
+
+        public static void RemovePaths(WorkspaceInfo wkInfo, List<string> paths)
+        {
+            List<ChangeListInfo> changelists = Load(wkInfo);
+            List<ChangeListInfo> involved = changelists
+                .Where(changelist => changelist.Paths.Any(paths.Contains))
+                .ToList();
+
+            if (involved.Count == 0)
+                return;
+
+            foreach (ChangeListInfo changelist in involved)
+                changelist.Paths.RemoveAll(paths.Contains);
+
+            changelists.RemoveAll(changelist =>
+                involved.Contains(changelist) && changelist.Paths.Count == 0 && !changelist.IsPersistent);
+            Save(wkInfo, changelists);
         }
 
         static string GetFile(WorkspaceInfo wkInfo)

@@ -1,8 +1,9 @@
 // Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
 // kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
 // another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes back to the
-// loaded revisions (the user's locks released), check out (make files writable and lock them as the explorer does),
-// delete private files, and the comments kept per workspace.
+// loaded revisions (the user's locks released), the changes checked in or undone taken out of their changelists, check
+// out (make files writable and lock them as the explorer does), delete private files, and the comments kept per
+// workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,6 +76,8 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 
                 if (bShelve)
                     UndoAfterShelve(changes);
+                else
+                    ChangeLists.RemovePaths(mWkInfo, changes.Select(change => change.Path).ToList());
 
                 mCheckinView.ClearComments();
                 mCheckinView.CollapseWarningMessagePanel();
@@ -151,6 +154,9 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 
                 foreach (ChangeInfo change in changes.Where(ChangeInfoType.IsControlled))
                     UndoChange(change);
+
+                ChangeLists.RemovePaths(mWkInfo,
+                    changes.Where(ChangeInfoType.IsControlled).Select(change => change.Path).ToList());
 
                 mPendingChangesUpdater?.Update(DateTime.Now);
                 mRefreshView?.RefreshView(ViewType.WorkspaceExplorerView);
