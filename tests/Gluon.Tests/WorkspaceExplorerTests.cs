@@ -402,6 +402,29 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void UndoChangesOnEitherPathOfAMovedFileLeavesItLoadedAtItsOldPathOnly()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string oldPath = Path.Combine(wkInfo.ClientPath, "src", "b.cs");
+            string newPath = Path.Combine(wkInfo.ClientPath, "src", "c.cs");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            foreach (string selected in new[] { newPath, oldPath })
+            {
+                File.Move(oldPath, newPath);
+                ((IRefreshableView)view).Refresh();
+                Assert.Equal("Moved", SelectedStatus(view, selected));
+                Assert.True(IsMenuItemEnabled(view, PlasticLocalization.Name.UndoChangesActionMenu));
+                Select(view, selected).UndoChanges();
+
+                Assert.False(File.Exists(newPath));
+                Assert.Equal("b = 1", File.ReadAllText(oldPath));
+                Assert.Equal("Loaded", SelectedStatus(view, oldPath));
+            }
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
         public void PasteIsOfferedOnALoadedFolderAndNotOnAPrivateOne()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
@@ -539,6 +562,27 @@ namespace Gluon.Tests
             ((GluonWindow)TopLevel.GetTopLevel(view)).WorkspacePanel.OnGluonWindowDeactivated();
             DateTime end = DateTime.Now.AddSeconds(1);
             Ui.RunJobsUntil(() => DateTime.Now > end);
+        }
+
+        [AvaloniaFact]
+        public void TheToolbarsUpdateBringsTheHeadsOtherChangesAndKeepsTheLocalEdits()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            WorkspaceInfo other = Plastic.API.CreateWorkspace(
+                "game_wk2", Path.Combine(TempDir, "game_wk2"), Plastic.API.GetRepositorySpec(wkInfo));
+            foreach (string path in new[] { "src/a.cs", "docs/readme.txt" })
+                File.WriteAllText(Path.Combine(other.ClientPath, path), "new " + path);
+            Store.Open().Checkin(other, new[] { "src/a.cs", "docs/readme.txt" }, "second");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), "mine a");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs"), "mine b");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Ui.Click(view.UpdateButton);
+
+            Assert.Equal("new docs/readme.txt", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "docs", "readme.txt")));
+            Assert.Equal("mine a", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs")));
+            Assert.Equal("mine b", File.ReadAllText(Path.Combine(wkInfo.ClientPath, "src", "b.cs")));
+            StopUpdaters(view);
         }
 
         [AvaloniaFact]

@@ -39,11 +39,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs
                                bIsCreation, bIsDirectory)),
                            null,
                            PlasticLocalization.GetString(bIsCreation ?
-                               PlasticLocalization.Name.NameLabel :
-                               PlasticLocalization.Name.NewNameLabel),
-                           PlasticLocalization.GetString(bIsCreation ?
                                PlasticLocalization.Name.CreateButton :
                                PlasticLocalization.Name.RenameButton),
+                           PlasticLocalization.GetString(bIsCreation ?
+                               PlasticLocalization.Name.NameLabel :
+                               PlasticLocalization.Name.NewNameLabel),
                            initialName,
                            (string text, IPlasticDialogCloser closer, ProgressControlsForDialogs progressControls) =>
                            {

@@ -1,8 +1,7 @@
-// Stand-in for Gluon's workspace update: the workspace's loaded files brought to its branch head from the local store,
-// then the explorer refreshed.
+// Stand-in for Gluon's workspace update: the workspace's loaded files with no local change brought to its branch head
+// from the local store, then the explorer refreshed.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
@@ -59,13 +58,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
         static void UpdateToBranchHead(Store store, WorkspaceInfo wkInfo)
         {
-            List<string> loadedPaths = store.GetLoadedPaths(wkInfo);
-            bool bAllLoaded = store.GetWorkspaceRevisions(wkInfo).Keys.All(loadedPaths.Contains);
-
-            store.SwitchToBranch(wkInfo, store.GetWorkingBranch(wkInfo).Name);
-
-            if (!bAllLoaded)
-                store.SetLoadedPaths(wkInfo, loadedPaths);
+            store.UpdatePaths(wkInfo, new List<string> { wkInfo.ClientPath });
         }
     }
 }

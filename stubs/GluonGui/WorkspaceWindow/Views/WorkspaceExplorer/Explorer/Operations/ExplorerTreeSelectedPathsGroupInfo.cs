@@ -25,7 +25,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                 node.FullPath,
                 node.Node.IsDirectory,
                 node.Node is PrivateConfigurationTreeNode,
-                statusLoader != null && (statusLoader.IsChanged(node.Node) || statusLoader.IsAdded(node.Node)),
+                statusLoader != null && (statusLoader.IsChanged(node.Node) || statusLoader.IsAdded(node.Node) ||
+                    statusLoader.IsMoved(node.Node)),
                 node.Node.Parent == null,
                 statusLoader != null && statusLoader.IsCheckedOut(node.Node));
         }

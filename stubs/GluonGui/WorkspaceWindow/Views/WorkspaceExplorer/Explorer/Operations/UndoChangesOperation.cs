@@ -1,13 +1,18 @@
 // Stand-in for GluonGui's workspace explorer operations: undoes the changes of the selected items, their files back
-// to the loaded revision, the user's locks released and the added items private again.
+// to the loaded revision (a moved one back at its old path from either path), the user's locks released and the added
+// items private again.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
 using Codice.CM.Common;
 using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 {
@@ -36,7 +41,18 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                 Store store = Store.Open();
                 store.SetAddedPaths(mWkInfo, store.GetAddedPaths(mWkInfo)
                     .Where(added => !paths.Any(path => added == path || added.StartsWith(path + "/"))).ToList());
-                RevertFiles.Run(mWkInfo, nodes.Select(node => node.FullPath).ToList());
+                List<string> fullPaths = nodes.Select(node => node.FullPath).ToList();
+
+                foreach (ChangeInfo moved in GetStatus.ForWorkspace(mWkInfo, WorkspaceStatusOptions.Moved,
+                        PendingChangesOptions.GetMovedMatchingOptions()).Changes
+                    .Where(change => change.Type == ChangeType.Moved &&
+                        (fullPaths.Contains(change.Path) || fullPaths.Contains(change.OldPath))))
+                {
+                    File.Delete(moved.Path);
+                    fullPaths.Add(moved.OldPath);
+                }
+
+                RevertFiles.Run(mWkInfo, fullPaths);
             }
             catch (Exception e)
             {
