@@ -205,6 +205,28 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TheSelectionOutlivesARefreshAndTheMenuChecksOutTheSelectedFile()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "0.txt"), "private");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            view.Tree.RowSelection.Clear();
+            view.Tree.RowSelection.Select(new IndexPath(Array.IndexOf(RowTexts(view), a)));
+            view.Tree.RaiseEvent(new ContextRequestedEventArgs());
+            view.Refresh();
+            Ui.RunJobsUntil(() => !view.CheckinArea.IsUpdating);
+            view.Menu.Items.OfType<MenuItem>().Single(item => item.Header as string == PlasticLocalization
+                .GetString(PlasticLocalization.Name.MenuCheckoutCaption)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            Ui.RunJobsUntil(() => Store.Open().GetLocks(repSpec).Count > 0);
+
+            Assert.Equal("/a.txt", Store.Open().GetLocks(repSpec).Single().Path);
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
         public void LocksTakenByTheCheckoutAreReleasedByACheckinUnlessKeptAndAnotherUsersLockRefusesIt()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();

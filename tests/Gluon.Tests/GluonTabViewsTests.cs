@@ -10,6 +10,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 
+using AppUiFramework.Controls;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.Client.Common.WebApi;
@@ -29,6 +30,7 @@ using GluonAvalonia.WorkspaceWindow.Views.IncomingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters.Date;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters.List;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 
@@ -149,6 +151,34 @@ namespace Gluon.Tests
 
             Assert.Single(view.Table.Rows);
             Assert.Contains("on task", Ui.Descendants<TextBlock>(view.Table).Select(text => text.Text));
+            LetBackgroundWorkEnd();
+        }
+
+        [AvaloniaFact]
+        public void ClearingTheChangesetsDateFilterListsAllTheChangesetsAgain()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt");
+            ChangesetsView view = new ChangesetsView(
+                wkInfo, null, new ViewHost(), null, null, new GuiHelpEvents(),
+                new NotifyStatusBar(ViewType.ChangesetsView, this), null, null, null);
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 2);
+            DateFilterButtonPanel dateFilter = view.FiltersPanel.DateFilterButtonPanel;
+            dateFilter.FilterFlyout.ShowAt(dateFilter.FilterButton);
+            RadioButton dateRange = Ui.Descendants<RadioButton>(dateFilter.FilterPopup).Single(radio => (string)radio.Content ==
+                PlasticLocalization.GetString(PlasticLocalization.Name.DateFilterDateRange));
+            dateRange.IsChecked = true;
+            Ui.Click(dateRange);
+            Ui.Descendants<Calendar>(dateFilter.FilterPopup).First().SelectedDate = System.DateTime.Today.AddDays(-10);
+            Ui.Descendants<Calendar>(dateFilter.FilterPopup).Last().SelectedDate = System.DateTime.Today.AddDays(-5);
+            Ui.Click(dateFilter.FilterPopup.ApplyButton);
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 0);
+            Assert.Empty(view.Table.Rows);
+
+            dateFilter.FilterButton.RaiseEvent(new RoutedEventArgs(FilterButton.ClearFilterClickEvent));
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 2);
+
+            Assert.Equal(2, view.Table.Rows.Count);
             LetBackgroundWorkEnd();
         }
 

@@ -167,7 +167,7 @@ namespace AppUiFramework.DataGrid.Tree
             if (filter != null)
                 tree.Filter(filter, mColumnNames);
 
-            Refresh(rowsToSelect);
+            Refresh(rowsToSelect ?? GetSelectedNodes());
             mItemsFilled?.Invoke(tree.GetNodes());
         }
 

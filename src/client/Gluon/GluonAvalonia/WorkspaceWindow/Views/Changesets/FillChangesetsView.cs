@@ -80,7 +80,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Changesets
             if (mbIsUpdating)
                 return false;
 
-            if (newDateFilter != null)
+            if (newDateFilter != null || oldDateFilter != null)
                 queryPanel.LoadQuery(QueryConstants.BuildChangesetsQuery(newDateFilter, showHiddenChangesets));
 
             mbIsUpdating = true;
