@@ -186,8 +186,6 @@ namespace Gluon.Tests
             });
             Assert.True(moveTo.IsVisible && moveTo.IsEnabled);
             ((MenuItem)moveTo.ItemsSource.Cast<Control>().First()).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
-            Ui.RunJobsUntil(() => ChangeLists.Load(wkInfo).Any(c => c.Paths.Count == 1) && !view.CheckinArea.IsUpdating);
-            view.Refresh();
             Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { "Default", "art", a }));
             Assert.Equal(new[] { "Default", "art", a }, RowTexts(view));
 

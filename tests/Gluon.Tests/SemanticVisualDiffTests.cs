@@ -129,6 +129,8 @@ namespace Gluon.Tests
                 Ui.RunJobsUntil(() => result != null);
             }
 
+            Ui.RunJobsUntil(() => result.OutlinePanel.DstDiffInfo != null);
+
             return result;
         }
 

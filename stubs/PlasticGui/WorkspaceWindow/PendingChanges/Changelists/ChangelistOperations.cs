@@ -1,8 +1,11 @@
 // Stand-in for PlasticGui's changelist operations: create, edit and validate a workspace's changelists, move pending
-// changes to one, the menu operations they allow and the changelists changes can be moved to.
+// changes to one (a new changelist's refresh posted, so that a move into it that follows is shown), the menu
+// operations they allow and the changelists changes can be moved to.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+
+using Avalonia.Threading;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -118,7 +121,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
             List<ChangeListInfo> changelists = ChangeLists.Load(wkInfo);
             changelists.Add(data.ChangelistInfo);
             ChangeLists.Save(wkInfo, changelists);
-            view.Refresh();
+            Dispatcher.UIThread.Post(view.Refresh);
         }
 
         public static void Edit(

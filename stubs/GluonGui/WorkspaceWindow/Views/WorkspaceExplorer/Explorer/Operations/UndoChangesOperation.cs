@@ -1,6 +1,6 @@
 // Stand-in for GluonGui's workspace explorer operations: undoes the changes of the selected items, their files back
 // to the loaded revision (a moved one back at its old path from either path), the user's locks released and the added
-// items private again.
+// items private again, the undone files taken out of their changelists.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,6 +53,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                 }
 
                 RevertFiles.Run(mWkInfo, fullPaths);
+                ChangeLists.RemovePaths(mWkInfo, fullPaths);
             }
             catch (Exception e)
             {
