@@ -101,6 +101,19 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AnUnloadedFileIsNotListedAsDeleted()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "b.txt"), "b");
+            Store.Open().Checkin(wkInfo, new[] { "b.txt" }, "b");
+            Store.Open().SetLoadedPaths(wkInfo, new List<string> { "/a.txt" });
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            Assert.Equal(new[] { Path.Combine(wkInfo.ClientPath, "a.txt") }, RowTexts(view));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
         public void TheHeadersCheckAllTicksThePrivateRowsForTheCheckin()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();

@@ -53,8 +53,10 @@ namespace Codice.Client.BaseCommands
                 .Select(change => new ChangeInfo(change.Path, null, change.IsDirectory, ChangeType.Added))
                 .ToList();
             privates.RemoveAll(change => addedPaths.Contains(ServerPath(wkInfo.ClientPath, change.Path)));
+            HashSet<string> loadedPaths = new HashSet<string>(store.GetLoadedPaths(wkInfo));
             List<ChangeInfo> deleted = revisions.Keys
-                .Where(serverPath => !File.Exists(FullPath(wkInfo.ClientPath, serverPath)))
+                .Where(serverPath => loadedPaths.Contains(serverPath) &&
+                    !File.Exists(FullPath(wkInfo.ClientPath, serverPath)))
                 .Select(serverPath => new ChangeInfo(
                     FullPath(wkInfo.ClientPath, serverPath), null, false, ChangeType.Deleted))
                 .ToList();
