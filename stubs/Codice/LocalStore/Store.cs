@@ -119,25 +119,25 @@ namespace Codice.LocalStore
             RepositoryData rep = mData.Repositories.First(data => data.Info.Id.Id == wk.RepositoryId);
             BranchInfo branch = rep.Branches.First(data => data.Id == wk.BranchId);
 
-            if (branch.Changeset != wk.ChangesetId)
-                throw new InvalidOperationException(
-                    "The workspace is not at the head of its branch. Update it before checking in.");
-
-            Dictionary<string, long> tree = new Dictionary<string, long>(rep.Trees[wk.ChangesetId]);
+            Dictionary<string, long> workspaceTree = WorkspaceTree(wk);
+            Dictionary<string, long> tree = new Dictionary<string, long>(rep.Trees[branch.Changeset]);
             long changesetId = rep.Changesets.Count;
 
             List<string> serverPaths = paths.Select(path => ServerPath(wkInfo.ClientPath, path)).ToList();
+
+            if (serverPaths.Any(path => workspaceTree.GetValueOrDefault(path) != tree.GetValueOrDefault(path)))
+                throw new InvalidOperationException(
+                    "An item to check in changed on the head of its branch. Update it before checking in.");
 
             KeepMovedItems(rep, wkInfo.ClientPath, serverPaths, tree);
 
             foreach (string serverPath in serverPaths)
                 CheckinPath(rep, branch, changesetId, wkInfo.ClientPath, serverPath, tree);
 
-            ChangesetInfo result = AddChangeset(rep, branch, wk.ChangesetId, comment, tree);
-            wk.ChangesetId = result.ChangesetId;
+            ChangesetInfo result = AddChangeset(rep, branch, branch.Changeset, comment, tree);
             wk.LoadedPaths?.AddRange(serverPaths.Where(path => tree.ContainsKey(path) && !wk.LoadedPaths.Contains(path)));
             wk.AddedPaths.RemoveAll(serverPaths.Contains);
-            Save();
+            UpdateItemsBase(wkInfo, branch.Name, serverPaths);
             return result;
         }
 

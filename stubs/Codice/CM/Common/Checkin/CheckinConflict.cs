@@ -22,8 +22,7 @@ namespace Codice.CM.Common.Checkin.Partial
         {
             Store store = Store.Open();
             RepositorySpec repSpec = store.GetRepositorySpec(wkInfo);
-            Dictionary<string, RevisionInfo> loaded = store.GetRevisions(
-                repSpec, store.GetWorkspaceChangeset(wkInfo).ChangesetId);
+            Dictionary<string, RevisionInfo> loaded = store.GetWorkspaceRevisions(wkInfo);
             Dictionary<string, RevisionInfo> head = store.GetRevisions(
                 repSpec, store.GetBranchHead(wkInfo).ChangesetId);
 
