@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
@@ -246,6 +247,27 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => !view.CheckinArea.IsUpdating);
             view.Menu.Items.OfType<MenuItem>().Single(item => item.Header as string == PlasticLocalization
                 .GetString(PlasticLocalization.Name.MenuCheckoutCaption)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            Ui.RunJobsUntil(() => Store.Open().GetLocks(repSpec).Count > 0);
+
+            Assert.Equal("/a.txt", Store.Open().GetLocks(repSpec).Single().Path);
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void TheCheckoutKeyAfterARefreshLocksTheClickedFile()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            Control row = view.Tree.TryGetRow(0);
+            Point center = row.TranslatePoint(new Point(200, row.Bounds.Height / 2), window).Value;
+            window.MouseDown(center, MouseButton.Left);
+            window.MouseUp(center, MouseButton.Left);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "0.txt"), "private");
+            view.Refresh();
+            Ui.RunJobsUntil(() => view.Tree.Rows.Count == 2 && !view.CheckinArea.IsUpdating);
+            window.KeyPress(Key.O, RawInputModifiers.Control | RawInputModifiers.Alt, PhysicalKey.O, "o");
             Ui.RunJobsUntil(() => Store.Open().GetLocks(repSpec).Count > 0);
 
             Assert.Equal("/a.txt", Store.Open().GetLocks(repSpec).Single().Path);

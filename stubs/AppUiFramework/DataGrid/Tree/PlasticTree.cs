@@ -7,7 +7,10 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Models.TreeDataGrid;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
+using Avalonia.Input;
+using Avalonia.Styling;
 
 using AppUiFramework.DataGrid.CellPanels;
 
@@ -63,6 +66,11 @@ namespace AppUiFramework.DataGrid.Tree
 
             mTree = ControlBuilder.TreeDataGrids.CreateTreeDataGrid(borderThickness);
             mTree.Name = name;
+            mTree.Focusable = true;
+            mTree.Styles.Add(new Style(selector => selector.Is<TreeDataGridCell>())
+            {
+                Setters = { new Setter(InputElement.FocusableProperty, false) }
+            });
             mTree.Source = mSource;
         }
 
