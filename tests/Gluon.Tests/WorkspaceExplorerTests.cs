@@ -354,6 +354,23 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AFileChangedOnDiskShowsItsSizeOnDiskAlsoInItsFoldersSize()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "src", "a.cs"), new string('a', 100));
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Assert.Equal(new[] { SizeText.Get(100), SizeText.Get(105) }, new[] { "src/a.cs", "src" }.Select(path =>
+            {
+                Select(view, Path.Combine(wkInfo.ClientPath, path));
+                return ConfigurationTreeInfoView.GetColumnText(SelectedNodes(view).Single().Node,
+                    view.ExplorerViewTree.WkExplorerCalculatedFields,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.SizeColumn));
+            }));
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
         public void AddingAPrivateFileMakesItAnAddedChangeTickedInTheCheckinViewWhoseUndoMakesItPrivateAgainAndWhoseCheckinLoadsIt()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();

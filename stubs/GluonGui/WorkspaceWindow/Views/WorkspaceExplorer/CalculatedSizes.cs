@@ -1,5 +1,5 @@
 // Stand-in for GluonGui's workspace explorer: the sizes of the folders of a configuration tree, the sum of their files
-// (a moved file counted at its new path, a deleted one not counted).
+// (in the explorer a file's size on disk, a moved file counted at its new path, a deleted one not counted).
 using System.Collections.Generic;
 
 using Codice.Client.Common.GameUI;
@@ -31,7 +31,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
 
         long Add(ConfigurationTreeNode node)
         {
-            long size = node.IsDirectory ? 0 : node.GetSize();
+            long size = node.IsDirectory ? 0 : mStatusLoader != null ? mStatusLoader.GetSize(node) : node.GetSize();
 
             foreach (ConfigurationTreeNode child in node.Children)
             {

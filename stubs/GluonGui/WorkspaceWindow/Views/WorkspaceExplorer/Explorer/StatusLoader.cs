@@ -1,6 +1,7 @@
 // Stand-in for GluonGui's workspace explorer: the status of the loaded items, changed on disk when a file's content
 // differs from its revision's or the file is missing, deleted when missing, moved when the check-in view's move
-// matching pairs it with a private file, added when added to version control, locked when the store holds a lock on it.
+// matching pairs it with a private file, added when added to version control, locked when the store holds a lock on it;
+// a file's size on disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,6 +73,12 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         public bool IsAdded(ConfigurationTreeNode node)
         {
             return HasChange(node, ChangeType.Added);
+        }
+
+        public long GetSize(ConfigurationTreeNode node)
+        {
+            FileInfo file = new FileInfo(GetFullPath(node));
+            return file.Exists ? file.Length : node.GetSize();
         }
 
         bool HasChange(ConfigurationTreeNode node, ChangeType type)
