@@ -140,6 +140,27 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TheRefusalOfAChangeTheHeadMadeStaysShownWhileTheWorkspaceFilesDoNotChange()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            WorkspaceInfo other = Plastic.API.CreateWorkspace(
+                "game_wk2", Path.Combine(TempDir, "game_wk2"), Store.Open().GetRepositorySpec(wkInfo));
+            File.WriteAllText(Path.Combine(other.ClientPath, "a.txt"), "theirs");
+            Store.Open().Checkin(other, new[] { "a.txt" }, "theirs");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            view.CommentsText.Text = "mine";
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => view.NotifyStatusBar.CurrentMessage != null);
+            window.WorkspacePanel.PendingChangesUpdater.AutoUpdate();
+            Ui.RunJobsUntil(() => !view.CheckinArea.IsUpdating);
+
+            Assert.Equal("/a.txt changed on the branch head. Update the workspace first.",
+                view.NotifyStatusBar.CurrentMessage?.MessageText);
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
         public void TheHeadersCheckAllTicksThePrivateRowsForTheCheckin()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();

@@ -1,5 +1,6 @@
-// Stand-in for PlasticGui's pending changes updater: now and then, and when asked, computes the workspace's status,
-// shows or hides the pending changes notice and tells the check-in view to refresh unless it has unsaved edits.
+// Stand-in for PlasticGui's pending changes updater: now and then when the workspace's files changed, and when asked,
+// computes the workspace's status, shows or hides the pending changes notice and tells the check-in view to refresh
+// unless it has unsaved edits.
 using Codice.CM.Common;
 using Codice.Client.BaseCommands;
 using Codice.Client.Common.FsNodeReaders;
@@ -35,6 +36,7 @@ namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
             IUpdatePendingChanges updatePendingChanges)
             : base(wkInfo, timerBuilder)
         {
+            mNewChangesInWk = newChangesInWk;
             mPendingChangesView = pendingChangesView;
             mCalculatePendingChanges = calculatePendingChanges;
             mUpdatePendingChanges = updatePendingChanges;
@@ -51,6 +53,12 @@ namespace PlasticGui.WorkspaceWindow.CheckPendingChanges
             mPendingChangesView.Refresh(wkInfo, status);
         }
 
+        protected override bool HasToCheck()
+        {
+            return mNewChangesInWk == null || mNewChangesInWk.Detected();
+        }
+
+        readonly INewChangesInWk mNewChangesInWk;
         readonly IPendingChangesView mPendingChangesView;
         readonly CalculatePendingChanges mCalculatePendingChanges;
         readonly IUpdatePendingChanges mUpdatePendingChanges;

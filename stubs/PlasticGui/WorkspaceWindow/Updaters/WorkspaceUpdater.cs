@@ -1,4 +1,5 @@
-// Stand-in for PlasticGui's periodic workspace checks: a timer that runs a check of the workspace now and then, and when asked.
+// Stand-in for PlasticGui's periodic workspace checks: a timer that runs a check of the workspace now and then (when the
+// updater sees a reason to), and when asked.
 using System;
 
 using Codice.CM.Common;
@@ -11,7 +12,7 @@ namespace PlasticGui.WorkspaceWindow
         protected WorkspaceUpdater(WorkspaceInfo wkInfo, IPlasticTimerBuilder timerBuilder)
         {
             mWkInfo = wkInfo;
-            mTimer = timerBuilder.Get(INTERVAL_MS, Check);
+            mTimer = timerBuilder.Get(INTERVAL_MS, AutoUpdate);
         }
 
         public void Start()
@@ -29,7 +30,8 @@ namespace PlasticGui.WorkspaceWindow
 
         public void AutoUpdate()
         {
-            Check();
+            if (HasToCheck())
+                Check();
         }
 
         public void Update(DateTime scheduledUpdateTime)
@@ -52,6 +54,11 @@ namespace PlasticGui.WorkspaceWindow
         protected WorkspaceInfo WkInfo { get { return mWkInfo; } }
 
         protected abstract void CheckWorkspace(WorkspaceInfo wkInfo);
+
+        protected virtual bool HasToCheck()
+        {
+            return true;
+        }
 
         void Check()
         {
