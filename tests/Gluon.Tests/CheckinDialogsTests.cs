@@ -10,7 +10,6 @@ using Avalonia.Headless.XUnit;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.CM.Common;
-using Codice.CM.Common.Checkin.Partial;
 using Codice.LocalStore;
 
 using GluonGui.WorkspaceWindow.Views.Checkin.Operations;
@@ -151,38 +150,6 @@ namespace Gluon.Tests
                 },
                 GetChanges(wkInfo, new PendingChangesOptions().WorkspaceStatusOptions).Select(change =>
                     change.Type + " " + ChangeInfoView.GetPathDescription(wkInfo.ClientPath, change)));
-        }
-
-        [AvaloniaFact]
-        public void ConflictsDialogListsTheChangesOfItemsChangedOnTheBranchHead()
-        {
-            WorkspaceInfo wkInfo = CreateWorkspaceWithFile("a.txt", "a1");
-            WorkspaceInfo otherWkInfo = Plastic.API.CreateWorkspace(
-                "other_wk", Path.Combine(TempDir, "other_wk"), Store.Open().GetRepositorySpec(wkInfo));
-            WriteFile(otherWkInfo, "a.txt", "a2");
-            Store.Open().Checkin(otherWkInfo, new string[] { "a.txt" }, "other");
-
-            WriteFile(wkInfo, "a.txt", "a3");
-            WriteFile(wkInfo, "b.txt", "b1");
-            Window owner = Ui.ShowOwner();
-            CheckinConflict[] listed = null;
-
-            Ui.WhenDialogShown(owner, dialog =>
-            {
-                listed = Ui.Descendants<TreeDataGrid>(dialog).Single().Rows
-                    .Select(row => (CheckinConflict)row.Model).ToArray();
-                Ui.Click(Ui.ButtonWith(dialog, PlasticLocalization.GetString(
-                    PlasticLocalization.Name.CheckinButton)));
-            });
-            CheckinUIOperation.ICheckinConflictsDialog conflictsDialog = new LaunchCheckinConflictsDialog(owner);
-            GluonGui.Dialog.Result result = conflictsDialog.Show(
-                CheckinConflict.Get(wkInfo, GetChanges(wkInfo, new PendingChangesOptions().WorkspaceStatusOptions)),
-                PlasticLocalization.Name.PendingConflicts,
-                PlasticLocalization.Name.CheckingForWkPendingChanges,
-                PlasticLocalization.Name.CheckinButton);
-
-            Assert.Equal(GluonGui.Dialog.Result.Ok, result);
-            Assert.Contains("/a.txt", Assert.Single(listed).Description);
         }
 
         static bool CanCheckin(Window owner, CommentsPanel comments)

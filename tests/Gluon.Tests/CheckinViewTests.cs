@@ -16,6 +16,7 @@ using Avalonia.VisualTree;
 using Codice.Client.Commands;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
+using Codice.CM.Common.Checkin.Partial;
 using Codice.LocalStore;
 using PlasticGui;
 using PlasticGui.Help;
@@ -140,13 +141,39 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void TheRefusalOfAChangeTheHeadMadeStaysShownWhileTheWorkspaceFilesDoNotChange()
+        public void TheConflictsDialogListsTheChangesTheHeadMadeItsCancelChecksInNothingAndItsOkTheOthers()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();
-            WorkspaceInfo other = Plastic.API.CreateWorkspace(
-                "game_wk2", Path.Combine(TempDir, "game_wk2"), Store.Open().GetRepositorySpec(wkInfo));
+            string a = Path.Combine(wkInfo.ClientPath, "a.txt");
+            string b = Path.Combine(wkInfo.ClientPath, "b.txt");
+            File.WriteAllText(b, "b");
+            Store.Open().Checkin(wkInfo, new[] { "b.txt" }, "b");
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), repSpec);
             File.WriteAllText(Path.Combine(other.ClientPath, "a.txt"), "theirs");
             Store.Open().Checkin(other, new[] { "a.txt" }, "theirs");
+            File.WriteAllText(b, "mine");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+            view.CommentsText.Text = "mine";
+
+            Assert.Equal(new[] { "/a.txt changed on the branch head. Update the workspace first." },
+                CheckinWithConflictsDialog(window, view, "Cancel"));
+            Assert.Equal("theirs", Store.Open().GetBranchHead(wkInfo).Comment);
+
+            CheckinWithConflictsDialog(window, view, PlasticLocalization.GetString(PlasticLocalization.Name.CheckinButton));
+            Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { a }));
+            long head = Store.Open().GetBranchHead(wkInfo).ChangesetId;
+            Assert.Equal("mine", Store.Open().GetBranchHead(wkInfo).Comment);
+            Assert.Equal("theirs", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/a.txt")));
+            Assert.Equal("mine", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/b.txt")));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void TheRefusalOfAChangeAnotherUserLockedStaysShownWhileTheWorkspaceFilesDoNotChange()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            Store.Open().Lock(wkInfo, Path.Combine(wkInfo.ClientPath, "a.txt"), "bob");
             GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
 
             view.CommentsText.Text = "mine";
@@ -155,8 +182,7 @@ namespace Gluon.Tests
             window.WorkspacePanel.PendingChangesUpdater.AutoUpdate();
             Ui.RunJobsUntil(() => !view.CheckinArea.IsUpdating);
 
-            Assert.Equal("/a.txt changed on the branch head. Update the workspace first.",
-                view.NotifyStatusBar.CurrentMessage?.MessageText);
+            Assert.Contains("locked by bob", view.NotifyStatusBar.CurrentMessage?.MessageText);
             CloseWindow(window);
         }
 
@@ -440,6 +466,20 @@ namespace Gluon.Tests
             CheckinView shown = view;
             Ui.RunJobsUntil(() => shown.Tree.Rows != null && shown.Tree.Rows.Count > 0 && !shown.CheckinArea.IsUpdating);
             return result;
+        }
+
+        static string[] CheckinWithConflictsDialog(GluonWindow window, CheckinView view, string button)
+        {
+            string[] listed = null;
+            Ui.WhenDialogShown(window, dialog =>
+            {
+                listed = Ui.Descendants<TreeDataGrid>(dialog).Single().Rows
+                    .Select(row => ((CheckinConflict)row.Model).Description).ToArray();
+                Ui.Click(Ui.ButtonWith(dialog, button));
+            });
+            Ui.Click(view.CheckinButton);
+            Ui.RunJobsUntil(() => listed != null);
+            return listed;
         }
 
         static void CloseWindow(GluonWindow window)

@@ -12,10 +12,12 @@ namespace Codice.CM.Common.Checkin.Partial
     public class CheckinConflict
     {
         public string Description { get; }
+        public ChangeInfo Change { get; }
 
-        CheckinConflict(string description)
+        CheckinConflict(string description, ChangeInfo change)
         {
             Description = description;
+            Change = change;
         }
 
         public static List<CheckinConflict> Get(WorkspaceInfo wkInfo, List<ChangeInfo> changes)
@@ -27,11 +29,11 @@ namespace Codice.CM.Common.Checkin.Partial
                 repSpec, store.GetBranchHead(wkInfo).ChangesetId);
 
             return changes
-                .Select(change => "/" + Path.GetRelativePath(wkInfo.ClientPath, change.OldPath ?? change.Path)
-                    .Replace('\\', '/'))
-                .Where(serverPath => !Same(loaded, head, serverPath))
-                .Select(serverPath => new CheckinConflict(string.Format(
-                    "{0} changed on the branch head. Update the workspace first.", serverPath)))
+                .Select(change => new { Change = change, ServerPath = "/" + Path.GetRelativePath(
+                    wkInfo.ClientPath, change.OldPath ?? change.Path).Replace('\\', '/') })
+                .Where(item => !Same(loaded, head, item.ServerPath))
+                .Select(item => new CheckinConflict(string.Format(
+                    "{0} changed on the branch head. Update the workspace first.", item.ServerPath), item.Change))
                 .ToList();
         }
 

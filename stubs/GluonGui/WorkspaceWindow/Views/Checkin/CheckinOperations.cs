@@ -1,9 +1,9 @@
 // Stand-in for GluonGui's check-in view operations on the local store: check in (releasing the user's locks unless
-// kept) or shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of
-// another user; then the shelved or the other changes undone as the shelve undo setting says), undo changes back to the
-// loaded revisions (the user's locks released), the changes checked in or undone taken out of their changelists, check
-// out (make files writable and lock them as the explorer does), delete private files, and the comments kept per
-// workspace.
+// kept; changes in conflict with the branch head listed in the conflicts dialog, whose OK checks in the others) or
+// shelve the chosen changes (with the folders they need, refused on conflicts with the branch head or locks of another
+// user; then the shelved or the other changes undone as the shelve undo setting says), undo changes back to the loaded
+// revisions (the user's locks released), the changes checked in or undone taken out of their changelists, check out
+// (make files writable and lock them as the explorer does), delete private files, and the comments kept per workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +20,7 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 
+using GluonGui.Dialog;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
@@ -43,6 +44,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
             mWkInfo = wkInfo;
             mRefreshView = refreshView;
             mProgressControls = progressControls;
+            mConflictsDialog = conflictsDialog;
             mDependenciesDialog = dependenciesDialog;
             mCheckinView = checkinView;
             mPendingChangesUpdater = pendingChangesUpdater;
@@ -64,7 +66,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 if (!DependenciesHandler.AddDependencies(mWkInfo, changes, dependenciesCandidates, mDependenciesDialog))
                     return;
 
-                if (!bShelve && ShowConflicts(CheckinConflict.Get(mWkInfo, changes)))
+                if (!bShelve && !LeaveOutConflicts(changes))
                     return;
 
                 Store store = Store.Open();
@@ -107,18 +109,27 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
                 .Undo(changes, new List<ChangeInfo>(), null, null);
         }
 
-        bool ShowConflicts(List<CheckinConflict> conflicts)
+        bool LeaveOutConflicts(List<ChangeInfo> changes)
         {
+            List<CheckinConflict> conflicts = CheckinConflict.Get(mWkInfo, changes);
+
             if (conflicts.Count == 0)
+                return true;
+
+            if (mConflictsDialog.Show(conflicts,
+                    PlasticLocalization.Name.CheckinConflictsDialogTitle,
+                    PlasticLocalization.Name.ChangesTheBranchHeadChangedStayPendingTheOthersAreCheckedInMessage,
+                    PlasticLocalization.Name.CheckinButton) != Result.Ok)
                 return false;
 
-            mCheckinView.ExpandWarningMessagePanel(conflicts[0].Description);
-            return true;
+            changes.RemoveAll(change => conflicts.Any(conflict => conflict.Change == change));
+            return changes.Count > 0;
         }
 
         readonly WorkspaceInfo mWkInfo;
         readonly IRefreshView mRefreshView;
         readonly IProgressControls mProgressControls;
+        readonly ICheckinConflictsDialog mConflictsDialog;
         readonly DependenciesHandler.IDependenciesDialog mDependenciesDialog;
         readonly ICheckinView mCheckinView;
         readonly IPendingChangesUpdater mPendingChangesUpdater;
