@@ -44,15 +44,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void RestoreRefusesATakenPathAndWritesTheDeletedRevisionContentAtTheChosenOne()
+        public void RestoreRefusesATakenPathAndWritesTheDeletedRevisionContentAtTheChosenOneAndACancelEndsSilently()
         {
             CreateChangesetDiff(out WorkspaceInfo wkInfo, out List<ClientDiff> diffs);
             PlasticTree<ClientDiffInfo> tree = ShowDiffTree(diffs);
             ClientDiffInfo deleted = (ClientDiffInfo)TreeOperations.GetFirstItemThatMatches(
                 tree.Tree, node => node is ClientDiffInfo diff && diff.PathString == "/b.txt");
             string restorePath = Path.Combine(wkInfo.ClientPath, "restored", "b.txt");
+            int undeletes = 0;
 
             Window owner = Ui.ShowOwner();
+            Ui.WhenDialogShown(owner, dialog => Ui.Click(Ui.ButtonWith(dialog, "Cancel")));
+            UndeleteClientDiffsOperation.UndeleteToSpecifiedPaths(
+                wkInfo, new List<ClientDiffInfo> { deleted }, null, null,
+                new RestorePathDialog(owner), null, null, null, () => undeletes++);
+            Assert.Equal(0, undeletes);
+
             Ui.WhenDialogShown(owner, dialog =>
             {
                 TextBox pathTextBox = Ui.Descendants<TextBox>(dialog)[0];
@@ -66,9 +73,10 @@ namespace Gluon.Tests
 
             UndeleteClientDiffsOperation.UndeleteToSpecifiedPaths(
                 wkInfo, new List<ClientDiffInfo> { deleted }, null, null,
-                new RestorePathDialog(owner), null, null, null, null);
+                new RestorePathDialog(owner), null, null, null, () => undeletes++);
 
             Assert.Equal("b1", File.ReadAllText(restorePath));
+            Assert.Equal(1, undeletes);
         }
 
         [AvaloniaFact]

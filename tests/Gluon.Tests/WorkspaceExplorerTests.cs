@@ -227,11 +227,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void CheckingOutAFileShowsItCheckedOutAndItsUndoCheckoutReleasesTheLock()
+        public void CheckingOutAFileShowsItCheckedOutAndItsUndoCheckoutReleasesTheLockAndAnotherUsersLockIsTold()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+            string lockedFile = Path.Combine(wkInfo.ClientPath, "src", "b.cs");
+            Store.Open().Lock(wkInfo, lockedFile, "bob");
             WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            string message = null;
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                message = string.Join(" ", Ui.Descendants<TextBlock>(dialog).Select(text => text.Text));
+                Ui.Click(Ui.ButtonWith(dialog, "OK"));
+            });
+
+            Select(view, lockedFile).Checkout();
+            Assert.Contains("locked by bob", message);
 
             Select(view, srcFile).Checkout();
             Select(view, srcFile);
@@ -241,7 +252,7 @@ namespace Gluon.Tests
             Select(view, srcFile).UndoCheckout();
             Select(view, srcFile);
             Assert.Equal("Loaded", SelectedStatus(view));
-            Assert.Empty(Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)));
+            Assert.Equal("bob", Assert.Single(Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))).Owner);
             StopUpdaters(view);
         }
 

@@ -28,7 +28,9 @@ namespace PlasticGui.WorkspaceWindow.Diff
             IIncomingChangesUpdater incomingChangesUpdater,
             Action afterUndeleteAction)
         {
-            Restore(wkInfo, diffs, false, getRestorePathDialog);
+            if (!Restore(wkInfo, diffs, false, getRestorePathDialog))
+                return;
+
             AfterRestore(refreshView, progressControls, pendingChangesUpdater, incomingChangesUpdater, afterUndeleteAction);
         }
 
@@ -43,11 +45,13 @@ namespace PlasticGui.WorkspaceWindow.Diff
             IIncomingChangesUpdater incomingChangesUpdater,
             Action afterUndeleteAction)
         {
-            Restore(wkInfo, diffs, true, getRestorePathDialog);
+            if (!Restore(wkInfo, diffs, true, getRestorePathDialog))
+                return;
+
             AfterRestore(refreshView, progressControls, pendingChangesUpdater, incomingChangesUpdater, afterUndeleteAction);
         }
 
-        static void Restore(
+        static bool Restore(
             WorkspaceInfo wkInfo,
             List<ClientDiffInfo> diffs,
             bool bAskForPath,
@@ -67,7 +71,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
                         diffs.Count > 1);
 
                     if (data.Result == GetRestorePathData.ResultType.Cancelled)
-                        return;
+                        return false;
 
                     if (data.Result == GetRestorePathData.ResultType.Skipped)
                         continue;
@@ -78,6 +82,8 @@ namespace PlasticGui.WorkspaceWindow.Diff
                 Directory.CreateDirectory(Path.GetDirectoryName(restorePath));
                 File.WriteAllBytes(restorePath, OpenRevisionOperation.GetRevisionContent(diff.DiffWithMount));
             }
+
+            return true;
         }
 
         static void AfterRestore(

@@ -91,13 +91,14 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
         static void LockFiles(WorkspaceInfo wkInfo, IEnumerable<string> files)
         {
             Store store = Store.Open();
-            HashSet<string> locked = new HashSet<string>(
-                store.GetLocks(store.GetRepositorySpec(wkInfo)).Select(data => data.Path));
+            string user = Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name;
+            HashSet<string> locked = new HashSet<string>(store.GetLocks(store.GetRepositorySpec(wkInfo))
+                .Where(data => data.Owner == user).Select(data => data.Path));
 
             foreach (string file in files)
             {
                 if (!locked.Contains(ServerPaths.FromFullPath(wkInfo, file)))
-                    store.Lock(wkInfo, file, Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name);
+                    store.Lock(wkInfo, file, user);
             }
         }
 
