@@ -242,6 +242,15 @@ namespace Gluon.Tests
             Select(view, srcFile);
             Assert.Equal("Loaded", SelectedStatus(view));
             Assert.Empty(Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)));
+            string rule = null;
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                Ui.Click(Ui.Descendants<RadioButton>(dialog)[3]);
+                rule = Ui.Descendants<TextBox>(dialog).First().Text;
+                Ui.Click(Ui.ButtonWith(dialog, PlasticLocalization.GetString(PlasticLocalization.Name.Accept)));
+            });
+            Select(view, srcFile).LockAndCheckout();
+            Assert.Equal("/src/a.cs", rule);
             StopUpdaters(view);
         }
 
@@ -255,14 +264,18 @@ namespace Gluon.Tests
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "bin", "out.dll"), "built");
             File.WriteAllText(Path.Combine(wkInfo.ClientPath, "ignore.conf"), "/bin");
             WorkspaceExplorerView view = OpenExplorerView(wkInfo);
-            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view),
-                dialog => Ui.Click(((FilterRulesConfirmationDialog)dialog).OkButton));
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                ((FilterRulesConfirmationDialog)dialog).Rules.Text = "*.txt";
+                Ui.Click(((FilterRulesConfirmationDialog)dialog).OkButton);
+            });
 
             ((IFilesFilterPatternsMenuOperations)Select(view, notes)).AddFilesFilterPatterns(
                 FilterTypes.Ignore, FilterActions.Name, FilterOperationType.Add);
 
             Ui.RunJobsUntil(() => !GetExplorerRowNames(view).Contains("notes.txt"));
             Assert.Equal(new[] { "/", "docs", "src", "ignore.conf" }, GetExplorerRowNames(view));
+            Assert.Equal(new[] { "/bin", "*.txt" }, File.ReadAllLines(Path.Combine(wkInfo.ClientPath, "ignore.conf")));
             StopUpdaters(view);
         }
 

@@ -4,6 +4,8 @@ using Avalonia.Controls;
 
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 
+using PlasticGui.WorkspaceWindow.Items;
+
 using GluonGui.Dialog;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations;
 
@@ -18,9 +20,10 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs
 
         bool AddFilesFilterPatternsOperation.IConfirmFilterDialog.Confirm(string[] rules)
         {
-            mRules = rules;
-            return FilterRulesConfirmationDialog.AskForConfirmation(
-                mWindow, rules, true, false).Result;
+            FilterRulesConfirmationData data = FilterRulesConfirmationDialog.AskForConfirmation(
+                mWindow, rules, true, false);
+            mRules = data.Rules;
+            return data.Result;
         }
 
         string[] AddFilesFilterPatternsOperation.IConfirmFilterDialog.GetRules()

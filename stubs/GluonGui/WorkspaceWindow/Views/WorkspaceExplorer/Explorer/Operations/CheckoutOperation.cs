@@ -57,7 +57,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             IIncomingChangesUpdater incomingChangesUpdater,
             Action endOperationDelegate)
         {
-            LockRuleData ruleData = lockRuleDialog.GetLockRuleData(path);
+            LockRuleData ruleData = lockRuleDialog.GetLockRuleData(ServerPaths.FromFullPath(wkInfo, path));
 
             if (ruleData == null || !ruleData.IsOk)
                 return;
