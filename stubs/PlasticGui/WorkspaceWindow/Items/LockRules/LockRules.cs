@@ -40,7 +40,7 @@ namespace PlasticGui.WorkspaceWindow.Items.LockRules
                 case RuleType.Name:
                     return Path.GetFileName(serverPath);
                 case RuleType.Directory:
-                    return Path.GetDirectoryName(serverPath).Replace('\\', '/').TrimEnd('/') + "/";
+                    return Path.GetDirectoryName(serverPath).Replace('\\', '/').TrimEnd('/') + "/*";
                 default:
                     return serverPath;
             }
