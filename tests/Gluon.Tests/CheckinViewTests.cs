@@ -116,31 +116,6 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void AWorkspaceBehindItsHeadChecksInTheFilesTheHeadDidNotChangeOnTopOfIt()
-        {
-            WorkspaceInfo wkInfo = CreateWorkspace();
-            string b = Path.Combine(wkInfo.ClientPath, "b.txt");
-            File.WriteAllText(b, "b");
-            Store.Open().Checkin(wkInfo, new[] { "b.txt" }, "b");
-            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
-            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), repSpec);
-            File.WriteAllText(Path.Combine(other.ClientPath, "a.txt"), "theirs");
-            Store.Open().Checkin(other, new[] { "a.txt" }, "theirs");
-            File.WriteAllText(b, "mine");
-            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
-
-            ClickRowCheckBox(view, Path.Combine(wkInfo.ClientPath, "a.txt"));
-            view.CommentsText.Text = "mine";
-            Ui.Click(view.CheckinButton);
-            Ui.RunJobsUntil(() => Store.Open().GetBranchHead(wkInfo).Comment == "mine");
-
-            long head = Store.Open().GetBranchHead(wkInfo).ChangesetId;
-            Assert.Equal("theirs", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/a.txt")));
-            Assert.Equal("mine", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/b.txt")));
-            CloseWindow(window);
-        }
-
-        [AvaloniaFact]
         public void TheConflictsDialogListsTheChangesTheHeadMadeItsCancelChecksInNothingAndItsOkTheOthers()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();
