@@ -13,6 +13,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 
+using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
@@ -30,6 +31,7 @@ using GluonAvalonia.WorkspaceWindow;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs.Options;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
 
 using Xunit;
@@ -397,6 +399,25 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => LastComment(wkInfo) == "released");
             Assert.Empty(Store.Open().GetLocks(repSpec));
             Assert.Equal(revisionId, Store.Open().GetWorkspaceRevisions(wkInfo)["/a.txt"].Id);
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void AHiddenChangesRuleFromTheMenuTakesTheChangedFilesOffTheListAndLeavesThePrivateOnes()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            string b = Path.Combine(wkInfo.ClientPath, "b.txt");
+            File.WriteAllText(b, "private");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+            Ui.WhenDialogShown(window, dialog => Ui.Click(((FilterRulesConfirmationDialog)dialog).OkButton));
+
+            view.Tree.RowSelection.Select(
+                new IndexPath(Array.IndexOf(RowTexts(view), Path.Combine(wkInfo.ClientPath, "a.txt"))));
+            ((IFilesFilterPatternsMenuOperations)view).AddFilesFilterPatterns(
+                FilterTypes.NotUnmergedChanged, FilterActions.Extension, FilterOperationType.Add);
+            Ui.RunJobsUntil(() => RowTexts(view).SequenceEqual(new[] { b }) && !view.CheckinArea.IsUpdating);
+
+            Assert.Equal(new[] { "*.txt" }, File.ReadAllLines(Path.Combine(wkInfo.ClientPath, "hidden_changes.conf")));
             CloseWindow(window);
         }
 

@@ -40,6 +40,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AChangedFileCheckedInOnTopOfTheHeadDiffsAgainstTheRevisionTheWorkspaceLoaded()
+        {
+            DiffViewer viewer = ShowViewer();
+            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), mRepSpec);
+            File.WriteAllText(Path.Combine(other.ClientPath, "new.txt"), "theirs");
+            Store.Open().Checkin(other, new[] { "new.txt" }, "theirs");
+            WriteFile("a.txt", "one\nTWO\n");
+            Store.Open().Checkin(mWkInfo, new[] { "a.txt" }, "mine");
+            WriteFile("a.txt", "one\nTWO\nthree\n");
+
+            ShowChange(viewer, "a.txt", () => viewer.Child == viewer.DiffControl);
+
+            Assert.Equal("one\nTWO\n", viewer.DiffControl.SrcTextView.Text);
+        }
+
+        [AvaloniaFact]
         public void AnAddedFileShowsInTheContentControl()
         {
             DiffViewer viewer = ShowViewer();

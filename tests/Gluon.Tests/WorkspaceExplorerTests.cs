@@ -34,10 +34,12 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Dialogs;
 using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow;
@@ -263,6 +265,26 @@ namespace Gluon.Tests
             Select(view, srcFile).LockAndCheckout();
             Assert.Equal("/src/a.cs", rule);
             StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void AFileTheUserCheckedOutInAnotherWorkspaceIsNeitherCheckedOutNorListedInThisOne()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), repSpec);
+            Store.Open().Lock(other, Path.Combine(other.ClientPath, "src", "a.cs"),
+                Plastic.API.GetCurrentUser(repSpec.Server).Name);
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "notes.txt"), "mine");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+
+            Assert.Equal("Loaded", SelectedStatus(view, Path.Combine(wkInfo.ClientPath, "src", "a.cs")));
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(view);
+            window.WorkspacePanel.ShowView(ViewType.CheckinView);
+            CheckinView checkin = Ui.Descendants<CheckinView>(window).Single();
+            Ui.RunJobsUntil(() => checkin.Tree.Rows?.Count > 0 && !checkin.CheckinArea.IsUpdating);
+            Assert.Equal(ChangeType.Private, ((PendingChangeInfo)Assert.Single(checkin.Tree.Rows).Model).ChangeInfo.Type);
+            window.WorkspacePanel.OnGluonWindowDeactivated();
         }
 
         [AvaloniaFact]
@@ -528,6 +550,30 @@ namespace Gluon.Tests
 
             Assert.Equal("readme = 1", diffWindow.DiffControl.SrcTextView.Text);
             Assert.Equal("readme = 2", diffWindow.DiffControl.DstTextView.Text);
+            diffWindow.Close();
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void UndeletingAFileInAChangesetsDiffListsItInTheExplorer()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string b = Path.Combine(wkInfo.ClientPath, "src", "b.cs");
+            File.Delete(b);
+            ChangesetInfo deletion = Store.Open().Checkin(wkInfo, new[] { "src/b.cs" }, "delete b");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(view);
+            Ui.RunJobsUntil(() => !view.ExplorerViewTree.Model.IsRefreshing);
+            DiffWindow diffWindow = DiffWindow.Diff(DiffWindowParametersBuilder.Build(
+                wkInfo, Plastic.API.GetRepositorySpec(wkInfo), window, null, null, null, null, deletion),
+                window.WorkspacePanel.ViewHost);
+            DiffTreeView diffTree = diffWindow.DiffTreeViewPanel.DiffViewTree;
+            Ui.RunJobsUntil(() => diffTree.GetSelectedDiffs().Count == 1);
+
+            ((IDiffTreeViewMenuOperations)diffTree).Undelete();
+
+            Select(view, b);
+            Assert.Equal("b.cs", SelectedNodes(view).Single().Node.Name);
             diffWindow.Close();
             StopUpdaters(view);
         }

@@ -1,5 +1,5 @@
-// Stand-in for the client library's look-up of a workspace file's loaded revision: the revision at the path in the
-// workspace's changeset of the local store, or none for a private file or a path outside the workspaces.
+// Stand-in for the client library's look-up of a workspace file's loaded revision: the revision the workspace holds at
+// the path in the local store, or none for a private file or a path outside the workspaces.
 using System.Collections.Generic;
 using System.IO;
 
@@ -25,8 +25,7 @@ namespace Codice.LocalStore
                 return null;
 
             repSpec = store.GetRepositorySpec(wkInfo);
-            Dictionary<string, RevisionInfo> revisions = store.GetRevisions(
-                repSpec, store.GetWorkspaceChangeset(wkInfo).ChangesetId);
+            Dictionary<string, RevisionInfo> revisions = store.GetWorkspaceRevisions(wkInfo);
 
             string serverPath = "/" + Path.GetRelativePath(wkInfo.ClientPath, path).Replace('\\', '/');
             RevisionInfo result;

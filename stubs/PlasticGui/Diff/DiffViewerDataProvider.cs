@@ -1,7 +1,7 @@
 // Stand-in for PlasticGui's diff viewer data provider: the two sides of a diff (a pending change against the
-// workspace's changeset, two revisions of an item's history, a changeset difference, a diff entry) as files, the
-// store's revisions written to temporary files; one side only for an added or deleted file, a message for directories
-// and binary files; a changeset by its number, which the diff window asks for.
+// revision the workspace loaded, two revisions of an item's history, a changeset difference, a diff entry) as files,
+// the store's revisions written to temporary files; one side only for an added or deleted file, a message for
+// directories and binary files; a changeset by its number, which the diff window asks for.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,11 +78,12 @@ namespace PlasticGui.Diff
                 return Message(changeInfo.Path);
 
             Store store = Store.Open();
-            string oldPath = changeInfo.Type == ChangeType.Moved ? changeInfo.OldPath : changeInfo.Path;
-            EntryData left = changeInfo.Type == ChangeType.Private ? null : FromStore(
-                store.GetRepositorySpec(mWkInfo),
-                store.GetWorkspaceChangeset(mWkInfo).ChangesetId,
-                ServerPath(oldPath));
+            string oldPath = ServerPath(changeInfo.Type == ChangeType.Moved ? changeInfo.OldPath : changeInfo.Path);
+            RevisionInfo loaded;
+            EntryData left = changeInfo.Type != ChangeType.Private &&
+                store.GetWorkspaceRevisions(mWkInfo).TryGetValue(oldPath, out loaded) ? ToTempFile(
+                    store.GetRevisionContent(store.GetRepositorySpec(mWkInfo), loaded.Id),
+                    oldPath, loaded.Changeset) : null;
             EntryData right = changeInfo.Type == ChangeType.Deleted ? null : FromWorkspace(changeInfo.Path);
 
             return Build(left, right, right == null ? null : changeInfo.Path);
@@ -137,8 +138,11 @@ namespace PlasticGui.Diff
 
         static EntryData FromStore(RepositorySpec repSpec, long changesetId, string serverPath)
         {
-            byte[] content = Store.Open().GetContent(repSpec, changesetId, serverPath);
+            return ToTempFile(Store.Open().GetContent(repSpec, changesetId, serverPath), serverPath, changesetId);
+        }
 
+        static EntryData ToTempFile(byte[] content, string serverPath, long changesetId)
+        {
             if (content == null)
                 return null;
 

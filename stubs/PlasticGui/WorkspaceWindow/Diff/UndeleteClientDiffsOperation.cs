@@ -93,6 +93,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
             IIncomingChangesUpdater incomingChangesUpdater,
             Action afterUndeleteAction)
         {
+            refreshView?.RefreshView(ViewType.WorkspaceExplorerView);
             refreshView?.RefreshView(ViewType.PendingChangesView);
             pendingChangesUpdater?.Update(DateTime.Now);
             incomingChangesUpdater?.Update(DateTime.Now);

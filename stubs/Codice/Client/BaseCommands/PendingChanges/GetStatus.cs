@@ -1,8 +1,8 @@
 // Stand-in for the client library's workspace status: the files and directories on disk compared with the
 // workspace's changeset in the local store (private, changed, deleted, moved), as the status options ask (by default
 // the saved check-in options), the private items added to version control and the files the user checked out (locked)
-// with no other change; private items matching a rule of the workspace's ignore.conf (a path, a name or *.ext) are
-// ignored.
+// in this workspace with no other change; private items matching a rule of the workspace's ignore.conf (a path, a name
+// or *.ext) are ignored, and changed files matching a rule of its hidden_changes.conf are hidden.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,7 @@ namespace Codice.Client.BaseCommands
     {
         public const string WORKSPACE_CONFIG_FOLDER = ".plastic";
         public const string IGNORE_FILE = "ignore.conf";
+        public const string HIDDEN_CHANGES_FILE = "hidden_changes.conf";
 
         public static WorkspaceStatusOptions DefaultOptions()
         {
@@ -65,7 +66,8 @@ namespace Codice.Client.BaseCommands
             result.Changes.AddRange(added);
 
             if (Has(options, WorkspaceStatusOptions.Changed))
-                result.Changes.AddRange(GetChanged(wkInfo.ClientPath, revisions));
+                result.Changes.AddRange(GetChanged(wkInfo.ClientPath, revisions).Where(change =>
+                    !MatchesRule(HIDDEN_CHANGES_FILE, wkInfo.ClientPath, change.Path)));
 
             if (Has(options, WorkspaceStatusOptions.Moved))
                 result.Changes.AddRange(MatchMoved(
@@ -80,7 +82,8 @@ namespace Codice.Client.BaseCommands
 
             if (Has(options, WorkspaceStatusOptions.Checkouts))
                 result.Changes.AddRange(GetCheckouts(wkInfo.ClientPath, store.GetLocks(repSpec)
-                    .Where(data => data.Owner == UserInfo.Get().GetCurrentUserName(repSpec.Server))
+                    .Where(data => data.Owner == UserInfo.Get().GetCurrentUserName(repSpec.Server) &&
+                        data.Workspace == wkInfo.Name)
                     .Select(data => data.Path).Where(revisions.ContainsKey), result.Changes));
 
             return result;
@@ -103,14 +106,19 @@ namespace Codice.Client.BaseCommands
 
         public static bool IsIgnored(string clientPath, string path)
         {
-            string ignoreFile = Path.Combine(clientPath, IGNORE_FILE);
+            return MatchesRule(IGNORE_FILE, clientPath, path);
+        }
 
-            if (!File.Exists(ignoreFile))
+        static bool MatchesRule(string rulesFileName, string clientPath, string path)
+        {
+            string rulesFile = Path.Combine(clientPath, rulesFileName);
+
+            if (!File.Exists(rulesFile))
                 return false;
 
             string serverPath = ServerPath(clientPath, path);
 
-            return File.ReadAllLines(ignoreFile)
+            return File.ReadAllLines(rulesFile)
                 .Select(rule => rule.Trim())
                 .Where(rule => rule.Length > 0)
                 .Any(rule => ParentDirectories(serverPath).Append(serverPath).Any(p =>

@@ -1,5 +1,6 @@
 // Stand-in for GluonGui's add filter patterns operation: the rules made from the selected paths (name, extension or
-// full path), confirmed in a dialog and added to or removed from the workspace's ignore.conf or cloaked.conf.
+// full path), confirmed in a dialog and added to or removed from the workspace's ignore.conf, cloaked.conf or
+// hidden_changes.conf.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -53,7 +54,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 
         static string GetFilterFile(WorkspaceInfo wkInfo, FilterTypes type)
         {
-            return Path.Combine(wkInfo.ClientPath, type == FilterTypes.Cloaked ? "cloaked.conf" : "ignore.conf");
+            return Path.Combine(wkInfo.ClientPath, type == FilterTypes.Cloaked ? "cloaked.conf" :
+                type == FilterTypes.NotUnmergedChanged ? GetStatus.HIDDEN_CHANGES_FILE : GetStatus.IGNORE_FILE);
         }
 
         static void UpdateFile(string file, string[] rules, FilterOperationType operation)

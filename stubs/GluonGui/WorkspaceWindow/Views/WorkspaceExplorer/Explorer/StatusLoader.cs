@@ -1,7 +1,7 @@
 // Stand-in for GluonGui's workspace explorer: the status of the loaded items, changed on disk when a file's content
 // differs from its revision's or the file is missing, deleted when missing, moved when the check-in view's move
-// matching pairs it with a private file, added when added to version control, locked when the store holds a lock on it;
-// a file's size on disk.
+// matching pairs it with a private file, added when added to version control, locked when the store holds a lock on it,
+// checked out when the lock is the user's in this workspace; a file's size on disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,8 +25,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         public StatusLoader(WorkspaceInfo wkInfo)
         {
             mWkInfo = wkInfo;
-            mLockOwners = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo))
-                .ToDictionary(data => data.Path, data => data.Owner);
+            mLocks = Store.Open().GetLocks(Store.Open().GetRepositorySpec(wkInfo)).ToDictionary(data => data.Path);
             mUser = Plastic.API.GetCurrentUser(Store.Open().GetRepositorySpec(wkInfo).Server).Name;
             mChanges = Codice.Client.BaseCommands.GetStatus.ForWorkspace(
                 wkInfo, WorkspaceStatusOptions.Moved, PendingChangesOptions.GetMovedMatchingOptions()).Changes;
@@ -34,19 +33,20 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
         public LocalConfigurationNodeStatus GetStatus(ConfigurationTreeNode node)
         {
-            string owner;
+            LockData data;
 
-            if (!mLockOwners.TryGetValue(node.ServerPath, out owner))
+            if (!mLocks.TryGetValue(node.ServerPath, out data))
                 return null;
 
-            return new LocalConfigurationNodeStatus(owner != mUser, owner == mUser);
+            return new LocalConfigurationNodeStatus(data.Owner != mUser, data.Owner == mUser);
         }
 
         public bool IsCheckedOut(ConfigurationTreeNode node)
         {
-            string owner;
+            LockData data;
 
-            return mLockOwners.TryGetValue(node.ServerPath, out owner) && owner == mUser;
+            return mLocks.TryGetValue(node.ServerPath, out data) &&
+                data.Owner == mUser && data.Workspace == mWkInfo.Name;
         }
 
         public bool IsChanged(ConfigurationTreeNode node)
@@ -93,7 +93,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         }
 
         readonly WorkspaceInfo mWkInfo;
-        readonly Dictionary<string, string> mLockOwners;
+        readonly Dictionary<string, LockData> mLocks;
         readonly string mUser;
         readonly List<ChangeInfo> mChanges;
     }
