@@ -92,9 +92,10 @@ namespace Gluon.Tests
             Ui.Click(dateRange);
             Dispatcher.UIThread.RunJobs();
 
-            Point applyCenter = popup.ApplyButton.TranslatePoint(
-                new Point(popup.ApplyButton.Bounds.Width / 2, popup.ApplyButton.Bounds.Height / 2), popup).Value;
-            Assert.Same(popup.ApplyButton, ((Visual)popup.InputHitTest(applyCenter)).FindAncestorOfType<Button>(true));
+            Func<Visual> hitAtApplyCenter = () => (Visual)popup.InputHitTest(popup.ApplyButton.TranslatePoint(
+                new Point(popup.ApplyButton.Bounds.Width / 2, popup.ApplyButton.Bounds.Height / 2), popup).Value);
+            Ui.RunJobsUntil(() => hitAtApplyCenter() != null);
+            Assert.Same(popup.ApplyButton, hitAtApplyCenter().FindAncestorOfType<Button>(true));
             Ui.Click(popup.ApplyButton);
 
             Assert.True(mAppliedDateFilter.EndDateEnabled);
