@@ -27,6 +27,7 @@ using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 
 using AppUiFramework.DataGrid.Tree;
 using GluonAvalonia;
+using GluonGui.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin;
 using GluonAvalonia.WorkspaceWindow.Views.Checkin.Dialogs.Options;
@@ -143,6 +144,31 @@ namespace Gluon.Tests
             Assert.Equal("mine", Store.Open().GetBranchHead(wkInfo).Comment);
             Assert.Equal("theirs", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/a.txt")));
             Assert.Equal("mine", Encoding.UTF8.GetString(Store.Open().GetContent(repSpec, head, "/b.txt")));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
+        public void TheDiffCommandOfAFileCheckedInOnTopOfTheHeadShowsThatCheckinsContentOnTheLeft()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            RepositorySpec repSpec = Store.Open().GetRepositorySpec(wkInfo);
+            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), repSpec);
+            File.WriteAllText(Path.Combine(other.ClientPath, "b.txt"), "theirs");
+            Store.Open().Checkin(other, new[] { "b.txt" }, "theirs");
+            Store.Open().Checkin(wkInfo, new[] { "a.txt" }, "mine");
+            File.WriteAllText(Path.Combine(wkInfo.ClientPath, "a.txt"), "changed again");
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+            XMergeAvalonia.XDiffWindow diffWindow = null;
+
+            view.Tree.RowSelection.Select(new IndexPath(0));
+            using (Window.WindowOpenedEvent.AddClassHandler<XMergeAvalonia.XDiffWindow>((w, e) => diffWindow = w))
+            {
+                ((ICheckinViewMenuOperations)view).Diff();
+                Ui.RunJobsUntil(() => diffWindow != null);
+            }
+
+            Assert.Equal("changed", diffWindow.DiffControl.SrcTextView.Text);
+            diffWindow.Close();
             CloseWindow(window);
         }
 

@@ -36,6 +36,7 @@ using GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.Locks;
 
 using PlasticGui;
 using PlasticGui.Help;
@@ -279,12 +280,41 @@ namespace Gluon.Tests
             WorkspaceExplorerView view = OpenExplorerView(wkInfo);
 
             Assert.Equal("Loaded", SelectedStatus(view, Path.Combine(wkInfo.ClientPath, "src", "a.cs")));
+            string message = null;
+            Ui.WhenDialogShown((Window)TopLevel.GetTopLevel(view), dialog =>
+            {
+                message = string.Join(" ", Ui.Descendants<TextBlock>(dialog).Select(text => text.Text));
+                Ui.Click(Ui.ButtonWith(dialog, "OK"));
+            });
+            Select(view, Path.Combine(wkInfo.ClientPath, "src", "a.cs")).Checkout();
+            Assert.Contains("game_wk2", message);
             GluonWindow window = (GluonWindow)TopLevel.GetTopLevel(view);
             window.WorkspacePanel.ShowView(ViewType.CheckinView);
             CheckinView checkin = Ui.Descendants<CheckinView>(window).Single();
             Ui.RunJobsUntil(() => checkin.Tree.Rows?.Count > 0 && !checkin.CheckinArea.IsUpdating);
             Assert.Equal(ChangeType.Private, ((PendingChangeInfo)Assert.Single(checkin.Tree.Rows).Model).ChangeInfo.Type);
             window.WorkspacePanel.OnGluonWindowDeactivated();
+        }
+
+        [AvaloniaFact]
+        public void ReleasingTheLockOfACheckedOutFileInTheLocksPaneShowsItLoadedInTheExplorer()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
+            string srcFile = Path.Combine(wkInfo.ClientPath, "src", "a.cs");
+            WorkspaceExplorerView view = OpenExplorerView(wkInfo);
+            Select(view, srcFile).Checkout();
+            Assert.Equal("Checked out", SelectedStatus(view, srcFile));
+
+            view.LocksButton.IsChecked = true;
+            Ui.Click(view.LocksButton);
+            LocksView locks = Ui.Descendants<LocksView>(view).Single();
+            Ui.RunJobsUntil(() => locks.LocksList.ListBox.ItemCount == 1);
+            locks.LocksList.ListBox.SelectedIndex = 0;
+            Ui.Click(Ui.ButtonWith(locks, PlasticLocalization.GetString(PlasticLocalization.Name.ReleaseLocksButton)));
+            Ui.RunJobsUntil(() => SelectedStatus(view, srcFile) == "Loaded");
+
+            Assert.Equal("Loaded", SelectedStatus(view, srcFile));
+            StopUpdaters(view);
         }
 
         [AvaloniaFact]

@@ -51,6 +51,26 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void TheHistoryViewSelectsTheRevisionTheWorkspaceLoadedWhenItIsNotTheWorkspacesChangesets()
+        {
+            CheckinEach("a.txt", "one\n");
+            WorkspaceInfo other = Plastic.API.CreateWorkspace("game_wk2", Path.Combine(TempDir, "game_wk2"), mRepSpec);
+            File.WriteAllText(Path.Combine(other.ClientPath, "b.txt"), "theirs");
+            Store.Open().Checkin(other, new[] { "b.txt" }, "theirs");
+            File.WriteAllText(Path.Combine(mWkInfo.ClientPath, "a.txt"), "two\n");
+            long mine = Store.Open().Checkin(mWkInfo, new[] { "a.txt" }, "mine").ChangesetId;
+            RevisionInfo rev = Store.Open().GetRevisions(mRepSpec, mine)["/a.txt"];
+            HistoryView view = new HistoryView(
+                mWkInfo, mRepSpec, mWindow, null, null, null, null, null, null,
+                rev, "a.txt", "/a.txt", null, new OverlappedView());
+            mWindow.Content = view;
+
+            Ui.RunJobsUntil(() => view.List.SelectedItem != null);
+
+            Assert.Equal(rev.Id, ((RepObjectInfo)view.List.SelectedItem).Id);
+        }
+
+        [AvaloniaFact]
         public void TheAnnotateViewShowsEachLineChangesetAndAuthor()
         {
             RevisionInfo rev = CheckinEach("a.txt", "one\ntwo\n", "one\nTWO\n");

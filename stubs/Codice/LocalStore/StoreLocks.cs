@@ -19,7 +19,7 @@ namespace Codice.LocalStore
 
             if (current != null)
                 throw new InvalidOperationException(string.Format(
-                    "The item '{0}' is already locked by {1}.", serverPath, current.Owner));
+                    "The item '{0}' is already locked by {1} in workspace {2}.", serverPath, current.Owner, current.Workspace));
 
             LockData result = new LockData();
             result.Path = serverPath;

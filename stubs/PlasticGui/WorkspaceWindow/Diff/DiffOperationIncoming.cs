@@ -57,10 +57,12 @@ namespace PlasticGui.WorkspaceWindow.Diff
             string serverPath = "/" + Path.GetRelativePath(wkInfo.ClientPath, loadedPath).Replace('\\', '/');
             string loaded = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(loadedPath));
 
-            File.WriteAllBytes(loaded, store.GetContent(
-                store.GetRepositorySpec(wkInfo), store.GetWorkspaceChangeset(wkInfo).ChangesetId, serverPath));
+            RevisionInfo revision = store.GetWorkspaceRevisions(wkInfo)[serverPath];
 
-            LaunchDiff(loaded, serverPath, change.Path, change.Path, change.Path, diffLauncher, imageDiffLauncher);
+            File.WriteAllBytes(loaded, store.GetRevisionContent(store.GetRepositorySpec(wkInfo), revision.Id));
+
+            LaunchDiff(loaded, RevisionName(serverPath, revision), change.Path, change.Path, change.Path,
+                diffLauncher, imageDiffLauncher);
         }
 
         static void LaunchDiff(

@@ -80,13 +80,13 @@ namespace PlasticGui.WorkspaceWindow.History
                     group => BranchInfoCache.GetBranch(repSpec, group.Key),
                     group => store.GetChangeset(repSpec, group.Max(rev => rev.ChangeSet)));
             result.WorkingBranch = loaded == null ? null : BranchInfoCache.GetBranch(repSpec, loaded.BranchId);
-            result.LoadedRevisionId = loaded == null ? -1 : GetLoadedRevisionId(store, repSpec, loaded, itemId);
+            result.LoadedRevisionId = loaded == null ? -1 : GetLoadedRevisionId(store, mWkInfo, itemId);
             return result;
         }
 
-        static long GetLoadedRevisionId(Store store, RepositorySpec repSpec, ChangesetInfo loaded, long itemId)
+        static long GetLoadedRevisionId(Store store, WorkspaceInfo wkInfo, long itemId)
         {
-            RevisionInfo revision = store.GetRevisions(repSpec, loaded.ChangesetId).Values
+            RevisionInfo revision = store.GetWorkspaceRevisions(wkInfo).Values
                 .FirstOrDefault(rev => rev.ItemId == itemId);
 
             return revision == null ? -1 : revision.Id;

@@ -147,6 +147,7 @@ namespace PlasticGui.WorkspaceWindow.Locks
 
                     locksView.Refresh();
                     refreshView?.RefreshView(ViewType.LocksView);
+                    refreshView?.RefreshView(ViewType.WorkspaceExplorerView);
                     afterOperation?.Invoke();
                 });
         }

@@ -93,7 +93,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
             Store store = Store.Open();
             string user = Plastic.API.GetCurrentUser(store.GetRepositorySpec(wkInfo).Server).Name;
             HashSet<string> locked = new HashSet<string>(store.GetLocks(store.GetRepositorySpec(wkInfo))
-                .Where(data => data.Owner == user).Select(data => data.Path));
+                .Where(data => data.Owner == user && data.Workspace == wkInfo.Name).Select(data => data.Path));
 
             foreach (string file in files)
             {
