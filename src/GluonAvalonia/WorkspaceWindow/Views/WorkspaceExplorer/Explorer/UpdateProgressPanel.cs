@@ -32,7 +32,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
             mProgress = progress;
 
             mProgressText.Text = updateProgressData.Status;
-            mDetailsText.Text = updateProgressData.ProgressValue.ToString();
+            mProgressBar.Value = Convert.ToDouble(updateProgressData.ProgressValue);
             mDetailsText.Text = updateProgressData.Details;
         }
 
