@@ -408,6 +408,7 @@ namespace Codice.LocalStore
         {
             RemovedRealizationInfo result = NewRealization(new RemovedRealizationInfo(), cset);
             result.DirRev = DirRevision(cset.ChangesetId, cset.BranchId);
+            result.DirRev.UtcTimeStamp = cset.UtcTimeStamp;
             return result;
         }
 

@@ -849,10 +849,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                     {
                         PlasticLocalization.GetString(PlasticLocalization.Name.RemovedDateColumn),
                         BuildPlasticTableComparer<object>.Build(
-                            PlasticTableColumn.Type.String,
-                            r => Plastic.API.GetUserName(
-                                getRepositorySpec.Get().Server,
-                                RepObjectInfoView.GetRepObjectInfo(r).Owner))
+                            PlasticTableColumn.Type.LocalDateTime,
+                            r => GetRemovedInfo(r).DirRev.LocalTimeStamp)
                     },
                     {
                         PlasticLocalization.GetString(PlasticLocalization.Name.CommentColumn),
