@@ -153,6 +153,7 @@ namespace PlasticAvalonia.Diff
             if (string.IsNullOrEmpty(entryData.File))
             {
                 mSemanticOutlinePanel.HidePanel();
+                ShowEditorPanel();
                 ShowEntryDataContent(entryData.Content);
                 return;
             }
