@@ -683,7 +683,7 @@ namespace SemanticMergeAvalonia.Merge
             }
 
             textBox.Document = new AvaloniaEdit.Document.TextDocument(text);
-            textBox.CaretOffset = prevOffset;
+            textBox.CaretOffset = Math.Min(prevOffset, textBox.Document.TextLength);
         }
 
         Window mParentWindow;
