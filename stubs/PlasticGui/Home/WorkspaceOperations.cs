@@ -58,7 +58,9 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
         public static void AsyncValidation(
             WorkspaceCreationData data, IPlasticDialogCloser closer, IProgressControls progressControls)
         {
-            Repositories.Validate.Run(() => GetError(data.WkName, data.WkPath), closer, progressControls);
+            Repositories.Validate.Run(
+                () => string.IsNullOrEmpty(data.Repository) ? EMPTY_REPOSITORY : GetError(data.WkName, data.WkPath),
+                closer, progressControls);
         }
 
         internal static string GetError(string wkName, string wkPath)
@@ -79,6 +81,7 @@ namespace PlasticGui.WorkspaceWindow.Home.Workspaces
 
         const string EMPTY_NAME = "The workspace name cannot be empty.";
         const string EMPTY_PATH = "The workspace path cannot be empty.";
+        const string EMPTY_REPOSITORY = "Select the repository of the workspace.";
         const string IN_USE = "There is already a workspace '{0}' at '{1}'.";
     }
 

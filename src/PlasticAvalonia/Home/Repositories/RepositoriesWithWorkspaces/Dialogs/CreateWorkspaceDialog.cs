@@ -346,7 +346,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             RepositorySpec repSpec = (RepositorySpec)mRepositoryComboBox.SelectedItem;
 
             WorkspaceCreationData wkCreationData = new WorkspaceCreationData(
-                mWkName.Text, mPath.Text, repSpec.ToString(), mbIsGluon, false);
+                mWkName.Text, mPath.Text, repSpec?.ToString(), mbIsGluon, false);
 
             WorkspaceCreationValidation.AsyncValidation(
                 wkCreationData, this, mProgressControls);
