@@ -150,6 +150,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
 
         void IDisposable.Dispose()
         {
+            mPlasticTimer.Stop();
+
             mWorkspaceWindow?.UnregisterView(ViewType.MethodHistoryView, this, this, null);
 
             mOverlappedView.ShowMainView();
@@ -164,6 +166,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
         void IRefreshableView.Refresh()
         {
             mController.Refresh();
+            mPlasticTimer.Start();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
