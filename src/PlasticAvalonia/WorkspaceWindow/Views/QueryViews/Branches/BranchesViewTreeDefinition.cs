@@ -344,6 +344,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             foreach (TreeDataGridRow row in tree.RowsPresenter.GetRealizedElements())
             {
                 int rowIndex = row.RowIndex;
+                if (rowIndex < 0 || rowIndex >= tree.Rows.Count)
+                    continue;
 
                 IPlasticTreeNode node = ((IRow<IPlasticTreeNode>)tree.Rows[rowIndex]).Model;
 
