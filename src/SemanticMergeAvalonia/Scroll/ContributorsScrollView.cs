@@ -42,8 +42,8 @@ namespace SemanticMergeAvalonia.Scroll
             mBaseTextBox = contributorsView.BaseTextBox;
             mDstTextBox = contributorsView.DstTextBox;
             mSrcLineNumbers = contributorsView.SrcLineNumbers;
-            mBaseLineNumbers = contributorsView.SrcLineNumbers;
-            mDstLineNumbers = contributorsView.SrcLineNumbers;
+            mBaseLineNumbers = contributorsView.BaseLineNumbers;
+            mDstLineNumbers = contributorsView.DstLineNumbers;
 
             mSrcDiffIconsBar = contributorsView.SrcDiffIconsBar;
             mBaseDiffIconsLeftBar = contributorsView.SrcBaseDiffIconsBar;
