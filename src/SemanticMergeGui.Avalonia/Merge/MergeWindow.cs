@@ -292,6 +292,13 @@ namespace SemanticMergeAvalonia.Merge
                 },
                 () =>
                 {
+                    if (waiter.Exception != null)
+                    {
+                        HideWaitingAnimation();
+                        ExceptionsHandler.DisplayException(waiter.Exception);
+                        return;
+                    }
+
                     AfterMergeCalculated();
                 });
         }
@@ -879,6 +886,12 @@ namespace SemanticMergeAvalonia.Merge
             {
                 HideWaitingAnimation();
 
+                if (waiter.Exception != null)
+                {
+                    ExceptionsHandler.DisplayException(waiter.Exception);
+                    return;
+                }
+
                 SetContributorsInfo();
                 FillOutlinePendingConflicts();
                 FillOutlineDifferences();
@@ -1252,6 +1265,10 @@ namespace SemanticMergeAvalonia.Merge
                     return;
 
                 Close();
+            }
+            catch (Exception ex)
+            {
+                ExceptionsHandler.HandleException(ex);
             }
             finally
             {
