@@ -505,6 +505,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
 
         void SearchField_TextChanged(string searchPattern)
         {
+            if (!mbSearchFieldTextChangedEventActive)
+                return;
+
             mSearchTextActionRunner.Run();
         }
 
