@@ -80,13 +80,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Properties
         private void SaveButton_Click(object sender, EventArgs args)
         {
             string newComment = mCommentsTextBox.Text;
+            RepObjectInfo selectedObject = mSelectedObject;
+            RepositorySpec repSpec = mRepSpec;
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
 
             waiter.Execute(() =>
             {
                 PlasticGui.Plastic.API.UpdateObjectComment(
-                    mRepSpec, mSelectedObject, newComment);
+                    repSpec, selectedObject, newComment);
             },
             () =>
             {
@@ -96,9 +98,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Properties
                     return;
                 }
 
-                ClearCommentDraft();
-                SetCommentText(newComment ?? string.Empty);
-                ExitEditMode();
+                if (selectedObject != null)
+                    mCommentDrafts.Remove(selectedObject.GUID);
+
+                if (mSelectedObject == selectedObject)
+                {
+                    SetCommentText(newComment ?? string.Empty);
+                    ExitEditMode();
+                }
 
                 mWorkspaceWindow?.UpdateTitle();
                 mWorkspaceWindow?.RefreshView(ViewType.BranchesView);
