@@ -298,7 +298,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs
                     }
 
                     // If extension is null it means no Issue Tracker was configured
-                    if (extension.Extension == null)
+                    if (extension == null || extension.Extension == null)
                     {
                         mCreateBranchManualModePanel.FocusFirstEntry();
                         return;
