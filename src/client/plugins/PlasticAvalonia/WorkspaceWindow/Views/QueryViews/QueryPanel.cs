@@ -103,7 +103,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 
             if (parseResult == -1)
             {
-                ViewQueryStorer.Get(mWkInfo).AddQuery(mViewType, mCurrentQuery);
+                ViewQueryStorer.Get(mWkInfo).AddQuery(mViewType, customQuery);
 
                 ReloadQueryHistory();
 
