@@ -346,10 +346,11 @@ namespace SemanticMergeAvalonia.Merge
                 if (insertedNumLines > 0)
                 {
                     AddLines(e.Offset, insertedNumLines);
-                    return;
                 }
-
-                AddChars(e.Offset, e.InsertionLength);
+                else
+                {
+                    AddChars(e.Offset, e.InsertionLength);
+                }
             }
 
             if (e.RemovalLength > 0)
@@ -359,10 +360,11 @@ namespace SemanticMergeAvalonia.Merge
                 if (removedNumLines > 0)
                 {
                     AddLines(e.Offset, -removedNumLines);
-                    return;
                 }
-
-                AddChars(e.Offset, -e.RemovalLength);
+                else
+                {
+                    AddChars(e.Offset, -e.RemovalLength);
+                }
             }
 
             mDelayedTextChangedDocumentRunner.Run();
