@@ -16,6 +16,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
         internal ScrollAndHighlightInDiffViewer(DiffViewer diffViewer)
         {
             mDiffViewer = diffViewer;
+            mLineToScroll = -1;
         }
 
         void IRunAfterSetDifferencesInfo.Run()
