@@ -86,7 +86,11 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Details.History
                 delegate
                 {
                     if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.HandleException(waiter.Exception);
+                        CleanHistoryDescriptor();
                         return;
+                    }
 
                     mHistoryDescriptor = historyDescriptor;
                     mLoadedRevision = loadedRevision;
