@@ -155,6 +155,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
 
         void ShowChangesetByChangesetPanelIfNeeded()
         {
+            if (!IsChangesetByChangesetDiff())
+                return;
+
             Child = null;
             mChangesetByChangesetGrid.Children.Add(mDiffTreeView);
             Child = mChangesetByChangesetGrid;
