@@ -253,7 +253,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
                 return PlasticTableCell.StyleType.Bold;
 
             return viewedDiffs.Contains(node as ClientDiffInfo) ?
-                PlasticTableCell.StyleType.Bold : PlasticTableCell.StyleType.Grey;
+                PlasticTableCell.StyleType.Grey : PlasticTableCell.StyleType.Bold;
         }
 
         internal class EqualityComparer : IEqualityComparer<IPlasticTreeNode>
