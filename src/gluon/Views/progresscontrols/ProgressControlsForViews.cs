@@ -66,16 +66,19 @@ namespace PlasticAvalonia.Ui
 
             Task showProgressTask = Task.Delay(after).ContinueWith((task, state) =>
             {
-                lock (mLock)
+                PlasticDispatcher.Post(() =>
                 {
-                    if (!mIsOperationRunning)
-                        return;
+                    lock (mLock)
+                    {
+                        if (!mIsOperationRunning)
+                            return;
 
-                    if (state != mCurrentOperation)
-                        return;
-                }
+                        if (state != mCurrentOperation)
+                            return;
 
-                PlasticDispatcher.Post(() => { ShowProgress(message); });
+                        ShowProgress(message);
+                    }
+                });
             },
             mCurrentOperation);
 
