@@ -327,7 +327,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Locks
             return new Dictionary<HelpAction, Action>
             {
                 { HelpAction.OpenConfigureLockRules, () => OpenConfigureLockRulesPage.Run(mRepSpec.Server) },
-                { HelpAction.CloseView, () => mOnOpenAction() }
+                { HelpAction.CloseView, () => mOnCloseAction() }
             };
         }
 
