@@ -54,7 +54,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
             ExplorerTreeViewNode selectedNode = GetSelectedNode(explorerTree);
 
-            if (selectedNode.Node == null)
+            if (selectedNode == null || selectedNode.Node == null)
                 return null;
 
             bIsControlled = !(selectedNode.Node is PrivateConfigurationTreeNode);
@@ -102,7 +102,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         {
             ExplorerTreeViewNode selectedNode = GetSelectedNode(explorerTree);
 
-            if (selectedNode.Node == null)
+            if (selectedNode == null || selectedNode.Node == null)
                 return null;
 
             if (selectedNode.Node is PrivateConfigurationTreeNode)
