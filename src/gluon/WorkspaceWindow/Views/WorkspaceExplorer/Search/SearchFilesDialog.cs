@@ -207,16 +207,16 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search
 
         void IExternalToolsMenuOperations.LaunchExternalTool(ExternalTool tool)
         {
-            List<ConfigurationTreeViewNode> nodes =
-                ConfigurationTreeSelection.GetSelectedNodes(mParameters.ConfigurationTree.Tree);
+            List<ConfigurationTreeSearchResult> searchResults =
+                mResultsTable.GetSelectedRows();
 
-            foreach (ConfigurationTreeViewNode node in nodes)
+            foreach (ConfigurationTreeSearchResult searchResult in searchResults)
             {
-                string revSpec = node.Node.RepSpec != null ?
-                    node.Node.RepSpec.ToString() : string.Empty;
+                string revSpec = searchResult.Node.RepSpec != null ?
+                    searchResult.Node.RepSpec.ToString() : string.Empty;
 
                 if (!LaunchExternalToolOperation.Run(
-                        tool, node.RelativePath, revSpec, mParameters.WkInfo.ClientPath))
+                        tool, searchResult.FullPath, revSpec, mParameters.WkInfo.ClientPath))
                 {
                     break;
                 }
