@@ -219,6 +219,10 @@ namespace GluonAvalonia.WorkspaceWindow
 
             mWorkspaceTopbar.SetWorkspace(wkInfo);
 
+            mPendingChangesUpdater?.Dispose();
+            mIncomingChangesUpdater?.Dispose();
+            mShelvedChangesUpdater?.Dispose();
+
             InitializePendingChangesUpdater(
                 mCurrentWkInfo,
                 mWorkspaceTopbar.WorkingObjectInfoButton,
