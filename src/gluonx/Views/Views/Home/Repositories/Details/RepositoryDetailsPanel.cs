@@ -288,6 +288,7 @@ namespace PlasticAvalonia.Home.Repositories.Details
             mProgressControls.ShowProgress(PlasticLocalization.GetString(PlasticLocalization.Name.LoadingChangesets));
 
             TreeContent treeContent = null;
+            RepositoryTree repositoryTree = null;
             mItemsTree.Source.Items = null;
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
@@ -301,7 +302,7 @@ namespace PlasticAvalonia.Home.Repositories.Details
                     if (treeContent == null)
                         treeContent = GetTreeContent(repSpec, true);
 
-                    mRepositoryTree = new RepositoryTree(treeContent?.Tree, repSpec);
+                    repositoryTree = new RepositoryTree(treeContent?.Tree, repSpec);
                 },
                 () =>
                 {
@@ -316,6 +317,8 @@ namespace PlasticAvalonia.Home.Repositories.Details
                                 waiter.Exception);
                             return;
                         }
+
+                        mRepositoryTree = repositoryTree;
 
                         mItemSearch.SetSearchProvider(null);
                         mExpandedPathsCache.Clear();
