@@ -99,7 +99,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory.Details
         HistoryRevision GetHistoryRevision(MethodHistoryRevision methodHistoryRevision)
         {
             var historRevision = new HistoryRevision();
-            historRevision.ParentRevisionId = mController.GetParent(methodHistoryRevision).Revision.Id;
+            MethodHistoryRevision parentRevision = mController.GetParent(methodHistoryRevision);
+            historRevision.ParentRevisionId = parentRevision != null ? parentRevision.Revision.Id : -1;
             historRevision.BranchId = methodHistoryRevision.Revision.BranchId;
             historRevision.ChangeSet = methodHistoryRevision.Revision.Changeset;
             historRevision.Comment = methodHistoryRevision.Revision.Comment;
