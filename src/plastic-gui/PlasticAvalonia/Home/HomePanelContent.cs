@@ -115,8 +115,9 @@ namespace PlasticAvalonia.Home
 
         void CreateAccountPanel.IContainer.Close(DialogResult dialogResult)
         {
-            ((AccountsPopupPanel.IAccountCreateListener)mRepositoriesPanel).OnAccountCreated(
-                mCreateAccountPanel.UserName, mCreateAccountPanel.AccountType);
+            if (dialogResult == DialogResult.OK)
+                ((AccountsPopupPanel.IAccountCreateListener)mRepositoriesPanel).OnAccountCreated(
+                    mCreateAccountPanel.UserName, mCreateAccountPanel.AccountType);
             mCreateAccountPanel?.Dispose();
             mCreateAccountPanel = null;
             ShowView(ViewType.Repositories);
