@@ -160,7 +160,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
             contentPanel = BuildContentPanel(
                 repSpec, workspaceWindow, window,
                 detailsViewContainer == null,
-                detailsViewContainer != null,
+                true,
                 out propertiesPanel,
                 out attributesPanel,
                 out closeButton);
