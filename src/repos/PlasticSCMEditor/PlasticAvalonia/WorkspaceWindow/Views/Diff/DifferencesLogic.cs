@@ -383,6 +383,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
                 mFeatureName,
                 /*finishHandler*/ delegate(List<ClientDiff> diffs)
                 {
+                    mbIsUpdating = false;
+
                     ShowDiffsToIntegrate(diffs, afterUpdateDiffs);
                 },
                 /*cancelHandler*/ delegate
