@@ -130,6 +130,10 @@ namespace XMergeAvalonia
             GetResultEncodingMenu().SetEncodingMenu(TextBoxContributor.Result, entryDataResult);
 
             mbSplitConflictBlocks = mergeToolInfo.bSplitConflictBlock;
+
+            if (mSplitConflictBlocksMenuItem != null)
+                mSplitConflictBlocksMenuItem.Header =
+                    GetSplitConflictsBlockMenuItemHeader(mbSplitConflictBlocks);
         }
 
         internal void SetInfo(Codice.CM.SemanticMerge.Gui.Model.SemanticToolInfo semanticToolInfo)
