@@ -175,6 +175,36 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void CreatingAWorkspaceWithNoRepositoryToPickAsksForOne()
+        {
+            mOwner = Ui.ShowOwner();
+            WorkspacesPanel panel = new WorkspacesPanel(
+                mOwner, null, new PlasticWebRestApi(), null, PlasticFlavor.Gluon, this,
+                new NotifyStatusBar(ViewType.HomeView, this));
+            mOwner.Content = panel;
+
+            string message = null;
+            Ui.WhenDialogShown(mOwner, dialog =>
+            {
+                CreateWorkspaceDialog create = (CreateWorkspaceDialog)dialog;
+                create.WorkspaceNameEntry.Text = "game_wk";
+                create.WorkspacePathEntry.Text = Path.Combine(TempDir, "game_wk");
+                Ui.Click(create.CreateButton);
+                Ui.When(() => create.NotificationLabel.Text.Length > 0, () =>
+                {
+                    message = create.NotificationLabel.Text;
+                    create.Close();
+                });
+            });
+            Ui.Descendants<WorkspacesListContainerPanel>(panel).Single().CreateWorkspaceButton
+                .RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+            Ui.RunJobsUntil(() => message != null);
+
+            Assert.Contains("repository", message);
+            Assert.Empty(Store.Open().GetWorkspaces());
+        }
+
+        [AvaloniaFact]
         public void RefreshingTheWorkspacesShowsTheSizeOfItsFilesOnDiskLessItsPlasticFolder()
         {
             RepositoryInfo game = Plastic.API.CreateRepository(SERVER, "game");
