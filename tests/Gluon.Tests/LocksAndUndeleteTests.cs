@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 
@@ -105,6 +106,30 @@ namespace Gluon.Tests
             Ui.RunJobsUntil(() => mRefreshCount > 0);
 
             Assert.Equal("content of level.txt", File.ReadAllText(path));
+        }
+
+        [AvaloniaFact]
+        public void TheUndeleteViewSortsTheDeletedFilesByTheirRemovedDate()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace("a.txt", "b.txt");
+            foreach (string file in new[] { "b.txt", "a.txt" })
+            {
+                File.Delete(Path.Combine(wkInfo.ClientPath, file));
+                Store.Open().Checkin(wkInfo, new[] { file }, "drop " + file);
+            }
+
+            UndeleteView view = new UndeleteView(
+                wkInfo, new ViewHost(), Ui.ShowOwner(), this, new PlasticSplitView(), null, null, () => { });
+            new Window { Content = view }.Show();
+            Ui.RunJobsUntil(() => view.Table.Rows.Count == 2);
+            view.Table.Source.SortBy(
+                view.Table.Columns.Single(column => (string)column.Header ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.RemovedDateColumn)),
+                ListSortDirection.Descending);
+
+            Assert.Equal(
+                new[] { "/a.txt", "/b.txt" },
+                view.Table.Rows.Select(row => ((RemovedRealizationInfo)row.Model).CmPath));
         }
 
         [AvaloniaFact]
