@@ -342,6 +342,22 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
+        public void AProgramToOpenWithGetsItsArgumentsBeforeTheSelectedFile()
+        {
+            WorkspaceInfo wkInfo = CreateWorkspace();
+            string copies = Ui.ConfigureACopyProgramToOpenWith(TempDir);
+            GluonWindow window = OpenCheckinView(wkInfo, out CheckinView view);
+
+            view.Tree.RowSelection.Select(new IndexPath(0));
+            view.Tree.RaiseEvent(new ContextRequestedEventArgs());
+            Ui.ClickOpenWithCopy(view.Menu);
+            Ui.RunJobsUntil(() => File.Exists(Path.Combine(copies, "a.txt")));
+
+            Assert.Equal("changed", File.ReadAllText(Path.Combine(copies, "a.txt")));
+            CloseWindow(window);
+        }
+
+        [AvaloniaFact]
         public void TheCheckoutKeyAfterARefreshLocksTheClickedFile()
         {
             WorkspaceInfo wkInfo = CreateWorkspace();

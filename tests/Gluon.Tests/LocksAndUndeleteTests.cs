@@ -103,9 +103,12 @@ namespace Gluon.Tests
 
             view.Table.RowSelection.Select(new IndexPath(0));
             view.Operations.Undelete();
+            bool refreshEnabledWhileUndeleting = view.RefreshButton.IsEnabled;
             Ui.RunJobsUntil(() => mRefreshCount > 0);
 
             Assert.Equal("content of level.txt", File.ReadAllText(path));
+            Assert.False(refreshEnabledWhileUndeleting);
+            Assert.True(view.RefreshButton.IsEnabled);
         }
 
         [AvaloniaFact]

@@ -1,11 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.Open;
 
 namespace Gluon.Tests
 {
@@ -58,6 +63,23 @@ namespace Gluon.Tests
         internal static void Click(Button button)
         {
             button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        }
+
+        internal static string ConfigureACopyProgramToOpenWith(string tempDir)
+        {
+            string result = Directory.CreateDirectory(Path.Combine(tempDir, "copies")).FullName;
+            PlasticGuiConfig.WriteSection("OpenWith", JsonSerializer.SerializeToNode(new[]
+                { new OpenWithProgram { Header = "Copy", Path = "/bin/cp", Arguments = "-t " + result } }));
+            return result;
+        }
+
+        internal static void ClickOpenWithCopy(ContextMenu menu)
+        {
+            menu.Items.OfType<MenuItem>().First(item => item.Header as string ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.MenuOpen))
+                .Items.OfType<MenuItem>().Single(item => item.Header as string ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.MenuOpenWithCustom, "Copy"))
+                .RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         }
 
         const int POLL_MS = 20;

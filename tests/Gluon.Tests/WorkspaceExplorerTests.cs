@@ -538,12 +538,30 @@ namespace Gluon.Tests
         }
 
         [AvaloniaFact]
-        public void TheDetailsPanelsHistoryMenuRevertsTheFileToTheSelectedRevision()
+        public void TheExplorersTabIsNamedForItAndItsButtonsAreDisabledWhileItShowsProgress()
+        {
+            WorkspaceExplorerView view = OpenExplorerView(CreateWorkspaceWithFiles());
+            TabItem tab = Ui.Descendants<TabItem>(TopLevel.GetTopLevel(view))
+                .Single(item => (ViewType)item.Tag == ViewType.WorkspaceExplorerView);
+
+            view.ProgressControls.ShowProgress("Updating the workspace...");
+            bool enabledWhileInProgress = view.UpdateButton.IsEnabled || view.RefreshButton.IsEnabled;
+            view.ProgressControls.HideProgress();
+
+            Assert.Equal(PlasticLocalization.GetString(PlasticLocalization.Name.TabWorkspaceExplorer), tab.Header);
+            Assert.False(enabledWhileInProgress);
+            Assert.True(view.UpdateButton.IsEnabled);
+            StopUpdaters(view);
+        }
+
+        [AvaloniaFact]
+        public void TheDetailsPanelsHistoryMenuOpensTheSelectedRevisionWithAProgramAndRevertsTheFileToIt()
         {
             WorkspaceInfo wkInfo = CreateWorkspaceWithFiles();
             string readme = Path.Combine(wkInfo.ClientPath, "docs", "readme.txt");
             File.WriteAllText(readme, "readme = 2");
             Store.Open().Checkin(wkInfo, new[] { "docs/readme.txt" }, "second");
+            string copies = Ui.ConfigureACopyProgramToOpenWith(TempDir);
             WorkspaceExplorerView view = OpenExplorerView(wkInfo);
             HistoryPanel history = view.DetailsPanel.HistoryPanel;
             Select(view, readme);
@@ -553,6 +571,9 @@ namespace Gluon.Tests
 
             history.List.SelectedIndex = 1;
             history.List.RaiseEvent(new ContextRequestedEventArgs());
+            Ui.ClickOpenWithCopy(history.Menu);
+            Ui.RunJobsUntil(() => File.Exists(Path.Combine(copies, "readme.txt")));
+            Assert.Equal("readme = 1", File.ReadAllText(Path.Combine(copies, "readme.txt")));
             MenuItem revert = history.Menu.Items.OfType<MenuItem>().Single(item => (item.Header as string) ==
                 PlasticLocalization.GetString(PlasticLocalization.Name.RevertToThisRevision_MenuItem));
             revert.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));

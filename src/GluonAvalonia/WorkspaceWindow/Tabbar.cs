@@ -497,7 +497,7 @@ namespace GluonAvalonia.WorkspaceWindow
             switch (viewType)
             {
                 case ViewType.WorkspaceExplorerView:
-                    return PlasticLocalization.GetString(PlasticLocalization.Name.TabBranchExplorer);
+                    return PlasticLocalization.GetString(PlasticLocalization.Name.TabWorkspaceExplorer);
 
                 case ViewType.CheckinView:
                     return PlasticLocalization.GetString(PlasticLocalization.Name.TabCheckin);

@@ -1,5 +1,6 @@
 // Stand-in for PlasticGui's open operations: opens the revisions of a diff, their content saved to temp files, with
-// the system's handler, a chosen program or an external tool; the same for revisions of an item's history.
+// the system's handler, a chosen program (with its arguments, if any, before the file) or an external tool; the same
+// for revisions of an item's history.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -21,10 +22,11 @@ namespace PlasticGui
                 Process.Start(new ProcessStartInfo(SaveToTempFile(diff)) { UseShellExecute = true });
         }
 
-        public static void OpenWith(List<RepositorySpec> repSpecs, string exePath, List<ClientDiffInfo> diffs)
+        public static void OpenWith(
+            List<RepositorySpec> repSpecs, string exePath, List<ClientDiffInfo> diffs, string args = null)
         {
             foreach (ClientDiffInfo diff in diffs)
-                Process.Start(exePath, new string[] { SaveToTempFile(diff) });
+                StartProgram(exePath, args, SaveToTempFile(diff));
         }
 
         public static void LaunchExternalToolOnRevisions(
@@ -40,10 +42,16 @@ namespace PlasticGui
                 Process.Start(new ProcessStartInfo(SaveToTempFile(repSpec, name, revision)) { UseShellExecute = true });
         }
 
-        public static void OpenWith(RepositorySpec repSpec, string exePath, string name, List<HistoryRevision> revisions)
+        public static void OpenWith(
+            RepositorySpec repSpec, string exePath, string name, List<HistoryRevision> revisions, string args = null)
         {
             foreach (HistoryRevision revision in revisions)
-                Process.Start(exePath, new string[] { SaveToTempFile(repSpec, name, revision) });
+                StartProgram(exePath, args, SaveToTempFile(repSpec, name, revision));
+        }
+
+        internal static void StartProgram(string exePath, string args, string path)
+        {
+            Process.Start(new ProcessStartInfo(exePath, (args + " \"" + path + "\"").TrimStart()) { UseShellExecute = false });
         }
 
         public static void LaunchExternalToolOnRevisions(

@@ -368,7 +368,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Checkin
         {
             OpenOperation.OpenWith(exePath,
                 PendingChangesTreeSelection.GetSelectedPaths(
-                    mCheckinArea.PlasticTree));
+                    mCheckinArea.PlasticTree), args);
         }
 
         void IOpenMenuOperations.OpenInExplorer()

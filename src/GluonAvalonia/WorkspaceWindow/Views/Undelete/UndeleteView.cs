@@ -340,6 +340,8 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Undelete
             OverlayProgressControl overlayProgressControl =
                 new OverlayProgressControl(mDeletedItemsTable.Table);
 
+            Panel buttonsArea = CreateButtonsArea(mDeletedItemsTable);
+
             mProgressControls = new ProgressControlsForViews(
                 notifyStatusBar,
                 overlayProgressControl,
@@ -350,7 +352,6 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Undelete
                     mQueryArea
                 });
 
-            Panel buttonsArea = CreateButtonsArea(mDeletedItemsTable);
             this.AddChildren(
                 new Panel[] { header, buttonsArea, mQueryArea },
                 null,

@@ -625,6 +625,8 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer
             OverlayProgressControl progressControl = new OverlayProgressControl(
                 mExplorerOrConfigurationContainer);
 
+            mButtonsArea = CreateButtonsArea(configData.IsOpened);
+
             mProgressControls = new ProgressControlsForViews(
                 mNotifyStatusBar,
                 progressControl,
@@ -662,8 +664,6 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer
             mDiscoverNewSmartLocksPanel = NewSmartLocksNotification.Build(
                 mExplorerOrConfigurationContainer,
                 mWkInfo);
-
-            mButtonsArea = CreateButtonsArea(configData.IsOpened);
 
             mContainerSplitView.SetSubview(
                 mDetailsPanel,

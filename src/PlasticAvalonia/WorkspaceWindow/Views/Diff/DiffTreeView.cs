@@ -216,7 +216,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
                 List<ClientDiffInfo> selectedNodes = GetSelectedDiffs();
 
                 OpenRevisionOperation.OpenWith(
-                    GetSelectedRepositorySpecs(selectedNodes), exePath, selectedNodes);
+                    GetSelectedRepositorySpecs(selectedNodes), exePath, selectedNodes, args);
             }
             catch (Exception e)
             {

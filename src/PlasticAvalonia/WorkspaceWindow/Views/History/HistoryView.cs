@@ -210,7 +210,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.History
                 mRepSpec,
                 exePath,
                 mName,
-                GetSelectedHistoryRevisions());
+                GetSelectedHistoryRevisions(),
+                args);
         }
 
         void IOpenMenuOperations.OpenInExplorer()

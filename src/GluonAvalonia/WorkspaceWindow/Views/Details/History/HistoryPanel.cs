@@ -246,7 +246,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.Details.History
         void IOpenMenuOperations.OpenWithCustom(string exePath, string args)
         {
             OpenRevisionOperation.OpenWith(
-                mHistoryDescriptor.RepSpec, exePath, GetName(), GetSelectedHistoryRevisions());
+                mHistoryDescriptor.RepSpec, exePath, GetName(), GetSelectedHistoryRevisions(), args);
         }
 
         void IOpenMenuOperations.OpenInExplorer()

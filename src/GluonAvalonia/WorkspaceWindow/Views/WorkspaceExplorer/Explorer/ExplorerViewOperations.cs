@@ -153,7 +153,8 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
         {
             OpenOperation.OpenWith(
                 exePath,
-                ExplorerTreeSelection.GetSelectedPaths(mWkInfo.ClientPath, mExplorerTree));
+                ExplorerTreeSelection.GetSelectedPaths(mWkInfo.ClientPath, mExplorerTree),
+                args);
         }
 
         void PlasticGui.WorkspaceWindow.Open.IOpenMenuOperations.OpenInExplorer()

@@ -282,7 +282,7 @@ namespace GluonAvalonia.WorkspaceWindow.Views.WorkspaceExplorer.Search
 
         void IOpenMenuOperations.OpenWithCustom(string exePath, string args)
         {
-            OpenOperation.OpenWith(exePath, GetSelectedPaths());
+            OpenOperation.OpenWith(exePath, GetSelectedPaths(), args);
         }
 
         void IOpenMenuOperations.OpenInExplorer()

@@ -1,4 +1,5 @@
-// Stand-in for GluonGui's workspace explorer operations: opens files with their default program or a given one.
+// Stand-in for GluonGui's workspace explorer operations: opens files with their default program or a given one
+// (with its arguments, if any, before the file).
 using System.Collections.Generic;
 using System.Diagnostics;
 
@@ -12,10 +13,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
-        public static void OpenWith(string exePath, List<string> paths)
+        public static void OpenWith(string exePath, List<string> paths, string args = null)
         {
             foreach (string path in paths)
-                Process.Start(new ProcessStartInfo(exePath, "\"" + path + "\"") { UseShellExecute = false });
+                PlasticGui.OpenRevisionOperation.StartProgram(exePath, args, path);
         }
     }
 }
